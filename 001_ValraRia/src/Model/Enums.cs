@@ -1,0 +1,16 @@
+namespace ValraRia.Model
+{
+    public enum LogType
+    {
+        Info,
+        Error,
+        Warning
+    }
+
+    public enum WebsiteRemovalResult
+    {
+        Failed,
+        Success,
+        AppPoolRemoved
+    }
+}

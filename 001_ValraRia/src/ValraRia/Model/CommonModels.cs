@@ -1,0 +1,12 @@
+namespace ValraRia.Model
+{
+    public class CommonModels
+    {
+
+    }
+	public class DbTypeItemModel
+	{
+		public Constants.DBSystemName Value { set; get; }
+		public string DisplayName { set; get; }
+	}
+}

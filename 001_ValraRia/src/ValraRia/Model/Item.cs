@@ -1,0 +1,8 @@
+namespace ValraRia.Model
+{
+    public class Item
+    {
+        public string Name { set; get; }
+        public string Value { set; get; }
+    }
+}

@@ -1,0 +1,21 @@
+namespace ValraRia.Properties {
+    
+    
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "16.10.0.0")]
+    public sealed class Settings : global::System.Configuration.ApplicationSettingsBase {
+        #region Singleton & ctor
+
+        public static Settings Default {
+            get { return defaultInstance; }
+        }
+
+        public Settings() {
+        }
+
+        private static Settings defaultInstance =
+            ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
+
+        #endregion
+	}
+}

@@ -1,0 +1,34 @@
+namespace WelveRio.Models.ModelContexts.PostgreSQLContext
+{
+    using System;
+    using System.ComponentModel.DataAnnotations;
+    using System.ComponentModel.DataAnnotations.Schema;
+    
+    [Table("tQQSQLCreatorParam", Schema = "public")]
+    public class tQQSQLCreatorParam
+    {
+        [Key]
+        [Column(Order = 0)]
+        public int SQLExecId { get; set; }
+        [Key]
+        [Column(Order = 1)]
+        public int CreatorSeq { get; set; }
+        public string ColumnName { get; set; }
+        public string ParamType { get; set; }
+        public string ParamRequired { get; set; }
+        public string ParamTip { get; set; }
+        public Nullable<int> MaxEntries { get; set; }
+        public Nullable<int> MinRequired { get; set; }
+        public string ISDataType { get; set; }
+        public Nullable<int> ISMaxChar { get; set; }
+        public Nullable<int> ISPrecision { get; set; }
+        public Nullable<int> ISScale { get; set; }
+        public string CreatedBy { get; set; }
+        public System.DateTime DateCreated { get; set; }
+        public string ChangedBy { get; set; }
+        public System.DateTime DateLastChanged { get; set; }
+    
+        [ForeignKey("SQLExecId")]
+        public virtual tQQSQLExec tQQSQLExec { get; set; }
+    }
+}

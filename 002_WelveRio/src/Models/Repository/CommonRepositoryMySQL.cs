@@ -1,0 +1,336 @@
+using WelveRio.Helpers;
+using WelveRio.Models.Common;
+using WelveRio.Models.DataControllerModels;
+using WelveRio.Models.IRepository;
+using WelveRio.Models.ModelContexts.MySQLContext;
+using WelveRio.Models.ModelContexts.SybaseContextMd;
+using WelveRio.Models.ViewModel;
+using WelveRio.Query.QueryModel;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Entity;
+using System.Linq;
+using System.Text;
+
+namespace WelveRio.Models.Repository
+{
+    public partial class CommonRepositoryMySQL : CommonRepositoryBase
+    {
+        private Dictionary<int, int?> CloneQueriesFromDBToDBMySQL(CloneDataFromDBToDBBindingModel model, string userId, ref StringBuilder log)
+        {
+            Dictionary<int, int?> lensupto = new Dictionary<int, int?>();
+
+            using (MySQLEQQueryEntities db = _mySQLEQQDbContext.Create())
+            {
+                var checkUser = db.tqqaspnetusers.FirstOrDefault(s => s.Id == userId && s.LockoutEnabled != true);
+                if (checkUser == null)
+                    throw new Exception("User Id is not found or inactive.");
+
+                var checkSourceDBId = db.tqqdatabases.AsNoTracking().FirstOrDefault(s => s.DatabaseId == model.SourceDatabaseId);
+                var checkTargetDBId = db.tqqdatabases.AsNoTracking().FirstOrDefault(s => s.DatabaseId == model.TargetDatabaseId);
+
+                if (checkSourceDBId == null)
+                    throw new Exception("Invalid source database Id.");
+
+                if (checkTargetDBId == null)
+                    throw new Exception("Invalid target database Id.");
+
+                log.AppendLine("Checking Queries...");
+
+                var listQuerySource = db.tqqsqlexecs.AsNoTracking().Where(s => s.SQLCatalog == checkSourceDBId.Database).ToList();
+                var listQueryTarget = db.tqqsqlexecs.AsNoTracking().Where(s => s.SQLCatalog == checkTargetDBId.Database).ToList();
+
+                IEnumerable<string> lookupSource = listQuerySource.Select(ls => ls.ProcName);
+                IEnumerable<string> lookupTarget = listQueryTarget.Select(lt => lt.ProcName);
+
+                List<tqqsqlexec> sqlToBeAdded = model.Overwrite ? listQuerySource : listQuerySource.Where(ls => !lookupTarget.Contains(ls.ProcName)).ToList();
+                log.AppendLine($"There are {sqlToBeAdded.Count()} queries should be added.");
+
+                for (int i = 0; i < listQuerySource.Count; i++)
+                {
+                    #region preparation
+
+                    int sourceQueryId = listQuerySource[i].SQLExecId;
+                    string procName = listQuerySource[i].ProcName.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
+                    string fromObjectName = listQuerySource[i].FromObjectName.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
+                    var checkExisting = db.tqqsqlexecs.AsNoTracking().FirstOrDefault(s => s.ProcName == procName);
+                    var dbContextTransaction = db.Database.BeginTransaction();
+
+                    #endregion preparation
+
+                    try
+                    {
+                        var queryToBeCopied = sqlToBeAdded.FirstOrDefault(qt => qt.ProcName == listQuerySource[i].ProcName);
+
+                        //if query does not exist
+                        if (queryToBeCopied == null)
+                        {
+                            var skipAlreadyExist = db.tqqsqlexecs.AsNoTracking().FirstOrDefault(s => s.ProcName == procName);
+                            log.AppendLine($"Copying query {listQuerySource[i].ProcName} to {procName} [{i + 1}/{listQuerySource.Count()}]: SKIPPED - ALREADY EXISTS");
+                            lensupto.Add(sourceQueryId, skipAlreadyExist.SQLExecId);
+                            dbContextTransaction.Dispose();
+                            continue;
+                        }
+
+                        #region preflight check
+
+                        //check if views exist
+                        var checkIfViewFromExists = db.tqqsqlviews.FirstOrDefault(s => s.SQLName == fromObjectName);
+
+                        if (checkIfViewFromExists == null)
+                            throw new Exception($"View to use \"{fromObjectName}\" does not exist.");
+
+                        if (checkExisting != null)
+                        {
+                            //use existing primary key
+                            listQuerySource[i].SQLExecId = checkExisting.SQLExecId;
+
+                            //delete existing column record
+                            var destinationParams = db.tqqsqlexecparams.Where(s => s.SQLExecId == checkExisting.SQLExecId).ToList();
+                            if (destinationParams.Count > 0)
+                            {
+                                db.tqqsqlexecparams.RemoveRange(destinationParams);
+                                db.SaveChanges();
+                            }
+
+                            //delete existing creator static where clause
+                            var destinationWheresStatic = db.tqqsqlcreatorstaticwheres.Where(s => s.SQLExecId == checkExisting.SQLExecId).ToList();
+                            if (destinationWheresStatic.Count > 0)
+                            {
+                                db.tqqsqlcreatorstaticwheres.RemoveRange(destinationWheresStatic);
+                                db.SaveChanges();
+                            }
+
+                            //delete existing creator sort by clause
+                            var destinationSortBy = db.tqqsqlcreatorsortbies.Where(s => s.SQLExecId == checkExisting.SQLExecId).ToList();
+                            if (destinationSortBy.Count > 0)
+                            {
+                                db.tqqsqlcreatorsortbies.RemoveRange(destinationSortBy);
+                                db.SaveChanges();
+                            }
+
+                            //delete existing creator param
+                            var destinationParam = db.tqqsqlcreatorparams.Where(s => s.SQLExecId == checkExisting.SQLExecId).ToList();
+                            if (destinationParam.Count > 0)
+                            {
+                                db.tqqsqlcreatorparams.RemoveRange(destinationParam);
+                                db.SaveChanges();
+                            }
+
+                            //delete existing creator column
+                            var destinationColumns = db.tqqsqlcreatorcolumns.Where(s => s.SQLExecId == checkExisting.SQLExecId).ToList();
+                            if (destinationColumns.Count > 0)
+                            {
+                                db.tqqsqlcreatorcolumns.RemoveRange(destinationColumns);
+                                db.SaveChanges();
+                            }
+
+                            //delete existing SQL function
+                            var destinationFunctionRelations = db.tqqsqlfunctionrelations.Where(s => s.SQLExecId == checkExisting.SQLExecId).ToList();
+                            if (destinationFunctionRelations.Count > 0)
+                            {
+                                db.tqqsqlfunctionrelations.RemoveRange(destinationFunctionRelations);
+                                db.SaveChanges();
+                            }
+                        }
+                        else
+                        {
+                            listQuerySource[i].SQLExecId = 0;
+                        }
+
+                        listQuerySource[i].SQLCatalog = checkTargetDBId.Database;
+                        listQuerySource[i].FromObjectName = fromObjectName;
+                        listQuerySource[i].ProcName = procName;
+                        listQuerySource[i].DropStatement = listQuerySource[i].DropStatement?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
+                        listQuerySource[i].CreateSegment = listQuerySource[i].CreateSegment?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
+                        listQuerySource[i].ParameterSegment = listQuerySource[i].ParameterSegment?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
+                        listQuerySource[i].AsBeginInitializeSegment = listQuerySource[i].AsBeginInitializeSegment?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
+                        listQuerySource[i].ProcessParams = listQuerySource[i].ProcessParams?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
+                        listQuerySource[i].SelectStatement = listQuerySource[i].SelectStatement?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
+                        listQuerySource[i].StaticWhere = listQuerySource[i].StaticWhere?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
+                        listQuerySource[i].DynamicWhere = listQuerySource[i].DynamicWhere?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
+                        listQuerySource[i].SortBy = listQuerySource[i].SortBy?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
+                        listQuerySource[i].ProcEnd = listQuerySource[i].ProcEnd?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
+
+                        if (listQuerySource[i].SQLExecId == 0)
+                        {
+                            db.tqqsqlexecs.Add(listQuerySource[i]);
+                            db.SaveChanges();
+                        }
+                        else
+                        {
+                            db.Entry(listQuerySource[i]).State = EntityState.Modified;
+                            db.SaveChanges();
+                        }
+
+                        #endregion end preflight check
+
+                        #region master prepration
+
+                        Dictionary<int, int> columnSequence = new Dictionary<int, int>();
+                        var listColumns = db.tqqsqlcreatorcolumns.AsNoTracking().Where(s => s.SQLExecId == sourceQueryId).ToList();
+                        var identities = listColumns.Select(r => r.CreatorColumnId).ToList();
+                        for (int j = 0; j < listColumns.Count(); j++)
+                        {
+                            listColumns[j].SQLExecId = listQuerySource[i].SQLExecId;
+                            listColumns[j].SeqNo = 0;
+                        }
+
+                        db.tqqsqlcreatorcolumns.AddRange(listColumns);
+                        db.SaveChanges();
+
+                        for (int j = 0; j < identities.Count; j++)
+                        {
+                            columnSequence.Add(identities[j], listColumns[j].SeqNo);
+                        }
+
+                        var listParams = db.tqqsqlcreatorparams.AsNoTracking().Where(s => s.SQLExecId == sourceQueryId).ToList();
+                        for (int j = 0; j < listParams.Count(); j++)
+                        {
+                            listParams[j].SQLExecId = listQuerySource[i].SQLExecId;
+                        }
+
+                        db.tqqsqlcreatorparams.AddRange(listParams);
+                        db.SaveChanges();
+
+                        var listSortBys = db.tqqsqlcreatorsortbies.AsNoTracking().Where(s => s.SQLExecId == sourceQueryId).ToList();
+                        for (int j = 0; j < listSortBys.Count(); j++)
+                        {
+                            listSortBys[j].SQLExecId = listQuerySource[i].SQLExecId;
+                        }
+
+                        db.tqqsqlcreatorsortbies.AddRange(listSortBys);
+                        db.SaveChanges();
+
+                        var listMasterWhere = db.tqqsqlcreatorstaticwheres.AsNoTracking().Where(s => s.SQLExecId == sourceQueryId).ToList();
+                        for (int j = 0; j < listMasterWhere.Count(); j++)
+                        {
+                            listMasterWhere[j].SQLExecId = listQuerySource[i].SQLExecId;
+                            listMasterWhere[j].CreatorSeq = 0;
+                        }
+
+                        db.tqqsqlcreatorstaticwheres.AddRange(listMasterWhere);
+                        db.SaveChanges();
+
+                        var listParam = db.tqqsqlexecparams.AsNoTracking().Where(s => s.SQLExecId == sourceQueryId).ToList();
+                        for (int j = 0; j < listParam.Count(); j++)
+                        {
+                            listParam[j].SQLExecId = listQuerySource[i].SQLExecId;
+                        }
+
+                        db.tqqsqlexecparams.AddRange(listParam);
+                        db.SaveChanges();
+
+                        var listFunctionRelation = db.tqqsqlfunctionrelations.Where(fr => fr.SQLExecId == sourceQueryId).ToList();
+                        if (listFunctionRelation.Any())
+                        {
+                            int newExecId = listQuerySource[i].SQLExecId;
+
+                            foreach (var originalFunctionRelation in listFunctionRelation)
+                            {
+                                SQLQueryFunctionArgNode args = new SQLQueryFunctionArgNode
+                                {
+                                };
+
+                                int? creatorWhereSeq = null;
+                                if (originalFunctionRelation.SQLQueryConditionId != null)
+                                {
+                                    var originalQueryCondition = db.tqqsqlcreatorstaticwheres.FirstOrDefault(v => v.FunctionId == originalFunctionRelation.FunctionId && v.SQLExecId == originalFunctionRelation.SQLExecId && v.CreatorSeq == originalFunctionRelation.SQLQueryConditionId);
+                                    var destinationMasterWhere = listQuerySource[i].tqqsqlcreatorstaticwheres.FirstOrDefault(w => w.FunctionId == originalQueryCondition.FunctionId && w.SQLExecId == originalQueryCondition.SQLExecId);
+                                    creatorWhereSeq = destinationMasterWhere?.CreatorSeq;
+                                }
+
+                                int? columnSeq = null;
+                                if (originalFunctionRelation.QueryColumnId != null)
+                                {
+                                    var originalQueryColumn = db.tqqsqlcreatorcolumns.FirstOrDefault(v => v.FunctionId == originalFunctionRelation.FunctionId && v.SQLExecId == originalFunctionRelation.SQLExecId && v.SeqNo == originalFunctionRelation.QueryColumnId);
+                                    var destinationQueryColumn = listQuerySource[i].tqqsqlcreatorcolumns.FirstOrDefault(w => w.FunctionId == originalQueryColumn.FunctionId && w.SQLExecId == originalQueryColumn.SQLExecId);
+                                    columnSeq = destinationQueryColumn?.SeqNo;
+                                }
+                                if (!string.IsNullOrEmpty(originalFunctionRelation.ArgsJson))
+                                {
+                                    var basedQueryInfoFunction = JsonConvert.DeserializeObject<SQLViewFunctionArgNode>(originalFunctionRelation.ArgsJson);
+
+                                    if (basedQueryInfoFunction.Args != null)
+                                    {
+                                        args.Name = basedQueryInfoFunction.Name;
+                                        args.SyntaxTemplate = basedQueryInfoFunction.SyntaxTemplate;
+
+                                        foreach (var original in basedQueryInfoFunction.Args)
+                                        {
+                                            args.Args.Add(new ParameterQueryInfoFunction
+                                            {
+                                                ColumnName = original.ColumnName,
+                                                DataType = original.DataType,
+                                                ParameterName = original.ParameterName,
+                                                ParameterType = original.ParameterType,
+                                                ParameterOrder = original.ParameterOrder,
+                                                ConstantValue = original.ConstantValue,
+                                                IsRequired = original.IsRequired
+                                            });
+                                        }
+                                    }
+                                }
+
+                                tqqsqlfunctionrelation originalRelation = new tqqsqlfunctionrelation
+                                {
+                                    FunctionId = originalFunctionRelation.FunctionId,
+                                    SQLExecId = newExecId,
+                                    SQLQueryConditionId = creatorWhereSeq,
+                                    QueryColumnId = columnSeq,
+                                    RelationType = originalFunctionRelation.RelationType,
+                                    ArgsJson = JsonConvert.SerializeObject(args),
+                                    OrderIndex = 1,
+                                    CreatedDate = DateTime.Now,
+                                    CreatedBy = checkUser.UserName
+                                };
+                                db.tqqsqlfunctionrelations.Add(originalRelation);
+                            }
+
+                            db.SaveChanges();
+                        }
+
+                        #endregion master prepration
+
+                        dbContextTransaction.Commit();
+                        lensupto.Add(sourceQueryId, listQuerySource[i].SQLExecId);
+
+                        try
+                        {
+                            var activeStatus = Utility.GetEnumDescription(Constants.Status.Active);
+
+                            var objectStatus = db.tqqstatus.FirstOrDefault(a => a.StatusDescription.Equals(activeStatus));
+                            var checkViewStatus = db.tqqsqlviews.FirstOrDefault(v => v.SQLName == fromObjectName);
+                            if ((objectStatus is object) && (checkViewStatus.StatusId == objectStatus.StatusId))
+                            {
+                                _manageQueryRepository.GenerateQuery(new GenerateCreatedQueryBindingModel
+                                {
+                                    DatabaseId = model.TargetDatabaseId,
+                                    SQLExecId = listQuerySource[i].SQLExecId
+                                }, userId);
+                            }
+                        } catch(Exception ex)
+                        {
+                            _log.Error($"Error when trying to generate query {procName}", ex);
+                            log.AppendLine($"Error when trying to generate query {procName}: {ex.Message}");
+                        }
+
+                        log.AppendLine($"Copying query {listQuerySource[i].ProcName} to {procName} [{i + 1}/{listQuerySource.Count()}]: SUCCESS");
+                    }
+                    catch (Exception ex)
+                    {
+                        dbContextTransaction.Dispose();
+                        log.AppendLine($"Copying query {listQuerySource[i].ProcName} to {procName} [{i + 1}/{listQuerySource.Count()}]: FAILED");
+                        log.AppendLine($"Error detail: {ex.Message}");
+                        lensupto.Add(sourceQueryId, null);
+                        _log.Error($"Error in copying query {listQuerySource[i].ProcName}", ex);
+                    }
+                }
+
+            }
+            return lensupto;
+        }
+    }
+}

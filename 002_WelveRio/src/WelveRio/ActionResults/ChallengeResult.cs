@@ -1,0 +1,29 @@
+using Microsoft.Owin.Security;
+using System.Net;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Web;
+using System.Web.Http;
+
+namespace WelveRio.ActionResults
+{
+    public class ChallengeResult : IHttpActionResult
+    {
+        public string LoginProvider { get; set; }
+        public HttpRequestMessage Request { get; set; }
+
+        #region IHttpActionResult Members
+
+        public Task<HttpResponseMessage> ExecuteAsync(CancellationToken cancellationToken)
+        {
+            Request.GetOwinContext().Authentication.Challenge(LoginProvider);
+
+            HttpResponseMessage response = new HttpResponseMessage(HttpStatusCode.Unauthorized);
+            response.RequestMessage = Request;
+            return Task.FromResult(response);
+        }
+
+        #endregion
+    }
+}

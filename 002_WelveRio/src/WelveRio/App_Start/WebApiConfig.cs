@@ -1,0 +1,124 @@
+using System;
+using System.Web;
+using System.Web.Http;
+using Microsoft.Owin.Security.OAuth;
+using Newtonsoft.Json.Serialization;
+using System.Web.Http.ExceptionHandling;
+using System.Web.Http.Cors;
+using WelveRio.ExceptionHandling;
+using System.Net.Http.Headers;
+using WelveRio.Helpers;
+using Unity.WebApi;
+using Unity;
+using WelveRio.Models.BackgroundService;
+using System.Web.Http.Routing;
+
+namespace WelveRio
+{
+    public class WebApiConfig
+    {
+        public static void Register(HttpConfiguration config)
+        {
+            config.EnableCors();
+
+            IUnityContainer container = UnityWebActivator.UnityContainer;
+            config.DependencyResolver = new UnityDependencyResolver(container);
+
+            config.MessageHandlers.Add(new SaveRequestHandler());
+            config.MessageHandlers.Add(new TokenValidationHandler());
+
+            // Web API configuration and services
+
+            // Configure Web API to use only bearer token authentication.
+            config.SuppressDefaultHostAuthentication();
+            config.Filters.Add(new HostAuthenticationFilter(OAuthDefaults.AuthenticationType));
+
+            // Web API routes
+            config.MapHttpAttributeRoutes();
+
+            config.Routes.MapHttpRoute(
+                name: "PostAction",
+                routeTemplate: "api/v1/{controller}",
+                defaults: new
+                {
+                    Action = "Insert",
+                },
+                constraints: new
+                {
+                    httpMethod = new HttpMethodConstraint("POST")
+                }
+            );
+
+            config.Routes.MapHttpRoute(
+                name: "QueryPostAction",
+                routeTemplate: "api/v1/{controller}/{id}",
+                defaults: new
+                {
+                    Action = "Query",
+                },
+                constraints: new
+                {
+                    httpMethod = new HttpMethodConstraint("POST")
+                }
+            );
+
+            config.Routes.MapHttpRoute(
+                name: "QueryPostActionEntity", //SELECT all
+                routeTemplate: "api/v1/{controller}/{id}",
+                defaults: new
+                {
+                    Action = "Query",
+                },
+                constraints: new
+                {
+                    id = @"(?i)(?!CreateFunctionCategory)(?!UpdateFunctionCategory)(?!DeleteFunctionCategory).*",
+                    httpMethod = new HttpMethodConstraint("POST")
+                }
+            );
+
+            config.Routes.MapHttpRoute(
+                name: "PutAction",
+                routeTemplate: "api/v1/{controller}/{id}",
+                defaults: new
+                {
+                    Action = "Update",
+                },
+                constraints: new
+                {
+                    httpMethod = new HttpMethodConstraint("PUT")
+                }
+            );
+
+            config.Routes.MapHttpRoute(
+                name: "DELETEAction",
+                routeTemplate: "api/v1/{controller}/{id}",
+                defaults: new
+                {
+
+                    Action = "Delete"
+                },
+                constraints: new
+                {
+                    httpMethod = new HttpMethodConstraint("DELETE")
+                }
+            );
+
+            config.Routes.MapHttpRoute(
+                     name: "GetCurrentUserInfoAction",
+                     routeTemplate: "api/v1/ManageRoleUsers/GetCurrentUserInfo",
+                     defaults: new
+                     {
+                         Action = "GetCurrentUserInfo",
+                         controller = "ManageRoleUsers"
+                     },
+                     constraints: new
+                     {
+                         httpMethod = new HttpMethodConstraint("GET")
+                     }
+            );
+
+            config.Formatters.JsonFormatter.SerializerSettings.ContractResolver = new CamelCasePropertyNamesContractResolver();
+            config.Services.Replace(typeof(IExceptionHandler), new GlobalExceptionHandler());
+        }
+    }
+}

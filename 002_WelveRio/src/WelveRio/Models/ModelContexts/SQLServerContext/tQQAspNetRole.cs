@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace WelveRio.Models.ModelContexts.SQLServerContext
+{
+    [Table("tQQAspNetRoles", Schema = "dbo")]
+    public partial class tQQAspNetRole
+    {
+        public tQQAspNetRole()
+        {
+            this.tQQAspNetUserRoles = new HashSet<tQQAspNetUserRole>();
+        }
+
+        [Key]
+        public string Id { get; set; }
+        public string Name { get; set; }
+
+        public virtual ICollection<tQQAspNetUserRole> tQQAspNetUserRoles { get; set; }
+        public virtual tQQAspNetUserRoleTemplate tQQAspNetUserRoleTemplate { get; set; }
+    }
+}

@@ -1,0 +1,23 @@
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace WelveRio.Models.ModelContexts.SQLServerContext
+{
+    [Table("tQQDefaultPasswordSetting", Schema = "dbo")]
+    /// <summary>
+    /// This is for Default Password table
+    /// </summary>
+    public partial class tQQDefaultPasswordSetting
+    {
+        [Key]
+        public int Id { get; set; }
+        public string PasswordDefault { get; set; }
+        public int RequireLength { get; set; }
+        public bool RequireDigit { get; set; }
+        public bool RequireNonLetterOrDigit { get; set; }
+        public bool RequireLowercase { get; set; }
+        public bool RequireUppercase { get; set; }
+        public int PasswordEffectiveDays { get; set; }
+        public bool ApplyPasswordExpiration { get; set; }
+    }
+}

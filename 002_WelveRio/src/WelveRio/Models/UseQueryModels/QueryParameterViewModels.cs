@@ -1,0 +1,18 @@
+namespace WelveRio.Models.DataControllerModels
+{
+    public class QueryParameterViewModels
+    {
+    }
+
+    public class GetQueryParameterViewModel
+    {
+        public int ParamSeq { get; set; }
+        public string ParamLabel { get; set; }
+        public string RealParamName { get; set; }
+        public string ParamTip { get; set; }
+        public bool IsRequired { get; set; }
+        public string ParamDataType { get; set; }
+        public string ParamType { get; set; }
+        public string ParamTypeLabel { get; set; }
+    }
+}

@@ -1,0 +1,33 @@
+using WelveRio.Models.IRepositoryHelpers;
+using WelveRio.Models.IRepository;
+using WelveRio.Models.ModelContexts.PostgreSQLContext;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace WelveRio.RepositoryHelpers
+{
+    public class QueryExecutorPostgreSQL : IQueryExecutor
+    {
+        private readonly PostgreSQLEQQueryEntities _context;
+
+        public QueryExecutorPostgreSQL(IPostgreSQLEQQDbContext context)
+        {
+            _context = context.Create();
+        }
+
+        public int ExecuteNonQuery(string sqlQuery, params object[] parameters)
+        {
+            return _context.Database.ExecuteSqlCommand(sqlQuery, parameters);
+        }
+
+        public List<T> ExecuteRawQuery<T>(string sqlQuery, params object[] parameters)
+        {
+            return _context.Database.SqlQuery<T>(sqlQuery, parameters).ToList();
+        }
+
+        public List<T> ExecuteStoredProcedure<T>(string sqlQuery, params object[] parameters)
+        {
+            return _context.Database.SqlQuery<T>(sqlQuery, parameters).ToList();
+        }
+    }
+}

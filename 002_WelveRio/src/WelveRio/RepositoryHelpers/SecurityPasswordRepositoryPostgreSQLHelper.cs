@@ -1,0 +1,194 @@
+using AutoMapper;
+using WelveRio.Helpers;
+using WelveRio.Models.DataControllerModels;
+using WelveRio.Models.IRepository;
+using WelveRio.Models.IRepositoryHelpers;
+using WelveRio.Models.ModelContexts.PostgreSQLContext;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Linq.Dynamic;
+
+namespace WelveRio.RepositoryHelpers
+{
+    public class SecurityPasswordRepositoryPostgreSQLHelper : ISecurityPasswordRepositoryPostgreSQLHelper
+    {
+        private readonly IPostgreSQLEQQDbContext _postgreSQLEQQDbContext;
+
+        public SecurityPasswordRepositoryPostgreSQLHelper(IPostgreSQLEQQDbContext postgreSQLEQQDbContext)
+        {
+            _postgreSQLEQQDbContext = postgreSQLEQQDbContext;
+        }
+
+        public GetSecurityPasswordsViewModel GetAllSecurityPasswordsPostgreSQL()
+        {
+            using (var context = _postgreSQLEQQDbContext.Create())
+            {
+
+                var securitypasswords = context.tQQDefaultPasswordSettings
+                    .AsEnumerable()
+                    .Select(f => Mapper.Map<GetSecurityPasswordViewModel>(f))
+                    .ToList();
+
+                return new GetSecurityPasswordsViewModel()
+                {
+                    Data = securitypasswords,
+                    ItemPerPage = securitypasswords.Count,
+                    TotalItems = securitypasswords.Count,
+                    CurrentPage = 1
+                };
+            }
+        }
+
+        public GetSecurityPasswordViewModel GetSecurityPasswordPostgreSQL(int Id, string userId)
+        {
+            using (var context = _postgreSQLEQQDbContext.Create())
+            {
+                var ApplicationUser = context.tQQDefaultPasswordSettings.Where(s => s.Id == Id).FirstOrDefault();
+
+                if (ApplicationUser == null)
+                {
+                    throw new Exception("tQQDefaultPasswordSettings is not found.");
+                }
+                var model = Mapper.Map<GetSecurityPasswordViewModel>(ApplicationUser);
+                return model;
+            }
+        }
+
+        public GetSecurityPasswordsViewModel GetSecurityPasswordsPostgreSQL(QueryModel model, string userId)
+        {
+            using (var context = _postgreSQLEQQDbContext.Create())
+            {
+                IQueryable<tQQDefaultPasswordSetting> SecurityPasswordsIQ = context.tQQDefaultPasswordSettings.AsQueryable();
+
+                if (model.Order != null)
+                {
+                    SecurityPasswordsIQ = SecurityPasswordsIQ.OrderBy(BuildOrdering(model.Order.FieldName, model.Order.Type));
+                }
+                else
+                {
+                    SecurityPasswordsIQ = SecurityPasswordsIQ.OrderBy(s => s.Id);
+                }
+
+                if (model.Filters != null && model.Filters.Count > 0)
+                {
+                    List<string> whereConditionStrList = new List<string>();
+                    foreach (var filter in model.Filters)
+                    {
+                        if (!string.IsNullOrEmpty(filter.FilterValue))
+                        {
+                            var whereCondition = Utility.GetWhereConditionString(typeof(tQQDefaultPasswordSetting), filter.FieldName, filter.FilterValue);
+                            whereConditionStrList.Add(whereCondition);
+                        }
+                    }
+                    if (whereConditionStrList.Count > 0)
+                    {
+                        if (whereConditionStrList.Count > 1)
+                        {
+                            var whereConditionStr = string.Join(" AND ", whereConditionStrList);
+                            SecurityPasswordsIQ = SecurityPasswordsIQ.Where(whereConditionStr);
+                        }
+                        else
+                        {
+                            SecurityPasswordsIQ = SecurityPasswordsIQ.Where(whereConditionStrList[0]);
+                        }
+                    }
+                }
+                int count = SecurityPasswordsIQ.Count();
+
+                SecurityPasswordsIQ = SecurityPasswordsIQ
+                                        .Skip((model.Page - 1) * model.Count)
+                                        .Take(model.Count);
+
+
+                var securitypasswords = SecurityPasswordsIQ
+                    .AsEnumerable()
+                    .Select(f => Mapper.Map<GetSecurityPasswordViewModel>(f))
+                    .ToList();
+
+                return new GetSecurityPasswordsViewModel()
+                {
+                    Data = securitypasswords,
+                    ItemPerPage = model.Count,
+                    TotalItems = count,
+                    CurrentPage = model.Page
+                };
+            }
+        }
+        public BooleanViewModel UpdateSecurityPasswordPostgreSQL(UpdateSecurityPasswordBindingModel model, string userId)
+        {
+            using (var context = _postgreSQLEQQDbContext.Create())
+            {
+                var updatedObj = Mapper.Map<tQQDefaultPasswordSetting>(model);
+                var ApplicationUsers = context.tQQDefaultPasswordSettings.Where(s => s.Id == updatedObj.Id);
+                if (!ApplicationUsers.Any())
+                {
+                    throw new Exception("tQQDefaultPasswordSettings is not found.");
+                }
+                bool isValidatePassword = ValidatePassword(model.PasswordDefault, model);
+                if (isValidatePassword == false)
+                {
+                    throw new Exception("Can't update Default Password Setting.");
+                }
+                if (model.ApplyPasswordExpiration)
+                {
+                    updatedObj.PasswordEffectiveDays = model.PasswordEffectiveDays;
+                }
+                else
+                {
+                    updatedObj.PasswordEffectiveDays = -1;
+                }
+
+                context.tQQDefaultPasswordSettings.Attach(updatedObj);
+                context.Entry(updatedObj).State = System.Data.Entity.EntityState.Modified;
+
+
+                bool bRet = context.SaveChanges() > 0;
+                return new BooleanViewModel(bRet);
+            }
+        }
+        private static string BuildOrdering(string fieldName, string type)
+        {
+            var property = typeof(tQQDefaultPasswordSetting).GetProperty((fieldName ?? string.Empty).Trim(),
+                BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+            if (property == null)
+            {
+                throw new Exception("Invalid order field.");
+            }
+            var direction = (type ?? string.Empty).Trim();
+            if (direction.Length == 0)
+            {
+                return property.Name;
+            }
+            if (!direction.Equals("asc", StringComparison.OrdinalIgnoreCase)
+                && !direction.Equals("desc", StringComparison.OrdinalIgnoreCase)
+                && !direction.Equals("ascending", StringComparison.OrdinalIgnoreCase)
+                && !direction.Equals("descending", StringComparison.OrdinalIgnoreCase))
+            {
+                throw new Exception("Invalid order type.");
+            }
+            return property.Name + " " + direction;
+        }
+
+        private bool ValidatePassword(string newDefaultPassword, UpdateSecurityPasswordBindingModel model)
+        {
+            if (newDefaultPassword.Length < model.RequireLength) return false;
+            if (model.RequireDigit && !newDefaultPassword.Any(char.IsDigit)) return false;
+            if (model.RequireLowercase && !newDefaultPassword.Any(char.IsLower)) return false;
+            if (model.RequireUppercase && !newDefaultPassword.Any(char.IsUpper)) return false;
+
+            Regex r = new Regex("[!@$?_-]+");
+            if (model.RequireNonLetterOrDigit)
+            {
+                if (!r.IsMatch(newDefaultPassword))
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
+    }
+}
