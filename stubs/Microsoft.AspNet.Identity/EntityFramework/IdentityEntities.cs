@@ -1,0 +1,92 @@
+// Stand-in for the entity classes of Microsoft.AspNet.Identity.EntityFramework (IdentityUser, IdentityRole, IdentityUserRole/Claim/Login).
+using System;
+using System.Collections.Generic;
+
+namespace Microsoft.AspNet.Identity.EntityFramework
+{
+    public class IdentityUser<TKey, TLogin, TRole, TClaim> : IUser<TKey>
+        where TLogin : IdentityUserLogin<TKey>
+        where TRole : IdentityUserRole<TKey>
+        where TClaim : IdentityUserClaim<TKey>
+    {
+        public IdentityUser()
+        {
+            Claims = new List<TClaim>();
+            Roles = new List<TRole>();
+            Logins = new List<TLogin>();
+        }
+
+        public virtual TKey Id { get; set; }
+        public virtual string UserName { get; set; }
+        public virtual string Email { get; set; }
+        public virtual bool EmailConfirmed { get; set; }
+        public virtual string PasswordHash { get; set; }
+        public virtual string SecurityStamp { get; set; }
+        public virtual string PhoneNumber { get; set; }
+        public virtual bool PhoneNumberConfirmed { get; set; }
+        public virtual bool TwoFactorEnabled { get; set; }
+        public virtual DateTime? LockoutEndDateUtc { get; set; }
+        public virtual bool LockoutEnabled { get; set; }
+        public virtual int AccessFailedCount { get; set; }
+        public virtual ICollection<TRole> Roles { get; private set; }
+        public virtual ICollection<TClaim> Claims { get; private set; }
+        public virtual ICollection<TLogin> Logins { get; private set; }
+    }
+
+    /// <summary>User with a string id, a new GUID when created.</summary>
+    public class IdentityUser : IdentityUser<string, IdentityUserLogin, IdentityUserRole, IdentityUserClaim>
+    {
+        public IdentityUser()
+        {
+            Id = Guid.NewGuid().ToString();
+        }
+    }
+
+    public class IdentityRole<TKey, TUserRole> where TUserRole : IdentityUserRole<TKey>
+    {
+        public IdentityRole()
+        {
+            Users = new List<TUserRole>();
+        }
+
+        public TKey Id { get; set; }
+        public string Name { get; set; }
+        public virtual ICollection<TUserRole> Users { get; private set; }
+    }
+
+    /// <summary>Role with a string id, a new GUID when created.</summary>
+    public class IdentityRole : IdentityRole<string, IdentityUserRole>
+    {
+        public IdentityRole()
+        {
+            Id = Guid.NewGuid().ToString();
+        }
+    }
+
+    public class IdentityUserRole<TKey>
+    {
+        public virtual TKey UserId { get; set; }
+        public virtual TKey RoleId { get; set; }
+    }
+
+    public class IdentityUserRole : IdentityUserRole<string> { }
+
+    public class IdentityUserClaim<TKey>
+    {
+        public virtual int Id { get; set; }
+        public virtual TKey UserId { get; set; }
+        public virtual string ClaimType { get; set; }
+        public virtual string ClaimValue { get; set; }
+    }
+
+    public class IdentityUserClaim : IdentityUserClaim<string> { }
+
+    public class IdentityUserLogin<TKey>
+    {
+        public virtual string LoginProvider { get; set; }
+        public virtual string ProviderKey { get; set; }
+        public virtual TKey UserId { get; set; }
+    }
+
+    public class IdentityUserLogin : IdentityUserLogin<string> { }
+}

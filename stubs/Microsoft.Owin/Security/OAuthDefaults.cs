@@ -1,0 +1,8 @@
+// Stand-in for Microsoft.Owin.Security.OAuth.OAuthDefaults (package Microsoft.Owin.Security.OAuth).
+namespace Microsoft.Owin.Security.OAuth
+{
+    public static class OAuthDefaults
+    {
+        public const string AuthenticationType = "Bearer";
+    }
+}
