@@ -8,7 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Windows.Forms;
-using Constants = ValraRia.Model.Constants;
+using Constants = ValraRia.Constants;
 using ValraRia.Helpers;
 using ValraRia.DataAccess;
 using Newtonsoft.Json;

@@ -11,6 +11,7 @@ namespace ValraRia.Model
     {
         Failed,
         Success,
-        AppPoolRemoved
+        AppPoolRemoved,
+        Error
     }
 }

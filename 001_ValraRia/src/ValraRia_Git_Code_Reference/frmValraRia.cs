@@ -259,7 +259,7 @@ namespace ValraRia
 
             if (_postgreSQLDa == null)
             {
-                _postgreSQLDa = new PostgreSQLDataAccess(connectionString, this);
+                _postgreSQLDa = new PostgreSQLDataAccess(connectionString, this, true);
             }
 
             ValraRiaModels models = MappingValraRiaModels();
@@ -315,7 +315,7 @@ namespace ValraRia
                 Cursor.Current = Cursors.WaitCursor;
                 UpdateLogs(new ValraRia.Model.Log("Checking PostgreSQL connection..."), false);
                 string connectionString = Helper.GetPostgreSQLConnectionString(hostName, port, databaseName, user, pass);
-                _postgreSQLDa = new PostgreSQLDataAccess(connectionString, this);
+                _postgreSQLDa = new PostgreSQLDataAccess(connectionString, this, true);
                 bool isSuccess = _postgreSQLDa.CheckConnection(isShowMessage);
                 Cursor.Current = Cursors.Default;
                 UpdateLogs(new ValraRia.Model.Log($"PostgreSQL connection status : {(isSuccess ? "OK" : "FAILED")}"), false);
@@ -453,13 +453,13 @@ namespace ValraRia
 
                         ///Create connection string section in Web.config
                         DBSystemName dbType = (DBSystemName)cboDbType.SelectedValue;
-                        if (dbType == DBSystemName.MSSQLServer)
+                        if (dbType == DBSystemName.MSSQL)
                         {
                             string sqlServerStr = models.sQLServerModel.txtSQLServer;
                             string qqPass = models.sQLServerModel.txtPasswordEQQLogin;
                             string connectionString = Helper.GetConnectionString(sqlServerStr, "EQQuery", "EQQLogin", qqPass, 60);
 
-                            _da = new SQLServerDataAccess(connectionString, this);
+                            _da = new SQLServerDataAccess(connectionString, this, true);
                             _installationSQLServer.ChangeConnectionString(_da, webPath, models.sQLServerModel);
                         }
                         if (dbType == DBSystemName.MySQL)
@@ -473,7 +473,7 @@ namespace ValraRia
                         {
                             string connectionString = Helper.GetPostgreSQLConnectionString(txtPostgreServer.Text, txtPostgrePort.Text, "EQQuery", "EQQLogin", txtPostgreEQQLoginPass.Text);
 
-                            _postgreSQLDa = new PostgreSQLDataAccess(connectionString, this);
+                            _postgreSQLDa = new PostgreSQLDataAccess(connectionString, this, true);
                             _installationPostgreSQL.ChangeConnectionString(_postgreSQLDa, connectionString, webPath);
                         }
 
@@ -501,7 +501,7 @@ namespace ValraRia
         {
             ValraRiaModels models = MappingValraRiaModels();
             DBSystemName selecteDb = (DBSystemName)cboDbType.SelectedValue;
-            if (selecteDb == DBSystemName.MSSQLServer)
+            if (selecteDb == DBSystemName.MSSQL)
             {
                 if (_installationSQLServer.ValidateDatabaseInformation(true, models.sQLServerModel))
                 {
@@ -543,7 +543,7 @@ namespace ValraRia
         private void btnInstall_Click(object sender, EventArgs e)
         {
             DBSystemName selecteDb = (DBSystemName)cboDbType.SelectedValue;
-            if (selecteDb == DBSystemName.MSSQLServer)
+            if (selecteDb == DBSystemName.MSSQL)
             {
                 InstallSQLServerSelection();
             }

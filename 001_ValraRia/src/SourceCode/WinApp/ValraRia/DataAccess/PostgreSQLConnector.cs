@@ -1,4 +1,3 @@
-using ValraRia.Facades;
 using ValraRia.Helpers;
 using System;
 using System.Collections.Generic;

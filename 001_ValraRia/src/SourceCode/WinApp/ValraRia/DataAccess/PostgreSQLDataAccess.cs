@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Text;
 using System.Windows.Forms;
-using ValraRia.Facades;
 using ValraRia.Helpers;
-using ValraRia.Helpers.Extensions;
 using ValraRia.Model;
 
 namespace ValraRia.DataAccess

@@ -1,0 +1,15 @@
+// Stand-in for MetroFramework's style enums (MetroColorStyle, MetroThemeStyle, control sizes and weights).
+namespace MetroFramework
+{
+    public enum MetroColorStyle { Default, Blue }
+
+    public enum MetroThemeStyle { Default, Light }
+
+    public enum MetroTextBoxSize { Small, Medium, Tall }
+
+    public enum MetroCheckBoxSize { Small, Medium, Tall }
+
+    public enum MetroLabelWeight { Light, Regular, Bold }
+
+    public enum MetroTabControlWeight { Light, Regular, Bold }
+}
