@@ -133,6 +133,9 @@ namespace System.Web
 
         public static IOwinContext GetOwinContext(this HttpContextBase context) =>
             Microsoft.Owin.Host.SystemWeb.OwinHttpModule.GetContext(context);
+
+        public static IOwinContext GetOwinContext(this HttpRequest request) =>
+            Microsoft.Owin.Host.SystemWeb.OwinHttpModule.GetContext(request.RequestContext.HttpContext);
     }
 }
 

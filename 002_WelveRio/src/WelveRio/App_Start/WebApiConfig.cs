@@ -10,8 +10,8 @@ using System.Net.Http.Headers;
 using WelveRio.Helpers;
 using Unity.WebApi;
 using Unity;
-using WelveRio.Models.BackgroundService;
 using System.Web.Http.Routing;
+using System.Net.Http;
 
 namespace WelveRio
 {
@@ -45,7 +45,7 @@ namespace WelveRio
                 },
                 constraints: new
                 {
-                    httpMethod = new HttpMethodConstraint("POST")
+                    httpMethod = new HttpMethodConstraint(new HttpMethod("POST"))
                 }
             );
 
@@ -58,7 +58,7 @@ namespace WelveRio
                 },
                 constraints: new
                 {
-                    httpMethod = new HttpMethodConstraint("POST")
+                    httpMethod = new HttpMethodConstraint(new HttpMethod("POST"))
                 }
             );
 
@@ -72,7 +72,7 @@ namespace WelveRio
                 constraints: new
                 {
                     id = @"(?i)(?!CreateFunctionCategory)(?!UpdateFunctionCategory)(?!DeleteFunctionCategory).*",
-                    httpMethod = new HttpMethodConstraint("POST")
+                    httpMethod = new HttpMethodConstraint(new HttpMethod("POST"))
                 }
             );
 
@@ -85,7 +85,7 @@ namespace WelveRio
                 },
                 constraints: new
                 {
-                    httpMethod = new HttpMethodConstraint("PUT")
+                    httpMethod = new HttpMethodConstraint(new HttpMethod("PUT"))
                 }
             );
 
@@ -99,7 +99,7 @@ namespace WelveRio
                 },
                 constraints: new
                 {
-                    httpMethod = new HttpMethodConstraint("DELETE")
+                    httpMethod = new HttpMethodConstraint(new HttpMethod("DELETE"))
                 }
             );
 
@@ -113,7 +113,7 @@ namespace WelveRio
                      },
                      constraints: new
                      {
-                         httpMethod = new HttpMethodConstraint("GET")
+                         httpMethod = new HttpMethodConstraint(new HttpMethod("GET"))
                      }
             );
 

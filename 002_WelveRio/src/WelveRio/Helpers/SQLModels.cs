@@ -1,6 +1,6 @@
 using System;
 using System.Web;
-using static WelveRio.Constants;
+using static WelveRio.Helpers.Constants;
 
 namespace WelveRio.Helpers
 {

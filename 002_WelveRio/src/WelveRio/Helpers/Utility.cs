@@ -18,12 +18,11 @@ using System.Threading.Tasks;
 using System.Web;
 using Microsoft.AspNet.Identity;
 using System.Data.SqlClient;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Text;
 using System.Data.Odbc;
 using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
-using Constants = WelveRio.Models.DataControllerModels.Constants;
 
 namespace WelveRio.Helpers
 {
@@ -509,7 +508,7 @@ namespace WelveRio.Helpers
                         }
 
                         string cond = "UserId = @0 AND " + role.ToString() + " >= " + ((int)level).ToString();
-                        List<tQQAspNetUserRole> listRoleUsers = context.tQQAspNetUserRoles.Where(cond, userId).ToList();
+                        var listRoleUsers = context.tQQAspNetUserRoles.Where(cond, userId).ToList();
                         return listRoleUsers.Count > 0 ? true : false;
                     }
                 }
@@ -541,7 +540,7 @@ namespace WelveRio.Helpers
                         }
 
                         string cond = "UserId = @0 AND " + role.ToString() + " >= " + ((int)level).ToString();
-                        List<tQQAspNetUserRole> listRoleUsers = context.tQQAspNetUserRoles.Where(cond, userId).ToList();
+                        var listRoleUsers = context.tQQAspNetUserRoles.Where(cond, userId).ToList();
                         return listRoleUsers.Count > 0 ? true : false;
                     }
                 }

@@ -1,0 +1,1 @@
+<%@ Application Inherits="WelveRio.WebApiApplication" Language="C#" %>

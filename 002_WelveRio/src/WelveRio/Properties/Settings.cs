@@ -1,0 +1,23 @@
+using System.Configuration;
+
+namespace WelveRio.Properties
+{
+    // Application settings, read from the applicationSettings/WelveRio.Properties.Settings section of Web.config.
+    public sealed class Settings : ApplicationSettingsBase
+    {
+        private static readonly Settings defaultInstance = (Settings)Synchronized(new Settings());
+
+        public static Settings Default
+        {
+            get { return defaultInstance; }
+        }
+
+        // MSSQL, MySQL or PostgreSQL (Constants.DBSystemName).
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("PostgreSQL")]
+        public string SystemDatabaseServerType
+        {
+            get { return (string)this["SystemDatabaseServerType"]; }
+        }
+    }
+}
