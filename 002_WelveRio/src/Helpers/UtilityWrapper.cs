@@ -13,9 +13,9 @@ namespace WelveRio.Helpers
             return Utility.CreateRandomString(length, prefix);
         }
 
-        public CommonPELRIMEXRequestModel GetCommonPELRIMEXModel(System.Web.HttpRequest httpRequest)
+        public CommonEQQRequestModel GetCommonEQQModel(System.Web.HttpRequest httpRequest)
         {
-            return Utility.GetCommonPELRIMEXModel(httpRequest);
+            return Utility.GetCommonEQQModel(httpRequest);
         }
 
         public string GetEnumDescription(Enum value)
@@ -68,7 +68,7 @@ namespace WelveRio.Helpers
             return Utility.VerifyForeignKeys(listForeignKeys);
         }
 
-        public bool VerifyUserRole(string userId, Constants.PELRIMEXRole role, Constants.PELRIMEXPermissionLevel level)
+        public bool VerifyUserRole(string userId, Constants.EQQRole role, Constants.EQQPermissionLevel level)
         {
             return Utility.VerifyUserRole(userId, role, level);
         }

@@ -1,5 +1,9 @@
 using System;
 using Unity;
+using WelveRio.Helpers;
+using WelveRio.Models.IRepository;
+using WelveRio.Models.IRepositoryHelpers;
+using WelveRio.RepositoryHelpers;
 
 namespace WelveRio
 {
@@ -8,11 +12,30 @@ namespace WelveRio
     // interfaces that constructors ask for are registered here.
     public static class UnityWebActivator
     {
-        private static readonly Lazy<IUnityContainer> container = new Lazy<IUnityContainer>(() => new UnityContainer());
+        private static readonly Lazy<IUnityContainer> container = new Lazy<IUnityContainer>(() => RegisterTypes(new UnityContainer()));
 
         public static IUnityContainer UnityContainer
         {
             get { return container.Value; }
+        }
+
+        public static IUnityContainer RegisterTypes(IUnityContainer container)
+        {
+            container.RegisterType<ISQLServerEQQDbContext, SQLServerEQQDbContext>();
+            container.RegisterType<IMySQLEQQDbContext, MySQLEQQDbContext>();
+            container.RegisterType<IPostgreSQLEQQDbContext, PostgreSQLEQQDbContext>();
+            container.RegisterType<IUtilityWrapper, UtilityWrapper>();
+            // The executor of the system database's server, read when resolved.
+            container.RegisterFactory<IQueryExecutor>(c =>
+            {
+                switch (ConnectionSQLModel.DBSystem)
+                {
+                    case Constants.DBSystemName.MySQL: return c.Resolve<QueryExecutorMySQL>();
+                    case Constants.DBSystemName.PostgreSQL: return c.Resolve<QueryExecutorPostgreSQL>();
+                    default: return c.Resolve<QueryExecutorMSSQL>();
+                }
+            });
+            return container;
         }
     }
 }

@@ -19,5 +19,13 @@ namespace WelveRio.Properties
         {
             get { return (string)this["SystemDatabaseServerType"]; }
         }
+
+        // Where a user buys a licence (shown with the licence status).
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("")]
+        public string BuyLicenseURL
+        {
+            get { return (string)this["BuyLicenseURL"]; }
+        }
     }
 }

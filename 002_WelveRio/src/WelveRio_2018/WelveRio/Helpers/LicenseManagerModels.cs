@@ -1,6 +1,5 @@
 using WelveRio.Models.ModelContexts.PostgreSQLContext;
 using Portable.Licensing;
-using Portable.Licensing.Validation;
 using System.Web;
 using WelveRio.Models;
 using WelveRio.Properties;
