@@ -59,7 +59,7 @@ namespace ValraRia
                     if (!profile.DemoOnly)
                     {
                         LoadAllPostgreSQLDatabaseName();
-                        cbbPostgreSQLDatabase.SelectedValue = profile.DatabaseName;
+                        cbbPostgreSQLDatabase.SelectedValue = (cbbPostgreSQLDatabase.DataSource as System.Collections.Generic.List<Model.Item>)?.Select(i => i.Value).FirstOrDefault(v => v.EndsWith("." + profile.DatabaseName)) ?? profile.DatabaseName;
                     }
                     CheckPostgreSQLConnection(true);
                     cbPostgreSQLDemoOnly.Checked = profile.DemoOnly;
@@ -205,7 +205,7 @@ namespace ValraRia
                             UpdateLogs(new Model.Log("Deleting web folder..."));
                             try
                             {
-                                Helper.CheckAndKill(System.IO.Path.Combine(rootVR.PhysicalPath, "bin\\rlmez1203.dll"));
+                                Helper.CheckAndKill(System.IO.Path.Combine(rootVR.PhysicalPath, "bin", "rlmez1203.dll"));
                                 System.IO.Directory.Delete(rootVR.PhysicalPath, true);
                             }
                             catch (Exception dex)

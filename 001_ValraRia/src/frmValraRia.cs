@@ -424,7 +424,7 @@ namespace ValraRia
                     }
                     else
                     {
-                        string cmd = @"InstallPackage\3_MySQL\2_NewInstallation\1_EQQDemo\2_EQQDemo_Procedures.sql";
+                        string cmd = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InstallPackage", "3_MySQL", "2_NewInstallation", "1_EQQDemo", "2_EQQDemo_Procedures.sql");
                         _installationMySQL.ExecuteScript(cmd, _mysqlDa);
                     }
 

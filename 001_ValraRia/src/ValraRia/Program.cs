@@ -13,7 +13,7 @@ namespace ValraRia
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new frmValraRia());
+            Application.Run(new frmStartupForm());
         }
     }
 }

@@ -50,7 +50,7 @@ namespace ValraRia
 
             if (null == _postgreSQLDa)
             {
-                string masterConnStr = Helper.GetPostgreSQLConnectionString(this.txtPostgreServer.Text, this.txtPostgrePort.Text, "postgres", this.txtPostgreServer.Text, this.txtPostgrePassword.Text);
+                string masterConnStr = Helper.GetPostgreSQLConnectionString(this.txtPostgreServer.Text, this.txtPostgrePort.Text, "postgres", this.txtPostgreUser.Text, this.txtPostgrePassword.Text);
                 _postgreSQLDa = new PostgreSQLDataAccess(masterConnStr, this, true);
             }
             if (false == _postgreSQLDa.CheckConnection(true))
@@ -177,7 +177,7 @@ namespace ValraRia
                     else
                     {
                         // Create or update EQQDemo; always execute to make it the latest EQQDemo
-                        string filePath = @"InstallPackage\4_PostgreSQL\2_NewInstallation\1_EQQDemo\2_EQQDemo_Procedures.sql";
+                        string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InstallPackage", "4_PostgreSQL", "2_NewInstallation", "1_EQQDemo", "2_EQQDemo_Procedures.sql");
                         if (File.Exists(filePath))
                         {
                             string script = File.ReadAllText(filePath);
@@ -381,7 +381,7 @@ namespace ValraRia
                 regKey.SetValue("IsSetupDBStandard", profile.IsSetupDBStandard);
                 regKey.SetValue("EQQLoginPwdEncrypted", profile.EQQLoginPwdEncrypted);
                 regKey.SetValue("SeparateDbServer", profile.SeparateDbServer);
-                regKey.SetValue("SeparateDbServerLocation", profile.SeparateDbServerLocation);
+                regKey.SetValue("SeparateDbServerLocation", profile.SeparateDbServerLocation ?? string.Empty);
             }
             catch (Exception ex)
             {

@@ -445,7 +445,7 @@ namespace ValraRia
                 {
                     ValraRiaModels models = MappingValraRiaModels();
                     string webPath = Helper.FormatPath(txtPathWebSiteFolder.Text, "QuickQuery", this);
-                    string sourceWeb = Path.GetFullPath(Path.Combine("InstallPackage", Helper.GetSetting("WebsiteFolder")));
+                    string sourceWeb = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InstallPackage", Helper.GetSetting("WebsiteFolder")));
                     if (_common.CopyFolder(sourceWeb, webPath))
                     {
                         ///Allow full access for directory again.

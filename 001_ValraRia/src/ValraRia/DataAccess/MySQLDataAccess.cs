@@ -70,12 +70,12 @@ namespace ValraRia.DataAccess
 
         public DataTable GetInstalledVersion()
         {
-            return connector.ExecuteQuery("SELECT * FROM EQQuery.tQQControl LIMIT 1;");
+            return connector.ExecuteQuery("SELECT * FROM EQQuery.tqqcontrol LIMIT 1;");
         }
 
         public bool UpdateVersion(string version)
         {
-            return connector.ExecuteNonQuery("UPDATE EQQuery.tQQControl SET InstalledBuildLevel = @version;",
+            return connector.ExecuteNonQuery("UPDATE EQQuery.tqqcontrol SET InstalledBuildLevel = @version WHERE IsDefault = 1;",
                 new List<ParameterModel> { new ParameterModel { Label = "version", Value = version } }) > 0;
         }
 

@@ -28,7 +28,8 @@ namespace ValraRia
             if (_rowIndex < 0 || _rowIndex >= Installer.siteBindings.Count)
             {
                 Helper.ShowMessage(Resources.I024_EditBindingFormWrongIndexOfList, Resources.Title_Common, MessageBoxButtons.OK, MessageBoxIcon.Error, this, true);
-                Close();
+                // closing inside Load is ignored by Mono's Windows Forms: close once the form is shown
+                BeginInvoke(new Action(Close));
                 return;
             }
             try
@@ -38,7 +39,7 @@ namespace ValraRia
             catch (Exception)
             {
                 Helper.ShowMessage(Resources.I022_EditBindingFormLoadInfoFailed, Resources.Title_Common, MessageBoxButtons.OK, MessageBoxIcon.Error, this, true);
-                Close();
+                BeginInvoke(new Action(Close));
             }
         }
 

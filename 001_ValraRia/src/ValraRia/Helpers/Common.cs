@@ -509,11 +509,7 @@ namespace ValraRia.Helpers
         /// </summary>
         public string ChangeControlFolderValueInAppConfigSection(string webFolder, ValraRiaModels models)
         {
-            string webConfigPath = Path.Combine(webFolder, "Web.config");
-            if (!File.Exists(webConfigPath))
-            {
-                webConfigPath = Path.Combine(webFolder, "web.config");
-            }
+            string webConfigPath = WebConfigPath(webFolder);
             XDocument config = XDocument.Load(webConfigPath);
             Constants.DBSystemName dbType = (Constants.DBSystemName)models.cboDbTypeSelectedValue;
             string controlFolder = dbType == Constants.DBSystemName.MySQL ? models.mySQLModel.txtMySQLControlFolder
@@ -551,6 +547,30 @@ namespace ValraRia.Helpers
             }
             config.Save(webConfigPath);
             return latestInstalledVersion;
+        }
+
+        /// <summary>
+        /// Add or replace a connection string in the deployed site's web.config (edited as XML).
+        /// </summary>
+        public void SetConnectionString(string webFolder, string name, string connectionString, string providerName)
+        {
+            string webConfigPath = WebConfigPath(webFolder);
+            XDocument config = XDocument.Load(webConfigPath);
+            XElement section = config.Root.Element("connectionStrings");
+            if (section == null)
+            {
+                section = new XElement("connectionStrings");
+                config.Root.Add(section);
+            }
+            section.Elements("add").Where(e => (string)e.Attribute("name") == name).Remove();
+            section.Add(new XElement("add", new XAttribute("name", name), new XAttribute("connectionString", connectionString), new XAttribute("providerName", providerName)));
+            config.Save(webConfigPath);
+        }
+
+        private static string WebConfigPath(string webFolder)
+        {
+            string webConfigPath = Path.Combine(webFolder, "Web.config");
+            return File.Exists(webConfigPath) ? webConfigPath : Path.Combine(webFolder, "web.config");
         }
 
         private static XElement ApplicationSetting(XElement settings, string name)

@@ -64,7 +64,7 @@ namespace ValraRia.Helpers
                                 foreach (var subFolderName in subFolderNames)
                                 {
                                     //Execute MySQL script file one by one
-                                    string[] scriptsPath = Directory.GetFiles(Path.Combine(scriptFolder, folderName, subFolderName), "*.sql");
+                                    string[] scriptsPath = Directory.GetFiles(Path.Combine(scriptFolder, folderName, subFolderName), "*.sql").OrderBy(f => f, StringComparer.OrdinalIgnoreCase).ToArray();
                                     foreach (string path in scriptsPath)
                                     {
                                         //Read script
@@ -106,7 +106,7 @@ namespace ValraRia.Helpers
                             foreach (var subFolderName in subFolderNames)
                             {
                                 //Execute MySQL script file one by one
-                                string[] scriptsPath = Directory.GetFiles(Path.Combine(scriptFolder, folderName, subFolderName), "*.sql");
+                                string[] scriptsPath = Directory.GetFiles(Path.Combine(scriptFolder, folderName, subFolderName), "*.sql").OrderBy(f => f, StringComparer.OrdinalIgnoreCase).ToArray();
                                 foreach (string path in scriptsPath)
                                 {
                                     //Read script
@@ -118,7 +118,7 @@ namespace ValraRia.Helpers
                         else
                         {
                             //Execute MySQL script file one by one
-                            string[] scriptsPath = Directory.GetFiles(Path.Combine(scriptFolder, folderName), "*.sql");
+                            string[] scriptsPath = Directory.GetFiles(Path.Combine(scriptFolder, folderName), "*.sql").OrderBy(f => f, StringComparer.OrdinalIgnoreCase).ToArray();
                             foreach (string path in scriptsPath)
                             {
                                 //Read script
@@ -150,7 +150,7 @@ namespace ValraRia.Helpers
             {
                 var res = true;
                 //Execute SQL script file 
-                string[] scriptsPath = Directory.GetFiles(path, "*.sql");
+                string[] scriptsPath = Directory.GetFiles(path, "*.sql").OrderBy(f => f, StringComparer.OrdinalIgnoreCase).ToArray();
                 foreach (string scriptpath in scriptsPath)
                 {
                     //Read script
@@ -170,13 +170,6 @@ namespace ValraRia.Helpers
         //Change the connection string in web page
         public void ChangeConnectionString(DataAccess.MySQLDataAccess mysqlDa, string webFolder, ValraRiaMySQLModel mySQLModel)
         {
-            var vdm = new VirtualDirectoryMapping(webFolder, true);
-            var wcfm = new WebConfigurationFileMap();
-            wcfm.VirtualDirectories.Add("/", vdm);
-            System.Configuration.Configuration config = WebConfigurationManager.OpenMappedWebConfiguration(wcfm, "/");
-
-            ConnectionStringsSection section = (ConnectionStringsSection)config.GetSection("connectionStrings");
-
             string providerName = "MySql.Data.MySqlClient";
             string host = mySQLModel.txtMySQLHostName;
             string port = mySQLModel.txtMySQLPort;
@@ -188,10 +181,7 @@ namespace ValraRia.Helpers
 
             if (mysqlDa.CheckConnection(passwordIncluded: true))
             {
-                ConnectionStringSettings connection = new ConnectionStringSettings("MySQLEQQueryEntities", connectionString, providerName);
-                section.ConnectionStrings.Remove(connection);
-                section.ConnectionStrings.Add(connection);
-                config.Save(ConfigurationSaveMode.Modified);
+                _common.SetConnectionString(webFolder, "MySQLEQQueryEntities", connectionString, providerName);
 
                 mysqlDa.CloseConnection();
             }
@@ -223,7 +213,7 @@ namespace ValraRia.Helpers
             var txtPath = mySQLModel.txtMySQLControlFolder;
             txtPath = Path.Combine(txtPath, "EQQControl", "SavedSQLObjects");
 
-            mysqlDa.SetUpClientData(mySQLModel.txtMySQLHostName + ":" + mySQLModel.txtMySQLPort, mySQLModel.cbbMySQLDatabase, txtPath);
+            mysqlDa.SetUpClientData(mySQLModel.txtMySQLHostName + ":" + mySQLModel.txtMySQLPort, !string.IsNullOrEmpty(mySQLModel.cbbMySQLDatabase) ? mySQLModel.cbbMySQLDatabase : "EQQDemo", txtPath);
         }
 
         public bool ValidateMySQLDatabaseInformation(bool isDatabaseStep, ValraRiaMySQLModel mySQLModel)

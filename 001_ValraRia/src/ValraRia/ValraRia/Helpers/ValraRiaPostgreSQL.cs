@@ -48,8 +48,7 @@ namespace ValraRia.Helpers
             {
                 conn.Open();
                 string[] lstQuery = {
-                "REVOKE ALL PRIVILEGES ON DATABASE \"EQQuery\" FROM \"EQQLogin\";" +
-                "REVOKE ALL PRIVILEGES ON DATABASE \"EQQDemo\" FROM \"EQQLogin\";" +
+                "DO $$ DECLARE d text; BEGIN FOR d IN SELECT datname FROM pg_database WHERE datname IN ('EQQuery', 'EQQDemo') LOOP EXECUTE format('REVOKE ALL PRIVILEGES ON DATABASE %I FROM \"EQQLogin\"', d); END LOOP; END $$;" +
                 "REVOKE ALL PRIVILEGES ON ALL TABLES IN SCHEMA information_schema FROM \"EQQLogin\";" +
                 "REVOKE USAGE, CREATE ON SCHEMA public FROM \"EQQLogin\";" +
                 "REASSIGN OWNED BY \"EQQLogin\" TO postgres;",
@@ -121,7 +120,7 @@ namespace ValraRia.Helpers
                                 List<string> allDirectories = _common.GetAllSubFoldersInParentFolder(Path.Combine(dirPath, currentVersion));
                                 foreach (var subDir in allDirectories)
                                 {
-                                    string[] sqlFiles = Directory.GetFiles(Path.Combine(dirPath, currentVersion, subDir), "*.sql");
+                                    string[] sqlFiles = Directory.GetFiles(Path.Combine(dirPath, currentVersion, subDir), "*.sql").OrderBy(f => f, StringComparer.OrdinalIgnoreCase).ToArray();
                                     foreach (var sqlFile in sqlFiles)
                                     {
                                         string sqlScript = File.ReadAllText(sqlFile);
@@ -170,7 +169,7 @@ namespace ValraRia.Helpers
                             var allDirectories = _common.GetAllSubFoldersInParentFolder(Path.Combine(dirPath, folder));
                             foreach (var subDir in allDirectories)
                             {
-                                string[] sqlFiles = Directory.GetFiles(Path.Combine(dirPath, folder, subDir), "*.sql");
+                                string[] sqlFiles = Directory.GetFiles(Path.Combine(dirPath, folder, subDir), "*.sql").OrderBy(f => f, StringComparer.OrdinalIgnoreCase).ToArray();
                                 foreach (var sqlFile in sqlFiles)
                                 {
                                     string sqlScript = File.ReadAllText(sqlFile);
@@ -184,7 +183,7 @@ namespace ValraRia.Helpers
                         }
                         else
                         {
-                            string[] sqlFilesInTheFolder = Directory.GetFiles(Path.Combine(dirPath, folder), "*.sql");
+                            string[] sqlFilesInTheFolder = Directory.GetFiles(Path.Combine(dirPath, folder), "*.sql").OrderBy(f => f, StringComparer.OrdinalIgnoreCase).ToArray();
                             foreach (var sqlFile in sqlFilesInTheFolder)
                             {
                                 string sqlScript = File.ReadAllText(sqlFile);
@@ -284,7 +283,7 @@ namespace ValraRia.Helpers
                     }
                 }
 
-                string[] lstFile = Directory.GetFiles(path, "*.sql");
+                string[] lstFile = Directory.GetFiles(path, "*.sql").OrderBy(f => f, StringComparer.OrdinalIgnoreCase).ToArray();
                 foreach (string file in lstFile)
                 {
                     string sqlScript = File.ReadAllText(file);
@@ -327,17 +326,9 @@ namespace ValraRia.Helpers
 
         public void ChangeConnectionString(PostgreSQLDataAccess postgreSQLDa, string connectionString, string webFolder)
         {
-            VirtualDirectoryMapping vdm = new VirtualDirectoryMapping(webFolder, true);
-            WebConfigurationFileMap wcfm = new WebConfigurationFileMap();
-            wcfm.VirtualDirectories.Add("/", vdm);
-            System.Configuration.Configuration config = WebConfigurationManager.OpenMappedWebConfiguration(wcfm, "/");
-            ConnectionStringsSection connStrSection = (ConnectionStringsSection)config.GetSection("connectionStrings");
             if (postgreSQLDa.CheckConnection(true))
             {
-                ConnectionStringSettings connStr = new ConnectionStringSettings("PostgreSQLEQQueryEntities", connectionString, "Npgsql");
-                connStrSection.ConnectionStrings.Remove(connStr);
-                connStrSection.ConnectionStrings.Add(connStr);
-                config.Save(ConfigurationSaveMode.Modified);
+                _common.SetConnectionString(webFolder, "PostgreSQLEQQueryEntities", connectionString, "Npgsql");
                 postgreSQLDa.CloseConnection();
             }
         }

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ValraRia.Tests
 {
-    public class PasswordRuleTests
+    public class InstallerRuleTests
     {
         private class RecordingNotifier : IUserNotifier
         {
@@ -46,6 +46,30 @@ namespace ValraRia.Tests
 
             Assert.Equal(accepted, mySql.ValidateMySQLDatabaseInformation(true, page));
             Assert.Equal(accepted ? new string[0] : new[] { Resources.E0016_RuleEQQLoginPassword }, notifier.Messages);
+        }
+
+        [Theory]
+        [InlineData("2023-1.0ToB106", 105, true)]
+        [InlineData("2023-1.0ToB105", 105, false)]
+        [InlineData("2022-2.0ToB99", 105, false)]
+        public void AnUpgradeFolderRunsOnlyWhenItsBuildIsNewerThanTheInstalledOne(string folder, int installedBuild, bool runs)
+        {
+            Assert.Equal(runs, new Common(null).IsNewerThanCurrentVersion(folder, installedBuild));
+        }
+
+        [Fact]
+        public void TheDatabasePageRefusesAnEQQControlFolderThatDoesNotExist()
+        {
+            var notifier = new RecordingNotifier();
+            var page = new ValraRiaPostgreModel
+            {
+                txtPostgreServer = "127.0.0.1", txtPostgrePort = "5432", txtPostgreUser = "postgres", txtPostgrePassword = "postgres",
+                txtPostgreEQQLoginPass = "EqqLogin#2026", txtPostgreEQQLoginConfirmPass = "EqqLogin#2026",
+                txtPostgreControlFolder = Path.Combine(Path.GetTempPath(), "no-such-folder-" + System.Guid.NewGuid()), cbDemoChecked = true
+            };
+
+            Assert.False(new ValraRiaPostgreSQL(new Common(notifier), notifier).ValidatePostgreSQLDatabaseInformation(true, page));
+            Assert.Equal(new[] { Resources.E013_InvalidEQQControlFolder }, notifier.Messages);
         }
     }
 }
