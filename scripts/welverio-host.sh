@@ -1,13 +1,13 @@
 #!/usr/bin/env bash
 # Hosts the WelveRio web API (002_WelveRio/site) on http://127.0.0.1:$WELVERIO_PORT (default 8090):
 # mono-fastcgi-server4 runs the ASP.NET site, nginx-light forwards HTTP to it. Both run as plain background
-# processes with their pid, logs and temp folders in .run/welverio/.
+# processes with their pid, logs and temp folders in .run/welverio/. WELVERIO_SITE serves another site folder.
 #   bash scripts/welverio-host.sh [start]   build the site, (re)start the host, wait until it answers
 #   bash scripts/welverio-host.sh stop      stop the host
 set -euo pipefail
 cd "$(dirname "$0")/.."
 root=$(pwd)
-site="$root/002_WelveRio/site"
+site=${WELVERIO_SITE:-"$root/002_WelveRio/site"}   # a deployed copy (e.g. by the installer) may be served instead
 run="$root/.run/welverio"
 http_port=${WELVERIO_PORT:-8090}
 fcgi_port=${WELVERIO_FCGI_PORT:-9090}
