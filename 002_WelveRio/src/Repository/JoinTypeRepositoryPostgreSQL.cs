@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AutoMapper;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 
 namespace WelveRio.Models.Repository
 {

@@ -1,4 +1,3 @@
-using WelveRio.EntityModels;
 using System.Web;
 
 namespace WelveRio.Models.DataControllerModels

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Reflection;
 using System.Configuration;
 using MySql.Data.MySqlClient;
@@ -12,8 +12,7 @@ using WelveRio.Models.ModelContexts.MySQLContext;
 using WelveRio.Models.ModelContexts;
 using AutoMapper;
 using WelveRio.Properties;
-using WelveRio.Models.Repository.RepositoryHelpers;
-using WelveRio.Helpers.Constants;
+using static WelveRio.Helpers.Constants;
 using WelveRio.Models.IRepository;
 using WelveRio.Models.IRepositoryHelpers;
 
@@ -537,7 +536,7 @@ namespace WelveRio.Models.Repository
                     {
                         // Using Dynamic Library to sorting passing string ===> needs to install from package manager Console
                         // ===> Install-Package System.Linq.Dynamic ===> Asks to choose project ===> choose WelveRio.
-                        queryObj = queryObj.OrderBy(GetOrderingExpression(model.Order.FieldName, model.Order.Type)).ToList();
+                        queryObj = queryObj.AsQueryable().OrderBy(GetOrderingExpression(model.Order.FieldName, model.Order.Type)).ToList();
                     }
                 }
                 else
@@ -564,11 +563,11 @@ namespace WelveRio.Models.Repository
                         if (filterings.Count > 1)
                         {
                             string temp = string.Join(" AND ", filterings);
-                            queryObj = queryObj.Where(temp).ToList();
+                            queryObj = queryObj.AsQueryable().Where(temp).ToList();
                         }
                         else
                         {
-                            queryObj = queryObj.Where(filterings[0]).ToList();
+                            queryObj = queryObj.AsQueryable().Where(filterings[0]).ToList();
                         }
                     }
                 }

@@ -2,14 +2,14 @@ namespace WelveRio.Models.Repository
 {
     using Helpers;
     using WelveRio.RepositoryHelpers;
-    using WelveRio.Helpers.Constants;
+    using static WelveRio.Helpers.Constants;
     using IRepositoryHelpers;
     using Models.DataControllerModels;
     using Models.IRepository;
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using System.Linq.Dynamic;
+    using System.Linq.Dynamic.Core;
     using System.Reflection;
     using System.Transactions;
     using WelveRio.Models.ModelContexts.MySQLContext;
@@ -22,6 +22,17 @@ namespace WelveRio.Models.Repository
     public class SecurityPasswordRepositoryMySQL : SecurityPasswordRepositoryBase
     {
         private readonly ISecurityPasswordRepositoryMySQLHelper _securityPasswordHelper = new SecurityPasswordRepositoryMySQLHelper(new MySQLEQQDbContext());
+
+        // Missing in the first commit; as in SecurityPasswordRepositoryPostgreSQL, the password settings row is neither created nor deleted.
+        public override CreateSecurityPasswordViewModel CreateSecurityPassword(CreateSecurityPasswordBindingModel model, string userId)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override BooleanViewModel DeleteSecurityPassword(int Id, string userId)
+        {
+            throw new NotSupportedException();
+        }
 
         public override GetSecurityPasswordViewModel GetSecurityPassword(int Id, string userId)
         {
@@ -268,6 +279,17 @@ namespace WelveRio.Models.Repository
     public class SecurityPasswordRepositoryMSSQL : SecurityPasswordRepositoryBase
     {
         private readonly ISecurityPasswordRepositoryMSSQLHelper _securityPasswordHelper = new SecurityPasswordRepositoryMSSQLHelper(new SQLServerEQQDbContext());
+
+        // Missing in the first commit; as in SecurityPasswordRepositoryPostgreSQL, the password settings row is neither created nor deleted.
+        public override CreateSecurityPasswordViewModel CreateSecurityPassword(CreateSecurityPasswordBindingModel model, string userId)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override BooleanViewModel DeleteSecurityPassword(int Id, string userId)
+        {
+            throw new NotSupportedException();
+        }
 
         public override GetSecurityPasswordViewModel GetSecurityPassword(int Id, string userId)
         {

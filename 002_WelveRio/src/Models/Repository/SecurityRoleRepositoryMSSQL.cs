@@ -1,5 +1,5 @@
 using WelveRio.Helpers;
-using WelveRio.Helpers.Constants;
+using static WelveRio.Helpers.Constants;
 using WelveRio.Models.DataControllerModels;
 using WelveRio.Models.IRepository;
 using WelveRio.Models.ModelContexts.SQLServerContext;
@@ -8,7 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 
 
 namespace WelveRio.Models.Repository

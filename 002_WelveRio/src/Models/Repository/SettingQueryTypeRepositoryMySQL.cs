@@ -2,12 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using AutoMapper;
 using WelveRio.Helpers;
 using WelveRio.Models.DataControllerModels;
 using WelveRio.Models.ModelContexts.MySQLContext;
-using WelveRio.Models.OData;
 using Npgsql;
 using WelveRio.Models.IRepository;
 
@@ -439,7 +438,7 @@ namespace WelveRio.Models.Repository
                 //Ordering
                 if (model.Order != null)
                 {
-                    iResult = iResult.OrderBy(model.Order.FieldName + " " + model.Order.Type);
+                    iResult = iResult.AsQueryable().OrderBy(model.Order.FieldName + " " + model.Order.Type);
                 }
                 else
                 {
@@ -467,11 +466,11 @@ namespace WelveRio.Models.Repository
                         if (whereConditions.Count > 1)
                         {
                             var sqlQuery = string.Join(" AND ", whereConditions);
-                            iResult = iResult.Where(sqlQuery);
+                            iResult = iResult.AsQueryable().Where(sqlQuery);
                         }
                         else
                         {
-                            iResult = iResult.Where(whereConditions[0]);
+                            iResult = iResult.AsQueryable().Where(whereConditions[0]);
                         }
                     }
                 }

@@ -27,5 +27,13 @@ namespace WelveRio.Properties
         {
             get { return (string)this["BuyLicenseURL"]; }
         }
+
+        // Folder of the EQQControl files (the installer's default location); passed to the certificate step of a new database.
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("C:/EQQControl/")]
+        public string EQQControlFolder
+        {
+            get { return (string)this["EQQControlFolder"]; }
+        }
     }
 }

@@ -5,7 +5,7 @@ using WelveRio.Models.IRepository;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Reflection;
 
 namespace WelveRio.Models.Repository

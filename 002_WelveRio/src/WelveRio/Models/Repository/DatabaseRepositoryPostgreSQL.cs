@@ -12,7 +12,7 @@ using System.Configuration;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using static WelveRio.Helpers.Constants;
 
 namespace WelveRio.Models.Repository
@@ -478,7 +478,7 @@ namespace WelveRio.Models.Repository
                         }
                     }
                     else
-                        data = data.OrderBy($"{model.Order.FieldName} {model.Order.Type}").ToList();
+                        data = data.AsQueryable().OrderBy($"{model.Order.FieldName} {model.Order.Type}").ToList();
                 }
                 else
                 {
@@ -501,12 +501,12 @@ namespace WelveRio.Models.Repository
                         if (conditions.Count > 1)
                         {
                             string fnConditions = String.Join(" AND ", conditions);
-                            data = data.Where(fnConditions).ToList();
+                            data = data.AsQueryable().Where(fnConditions).ToList();
                         }
                         else
                         {
                             string fnConditions = conditions[0];
-                            data = data.Where(fnConditions).ToList();
+                            data = data.AsQueryable().Where(fnConditions).ToList();
                         }
                     }
                 }

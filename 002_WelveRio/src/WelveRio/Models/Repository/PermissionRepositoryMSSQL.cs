@@ -6,7 +6,7 @@ using WelveRio.Models.ModelContexts.SQLServerContext;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Reflection;
 
 namespace WelveRio.Models.Repository

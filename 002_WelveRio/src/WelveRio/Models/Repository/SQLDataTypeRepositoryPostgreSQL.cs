@@ -9,7 +9,7 @@ using AutoMapper;
 using WelveRio.Helpers;
 using WelveRio.Models.DataControllerModels;
 using WelveRio.Models.IRepository;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using WelveRio.Models.ModelContexts.PostgreSQLContext;
 
 #endregion

@@ -1,6 +1,6 @@
 using AutoMapper;
 using WelveRio.Helpers;
-using WelveRio.Helpers.Constants;
+using static WelveRio.Helpers.Constants;
 using WelveRio.Models.DataControllerModels;
 using WelveRio.Models.IRepositoryHelpers;
 using WelveRio.Models.ModelContexts.PostgreSQLContext;
@@ -9,7 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Reflection;
 
 namespace WelveRio.Models.Repository

@@ -9,7 +9,7 @@ using System.Data;
 using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 
 namespace WelveRio.Models.Repository
 {
@@ -409,7 +409,7 @@ namespace WelveRio.Models.Repository
                 // Set sorting
                 if (model.Order != null)
                 {
-                    result = result.OrderBy(model.Order.FieldName + " " + model.Order.Type);
+                    result = result.AsQueryable().OrderBy(model.Order.FieldName + " " + model.Order.Type);
                 }
                 else
                 {
@@ -435,11 +435,11 @@ namespace WelveRio.Models.Repository
                         if (filters.Count > 1)
                         {
                             string sbFilter = string.Join(" AND ", filters);
-                            result = result.Where(sbFilter);
+                            result = result.AsQueryable().Where(sbFilter);
                         }
                         else
                         {
-                            result = result.Where(filters[0]);
+                            result = result.AsQueryable().Where(filters[0]);
                         }
                     }
                 }
@@ -498,6 +498,15 @@ namespace WelveRio.Models.Repository
                 settingQueryTypeViewModel.tQQDatabases.AddRange(tQQDatabases);
 
                 return settingQueryTypeViewModel;
+            }
+        }
+
+        // Missing in the first commit; throws like the MySQL/PostgreSQL siblings when the role level is not met.
+        private void VerifyUserRole(string userId, Constants.EQQRole role, Constants.EQQPermissionLevel level)
+        {
+            if (!_utilityWrapper.VerifyUserRole(userId, role, level))
+            {
+                throw new Exception(string.Format(Constants.MessageString.RequiresRoleLevelMessge, Utility.GetEnumDescription(role), level));
             }
         }
     }

@@ -1,8 +1,7 @@
 using WelveRio.Models;
 using WelveRio.Models.DataControllerModels;
-using WelveRio.Models.Entities;
 using WelveRio.Models.IRepository;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Web;
 
 namespace WelveRio.Models.Repository

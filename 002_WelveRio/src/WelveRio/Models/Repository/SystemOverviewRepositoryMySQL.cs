@@ -74,7 +74,7 @@ namespace WelveRio.Models.Repository
 
                 var queries = dbContext.tqqsqlexecs.AsQueryable();
 
-                response.TotalActiveQueriesWithoutEQQDemo = queries.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (int)StatusEnum.Active).AsEnumerable().Count();
+                response.TotalActiveQueriesWithoutEQQDemo = queries.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (int)Constants.Status.Active).AsEnumerable().Count();
 
                 if (model.DatabaseId != 0)
                 {
@@ -91,12 +91,12 @@ namespace WelveRio.Models.Repository
                 }
 
                 response.TotalQueries = queries.AsEnumerable().Count();
-                response.TotalInProcessQueries = queries.Where(e => e.StatusId == (int)StatusEnum.InProcess).AsEnumerable().Count();
-                response.TotalSavedQueries = queries.Where(e => e.StatusId == (int)StatusEnum.Saved).AsEnumerable().Count();
-                response.TotalGeneratedQueries = queries.Where(e => e.StatusId == (int)StatusEnum.Generated).AsEnumerable().Count();
-                response.TotalActiveQueries = queries.Where(e => e.StatusId == (int)StatusEnum.Active).AsEnumerable().Count();
-                response.TotalInactiveQueries = queries.Where(e => e.StatusId == (int)StatusEnum.Inactive).AsEnumerable().Count();
-                response.TotalVoidQueries = queries.Where(e => e.StatusId == (int)StatusEnum.Void).AsEnumerable().Count();
+                response.TotalInProcessQueries = queries.Where(e => e.StatusId == (int)Constants.Status.InProcess).AsEnumerable().Count();
+                response.TotalSavedQueries = queries.Where(e => e.StatusId == (int)Constants.Status.AllSaved).AsEnumerable().Count();
+                response.TotalGeneratedQueries = queries.Where(e => e.StatusId == (int)Constants.Status.Generated).AsEnumerable().Count();
+                response.TotalActiveQueries = queries.Where(e => e.StatusId == (int)Constants.Status.Active).AsEnumerable().Count();
+                response.TotalInactiveQueries = queries.Where(e => e.StatusId == (int)Constants.Status.Inactive).AsEnumerable().Count();
+                response.TotalVoidQueries = queries.Where(e => e.StatusId == (int)Constants.Status.Void).AsEnumerable().Count();
                 response.ActiveQueryLimit = int.Parse(eqqLicense.ProductFeatures.Get("eqq-active-query"));
                 return response;
             }
@@ -120,7 +120,7 @@ namespace WelveRio.Models.Repository
 
                 var views = dbContext.tqqsqlviews.AsQueryable();
 
-                response.TotalActiveViewsWithoutEQQDemo = views.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (int)StatusEnum.Active).AsEnumerable().Count();
+                response.TotalActiveViewsWithoutEQQDemo = views.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (int)Constants.Status.Active).AsEnumerable().Count();
 
                 if (model.DatabaseId != 0)
                 {
@@ -137,12 +137,12 @@ namespace WelveRio.Models.Repository
                 }
 
                 response.TotalViews = views.AsEnumerable().Count();
-                response.TotalInProcessViews = views.Where(e => e.StatusId == (int)StatusEnum.InProcess).AsEnumerable().Count();
-                response.TotalSavedViews = views.Where(e => e.StatusId == (int)StatusEnum.Saved).AsEnumerable().Count();
-                response.TotalGeneratedViews = views.Where(e => e.StatusId == (int)StatusEnum.Generated).AsEnumerable().Count();
-                response.TotalActiveViews = views.Where(e => e.StatusId == (int)StatusEnum.Active).AsEnumerable().Count();
-                response.TotalInactiveViews = views.Where(e => e.StatusId == (int)StatusEnum.Inactive).AsEnumerable().Count();
-                response.TotalVoidViews = views.Where(e => e.StatusId == (int)StatusEnum.Void).AsEnumerable().Count();
+                response.TotalInProcessViews = views.Where(e => e.StatusId == (int)Constants.Status.InProcess).AsEnumerable().Count();
+                response.TotalSavedViews = views.Where(e => e.StatusId == (int)Constants.Status.AllSaved).AsEnumerable().Count();
+                response.TotalGeneratedViews = views.Where(e => e.StatusId == (int)Constants.Status.Generated).AsEnumerable().Count();
+                response.TotalActiveViews = views.Where(e => e.StatusId == (int)Constants.Status.Active).AsEnumerable().Count();
+                response.TotalInactiveViews = views.Where(e => e.StatusId == (int)Constants.Status.Inactive).AsEnumerable().Count();
+                response.TotalVoidViews = views.Where(e => e.StatusId == (int)Constants.Status.Void).AsEnumerable().Count();
                 response.ActiveViewLimit = int.Parse(eqqLicense.ProductFeatures.Get("eqq-active-view"));
 
                 return response;
@@ -170,8 +170,8 @@ namespace WelveRio.Models.Repository
 
                 var queries = dbContext.tqqsqlexecs.AsQueryable();
 
-                response.TotalActiveViewsWithoutEQQDemo = views.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (int)StatusEnum.Active).AsEnumerable().Count();
-                response.TotalActiveQueriesWithoutEQQDemo = queries.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (int)StatusEnum.Active).AsEnumerable().Count();
+                response.TotalActiveViewsWithoutEQQDemo = views.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (int)Constants.Status.Active).AsEnumerable().Count();
+                response.TotalActiveQueriesWithoutEQQDemo = queries.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (int)Constants.Status.Active).AsEnumerable().Count();
 
                 if (model.DatabaseId != 0)
                 {
@@ -189,21 +189,21 @@ namespace WelveRio.Models.Repository
                 }
 
                 response.TotalViews = views.AsEnumerable().Count();
-                response.TotalInProcessViews = views.Where(e => e.StatusId == (int)StatusEnum.InProcess).AsEnumerable().Count();
-                response.TotalSavedViews = views.Where(e => e.StatusId == (int)StatusEnum.Saved).AsEnumerable().Count();
-                response.TotalGeneratedViews = views.Where(e => e.StatusId == (int)StatusEnum.Generated).AsEnumerable().Count();
-                response.TotalActiveViews = views.Where(e => e.StatusId == (int)StatusEnum.Active).AsEnumerable().Count();
-                response.TotalInactiveViews = views.Where(e => e.StatusId == (int)StatusEnum.Inactive).AsEnumerable().Count();
-                response.TotalVoidViews = views.Where(e => e.StatusId == (int)StatusEnum.Void).AsEnumerable().Count();
+                response.TotalInProcessViews = views.Where(e => e.StatusId == (int)Constants.Status.InProcess).AsEnumerable().Count();
+                response.TotalSavedViews = views.Where(e => e.StatusId == (int)Constants.Status.AllSaved).AsEnumerable().Count();
+                response.TotalGeneratedViews = views.Where(e => e.StatusId == (int)Constants.Status.Generated).AsEnumerable().Count();
+                response.TotalActiveViews = views.Where(e => e.StatusId == (int)Constants.Status.Active).AsEnumerable().Count();
+                response.TotalInactiveViews = views.Where(e => e.StatusId == (int)Constants.Status.Inactive).AsEnumerable().Count();
+                response.TotalVoidViews = views.Where(e => e.StatusId == (int)Constants.Status.Void).AsEnumerable().Count();
                 response.ActiveViewLimit = int.Parse(eqqLicense.ProductFeatures.Get("eqq-active-view"));
 
                 response.TotalQueries = queries.AsEnumerable().Count();
-                response.TotalInProcessQueries = queries.Where(e => e.StatusId == (int)StatusEnum.InProcess).AsEnumerable().Count();
-                response.TotalSavedQueries = queries.Where(e => e.StatusId == (int)StatusEnum.Saved).AsEnumerable().Count();
-                response.TotalGeneratedQueries = queries.Where(e => e.StatusId == (int)StatusEnum.Generated).AsEnumerable().Count();
-                response.TotalActiveQueries = queries.Where(e => e.StatusId == (int)StatusEnum.Active).AsEnumerable().Count();
-                response.TotalInactiveQueries = queries.Where(e => e.StatusId == (int)StatusEnum.Inactive).AsEnumerable().Count();
-                response.TotalVoidQueries = queries.Where(e => e.StatusId == (int)StatusEnum.Void).AsEnumerable().Count();
+                response.TotalInProcessQueries = queries.Where(e => e.StatusId == (int)Constants.Status.InProcess).AsEnumerable().Count();
+                response.TotalSavedQueries = queries.Where(e => e.StatusId == (int)Constants.Status.AllSaved).AsEnumerable().Count();
+                response.TotalGeneratedQueries = queries.Where(e => e.StatusId == (int)Constants.Status.Generated).AsEnumerable().Count();
+                response.TotalActiveQueries = queries.Where(e => e.StatusId == (int)Constants.Status.Active).AsEnumerable().Count();
+                response.TotalInactiveQueries = queries.Where(e => e.StatusId == (int)Constants.Status.Inactive).AsEnumerable().Count();
+                response.TotalVoidQueries = queries.Where(e => e.StatusId == (int)Constants.Status.Void).AsEnumerable().Count();
                 response.ActiveQueryLimit = int.Parse(eqqLicense.ProductFeatures.Get("eqq-active-query"));
                 return response;
             }

@@ -83,7 +83,7 @@ namespace WelveRio.Models.Repository
 
                 var allQueries = eqQPostgreSQLEntities.tQQSQLExecs.AsQueryable();
 
-                response.TotalActiveQueriesWithoutEQQDemo = allQueries.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (short)QueryStatuses.Active).AsEnumerable().Count();
+                response.TotalActiveQueriesWithoutEQQDemo = allQueries.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (short)Constants.Status.Active).AsEnumerable().Count();
 
                 if (model.DatabaseId != 0)
                 {
@@ -96,12 +96,12 @@ namespace WelveRio.Models.Repository
                 }
                 
                 response.TotalQueries = allQueries.AsEnumerable().Count();
-                response.TotalInProcessQueries = allQueries.Where(e => e.StatusId == (short)QueryStatuses.InProgress).AsEnumerable().Count();
-                response.TotalSavedQueries = allQueries.Where(e => e.StatusId == (short)QueryStatuses.Save).AsEnumerable().Count();
-                response.TotalGeneratedQueries = allQueries.Where(e => e.StatusId == (short)QueryStatuses.Generated).AsEnumerable().Count();
-                response.TotalActiveQueries = allQueries.Where(e => e.StatusId == (short)QueryStatuses.Active).AsEnumerable().Count();
-                response.TotalInactiveQueries = allQueries.Where(e => e.StatusId == (short)QueryStatuses.Inactive).AsEnumerable().Count();
-                response.TotalVoidQueries = allQueries.Where(e => e.StatusId == (short)QueryStatuses.Void).AsEnumerable().Count();
+                response.TotalInProcessQueries = allQueries.Where(e => e.StatusId == (short)Constants.Status.InProcess).AsEnumerable().Count();
+                response.TotalSavedQueries = allQueries.Where(e => e.StatusId == (short)Constants.Status.AllSaved).AsEnumerable().Count();
+                response.TotalGeneratedQueries = allQueries.Where(e => e.StatusId == (short)Constants.Status.Generated).AsEnumerable().Count();
+                response.TotalActiveQueries = allQueries.Where(e => e.StatusId == (short)Constants.Status.Active).AsEnumerable().Count();
+                response.TotalInactiveQueries = allQueries.Where(e => e.StatusId == (short)Constants.Status.Inactive).AsEnumerable().Count();
+                response.TotalVoidQueries = allQueries.Where(e => e.StatusId == (short)Constants.Status.Void).AsEnumerable().Count();
                 response.ActiveQueryLimit = int.Parse(license.ProductFeatures.Get(productFeature_ActiveQuery));
 
                 return response;
@@ -131,7 +131,7 @@ namespace WelveRio.Models.Repository
 
                 var allViews = eqQPostgreSQLEntities.tQQSQLViews.AsQueryable();
                 
-                response.TotalActiveViewsWithoutEQQDemo = allViews.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (short)ViewsStatuses.Active).AsEnumerable().Count();
+                response.TotalActiveViewsWithoutEQQDemo = allViews.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (short)Constants.Status.Active).AsEnumerable().Count();
 
                 if (model.DatabaseId != 0)
                 {
@@ -144,12 +144,12 @@ namespace WelveRio.Models.Repository
                 }
                 
                 response.TotalViews = allViews.AsEnumerable().Count();
-                response.TotalInProcessViews = allViews.Where(e => e.StatusId == (short)ViewsStatuses.InProgress).AsEnumerable().Count();
-                response.TotalSavedViews = allViews.Where(e => e.StatusId == (short)ViewsStatuses.Save).AsEnumerable().Count();
-                response.TotalGeneratedViews = allViews.Where(e => e.StatusId == (short)ViewsStatuses.Generated).AsEnumerable().Count();
-                response.TotalActiveViews = allViews.Where(e => e.StatusId == (short)ViewsStatuses.Active).AsEnumerable().Count();
-                response.TotalInactiveViews = allViews.Where(e => e.StatusId == (short)ViewsStatuses.Inactive).AsEnumerable().Count();
-                response.TotalVoidViews = allViews.Where(e => e.StatusId == (short)ViewsStatuses.Void).AsEnumerable().Count();
+                response.TotalInProcessViews = allViews.Where(e => e.StatusId == (short)Constants.Status.InProcess).AsEnumerable().Count();
+                response.TotalSavedViews = allViews.Where(e => e.StatusId == (short)Constants.Status.AllSaved).AsEnumerable().Count();
+                response.TotalGeneratedViews = allViews.Where(e => e.StatusId == (short)Constants.Status.Generated).AsEnumerable().Count();
+                response.TotalActiveViews = allViews.Where(e => e.StatusId == (short)Constants.Status.Active).AsEnumerable().Count();
+                response.TotalInactiveViews = allViews.Where(e => e.StatusId == (short)Constants.Status.Inactive).AsEnumerable().Count();
+                response.TotalVoidViews = allViews.Where(e => e.StatusId == (short)Constants.Status.Void).AsEnumerable().Count();
                 response.ActiveViewLimit = int.Parse(license.ProductFeatures.Get(productFeature_ActiveView));
 
                 return response;
@@ -183,8 +183,8 @@ namespace WelveRio.Models.Repository
 
                 var allQueries = eqQPostgreSQLEntities.tQQSQLExecs.AsQueryable();
 
-                response.TotalActiveViewsWithoutEQQDemo = allViews.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (short)ViewsStatuses.Active).AsEnumerable().Count();
-                response.TotalActiveQueriesWithoutEQQDemo = allQueries.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (short)QueryStatuses.Active).AsEnumerable().Count();
+                response.TotalActiveViewsWithoutEQQDemo = allViews.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (short)Constants.Status.Active).AsEnumerable().Count();
+                response.TotalActiveQueriesWithoutEQQDemo = allQueries.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (short)Constants.Status.Active).AsEnumerable().Count();
 
                 if (model.DatabaseId != 0)
                 {
@@ -199,21 +199,21 @@ namespace WelveRio.Models.Repository
 
 
                 response.TotalViews = allViews.AsEnumerable().Count();
-                response.TotalInProcessViews = allViews.Where(e => e.StatusId == (short)ViewsStatuses.InProgress).AsEnumerable().Count();
-                response.TotalSavedViews = allViews.Where(e => e.StatusId == (short)ViewsStatuses.Save).AsEnumerable().Count();
-                response.TotalGeneratedViews = allViews.Where(e => e.StatusId == (short)ViewsStatuses.Generated).AsEnumerable().Count();
-                response.TotalActiveViews = allViews.Where(e => e.StatusId == (short)ViewsStatuses.Active).AsEnumerable().Count();
-                response.TotalInactiveViews = allViews.Where(e => e.StatusId == (short)ViewsStatuses.Inactive).AsEnumerable().Count();
-                response.TotalVoidViews = allViews.Where(e => e.StatusId == (short)ViewsStatuses.Void).AsEnumerable().Count();
+                response.TotalInProcessViews = allViews.Where(e => e.StatusId == (short)Constants.Status.InProcess).AsEnumerable().Count();
+                response.TotalSavedViews = allViews.Where(e => e.StatusId == (short)Constants.Status.AllSaved).AsEnumerable().Count();
+                response.TotalGeneratedViews = allViews.Where(e => e.StatusId == (short)Constants.Status.Generated).AsEnumerable().Count();
+                response.TotalActiveViews = allViews.Where(e => e.StatusId == (short)Constants.Status.Active).AsEnumerable().Count();
+                response.TotalInactiveViews = allViews.Where(e => e.StatusId == (short)Constants.Status.Inactive).AsEnumerable().Count();
+                response.TotalVoidViews = allViews.Where(e => e.StatusId == (short)Constants.Status.Void).AsEnumerable().Count();
                 response.ActiveViewLimit = int.Parse(license.ProductFeatures.Get(productFeature_ActiveView));
              
                 response.TotalQueries = allQueries.AsEnumerable().Count();
-                response.TotalInProcessQueries = allQueries.Where(e => e.StatusId == (short)QueryStatuses.InProgress).AsEnumerable().Count();
-                response.TotalSavedQueries = allQueries.Where(e => e.StatusId == (short)QueryStatuses.Save).AsEnumerable().Count();
-                response.TotalGeneratedQueries = allQueries.Where(e => e.StatusId == (short)QueryStatuses.Generated).AsEnumerable().Count();
-                response.TotalActiveQueries = allQueries.Where(e => e.StatusId == (short)QueryStatuses.Active).AsEnumerable().Count();
-                response.TotalInactiveQueries = allQueries.Where(e => e.StatusId == (short)QueryStatuses.Inactive).AsEnumerable().Count();
-                response.TotalVoidQueries = allQueries.Where(e => e.StatusId == (short)QueryStatuses.Void).AsEnumerable().Count();
+                response.TotalInProcessQueries = allQueries.Where(e => e.StatusId == (short)Constants.Status.InProcess).AsEnumerable().Count();
+                response.TotalSavedQueries = allQueries.Where(e => e.StatusId == (short)Constants.Status.AllSaved).AsEnumerable().Count();
+                response.TotalGeneratedQueries = allQueries.Where(e => e.StatusId == (short)Constants.Status.Generated).AsEnumerable().Count();
+                response.TotalActiveQueries = allQueries.Where(e => e.StatusId == (short)Constants.Status.Active).AsEnumerable().Count();
+                response.TotalInactiveQueries = allQueries.Where(e => e.StatusId == (short)Constants.Status.Inactive).AsEnumerable().Count();
+                response.TotalVoidQueries = allQueries.Where(e => e.StatusId == (short)Constants.Status.Void).AsEnumerable().Count();
                 response.ActiveQueryLimit = int.Parse(license.ProductFeatures.Get(productFeature_ActiveQuery));
 
                 return response;

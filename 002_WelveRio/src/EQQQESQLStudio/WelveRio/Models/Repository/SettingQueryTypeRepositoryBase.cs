@@ -1,9 +1,5 @@
 using WelveRio.Models.DataControllerModels;
 using WelveRio.Models.IRepository;
-using WelveRio.Module.Helper;
-using WelveRio.Module.Language;
-using WelveRio.Provider;
-using WelveRio.Templates;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web;

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Web;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 
 namespace WelveRio.Models.Repository
 {

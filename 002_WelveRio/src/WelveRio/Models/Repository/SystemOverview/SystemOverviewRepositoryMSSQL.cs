@@ -67,7 +67,7 @@ namespace WelveRio.Models.Repository
                 
                 var query = ctx.tQQSQLExecs.AsQueryable();
 
-                result.TotalActiveQueriesWithoutEQQDemo = query.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (int)Common.Status.QueryActive).AsEnumerable().Count();
+                result.TotalActiveQueriesWithoutEQQDemo = query.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (int)Constants.Status.Active).AsEnumerable().Count();
 
                 if (model.DatabaseId != 0)
                 {
@@ -80,12 +80,12 @@ namespace WelveRio.Models.Repository
                 }
 
                 result.TotalQueries = query.AsEnumerable().Count();
-                result.TotalInProcessQueries = query.Where(e => e.StatusId == (int)Common.Status.Queryinprocess).AsEnumerable().Count();
-                result.TotalSavedQueries = query.Where(e => e.StatusId == (int)Common.Status.Savedquery).AsEnumerable().Count();
-                result.TotalGeneratedQueries = query.Where(e => e.StatusId == (int)Common.Status.Generatedquery).AsEnumerable().Count();
-                result.TotalActiveQueries = query.Where(e => e.StatusId == (int)Common.Status.QueryActive).AsEnumerable().Count();
-                result.TotalInactiveQueries = query.Where(e => e.StatusId == (int)Common.Status.QueryInactive).AsEnumerable().Count();
-                result.TotalVoidQueries = query.Where(e => e.StatusId == (int)Common.Status.QueryVoid).AsEnumerable().Count();
+                result.TotalInProcessQueries = query.Where(e => e.StatusId == (int)Constants.Status.InProcess).AsEnumerable().Count();
+                result.TotalSavedQueries = query.Where(e => e.StatusId == (int)Constants.Status.AllSaved).AsEnumerable().Count();
+                result.TotalGeneratedQueries = query.Where(e => e.StatusId == (int)Constants.Status.Generated).AsEnumerable().Count();
+                result.TotalActiveQueries = query.Where(e => e.StatusId == (int)Constants.Status.Active).AsEnumerable().Count();
+                result.TotalInactiveQueries = query.Where(e => e.StatusId == (int)Constants.Status.Inactive).AsEnumerable().Count();
+                result.TotalVoidQueries = query.Where(e => e.StatusId == (int)Constants.Status.Void).AsEnumerable().Count();
 
                 result.ActiveQueryLimit = Int32.Parse(license.ProductFeatures.Get("eqq-active-query"));
 
@@ -109,7 +109,7 @@ namespace WelveRio.Models.Repository
 
                 var query = ctx.tQQSQLViews.AsQueryable();
 
-                result.TotalActiveViewsWithoutEQQDemo = query.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (int)Common.Status.QueryActive).AsEnumerable().Count();
+                result.TotalActiveViewsWithoutEQQDemo = query.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (int)Constants.Status.Active).AsEnumerable().Count();
 
                 if (model.DatabaseId != 0)
                 {
@@ -122,12 +122,12 @@ namespace WelveRio.Models.Repository
                 }
 
                 result.TotalViews = query.AsEnumerable().Count();
-                result.TotalInProcessViews = query.Where(e => e.StatusId == (int)Common.Status.Queryinprocess).AsEnumerable().Count();
-                result.TotalSavedViews = query.Where(e => e.StatusId == (int)Common.Status.Savedquery).AsEnumerable().Count();
-                result.TotalGeneratedViews = query.Where(e => e.StatusId == (int)Common.Status.Generatedquery).AsEnumerable().Count();
-                result.TotalActiveViews = query.Where(e => e.StatusId == (int)Common.Status.QueryActive).AsEnumerable().Count();
-                result.TotalInactiveViews = query.Where(e => e.StatusId == (int)Common.Status.QueryInactive).AsEnumerable().Count();
-                result.TotalVoidViews = query.Where(e => e.StatusId == (int)Common.Status.QueryVoid).AsEnumerable().Count();
+                result.TotalInProcessViews = query.Where(e => e.StatusId == (int)Constants.Status.InProcess).AsEnumerable().Count();
+                result.TotalSavedViews = query.Where(e => e.StatusId == (int)Constants.Status.AllSaved).AsEnumerable().Count();
+                result.TotalGeneratedViews = query.Where(e => e.StatusId == (int)Constants.Status.Generated).AsEnumerable().Count();
+                result.TotalActiveViews = query.Where(e => e.StatusId == (int)Constants.Status.Active).AsEnumerable().Count();
+                result.TotalInactiveViews = query.Where(e => e.StatusId == (int)Constants.Status.Inactive).AsEnumerable().Count();
+                result.TotalVoidViews = query.Where(e => e.StatusId == (int)Constants.Status.Void).AsEnumerable().Count();
                 result.ActiveViewLimit = Int32.Parse(license.ProductFeatures.Get("eqq-active-view"));
 
                 return result;
@@ -151,8 +151,8 @@ namespace WelveRio.Models.Repository
                 var viewQuery = ctx.tQQSQLViews.AsQueryable();
                 var queryQuery = ctx.tQQSQLExecs.AsQueryable();
 
-                result.TotalActiveViewsWithoutEQQDemo = viewQuery.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (int)Common.Status.QueryActive).AsEnumerable().Count();
-                result.TotalActiveQueriesWithoutEQQDemo = queryQuery.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (int)Common.Status.QueryActive).AsEnumerable().Count();
+                result.TotalActiveViewsWithoutEQQDemo = viewQuery.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (int)Constants.Status.Active).AsEnumerable().Count();
+                result.TotalActiveQueriesWithoutEQQDemo = queryQuery.Where(e => e.SQLCatalog != "EQQDemo" && e.StatusId == (int)Constants.Status.Active).AsEnumerable().Count();
                 
                 if (model.DatabaseId != 0)
                 {
@@ -166,21 +166,21 @@ namespace WelveRio.Models.Repository
                 }
 
                 result.TotalViews = viewQuery.AsEnumerable().Count();
-                result.TotalInProcessViews = viewQuery.Where(e => e.StatusId == (int)Common.Status.Queryinprocess).AsEnumerable().Count();
-                result.TotalSavedViews = viewQuery.Where(e => e.StatusId == (int)Common.Status.Savedquery).AsEnumerable().Count();
-                result.TotalGeneratedViews = viewQuery.Where(e => e.StatusId == (int)Common.Status.Generatedquery).AsEnumerable().Count();
-                result.TotalActiveViews = viewQuery.Where(e => e.StatusId == (int)Common.Status.QueryActive).AsEnumerable().Count();
-                result.TotalInactiveViews = viewQuery.Where(e => e.StatusId == (int)Common.Status.QueryInactive).AsEnumerable().Count();
-                result.TotalVoidViews = viewQuery.Where(e => e.StatusId == (int)Common.Status.QueryVoid).AsEnumerable().Count();
+                result.TotalInProcessViews = viewQuery.Where(e => e.StatusId == (int)Constants.Status.InProcess).AsEnumerable().Count();
+                result.TotalSavedViews = viewQuery.Where(e => e.StatusId == (int)Constants.Status.AllSaved).AsEnumerable().Count();
+                result.TotalGeneratedViews = viewQuery.Where(e => e.StatusId == (int)Constants.Status.Generated).AsEnumerable().Count();
+                result.TotalActiveViews = viewQuery.Where(e => e.StatusId == (int)Constants.Status.Active).AsEnumerable().Count();
+                result.TotalInactiveViews = viewQuery.Where(e => e.StatusId == (int)Constants.Status.Inactive).AsEnumerable().Count();
+                result.TotalVoidViews = viewQuery.Where(e => e.StatusId == (int)Constants.Status.Void).AsEnumerable().Count();
                 result.ActiveViewLimit = Int32.Parse(license.ProductFeatures.Get("eqq-active-view"));
 
                 result.TotalQueries = queryQuery.AsEnumerable().Count();
-                result.TotalInProcessQueries = queryQuery.Where(e => e.StatusId == (int)Common.Status.Queryinprocess).AsEnumerable().Count();
-                result.TotalSavedQueries = queryQuery.Where(e => e.StatusId == (int)Common.Status.Savedquery).AsEnumerable().Count();
-                result.TotalGeneratedQueries = queryQuery.Where(e => e.StatusId == (int)Common.Status.Generatedquery).AsEnumerable().Count();
-                result.TotalActiveQueries = queryQuery.Where(e => e.StatusId == (int)Common.Status.QueryActive).AsEnumerable().Count();
-                result.TotalInactiveQueries = queryQuery.Where(e => e.StatusId == (int)Common.Status.QueryInactive).AsEnumerable().Count();
-                result.TotalVoidQueries = queryQuery.Where(e => e.StatusId == (int)Common.Status.QueryVoid).AsEnumerable().Count();
+                result.TotalInProcessQueries = queryQuery.Where(e => e.StatusId == (int)Constants.Status.InProcess).AsEnumerable().Count();
+                result.TotalSavedQueries = queryQuery.Where(e => e.StatusId == (int)Constants.Status.AllSaved).AsEnumerable().Count();
+                result.TotalGeneratedQueries = queryQuery.Where(e => e.StatusId == (int)Constants.Status.Generated).AsEnumerable().Count();
+                result.TotalActiveQueries = queryQuery.Where(e => e.StatusId == (int)Constants.Status.Active).AsEnumerable().Count();
+                result.TotalInactiveQueries = queryQuery.Where(e => e.StatusId == (int)Constants.Status.Inactive).AsEnumerable().Count();
+                result.TotalVoidQueries = queryQuery.Where(e => e.StatusId == (int)Constants.Status.Void).AsEnumerable().Count();
                 result.ActiveQueryLimit = Int32.Parse(license.ProductFeatures.Get("eqq-active-query"));
 
                 return result;

@@ -8,7 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Reflection;
 using System.Web;
 
@@ -386,7 +386,7 @@ namespace WelveRio.Models.Repository
                 #region Order and Filter
                 if (model.Order != null)
                 {
-                    lst = lst.OrderBy(GetOrderingString(Convert.ToString(model.Order.FieldName), Convert.ToString(model.Order.Type)));
+                    lst = lst.AsQueryable().OrderBy(GetOrderingString(Convert.ToString(model.Order.FieldName), Convert.ToString(model.Order.Type)));
                 }
                 else
                 {
@@ -411,11 +411,11 @@ namespace WelveRio.Models.Repository
                         if (whereContions.Count > 1)
                         {
                             var allcontions = string.Join(" AND ", whereContions);
-                            lst = lst.Where(allcontions);
+                            lst = lst.AsQueryable().Where(allcontions);
                         }
                         else
                         {
-                            lst = lst.Where(whereContions[0]);
+                            lst = lst.AsQueryable().Where(whereContions[0]);
 
                         }
                     }
