@@ -5,7 +5,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
-using WelveRio.ViewModels;
+using System.Web.Http.Description;
 using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.EntityFramework;
 using Microsoft.AspNet.Identity.Owin;
@@ -18,10 +18,6 @@ using AutoMapper;
 using WelveRio.Models.ModelContexts.SQLServerContext;
 using WelveRio.Models.ModelContexts.MySQLContext;
 using Newtonsoft.Json;
-using RestSharp;
-using WelveRio.Services.EmailProvider;
-using WelveRio.Models.SecurityModels;
-using WelveRio.Services.Banwords;
 using System.Data.Entity;
 
 namespace WelveRio.Controllers
@@ -314,6 +310,7 @@ namespace WelveRio.Controllers
             }
         }        
 
+#if ACCOUNT_UPDATEMYUSER_COPY_A // left out: the copy in WelveRio/Controllers/AccountController.3.cs is built (README)
         // POST api/v1/Account/UpdateMyUser
         [HttpPost]
         [Route("UpdateMyUser")]
@@ -535,5 +532,6 @@ namespace WelveRio.Controllers
                 throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.NotFound, allMessages, ex));
             }
         }
+#endif
     }
 }

@@ -13,7 +13,7 @@ namespace WelveRio
         {
             using (var client = new HttpClient())
             {
-                var uri = new Uri("https://utils.example/AcmeUtilsAPI/api/Email/SendEmail");
+                var uri = new Uri(Properties.Settings.Default.EmailApiUrl);
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(ASCIIEncoding.ASCII.GetBytes($"<USERNAME>:<PASSWORD>")));
                 client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 Models.DataControllerModels.SendEmailBindingModel model = new Models.DataControllerModels.SendEmailBindingModel();

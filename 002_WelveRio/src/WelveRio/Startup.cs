@@ -16,6 +16,9 @@ namespace WelveRio
         {
             OAuthBearerOptions = new OAuthBearerAuthenticationOptions();
             app.UseOAuthBearerAuthentication(OAuthBearerOptions);
+            // sign-in: the request's user manager and the object maps
+            app.CreatePerOwinContext(ApplicationUserManager.Create);
+            AutoMapperConfig.Initialize();
         }
     }
 }

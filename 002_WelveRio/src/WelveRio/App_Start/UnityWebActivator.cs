@@ -35,6 +35,9 @@ namespace WelveRio
                     default: return c.Resolve<QueryExecutorMSSQL>();
                 }
             });
+            // sign-in: audit log and request/licence helpers
+            container.RegisterType<IAuditLoggerService, AuditLoggerService>();
+            container.RegisterType<ILicenseHelperWrapper, LicenseHelperWrapper>();
             return container;
         }
     }

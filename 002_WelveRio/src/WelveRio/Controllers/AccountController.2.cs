@@ -1,10 +1,6 @@
 using AutoMapper;
-using WelveRio.ActionFilters;
-using WelveRio.Databases;
 using WelveRio.Helpers;
-using WelveRio.Helpers.LicenseHelper;
 using WelveRio.Models.DataControllerModels;
-using WelveRio.Middlewares;
 using WelveRio.Models.ModelContexts.Identity;
 using WelveRio.Models.ModelContexts.SQLServerContext;
 using WelveRio.Properties;
@@ -16,8 +12,6 @@ using Microsoft.Owin.Security;
 using Microsoft.Owin.Security.Cookies;
 using Microsoft.Owin.Security.OAuth;
 using Newtonsoft.Json;
-using Quartz;
-using RestSharp;
 using log4net;
 using System;
 using System.Data.Common;
@@ -33,7 +27,6 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
 using WelveRio.Models.ModelContexts.MySQLContext;
-using WelveRio.Helpers.ObjectHelper;
 
 namespace WelveRio.Controllers
 {
@@ -187,7 +180,7 @@ namespace WelveRio.Controllers
                                 return BadRequest("User is not active and not allow to login. Please ask your administrator.");
                             }
 
-                            tqquserdatabase checkUserDatabase = db.tqquserdatabases.Include("tQQDatabase")
+                            tqquserdatabase checkUserDatabase = db.tqquserdatabases.Include("tqqdatabase")
                                 .Where(s => s.UserId == user.Id && s.DatabaseId == model.DatabaseId).FirstOrDefault();
                             if (checkUserDatabase == null || checkUserDatabase.tqqdatabase.IsActive == false)
                             {

@@ -28,6 +28,7 @@ namespace WelveRio.Controllers
     public partial class AccountController : ApiController
     {
         [HttpPost]
+        [Route("UpdateMyUser")]
         [ActionName("UpdateMyUser")]
         public async Task<IHttpActionResult> UpdateMyUser(UpdateMyUserBindingModel model)
         {

@@ -9,7 +9,6 @@ using Microsoft.AspNet.Identity.Owin;
 using Microsoft.Owin.Security;
 using WelveRio.Models;
 using WelveRio.Providers;
-using WelveRio.Results;
 using Microsoft.Owin.Security.OAuth;
 using System.Web.Http.ModelBinding;
 using System.Net.Http;
@@ -19,7 +18,6 @@ using WelveRio.Models.DataControllerModels;
 using WelveRio.Models.ModelContexts.SQLServerContext;
 using WelveRio.Helpers;
 using WelveRio.Models.ModelContexts.MySQLContext;
-using WelveRio.Models.ModelContexts.PostgreSQLContext;
 using System.Data;
 
 namespace WelveRio.Controllers

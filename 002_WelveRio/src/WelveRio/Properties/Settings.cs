@@ -27,5 +27,29 @@ namespace WelveRio.Properties
         {
             get { return (string)this["BuyLicenseURL"]; }
         }
+
+        // sign-in: minutes a bearer token lives when tQQControl.ExpireTime is not set.
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("60")]
+        public int DefaultExpireTime
+        {
+            get { return (int)this["DefaultExpireTime"]; }
+        }
+
+        // The mail web API EmailService posts each mail to.
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("https://utils.example/AcmeUtilsAPI/api/Email/SendEmail")]
+        public string EmailApiUrl
+        {
+            get { return (string)this["EmailApiUrl"]; }
+        }
+
+        // Days before the licence's expiry from which the licence status warns.
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("30")]
+        public int DayBeforeExpireLicense
+        {
+            get { return (int)this["DayBeforeExpireLicense"]; }
+        }
     }
 }

@@ -16,21 +16,16 @@ using Microsoft.AspNet.Identity.Owin;
 using WelveRio.Models;
 using WelveRio.Helpers;
 using WelveRio.Providers;
-using WelveRio.Results;
-using WelveRio.Models.BindingModels;
-using WelveRio.Models.EqQViewModel;
 using WelveRio.Models.DataControllerModels;
 using System.Data;
 using System.Net.Http.Headers;
 using WelveRio.Models.ModelContexts.SQLServerContext;
 using WelveRio.Models.ModelContexts.MySQLContext;
-using ClosedXML.Excel;
 using Newtonsoft.Json;
 
 namespace WelveRio.Controllers
 {
     [Authorize]
-    [RoutePrefix("api/v1/Account")]
     public partial class AccountController : ApiController
     {
          #region DeleteUser
@@ -155,6 +150,7 @@ namespace WelveRio.Controllers
     }
         #endregion
 
+#if ACCOUNT_SENDOTP_COPY_A // left out: the copy in WelveRio/Controllers/AccountController.4.cs is built (README)
     #region SendOTP
 
     /// <summary>
@@ -229,5 +225,6 @@ namespace WelveRio.Controllers
     }
 
     #endregion
+#endif
     }
 }

@@ -1,7 +1,6 @@
 using WelveRio.Helpers;
 using WelveRio.Models;
 using WelveRio.Models.DataControllerModels;
-using WelveRio.Models.LogDataModels;
 using WelveRio.Models.ModelContexts.Identity;
 using WelveRio.Models.ModelContexts.SQLServerContext;
 using Microsoft.AspNet.Identity;

@@ -39,7 +39,9 @@ namespace WelveRio.Models.ModelContexts.PostgreSQLContext
         [StringLength(128)]
         public string SessionId { get; set; }
 
+        [ForeignKey("UserId")]
         public virtual tQQAspNetUser tQQAspNetUser { get; set; }
+        [ForeignKey("DatabaseId")]
         public virtual tQQDatabase tQQDatabase { get; set; }
     }
 }

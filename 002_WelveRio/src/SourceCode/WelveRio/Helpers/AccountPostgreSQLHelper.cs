@@ -7,12 +7,11 @@ using Microsoft.AspNet.Identity.EntityFramework;
 using Microsoft.Owin.Infrastructure;
 using Microsoft.Owin.Security;
 using Microsoft.Owin.Security.OAuth;
-using WelveRio.Models.Repository;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Security.Claims;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
@@ -286,7 +285,7 @@ namespace WelveRio.Helpers
 
                 if (model.Order != null)
                 {
-                    lstData = lstData.OrderBy(model.Order.FieldName + " " + model.Order.Type).ToList();
+                    lstData = lstData.AsQueryable().OrderBy(model.Order.FieldName + " " + model.Order.Type).ToList();
                 }
                 else
                 {
@@ -1235,7 +1234,7 @@ namespace WelveRio.Helpers
         }
 
         #region helper
-        private int CalculatorExpirePasswordDay(int? PasswordEffectiveDays, DateTime? PasswordCreatedDate, DateTime LastModifiedDate)
+        internal int CalculatorExpirePasswordDay(int? PasswordEffectiveDays, DateTime? PasswordCreatedDate, DateTime LastModifiedDate)
         {
             int result = -1;
             if (PasswordEffectiveDays.HasValue)
@@ -1259,7 +1258,7 @@ namespace WelveRio.Helpers
             return result;
         }
 
-        private string GenerateRandomPassword(GetSecurityOptionViewModel opts = null)
+        internal static string GenerateRandomPassword(GetSecurityOptionViewModel opts = null)
         {
             if (opts == null) opts = new GetSecurityOptionViewModel
             {
@@ -1320,7 +1319,7 @@ namespace WelveRio.Helpers
         /// <summary>
         /// Create a password validator from the user's security options
         /// </summary>
-        private PasswordValidator SetNewPasswordValidator(string userId)
+        internal PasswordValidator SetNewPasswordValidator(string userId)
         {
             GetSecurityOptionViewModel result = null;
             using (PostgreSQLEQQueryEntities context = new PostgreSQLEQQueryEntities())

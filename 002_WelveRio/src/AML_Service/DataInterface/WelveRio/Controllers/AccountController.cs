@@ -1,13 +1,10 @@
 using AutoMapper;
 using WelveRio.Helpers;
-using WelveRio.Helpers.Constants;
-using WelveRio.LogCollection;
+using static WelveRio.Helpers.Constants;
 using WelveRio.Models;
-using WelveRio.Models.BindingModels;
 using WelveRio.Models.DataControllerModels;
 using WelveRio.Models.ModelContexts.Identity;
 using WelveRio.Models.ModelContexts.MySQLContext;
-using WelveRio.Models.ModelContexts.PostgreSQLContext;
 using WelveRio.Models.ModelContexts.SQLServerContext;
 using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.Owin;

@@ -12,7 +12,7 @@ namespace WelveRio.Models.ModelContexts.Identity
     {
         public AspNetUser()
         {
-            
+            Id = Guid.NewGuid().ToString();
         }     
         public async Task<ClaimsIdentity> GenerateUserIdentityAsync(UserManager<AspNetUser> manager, string authenticationType)
         {

@@ -1,0 +1,36 @@
+using AutoMapper;
+using WelveRio.Models.DataControllerModels;
+using MySQL = WelveRio.Models.ModelContexts.MySQLContext;
+using PostgreSQL = WelveRio.Models.ModelContexts.PostgreSQLContext;
+using SQLServer = WelveRio.Models.ModelContexts.SQLServerContext;
+
+namespace WelveRio
+{
+    // The maps of the static Mapper.Map calls (entities of each DB system to the view models), set once at start.
+    public static class AutoMapperConfig
+    {
+        private static readonly object Gate = new object();
+        private static bool _initialized;
+
+        public static void Initialize()
+        {
+            lock (Gate)
+            {
+                if (_initialized) return;
+                Mapper.Initialize(cfg =>
+                {
+                    cfg.CreateMap<SQLServer.tQQControl, GetSettingControlViewModel>();
+                    cfg.CreateMap<MySQL.tqqcontrol, GetSettingControlViewModel>();
+                    cfg.CreateMap<PostgreSQL.tQQControl, GetSettingControlViewModel>();
+                    cfg.CreateMap<SQLServer.tQQSecurityOption, GetSecurityOptionViewModel>();
+                    cfg.CreateMap<MySQL.tqqsecurityoption, GetSecurityOptionViewModel>();
+                    cfg.CreateMap<PostgreSQL.tQQSecurityOption, GetSecurityOptionViewModel>();
+                    cfg.CreateMap<SQLServer.tQQAspNetUser, UserInfoCore>();
+                    cfg.CreateMap<MySQL.tqqaspnetuser, UserInfoCore>();
+                    cfg.CreateMap<PostgreSQL.tQQAspNetUser, UserInfoCore>();
+                });
+                _initialized = true;
+            }
+        }
+    }
+}
