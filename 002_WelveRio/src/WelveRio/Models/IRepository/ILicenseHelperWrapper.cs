@@ -1,8 +1,12 @@
 namespace WelveRio.Models.IRepository
 {
-    // Licence checks repositories call through LicenseHelperWrapper (written by the sign-in helper; this file has only the members the Database repositories use).
+    // The request/licence helpers repositories and controllers call through LicenseHelperWrapper (injected so they can be replaced).
     public interface ILicenseHelperWrapper
     {
+        string GetClientIPAddress();
+        bool IsExceedActiveQuery(string database);
+        bool IsExceedActiveView(string database);
         bool IsExceedDatabase();
+        bool IsAllowingEpilogue();
     }
 }
