@@ -17,7 +17,7 @@ using System.Data.Common;
 using System.Data.Entity;
 using System.IO;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Threading;
 using System.Threading.Tasks;
 using static WelveRio.Helpers.Constants;

@@ -463,7 +463,6 @@ namespace EntityFramework6.Providers
         /// </summary>
         protected override void RewriteBooleanComparisons(List<Token> t, ISet<string> booleanColumns, ISet<string> otherColumns)
         {
-            if (booleanColumns == null || booleanColumns.Count == 0) return;
             for (int i = 0; i < t.Count; i++)
             {
                 if (t[i].Kind != TokenKind.Sym || (t[i].Text != "=" && t[i].Text != "<>")) continue;
@@ -471,6 +470,14 @@ namespace EntityFramework6.Providers
                 while (left >= 0 && t[left].Kind == TokenKind.Space) left--;
                 int right = Next(t, i + 1);
                 if (left < 0 || right >= t.Count) continue;
+                // "0 = (CASE WHEN .. THEN cast(1 as boolean) ELSE cast(0 as boolean) END)": the null test of a nullable parameter
+                if (t[left].Kind == TokenKind.Num && (t[left].Text == "0" || t[left].Text == "1") && At(t, right, "(") && At(t, Next(t, right + 1), "CASE")
+                    && t.GetRange(right, Close(t, right) - right).Any(x => x.Is("boolean")))
+                {
+                    t[left] = new Token(TokenKind.Word, t[left].Text == "1" ? "TRUE" : "FALSE");
+                    continue;
+                }
+                if (booleanColumns == null || booleanColumns.Count == 0) continue;
                 int number, first, last; // the column reference spans first..last (alias.column)
                 if (t[left].Kind == TokenKind.Ident && t[right].Kind == TokenKind.Num)
                 {

@@ -15,8 +15,8 @@ namespace WelveRio.Tests
         {
             var config = new HttpConfiguration();
             WebApiConfig.Register(config);
-            using (var server = new HttpServer(config))
-            using (var client = new HttpClient(server))
+            var server = new HttpServer(config); // not disposed: that disposes the site's container, which WebApiConfig.Register resolves from
+            using (var client = new HttpClient(server, false))
             {
                 var body = new JObject { ["DatabaseType"] = databaseType, ["Data"] = Convert.ToBase64String(Encoding.UTF8.GetBytes(script)) };
                 var response = client.PostAsync("http://localhost/api/v1/TestParser/ParseFunction",
@@ -47,8 +47,8 @@ namespace WelveRio.Tests
         {
             var config = new HttpConfiguration();
             WebApiConfig.Register(config);
-            using (var server = new HttpServer(config))
-            using (var client = new HttpClient(server))
+            var server = new HttpServer(config); // not disposed: that disposes the site's container, which WebApiConfig.Register resolves from
+            using (var client = new HttpClient(server, false))
             {
                 var request = new HttpRequestMessage(HttpMethod.Get, "http://localhost/api/v1/TestParser/Health");
                 request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "forged.token");

@@ -37,7 +37,7 @@ namespace WelveRio.Filters
                 string controller = actionContext.ControllerContext.ControllerDescriptor.ControllerType.FullName;
                 string action = actionContext.ActionDescriptor.ActionName;
                 string ip = _licenseHelperWrapper.GetClientIPAddress();
-                var userAgent = HttpContext.Current.Request.UserAgent;
+                var userAgent = HttpContext.Current?.Request.UserAgent;
 
                 // fire-and-forget audit log
                 ThreadPool.QueueUserWorkItem(async _ =>

@@ -9,6 +9,7 @@ namespace WelveRio
         protected void Application_Start()
         {
             log4net.Config.XmlConfigurator.Configure();
+            AutoMapperConfig.Register();
             GlobalConfiguration.Configure(WebApiConfig.Register);
         }
     }

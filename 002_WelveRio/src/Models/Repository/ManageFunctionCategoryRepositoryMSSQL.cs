@@ -8,7 +8,7 @@ using System.Data.Entity;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 
 namespace WelveRio.Models.Repository
 {

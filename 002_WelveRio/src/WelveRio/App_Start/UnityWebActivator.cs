@@ -35,6 +35,11 @@ namespace WelveRio
                     default: return c.Resolve<QueryExecutorMSSQL>();
                 }
             });
+            // repository factory (function categories, SQL functions, audit log, embedded chart)
+            container.RegisterType<IRepositoryResolveFactory, Models.Repository.RepositoryResolveFactory>();
+            container.RegisterType<IManageQueryRepositoryPostgreSQLHelper, ManageQueryRepositoryPostgreSQLHelper>();
+            // no export strategy of the system database's server is in the build (ExportQueryResultMSSQL needs ReportHelper)
+            container.RegisterFactory<IExportQueryResultStrategy>(c => Models.Repository.RepositoryResolveFactory.NotAvailable<IExportQueryResultStrategy>("ExportQueryResult strategy"));
             return container;
         }
     }

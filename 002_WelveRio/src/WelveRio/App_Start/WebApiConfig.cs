@@ -26,12 +26,15 @@ namespace WelveRio
 
             config.MessageHandlers.Add(new SaveRequestHandler());
             config.MessageHandlers.Add(new TokenValidationHandler());
+            config.MessageHandlers.Add(new LanguageMessageHandler());
+            config.MessageHandlers.Add(container.Resolve<Filters.ForbiddenAuditHandler>());
 
             // Web API configuration and services
 
             // Configure Web API to use only bearer token authentication.
             config.SuppressDefaultHostAuthentication();
             config.Filters.Add(new HostAuthenticationFilter(OAuthDefaults.AuthenticationType));
+            config.Filters.Add(container.Resolve<Filters.AuditAuthorizationFilter>());
 
             // Web API routes
             config.MapHttpAttributeRoutes();

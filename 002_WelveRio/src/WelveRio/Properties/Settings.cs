@@ -20,6 +20,14 @@ namespace WelveRio.Properties
             get { return (string)this["SystemDatabaseServerType"]; }
         }
 
+        // Most rows a JSON/chart query answers at once (JsonBuilderRepository*).
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("1000")]
+        public int QueryJSONMaxBatchSize
+        {
+            get { return (int)this["QueryJSONMaxBatchSize"]; }
+        }
+
         // Where a user buys a licence (shown with the licence status).
         [ApplicationScopedSetting]
         [DefaultSettingValue("")]

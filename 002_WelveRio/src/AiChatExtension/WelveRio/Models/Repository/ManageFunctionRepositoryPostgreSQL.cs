@@ -5,7 +5,7 @@ using System.Data.Common;
 using System.Data.Entity;
 using System.IO;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Text;
 using System.Text.RegularExpressions;
 using AutoMapper;
@@ -1523,6 +1523,7 @@ namespace WelveRio.Models.Repository
 
                         var functionParameters = ent.tQQSQLFunctionParameters.Where(fa => fa.FunctionId == functionId);
                         ent.tQQSQLFunctionParameters.RemoveRange(functionParameters);
+                        ent.tQQSQLFunctionSyntaxs.RemoveRange(ent.tQQSQLFunctionSyntaxs.Where(fs => fs.FunctionId == functionId));
 
                         // Delete the main function record
                         ent.tQQSQLFunctions.Remove(function);

@@ -1,0 +1,9 @@
+namespace WelveRio.Models.DataControllerModels
+{
+    // Kind of saved object a graph-builder request runs (GraphBuilderRequestModel.TypeSupported).
+    public enum QueryType
+    {
+        Query,
+        View
+    }
+}

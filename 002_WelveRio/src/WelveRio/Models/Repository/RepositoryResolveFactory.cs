@@ -1,0 +1,81 @@
+using System;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using Unity;
+using WelveRio.Helpers;
+using WelveRio.Models.IRepository;
+
+namespace WelveRio.Models.Repository
+{
+    // Builds the repository class of the system database's server (read on every call, as ConnectionSQLModel.DBSystem is)
+    // with its dependencies from the application's container.
+    public class RepositoryResolveFactory : IRepositoryResolveFactory
+    {
+        private readonly IUnityContainer _container;
+
+        public RepositoryResolveFactory(IUnityContainer container)
+        {
+            _container = container;
+        }
+
+        public IManageFunctionRepository ResolveManageFunctionRepository()
+        {
+            return Resolve<IManageFunctionRepository, NotSupportedOnDBSystem, NotSupportedOnDBSystem, ManageFunctionRepositoryPostgreSQL>("ManageFunction");
+        }
+
+        public IManageFunctionCategoryRepository ResolveManageFunctionCategoryRepository()
+        {
+            return Resolve<IManageFunctionCategoryRepository, ManageFunctionCategoryRepositoryMSSQL, ManageFunctionCategoryRepositoryMySQL, ManageFunctionCategoryRepositoryPostgreSQL>("ManageFunctionCategory");
+        }
+
+        public IAuditRepository ResolveAuditRepository()
+        {
+            return Resolve<IAuditRepository, NotSupportedOnDBSystem, NotSupportedOnDBSystem, AuditRepositoryPostgreSQL>("Audit");
+        }
+
+        public IJsonBuilderRepository ResolveJsonBuilderRepository()
+        {
+            return Resolve<IJsonBuilderRepository, JsonBuilderRepositoryMSSQL, JsonBuilderRepositoryMySQL, JsonBuilderRepositoryPostgreSQL>("JsonBuilder");
+        }
+
+        public IUseQueryRepository ResolveUseQueryRepository()
+        {
+            return Resolve<IUseQueryRepository, NotSupportedOnDBSystem, NotSupportedOnDBSystem, UseQueryRepositoryPostgreSQL>("UseQuery");
+        }
+
+        // For a strategy or helper the product has no class of for the database system.
+        public static T NotAvailable<T>(string family)
+        {
+            return (T)new NotSupportedOnDBSystem(typeof(T), string.Format("The {0} is not available for the database system {1}.", family, ConnectionSQLModel.DBSystem)).GetTransparentProxy();
+        }
+
+        private TRepository Resolve<TRepository, TMSSQL, TMySQL, TPostgreSQL>(string family)
+        {
+            var dbSystem = ConnectionSQLModel.DBSystem;
+            Type type = dbSystem == Constants.DBSystemName.MySQL ? typeof(TMySQL)
+                : dbSystem == Constants.DBSystemName.PostgreSQL ? typeof(TPostgreSQL) : typeof(TMSSQL);
+            if (type == typeof(NotSupportedOnDBSystem))
+            {
+                return NotAvailable<TRepository>(family + " repository");
+            }
+            return (TRepository)_container.Resolve(type);
+        }
+
+        // Stands for a repository class the product has no version of for the database system: every member throws
+        // NotSupportedException, which the callers' own try/catch turns into their error answer.
+        private class NotSupportedOnDBSystem : RealProxy
+        {
+            private readonly string _message;
+
+            public NotSupportedOnDBSystem(Type repositoryInterface, string message) : base(repositoryInterface)
+            {
+                _message = message;
+            }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                return new ReturnMessage(new NotSupportedException(_message), (IMethodCallMessage)msg);
+            }
+        }
+    }
+}
