@@ -9,6 +9,7 @@ namespace WelveRio
         protected void Application_Start()
         {
             log4net.Config.XmlConfigurator.Configure();
+            AutoMapperConfig.Initialize();
             GlobalConfiguration.Configure(WebApiConfig.Register);
         }
     }

@@ -28,6 +28,8 @@ namespace WelveRio
                     cfg.CreateMap<SQLServer.tQQAspNetUser, UserInfoCore>();
                     cfg.CreateMap<MySQL.tqqaspnetuser, UserInfoCore>();
                     cfg.CreateMap<PostgreSQL.tQQAspNetUser, UserInfoCore>();
+                    // ManageFunctionRepositoryPostgreSQL.GetFunctionCategoriesPostgreSQL
+                    cfg.CreateMap<PostgreSQL.tQQSQLFunctionCategory, GetFunctionCategoryModel>();
                 });
                 _initialized = true;
             }

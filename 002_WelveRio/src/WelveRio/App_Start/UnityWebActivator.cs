@@ -38,6 +38,11 @@ namespace WelveRio
             // sign-in: audit log and request/licence helpers
             container.RegisterType<IAuditLoggerService, AuditLoggerService>();
             container.RegisterType<ILicenseHelperWrapper, LicenseHelperWrapper>();
+            // repository factory (function categories, SQL functions, audit log, embedded chart)
+            container.RegisterType<IRepositoryResolveFactory, Models.Repository.RepositoryResolveFactory>();
+            container.RegisterType<IManageQueryRepositoryPostgreSQLHelper, ManageQueryRepositoryPostgreSQLHelper>();
+            // no export strategy of the system database's server is in the build (ExportQueryResultMSSQL needs ReportHelper)
+            container.RegisterFactory<IExportQueryResultStrategy>(c => Models.Repository.RepositoryResolveFactory.NotAvailable<IExportQueryResultStrategy>("ExportQueryResult strategy"));
             return container;
         }
     }
