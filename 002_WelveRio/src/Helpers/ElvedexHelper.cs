@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Web;
-using WelveRio.DbModels;
 
 namespace WelveRio.Helpers
 {

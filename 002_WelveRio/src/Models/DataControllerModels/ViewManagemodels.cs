@@ -1,4 +1,3 @@
-using WelveRio.EntityModels;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

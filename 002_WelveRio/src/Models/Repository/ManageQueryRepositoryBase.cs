@@ -1,7 +1,6 @@
 using Constants = WelveRio.Helpers.Constants;
 using WelveRio.Models.DataControllerModels;
 using WelveRio.Models.IRepository;
-using WelveRio.Models.IService;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,8 +4,6 @@ using WelveRio.Models.DataControllerModels;
 using AutoMapper;
 using WelveRio.Helpers;
 using System.Linq;
-using WelveRio.Models.Entities;
-using WelveRio.Models.Repositories;
 using WelveRio.Models.IRepository;
 using WelveRio.Models.ModelContexts.SQLServerContext;
 

@@ -1,13 +1,10 @@
 using AutoMapper;
 using WelveRio.Helpers;
-using WelveRio.Helpers.HelperModels;
 using WelveRio.Models.DataControllerModels;
-using WelveRio.Models.DbExecutor.Interface;
 using WelveRio.Models.IRepository;
 using WelveRio.Models.IRepositoryHelpers;
 using WelveRio.Models.ModelContexts.SQLServerContext;
 using Newtonsoft.Json;
-using Quartz;
 using System;
 using System.Data.Entity;
 using System.Data.SqlClient;

@@ -8,7 +8,6 @@ using System.Data.Entity;
 using System.Linq;
 using System.Security;
 using static WelveRio.Helpers.Constants;
-using WelveRio.Helpers.Query;
 
 namespace WelveRio.Models.Repository
 {

@@ -11,9 +11,8 @@ using System.Linq;
 
 namespace WelveRio.Models.Repository
 {
-    public class ManageQueryRepositoryPostgreSQL : ManageQueryRepositoryBase
+    public partial class ManageQueryRepositoryPostgreSQL : ManageQueryRepositoryBase
     {
-        private readonly IPostgreSQLEQQDbContext _postgreSQLEQQDbContext;
 
         private UpdateQueryColumnsListViewModel UpdateColumnListPostgreSQL(UpdateCreatedQueryBindingModel model, string userId)
         {

@@ -1,7 +1,6 @@
 using AutoMapper;
 using WelveRio.Helpers;
 using WelveRio.Models.DataControllerModels;
-using WelveRio.Models.DataModel;
 using WelveRio.Models.IRepository;
 using WelveRio.Models.IRepositoryHelpers;
 using WelveRio.Models.ModelContexts.PostgreSQLContext;

@@ -35,6 +35,8 @@ namespace WelveRio
                     default: return c.Resolve<QueryExecutorMSSQL>();
                 }
             });
+            // views: the only export strategy (query results to CSV/JSON/XLSX/PDF), for ExportQueryResultContext.
+            container.RegisterType<IExportQueryResultStrategy, WelveRio.Models.Repository.ExportQueryResultMSSQL>();
             return container;
         }
     }

@@ -1,13 +1,9 @@
 using WelveRio.Models;
 using WelveRio.Models.DataControllerModels;
-using WelveRio.Models.SecurityModels;
-using Microsoft.SqlServer.TransactSql.ScriptDom;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using WelveRio.Services;
-using Portable.Licensing.Security.Cryptography;
 
 namespace WelveRio.Helpers
 {

@@ -4,7 +4,6 @@ using System.Web;
 using System;
 using WelveRio.Models;
 using WelveRio.Models.DataControllerModels;
-using WelveRio.Models.DataQueryGenerator.MySQL;
 
 namespace WelveRio.Helpers
 {

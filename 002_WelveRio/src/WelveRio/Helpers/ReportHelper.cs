@@ -325,7 +325,7 @@ namespace WelveRio.Helpers
                         {
                             foreach (var item in wb.Worksheets)
                             {
-                                item.Dispose();
+                                (item as IDisposable)?.Dispose();
                             }
                             wb.Dispose();
                             GC.Collect();

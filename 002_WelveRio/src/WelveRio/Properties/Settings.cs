@@ -27,5 +27,13 @@ namespace WelveRio.Properties
         {
             get { return (string)this["BuyLicenseURL"]; }
         }
+
+        // Two-level export: put the group column in the first data column (ReportHelper.ConvertListDataToXLSX2Level).
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("False")]
+        public bool Enabled2LevelExportGroup
+        {
+            get { return (bool)this["Enabled2LevelExportGroup"]; }
+        }
     }
 }

@@ -2,9 +2,6 @@ using AutoMapper;
 using WelveRio.Helpers;
 using WelveRio.Models.DataControllerModels;
 using WelveRio.Models.ModelContexts.SQLServerContext;
-using WelveRio.Models.ModelMapping;
-using WelveRio.Models.RequestModels;
-using WelveRio.Models.ViewModels;
 using Newtonsoft.Json;
 using ClosedXML.Excel;
 using OpenHtmlToPdf;
@@ -17,7 +14,6 @@ using System.Linq;
 using System.Web.Http;
 using WelveRio.Models.Repository;
 using WelveRio.Models.IRepository;
-using WelveRio.Helpers.Caching;
 using System.Net.Http;
 using Unity;
 

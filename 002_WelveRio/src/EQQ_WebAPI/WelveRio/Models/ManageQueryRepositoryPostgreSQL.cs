@@ -11,10 +11,8 @@ using WelveRio.Models.IRepository;
 
 namespace WelveRio.Models.Repository
 {
-    public class ManageQueryRepositoryPostgreSQL : ManageQueryRepositoryBase
+    public partial class ManageQueryRepositoryPostgreSQL : ManageQueryRepositoryBase
     {
-        private readonly IPostgreSQLEQQDbContext _postgreSQLEQQDbContext;
-        private readonly ILicenseHelperWrapper _licenseHelperWrapper;
 
         /// <summary>
         /// This is a subroutine updates the basic information of the selected query .

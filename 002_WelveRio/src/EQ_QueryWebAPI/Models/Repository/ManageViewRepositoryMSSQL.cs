@@ -1,9 +1,8 @@
 using WelveRio.Helpers;
-using WelveRio.Helpers.Constants;
+using static WelveRio.Helpers.Constants;
 using WelveRio.Models.DataControllerModels;
 using WelveRio.Models.IRepository;
 using WelveRio.Models.IRepositoryHelpers;
-using WelveRio.Models.ModelContexts.PostgreSQLContext;
 using WelveRio.Models.ModelContexts.SQLServerContext;
 using System;
 using System.Data.SqlClient;
@@ -417,7 +416,7 @@ namespace WelveRio.Models.Repository
                 }
                 else if (model.FileType == ExportType.XLSX.ToString())
                 {
-                    int limitRowExcelPerSheet = Constants.Constants.MaxRowExcelPerSheet;
+                    int limitRowExcelPerSheet = Constants.MaxRowExcelPerSheet;
                     ExcelExportInfo excelExportInfo = new ExcelExportInfo();
                     excelExportInfo.WorksheetToPopulate = testViewData.ViewName;
                     using (SQLServerEQQueryEntities context = _sQLServerEQQDbContext.Create())

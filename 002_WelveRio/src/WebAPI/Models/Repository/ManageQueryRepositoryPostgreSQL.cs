@@ -39,7 +39,7 @@ namespace WelveRio.Models.Repository
 
                 if (oldQuery == null)
                 {
-                    throw new Exception(string.Format("{0} is not found.", Enumeration.TableName.View.ToString()));
+                    throw new Exception(string.Format("{0} is not found.", "View"));
                 }
 
                 var listFunctionRelation = qxQuery.tQQSQLFunctionRelations.Where(fr => fr.SQLExecId == model.SQLExecId).ToList();
@@ -154,7 +154,7 @@ namespace WelveRio.Models.Repository
                 tQQSQLExec qxSQLExec = qxQuery.tQQSQLExecs.FirstOrDefault(s => s.SQLExecId == model.SQLExecId);
                 if (qxSQLExec == null)
                 {
-                    throw new Exception(string.Format("{0} is not found.", Enumeration.TableName.Query.ToString()));
+                    throw new Exception(string.Format("{0} is not found.", "Query"));
                 }
 
                 BooleanViewModel result = new BooleanViewModel(false);
@@ -208,7 +208,7 @@ namespace WelveRio.Models.Repository
                 tQQSQLExec qxSQLExec = qxQuery.tQQSQLExecs.FirstOrDefault(s => s.SQLExecId == model.SQLExecId);
                 if (qxSQLExec == null)
                 {
-                    throw new Exception(string.Format("{0} is not found.", Enumeration.TableName.Query.ToString()));
+                    throw new Exception(string.Format("{0} is not found.", "Query"));
                 }
 
                 BooleanViewModel result = new BooleanViewModel(false);

@@ -14,7 +14,7 @@ using System.Text.RegularExpressions;
 using System.Web;
 
 using MySql.Data.MySqlClient;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Data.Entity;
 
 namespace WelveRio.Models.Repository

@@ -14,5 +14,6 @@ namespace WelveRio.Models.DataControllerModels
         public string TableName { get; set; }
         public string TableAlias { get; set; }
         public List<GetViewJoinColumnViewModel> JoinColumn { get; set; }
+        public List<GetOnClauseRelationshipViewModel> OnClauses { get; set; }
     }
 }

@@ -6,11 +6,9 @@ using WelveRio.Models.ModelContexts.SQLServerContext;
 using WelveRio.Models.IRepository;
 using WelveRio.Models.DataControllerModels;
 using AutoMapper;
-using WelveRio.TFModels;
 using WelveRio.Helpers;
 using ILog = log4net.ILog;
 using System.Data.Entity;
-using WelveRio.Utilities;
 
 namespace WelveRio.Models.Repository
 {

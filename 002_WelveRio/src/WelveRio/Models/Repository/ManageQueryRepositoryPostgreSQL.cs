@@ -13,7 +13,7 @@ using System.Linq.Expressions;
 
 namespace WelveRio.Models.Repository
 {
-    public class ManageQueryRepositoryPostgreSQL : ManageQueryRepositoryBase
+    public partial class ManageQueryRepositoryPostgreSQL : ManageQueryRepositoryBase
     {
         private UpdateQueryParametersListViewModel UpdateParameterListPostgreSQL(
             UpdateCreatedQueryBindingModel model, string userId)

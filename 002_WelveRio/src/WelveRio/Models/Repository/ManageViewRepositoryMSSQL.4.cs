@@ -9,11 +9,12 @@ using System.Data.SqlClient;
 using System.Linq;
 using WelveRio.Helpers;
 using System.Data;
+using System.Data.Entity;
 using Microsoft.AspNet.Identity;
 
 namespace WelveRio.Models.Repository
 {
-    public class ManageViewRepositoryMSSQL: ManageViewRepositoryBase
+    public partial class ManageViewRepositoryMSSQL: ManageViewRepositoryBase
     {
         #region Update Table List        
 

@@ -13,7 +13,7 @@ using Newtonsoft.Json;
 
 namespace WelveRio.Models.Repository
 {
-    public class ManageViewRepositoryMSSQL: ManageViewRepositoryBase
+    public partial class ManageViewRepositoryMSSQL: ManageViewRepositoryBase
     {
 
         /// <summary>

@@ -1,9 +1,7 @@
 using WelveRio.Models.DataControllerModels;
-using WelveRio.Models.GenericModels;
 using WelveRio.Models.ModelContexts;
 using WelveRio.Models.ModelContexts.MySQLContext;
 using WelveRio.Models.ModelContexts.SQLServerContext;
-using WelveRio.Models.RawSQLModels;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 using MySql.Data.MySqlClient;
 using Npgsql;

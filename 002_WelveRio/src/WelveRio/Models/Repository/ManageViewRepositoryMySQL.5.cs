@@ -1,13 +1,9 @@
 using AutoMapper;
-using WelveRio.EntityFramework;
 using WelveRio.Helpers;
-using WelveRio.Models.Common;
 using WelveRio.Models.DataControllerModels;
-using WelveRio.Models.Factory;
 using WelveRio.Models.IRepository;
 using WelveRio.Models.ModelContexts;
 using WelveRio.Models.ModelContexts.MySQLContext;
-using WelveRio.Models.SQLCompanyModels;
 using log4net;
 using Newtonsoft.Json;
 using System;

@@ -7,15 +7,14 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Web;
 using System.Web.Http.Results;
 
 namespace WelveRio.Models.Repository
 {
-    public class ManageQueryRepositoryMSSQL : ManageQueryRepositoryBase
+    public partial class ManageQueryRepositoryMSSQL : ManageQueryRepositoryBase
     {
-        private readonly ISQLServerEQQDbContext _sQLServerEQQDbContext;
 
         private GetQueriesManageViewModel GetManageQueriesMSSQL(QueryModel model, string userId)
         {

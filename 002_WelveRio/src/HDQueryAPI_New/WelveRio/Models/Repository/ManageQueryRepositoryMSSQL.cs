@@ -14,10 +14,8 @@ namespace WelveRio.Models.Repository
 {
     #region MSSQL
 
-    public class ManageQueryRepositoryMSSQL : ManageQueryRepositoryBase
+    public partial class ManageQueryRepositoryMSSQL : ManageQueryRepositoryBase
     {
-        private readonly ISQLServerEQQDbContext _sQLServerEQQDbContext;
-        private readonly ILicenseHelperWrapper _licenseHelperWrapper;
 
         private static string GetTemplateFilePath(string folderPath, string fileName)
         {

@@ -2,11 +2,9 @@ using AutoMapper;
 using System;
 using System.Linq;
 using System.Web;
-using WelveRio.Models.Enums;
 using WelveRio.Models.DataControllerModels;
 using WelveRio.Models.ModelContexts.MySQLContext;
 using WelveRio.Models.IRepository;
-using WelveRio.Services;
 
 namespace WelveRio.Models.Repository
 {

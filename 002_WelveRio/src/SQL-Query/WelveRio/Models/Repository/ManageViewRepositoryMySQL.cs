@@ -1,6 +1,3 @@
-using WelveRio.Models.ColumnLookups;
-using WelveRio.Models.ControllerModels;
-using WelveRio.Models.DataController;
 using WelveRio.Models.DataControllerModels;
 using WelveRio.Models.IRepository;
 using WelveRio.Models.ModelContexts.MySQLContext;
