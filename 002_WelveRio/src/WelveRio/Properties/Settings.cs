@@ -67,5 +67,13 @@ namespace WelveRio.Properties
         {
             get { return (int)this["DayBeforeExpireLicense"]; }
         }
+
+        // Two-level export: put the group column in the first data column (ReportHelper.ConvertListDataToXLSX2Level).
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("False")]
+        public bool Enabled2LevelExportGroup
+        {
+            get { return (bool)this["Enabled2LevelExportGroup"]; }
+        }
     }
 }

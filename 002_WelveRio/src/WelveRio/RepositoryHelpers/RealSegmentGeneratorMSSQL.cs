@@ -1,6 +1,5 @@
 using WelveRio.Helpers;
 using WelveRio.Models.DataControllerModels;
-using WelveRio.Models.EFCustomModels;
 using WelveRio.Models.IRepositoryHelpers;
 
 namespace WelveRio.RepositoryHelpers

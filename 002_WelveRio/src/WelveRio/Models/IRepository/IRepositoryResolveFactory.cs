@@ -8,5 +8,7 @@ namespace WelveRio.Models.IRepository
         IAuditRepository ResolveAuditRepository();
         IJsonBuilderRepository ResolveJsonBuilderRepository();
         IUseQueryRepository ResolveUseQueryRepository();
+        IManageViewRepository ResolveManageViewRepository();
+        IManageQueryRepository ResolveManageQueryRepository();
     }
 }

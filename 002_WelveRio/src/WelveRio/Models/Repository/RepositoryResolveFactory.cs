@@ -43,6 +43,16 @@ namespace WelveRio.Models.Repository
             return Resolve<IUseQueryRepository, NotSupportedOnDBSystem, NotSupportedOnDBSystem, UseQueryRepositoryPostgreSQL>("UseQuery");
         }
 
+        public IManageViewRepository ResolveManageViewRepository()
+        {
+            return Resolve<IManageViewRepository, ManageViewRepositoryMSSQL, ManageViewRepositoryMySQL, NotSupportedOnDBSystem>("ManageView");
+        }
+
+        public IManageQueryRepository ResolveManageQueryRepository()
+        {
+            return Resolve<IManageQueryRepository, ManageQueryRepositoryMSSQL, NotSupportedOnDBSystem, ManageQueryRepositoryPostgreSQL>("ManageQuery");
+        }
+
         // For a strategy or helper the product has no class of for the database system.
         public static T NotAvailable<T>(string family)
         {
