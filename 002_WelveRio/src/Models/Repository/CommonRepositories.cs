@@ -1,6 +1,6 @@
 using AutoMapper;
 using WelveRio.Helpers;
-using WelveRio.Helpers.Constants;
+using static WelveRio.Helpers.Constants;
 using WelveRio.Models.DataControllerModels;
 using WelveRio.Models.ModelContexts.PostgreSQLContext;
 using WelveRio.Models.IRepository;

@@ -1,11 +1,7 @@
 using WelveRio.Helpers;
-using WelveRio.Models.Common;
 using WelveRio.Models.DataControllerModels;
 using WelveRio.Models.IRepository;
 using WelveRio.Models.ModelContexts.MySQLContext;
-using WelveRio.Models.ModelContexts.SybaseContextMd;
-using WelveRio.Models.ViewModel;
-using WelveRio.Query.QueryModel;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -171,7 +167,7 @@ namespace WelveRio.Models.Repository
 
                         Dictionary<int, int> columnSequence = new Dictionary<int, int>();
                         var listColumns = db.tqqsqlcreatorcolumns.AsNoTracking().Where(s => s.SQLExecId == sourceQueryId).ToList();
-                        var identities = listColumns.Select(r => r.CreatorColumnId).ToList();
+                        var identities = listColumns.Select(r => r.SeqNo).ToList();
                         for (int j = 0; j < listColumns.Count(); j++)
                         {
                             listColumns[j].SQLExecId = listQuerySource[i].SQLExecId;

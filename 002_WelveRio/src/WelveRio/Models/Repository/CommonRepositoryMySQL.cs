@@ -1,11 +1,9 @@
+using log4net;
 using WelveRio.Helpers;
 using WelveRio.Models.DataControllerModels;
 using WelveRio.Models.IRepository;
 using WelveRio.Models.IRepositoryHelpers;
 using WelveRio.Models.ModelContexts.MySQLContext;
-using WelveRio.Models.ModelContexts.PostgresDbContext;
-using WelveRio.QueryPlugins.PluginBase;
-using WelveRio.QueryPlugins.PluginBase.Commons;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 using Newtonsoft.Json;
 using Npgsql;
@@ -27,6 +25,7 @@ namespace WelveRio.Models.Repository
         private readonly IMySQLEQQDbContext _mySQLEQQDbContext;
         private IUtilityWrapper _utilityWrapper;
         private readonly IQueryExecutor _executor;
+        private static readonly ILog _log = LogManager.GetLogger(typeof(CommonRepositoryMySQL));
         public CommonRepositoryMySQL(IRepositoryResolveFactory repository, IMySQLEQQDbContext mySQLEQQDbContext, IUtilityWrapper utilityWrapper, IQueryExecutor executor)
         {
             _manageViewRepository = repository.ResolveManageViewRepository();

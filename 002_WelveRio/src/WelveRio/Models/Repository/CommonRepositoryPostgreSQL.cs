@@ -76,7 +76,7 @@ namespace WelveRio.Models.Repository
                         var destTableColumns = dbc.tQQTableColumns.AsNoTracking().Where(s => s.TableId == destTable.TableId).ToList();
                         for (int i = 0; i < sourceListColumns.Count; i++)
                         {
-                            tQQTableColumn destColumn = destTableColumns.Where(s => s.TableColumnName == sourceListColumns[i].TableColumnName).FirstOrDefault();
+                            tQQTableColumn destColumn = destTableColumns.Where(s => s.ColumnName == sourceListColumns[i].ColumnName).FirstOrDefault();
                             if (destColumn != null)
                                 tableColumnIdMap.Add(sourceListColumns[i].TableColumnId, destColumn.TableColumnId);
                         }

@@ -297,9 +297,9 @@ namespace WelveRio.Models.Repository
                                                 v.SQLViewId == originalFunctionRelation.SQLViewId &&
                                                 v.SQLViewConditionId == originalFunctionRelation.SQLViewConditionId);
                                             var updatedViewCondition = viewToAdd.tqqsqlviewconditions.FirstOrDefault(v =>
-                                                        (v.WhereJson?.Equals(originalViewCondition.WhereJson) == true || v.WhereJson == originalViewCondition.WhereJson) &&
+                                                        (v.FromValue?.Equals(originalViewCondition.FromValue) == true || v.FromValue == originalViewCondition.FromValue) &&
                                                         v.FunctionId == originalViewCondition.FunctionId &&
-                                                        (v.EditData?.Equals(originalViewCondition.EditData) == true || v.EditData == originalViewCondition.EditData) &&
+                                                        (v.ToValue?.Equals(originalViewCondition.ToValue) == true || v.ToValue == originalViewCondition.ToValue) &&
                                                         v.SQLViewTableId == originalViewCondition.SQLViewTableId &&
                                                         v.TableColumnId == originalViewCondition.TableColumnId);
                                             updatedViewConditionIdByFunction = updatedViewCondition?.SQLViewConditionId;
@@ -314,9 +314,9 @@ namespace WelveRio.Models.Repository
                                             var updatedViewColumn = viewToAdd.tqqsqlviewcolumns.FirstOrDefault(v =>
                                                         v.SQLViewTableId == originalViewColumn.SQLViewTableId &&
                                                         v.TableColumnId == originalViewColumn.TableColumnId &&
-                                                        v.ColumnType == originalViewColumn.ColumnType &&
-                                                        v.ColumnAlias == originalViewColumn.ColumnAlias &&
-                                                        v.ColumnExpression == originalViewColumn.ColumnExpression &&
+                                                        v.ExcelColumn == originalViewColumn.ExcelColumn &&
+                                                        v.NewColumnName == originalViewColumn.NewColumnName &&
+                                                        v.Expression == originalViewColumn.Expression &&
                                                         v.FunctionId == originalViewColumn.FunctionId);
                                             updatedViewColumnIdByFunction = updatedViewColumn?.SQLViewColumnId;
                                         }
