@@ -1,7 +1,6 @@
 // Stand-in for MetroFramework.Controls (MetroButton, MetroTextBox, MetroLabel, ... MetroGrid): WinForms controls with Metro's extra properties.
 using System.Drawing;
 using System.Windows.Forms;
-using MetroFramework.Fonts;
 
 namespace MetroFramework.Controls
 {
@@ -13,17 +12,7 @@ namespace MetroFramework.Controls
 
     public class MetroLabel : Label
     {
-        private MetroLabelWeight _fontWeight = MetroLabelWeight.Light;
-
-        public MetroLabelWeight FontWeight
-        {
-            get { return _fontWeight; }
-            set
-            {
-                _fontWeight = value;
-                Font = new Font(Font, value == MetroLabelWeight.Bold ? FontStyle.Bold : FontStyle.Regular);
-            }
-        }
+        public MetroLabelWeight FontWeight { get; set; } = MetroLabelWeight.Light;
     }
 
     public class MetroTextBox : TextBox
@@ -44,7 +33,7 @@ namespace MetroFramework.Controls
             set
             {
                 _fontSize = value;
-                Font = FontResolver.Sized(Font, value == MetroTextBoxSize.Small ? 12f : value == MetroTextBoxSize.Medium ? 14f : 18f, Font.Style);
+                Font = new Font(Font.FontFamily, value == MetroTextBoxSize.Medium ? 14f : 12f, Font.Style, GraphicsUnit.Pixel);
             }
         }
 

@@ -5,11 +5,11 @@ namespace MetroFramework
 
     public enum MetroThemeStyle { Default, Light }
 
-    public enum MetroTextBoxSize { Small, Medium, Tall }
+    public enum MetroTextBoxSize { Small, Medium }
 
-    public enum MetroCheckBoxSize { Small, Medium, Tall }
+    public enum MetroCheckBoxSize { Small, Medium }
 
-    public enum MetroLabelWeight { Light, Regular, Bold }
+    public enum MetroLabelWeight { Light, Regular }
 
-    public enum MetroTabControlWeight { Light, Regular, Bold }
+    public enum MetroTabControlWeight { Light, Regular }
 }

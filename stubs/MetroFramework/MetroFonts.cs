@@ -9,10 +9,5 @@ namespace MetroFramework.Fonts
         {
             return new Font(familyName, emSize, fontStyle, unit);
         }
-
-        internal static Font Sized(Font baseFont, float pixelSize, FontStyle style)
-        {
-            return new Font(baseFont.FontFamily, pixelSize, style, GraphicsUnit.Pixel);
-        }
     }
 }

@@ -46,8 +46,6 @@ namespace Microsoft.Web.Administration
 
         public int Count => _bindings.Count;
 
-        public Binding this[int index] => _bindings[index];
-
         public Binding Add(string bindingInformation, string bindingProtocol)
         {
             var binding = new Binding(bindingInformation, bindingProtocol);

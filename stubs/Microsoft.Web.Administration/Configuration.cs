@@ -44,7 +44,6 @@ namespace Microsoft.Web.Administration
         /// <summary>Sets an attribute; sslFlags given as names ("Ssl,SslNegotiateCert") is stored as its number, as IIS does.</summary>
         public object this[string attributeName]
         {
-            get { return Attributes[attributeName].Value; }
             set
             {
                 object stored = value;
@@ -92,22 +91,20 @@ namespace Microsoft.Web.Administration
                 var attribute = _element.Attribute(name);
                 if (name == "sslFlags")
                 {
-                    return new ConfigurationAttribute(name, attribute == null ? 0 : (int)attribute);
+                    return new ConfigurationAttribute(attribute == null ? 0 : (int)attribute);
                 }
-                return attribute == null ? null : new ConfigurationAttribute(name, attribute.Value);
+                return attribute == null ? null : new ConfigurationAttribute(attribute.Value);
             }
         }
     }
 
     public class ConfigurationAttribute
     {
-        internal ConfigurationAttribute(string name, object value)
+        internal ConfigurationAttribute(object value)
         {
-            Name = name;
             Value = value;
         }
 
-        public string Name { get; }
         public object Value { get; }
     }
 }

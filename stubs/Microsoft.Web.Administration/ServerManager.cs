@@ -10,13 +10,11 @@ namespace Microsoft.Web.Administration
 {
     public sealed class ServerManager : IDisposable
     {
-        public const string StateFileVariable = "IIS_APPLICATIONHOST_FILE";
-
         private readonly string _path;
 
         public ServerManager()
         {
-            _path = Environment.GetEnvironmentVariable(StateFileVariable);
+            _path = Environment.GetEnvironmentVariable("IIS_APPLICATIONHOST_FILE");
             if (string.IsNullOrEmpty(_path))
             {
                 _path = Path.Combine("/var/lib/iis-standin", "applicationHost.xml");

@@ -99,8 +99,6 @@ namespace Microsoft.Web.Administration
             _manager = manager;
         }
 
-        public int Count => _sites.Count;
-
         public Site this[string name] =>
             _sites.FirstOrDefault(s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase));
 

@@ -55,14 +55,6 @@ namespace ValraRia
         {
             return new ValraRiaModels
             {
-                siteBindings = siteBindings,
-                installedProfiles = installedProfiles,
-                frmValraRia = this,
-                tabEQQSelectedIndex = tabEQQ.SelectedIndex,
-                gridBindingRowsCount = gridBinding.Rows.Count,
-                txtSiteName = txtSiteName.Text,
-                txtPathWebSiteFolder = txtPathWebSiteFolder.Text,
-                cbApplicationPool = cbApplicationPool.Text,
                 cboDbTypeSelectedValue = cboDbType.SelectedValue,
                 sQLServerModel = new ValraRiaSQLServerModel
                 {
@@ -76,9 +68,7 @@ namespace ValraRia
                     txtPasswordEQQLogin = txtPasswordEQQLogin.Text,
                     txtRepasswordEQQLogin = txtRepasswordEQQLogin.Text,
                     txtEQQControlFolder = txtEQQControlFolder.Text,
-                    txtSeparateDbLocation = txtSeparateDbLocation.Text,
-                    rbSQLServerNewChecked = rbSQLServerNew.Checked,
-                    rbUseStdBkpChecked = rbUseStdBkp.Checked
+                    txtSeparateDbLocation = txtSeparateDbLocation.Text
                 },
                 mySQLModel = new ValraRiaMySQLModel
                 {

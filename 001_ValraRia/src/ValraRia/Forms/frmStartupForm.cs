@@ -15,7 +15,7 @@ namespace ValraRia
     /// The installer's start window: lists the installed profiles (HKLM\Software\ValraRia, written by SaveToProfile) and offers
     /// a new install, the upgrade or the uninstall of a profile, and the edit of a profile. frmValraRia closes it when it closes.
     /// </summary>
-    public partial class frmStartupForm : MetroForm
+    public class frmStartupForm : MetroForm
     {
         private BindingList<InstalledProfile> installedProfiles = new BindingList<InstalledProfile>();
         private readonly MetroLabel lblInfo = new MetroLabel();

@@ -2,12 +2,10 @@ using ValraRia.Model;
 using ValraRia.Properties;
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Data;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Web.Configuration;
 using System.Windows.Forms;
 using Item = ValraRia.Model.Item;
 
