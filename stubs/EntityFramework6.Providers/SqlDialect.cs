@@ -20,7 +20,7 @@ namespace EntityFramework6.Providers
     /// <summary>Rewrites T-SQL from the SQL Server generator (manifest "2012") into another dialect.</summary>
     internal abstract class SqlDialect
     {
-        public abstract string QuoteIdentifier(string name);
+        protected abstract string QuoteIdentifier(string name);
         protected abstract string MapType(string name, string args);
         protected abstract string MapFunction(string name);
         protected virtual string StringLiteral(string value) => "'" + value.Replace("'", "''") + "'";
@@ -56,7 +56,7 @@ namespace EntityFramework6.Providers
 
         // ---- tokens ----
 
-        internal static List<Token> Tokenize(string s)
+        private static List<Token> Tokenize(string s)
         {
             var list = new List<Token>();
             int i = 0;
@@ -340,7 +340,7 @@ namespace EntityFramework6.Providers
     {
         public static readonly MySqlDialect Instance = new MySqlDialect();
 
-        public override string QuoteIdentifier(string name) => "`" + name.Replace("`", "``") + "`";
+        protected override string QuoteIdentifier(string name) => "`" + name.Replace("`", "``") + "`";
 
         // MySQL reads a backslash in a literal as an escape; T-SQL does not.
         protected override string StringLiteral(string value) => base.StringLiteral(value.Replace("\\", "\\\\"));
@@ -395,7 +395,7 @@ namespace EntityFramework6.Providers
     {
         public static readonly PostgreSqlDialect Instance = new PostgreSqlDialect();
 
-        public override string QuoteIdentifier(string name) => "\"" + name.Replace("\"", "\"\"") + "\"";
+        protected override string QuoteIdentifier(string name) => "\"" + name.Replace("\"", "\"\"") + "\"";
 
         protected override string LimitClause(string limit, string offset) =>
             (limit == null ? "" : "LIMIT " + limit) + (offset == null ? "" : (limit == null ? "" : " ") + "OFFSET " + offset);

@@ -71,7 +71,7 @@ namespace EntityFramework6.Providers
 
         public override object GetValue(int ordinal) => Convert(inner.GetValue(ordinal), Expected(ordinal));
 
-        internal static object Convert(object value, Type type)
+        private static object Convert(object value, Type type)
         {
             if (type == null || value == null || value is DBNull || type.IsInstanceOfType(value)) return value;
             if (type == typeof(Guid)) return value is byte[] bytes ? new Guid(bytes) : new Guid(value.ToString());

@@ -14,7 +14,6 @@ namespace MailApi
     public static class Program
     {
         private const string SendEmailPath = "/AcmeUtilsAPI/api/Email/SendEmail";
-        private static readonly string[] TextFields = { "FromEmailName", "ToEmailAddress", "ToEmailName", "Subject", "Body", "MailConfigPrefix" };
         private static int count;
 
         public static void Main(string[] args)
@@ -49,7 +48,7 @@ namespace MailApi
                     body = reader.ReadToEnd();
                 var mail = ReadMail(body);
                 if (mail == null)
-                    (status, reply) = (400, new { Success = false, Message = "Expected the mail as JSON: text fields as strings, IsHtml true or false, and a ToEmailAddress." });
+                    (status, reply) = (400, new { Success = false, Message = "Expected the mail as a JSON object with a ToEmailAddress." });
                 else
                 {
                     var name = string.Format("{0:yyyyMMdd-HHmmss-fff}-{1}", DateTime.UtcNow, Interlocked.Increment(ref count));
@@ -66,18 +65,14 @@ namespace MailApi
             context.Response.Close();
         }
 
-        // The mail as a JSON object whose text fields are strings (or absent), IsHtml a boolean, with a recipient; else null.
+        // The mail as a JSON object with a recipient (a non-empty ToEmailAddress string); else null.
         private static JObject ReadMail(string body)
         {
             JObject mail;
             try { mail = JObject.Parse(body); }
             catch (JsonException) { return null; }
-            foreach (var field in TextFields)
-                if (mail[field] != null && mail[field].Type != JTokenType.String && mail[field].Type != JTokenType.Null)
-                    return null;
-            if (mail["IsHtml"] != null && mail["IsHtml"].Type != JTokenType.Boolean)
-                return null;
-            return string.IsNullOrWhiteSpace((string)mail["ToEmailAddress"]) ? null : mail;
+            var to = mail["ToEmailAddress"];
+            return to != null && to.Type == JTokenType.String && !string.IsNullOrWhiteSpace((string)to) ? mail : null;
         }
     }
 }

@@ -6,7 +6,7 @@ namespace System.Web.Http.Cors
     /// leaves every request and response as it is: cross-origin callers get no Access-Control-Allow-* headers.</summary>
     public static class CorsHttpConfigurationExtensions
     {
-        public const string CorsEnabledKey = "MS_CorsEnabledKey";
+        private const string CorsEnabledKey = "MS_CorsEnabledKey";
 
         public static void EnableCors(this HttpConfiguration httpConfiguration)
         {

@@ -10,13 +10,9 @@ namespace Microsoft.Owin
 {
     public interface IOwinContext
     {
-        IDictionary<string, object> Environment { get; }
-
         IAuthenticationManager Authentication { get; }
 
         T Get<T>(string key);
-
-        IOwinContext Set<T>(string key, T value);
     }
 
     /// <summary>One request's context: its environment, its authentication manager and the way to read the
@@ -41,11 +37,11 @@ namespace Microsoft.Owin
 
         internal AppBuilder App { get; }
 
-        public IDictionary<string, object> Environment { get; } = new Dictionary<string, object>(StringComparer.Ordinal);
+        private readonly Dictionary<string, object> _environment = new Dictionary<string, object>(StringComparer.Ordinal);
 
         public IAuthenticationManager Authentication { get; }
 
-        public string GetRequestHeader(string name) => _requestHeader(name);
+        internal string GetRequestHeader(string name) => _requestHeader(name);
 
         internal ClaimsPrincipal User
         {
@@ -61,17 +57,16 @@ namespace Microsoft.Owin
         public T Get<T>(string key)
         {
             object value;
-            return Environment.TryGetValue(key, out value) ? (T)value : default(T);
+            return _environment.TryGetValue(key, out value) ? (T)value : default(T);
         }
 
-        public IOwinContext Set<T>(string key, T value)
+        public void Set<T>(string key, T value)
         {
-            Environment[key] = value;
-            return this;
+            _environment[key] = value;
         }
 
         /// <summary>Identity of the given authentication type found in this request by the app's middleware, or null.</summary>
-        public ClaimsIdentity AuthenticateType(string authenticationType)
+        internal ClaimsIdentity AuthenticateType(string authenticationType)
         {
             if (App == null) return null;
             foreach (var hook in App.Hooks)
@@ -99,15 +94,12 @@ namespace Microsoft.Owin
             }
         }
 
-        /// <summary>Ends the request: middleware end steps, then disposal of the per-request objects.</summary>
+        /// <summary>Ends the request: disposes the per-request objects.</summary>
         public void Dispose()
         {
-            if (App != null)
-                foreach (var hook in App.Hooks)
-                    hook.EndRequest(this);
-            foreach (var value in Environment.Values)
+            foreach (var value in _environment.Values)
                 (value as IDisposable)?.Dispose();
-            Environment.Clear();
+            _environment.Clear();
         }
     }
 }

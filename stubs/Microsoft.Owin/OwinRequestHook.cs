@@ -3,7 +3,7 @@ using System.Security.Claims;
 
 namespace Microsoft.Owin
 {
-    /// <summary>A middleware as this host runs it: a step at request start, one at request end, and,
+    /// <summary>A middleware as this host runs it: a step at request start and,
     /// for authentication middleware, a way to read the identity of its authentication type from the request.</summary>
     public abstract class OwinRequestHook
     {
@@ -14,8 +14,6 @@ namespace Microsoft.Owin
         public virtual bool Active => false;
 
         public virtual void BeginRequest(OwinContext context) { }
-
-        public virtual void EndRequest(OwinContext context) { }
 
         public virtual ClaimsIdentity Authenticate(OwinContext context) => null;
     }

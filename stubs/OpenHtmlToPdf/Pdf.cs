@@ -1,6 +1,7 @@
 // Stand-in for OpenHtmlToPdf (Pdf.From(html).With...().Content()), which drives the native wkhtmltopdf renderer.
 // This one lays the HTML's text out as lines (a table row a line, cells split by " | ") on PDF pages in Helvetica,
-// with the header/footer settings wkhtmltopdf knows ([page] and [topage] in them are replaced), and writes the PDF itself.
+// with the header.left/header.center/footer.right settings and their font sizes ([page] and [topage] in them are replaced),
+// and the "orientation" global setting; it writes the PDF itself.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -57,9 +58,6 @@ namespace OpenHtmlToPdf
             {
                 HeaderLeft = Setting("header.left"),
                 HeaderCenter = Setting("header.center"),
-                HeaderRight = Setting("header.right"),
-                FooterLeft = Setting("footer.left"),
-                FooterCenter = Setting("footer.center"),
                 FooterRight = Setting("footer.right"),
                 HeaderFontSize = SettingNumber("header.fontSize", 9),
                 FooterFontSize = SettingNumber("footer.fontSize", 9)
@@ -78,7 +76,7 @@ namespace OpenHtmlToPdf
         }
 
         /// <summary>The text of the HTML body: a line per row, paragraph or break; table cells joined by " | ".</summary>
-        public static List<string> HtmlToLines(string html)
+        private static List<string> HtmlToLines(string html)
         {
             string text = Regex.Replace(html, @"<(head|style|script)\b.*?</\1\s*>", string.Empty, RegexOptions.IgnoreCase | RegexOptions.Singleline);
             text = Regex.Replace(text, @"\s+", " ");
@@ -96,7 +94,7 @@ namespace OpenHtmlToPdf
         private readonly double _width, _height;
         private readonly string _title;
 
-        public string HeaderLeft, HeaderCenter, HeaderRight, FooterLeft, FooterCenter, FooterRight;
+        public string HeaderLeft, HeaderCenter, FooterRight;
         public double HeaderFontSize = 9, FooterFontSize = 9;
 
         public TextPdfWriter(double width, double height, string title)
@@ -158,8 +156,8 @@ namespace OpenHtmlToPdf
         {
             var content = new StringBuilder();
             Func<string, string> pageText = a => a?.Replace("[page]", page.ToString()).Replace("[topage]", pageCount.ToString());
-            PlaceLine(content, pageText(HeaderLeft), pageText(HeaderCenter), pageText(HeaderRight), _height - Margin + LineHeight, HeaderFontSize);
-            PlaceLine(content, pageText(FooterLeft), pageText(FooterCenter), pageText(FooterRight), Margin - LineHeight, FooterFontSize);
+            PlaceLine(content, pageText(HeaderLeft), pageText(HeaderCenter), null, _height - Margin + LineHeight, HeaderFontSize);
+            PlaceLine(content, null, null, pageText(FooterRight), Margin - LineHeight, FooterFontSize);
             double y = _height - Margin - LineHeight;
             foreach (string line in lines)
             {

@@ -1,9 +1,7 @@
 // Stand-in for Portable.Licensing.License (package Portable.Licensing): a licence read from signed XML.
-// Format (whitespace between elements is ignored):
-//   <License><Id>guid</Id><Type>Trial|Standard</Type><Quantity>n</Quantity><Expiration>2027-12-31T00:00:00Z</Expiration>
-//     <Customer><Name/><Email/><Company/></Customer>
+// Format (whitespace between elements is ignored; other elements are signed with the rest but not read):
+//   <License><Id>guid</Id><Type>Trial|Standard</Type><Expiration>2027-12-31T00:00:00Z</Expiration>
 //     <ProductFeatures><Feature name="eqq-server">5</Feature>...</ProductFeatures>
-//     <AdditionalAttributes><Attribute name="mac">..</Attribute>...</AdditionalAttributes>
 //     <Signature>base64</Signature></License>
 // The signature is ECDSA P-256 with SHA-256 (DER-encoded, as `openssl dgst -sha256 -sign` writes it) over the UTF-8 text of
 // the License element without its Signature element, written without formatting (XElement.ToString(DisableFormatting)).
@@ -23,32 +21,15 @@ namespace Portable.Licensing
         Standard
     }
 
-    public class Customer
-    {
-        public string Name { get; private set; }
-        public string Email { get; private set; }
-        public string Company { get; private set; }
-
-        internal Customer(XElement element)
-        {
-            Name = (string)element?.Element("Name");
-            Email = (string)element?.Element("Email");
-            Company = (string)element?.Element("Company");
-        }
-    }
-
     public class License
     {
         private readonly XElement xml;
 
         public Guid Id { get; private set; }
         public LicenseType Type { get; private set; }
-        public int Quantity { get; private set; }
         /// <summary>Expiry moment in UTC.</summary>
         public DateTime Expiration { get; private set; }
-        public Customer Customer { get; private set; }
         public LicenseAttributes ProductFeatures { get; private set; }
-        public LicenseAttributes AdditionalAttributes { get; private set; }
 
         private License(XElement root)
         {
@@ -58,11 +39,8 @@ namespace Portable.Licensing
             if (!Enum.IsDefined(typeof(LicenseType), type))
                 throw new FormatException("License has an unknown <Type>.");
             Type = (LicenseType)Enum.Parse(typeof(LicenseType), type);
-            Quantity = XmlConvert.ToInt32(Required("Quantity"));
             Expiration = XmlConvert.ToDateTime(Required("Expiration"), XmlDateTimeSerializationMode.Utc);
-            Customer = new Customer(root.Element("Customer"));
-            ProductFeatures = new LicenseAttributes(root.Element("ProductFeatures"), "Feature");
-            AdditionalAttributes = new LicenseAttributes(root.Element("AdditionalAttributes"), "Attribute");
+            ProductFeatures = new LicenseAttributes(root.Element("ProductFeatures"));
         }
 
         /// <summary>Reads a licence; throws (XmlException, FormatException, ...) when the text is not a well-formed licence.

@@ -1,5 +1,5 @@
 // Stand-in for Portable.Licensing.LicenseAttributes (package Portable.Licensing): the named values of a licence
-// (<ProductFeatures><Feature name="..">value</Feature></ProductFeatures> and <AdditionalAttributes><Attribute name="..">).
+// (<ProductFeatures><Feature name="..">value</Feature></ProductFeatures>).
 using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
@@ -10,15 +10,15 @@ namespace Portable.Licensing
     {
         private readonly Dictionary<string, string> values = new Dictionary<string, string>();
 
-        internal LicenseAttributes(XElement container, string itemName)
+        internal LicenseAttributes(XElement container)
         {
             if (container == null)
                 return;
-            foreach (var item in container.Elements(itemName))
+            foreach (var item in container.Elements("Feature"))
             {
                 var name = (string)item.Attribute("name");
                 if (string.IsNullOrEmpty(name))
-                    throw new FormatException(string.Format("A <{0}> of the licence has no name.", itemName));
+                    throw new FormatException("A <Feature> of the licence has no name.");
                 values.Add(name, item.Value); // a repeated name throws: the licence is malformed
             }
         }
@@ -27,12 +27,6 @@ namespace Portable.Licensing
         public string Get(string key)
         {
             return values.TryGetValue(key, out var value) ? value : null;
-        }
-
-        /// <summary>All entries in licence order.</summary>
-        public IDictionary<string, string> GetAll()
-        {
-            return new Dictionary<string, string>(values);
         }
     }
 }

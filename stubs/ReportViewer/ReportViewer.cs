@@ -102,8 +102,8 @@ namespace Microsoft.Reporting.WebForms
             Value = dataSourceValue;
         }
 
-        public string Name { get; set; }
-        public object Value { get; set; }
+        public string Name { get; }
+        public object Value { get; }
     }
 
     public class ReportDataSourceCollection : Collection<ReportDataSource>
@@ -118,7 +118,7 @@ namespace Microsoft.Reporting.WebForms
             Values.Add(value);
         }
 
-        public string Name { get; set; }
+        public string Name { get; }
         public List<string> Values { get; } = new List<string>();
     }
 
@@ -128,6 +128,5 @@ namespace Microsoft.Reporting.WebForms
 
     public class Warning
     {
-        public string Message { get; set; }
     }
 }

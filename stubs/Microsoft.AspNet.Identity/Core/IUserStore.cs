@@ -8,7 +8,7 @@ namespace Microsoft.AspNet.Identity
     {
         TKey Id { get; }
 
-        string UserName { get; set; }
+        string UserName { get; }
     }
 
     public interface IUserStore<TUser, in TKey> : IDisposable where TUser : class, IUser<TKey>

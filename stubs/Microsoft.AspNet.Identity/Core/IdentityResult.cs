@@ -1,34 +1,23 @@
 // Stand-in for Microsoft.AspNet.Identity.IdentityResult, IdentityMessage and DefaultAuthenticationTypes (package Microsoft.AspNet.Identity.Core).
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Microsoft.AspNet.Identity
 {
     public class IdentityResult
     {
-        private static readonly IdentityResult SuccessResult = new IdentityResult(true);
-
-        public IdentityResult(params string[] errors) : this((IEnumerable<string>)errors) { }
-
-        public IdentityResult(IEnumerable<string> errors)
+        private IdentityResult(bool succeeded, string[] errors)
         {
-            Errors = (errors ?? Enumerable.Empty<string>()).ToList();
-            Succeeded = false;
+            Succeeded = succeeded;
+            Errors = errors;
         }
 
-        protected IdentityResult(bool success)
-        {
-            Succeeded = success;
-            Errors = new string[0];
-        }
+        public bool Succeeded { get; }
 
-        public bool Succeeded { get; private set; }
+        public IEnumerable<string> Errors { get; }
 
-        public IEnumerable<string> Errors { get; private set; }
+        public static IdentityResult Success { get; } = new IdentityResult(true, new string[0]);
 
-        public static IdentityResult Success => SuccessResult;
-
-        public static IdentityResult Failed(params string[] errors) => new IdentityResult(errors);
+        public static IdentityResult Failed(params string[] errors) => new IdentityResult(false, errors);
     }
 
     public class IdentityMessage

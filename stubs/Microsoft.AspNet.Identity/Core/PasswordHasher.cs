@@ -11,21 +11,14 @@ namespace Microsoft.AspNet.Identity
         SuccessRehashNeeded = 2
     }
 
-    public interface IPasswordHasher
-    {
-        string HashPassword(string password);
-
-        PasswordVerificationResult VerifyHashedPassword(string hashedPassword, string providedPassword);
-    }
-
     /// <summary>base64(0x00 | 16-byte salt | 32-byte PBKDF2-HMAC-SHA1 subkey, 1000 iterations).</summary>
-    public class PasswordHasher : IPasswordHasher
+    public class PasswordHasher
     {
         private const int SaltSize = 16;
         private const int SubkeySize = 32;
         private const int Iterations = 1000;
 
-        public virtual string HashPassword(string password)
+        public string HashPassword(string password)
         {
             if (password == null) throw new ArgumentNullException(nameof(password));
             var output = new byte[1 + SaltSize + SubkeySize];
@@ -37,7 +30,7 @@ namespace Microsoft.AspNet.Identity
             return Convert.ToBase64String(output);
         }
 
-        public virtual PasswordVerificationResult VerifyHashedPassword(string hashedPassword, string providedPassword)
+        public PasswordVerificationResult VerifyHashedPassword(string hashedPassword, string providedPassword)
         {
             if (providedPassword == null) throw new ArgumentNullException(nameof(providedPassword));
             if (hashedPassword == null) return PasswordVerificationResult.Failed;

@@ -1,16 +1,11 @@
-// Stand-in for Microsoft.AspNet.Identity.PasswordValidator / IIdentityValidator (package Microsoft.AspNet.Identity.Core).
+// Stand-in for Microsoft.AspNet.Identity.PasswordValidator (package Microsoft.AspNet.Identity.Core).
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
 namespace Microsoft.AspNet.Identity
 {
-    public interface IIdentityValidator<in T>
-    {
-        Task<IdentityResult> ValidateAsync(T item);
-    }
-
-    public class PasswordValidator : IIdentityValidator<string>
+    public class PasswordValidator
     {
         public int RequiredLength { get; set; }
 
@@ -22,7 +17,7 @@ namespace Microsoft.AspNet.Identity
 
         public bool RequireUppercase { get; set; }
 
-        public virtual Task<IdentityResult> ValidateAsync(string item)
+        public Task<IdentityResult> ValidateAsync(string item)
         {
             var password = item ?? string.Empty;
             var errors = new List<string>();

@@ -11,20 +11,19 @@ namespace Microsoft.AspNet.Identity
     {
         private const string SecurityStampClaimType = "AspNet.Identity.SecurityStamp";
         private const string ResetPasswordPurpose = "ResetPassword";
+        /// <summary>How long a password reset token stays valid.</summary>
+        private static readonly TimeSpan TokenLifespan = TimeSpan.FromDays(1);
 
         public UserManager(IUserStore<TUser, string> store)
         {
             Store = store ?? throw new ArgumentNullException(nameof(store));
         }
 
-        protected internal IUserStore<TUser, string> Store { get; set; }
+        private IUserStore<TUser, string> Store { get; }
 
-        public IPasswordHasher PasswordHasher { get; set; } = new PasswordHasher();
+        public PasswordHasher PasswordHasher { get; } = new PasswordHasher();
 
-        public IIdentityValidator<string> PasswordValidator { get; set; } = new PasswordValidator { RequiredLength = 6 };
-
-        /// <summary>How long a password reset token stays valid.</summary>
-        public TimeSpan TokenLifespan { get; set; } = TimeSpan.FromDays(1);
+        public PasswordValidator PasswordValidator { get; set; } = new PasswordValidator { RequiredLength = 6 };
 
         private IUserPasswordStore<TUser, string> PasswordStore => Require<IUserPasswordStore<TUser, string>>();
 
@@ -33,23 +32,19 @@ namespace Microsoft.AspNet.Identity
         private T Require<T>() where T : class =>
             Store as T ?? throw new NotSupportedException("The user store does not implement " + typeof(T).Name + ".");
 
-        public virtual Task<TUser> FindByIdAsync(string userId) => Store.FindByIdAsync(userId);
+        public Task<TUser> FindByNameAsync(string userName) => Store.FindByNameAsync(userName);
 
-        public virtual Task<TUser> FindByNameAsync(string userName) => Store.FindByNameAsync(userName);
+        public TUser FindById(string userId) => RunSync(() => Store.FindByIdAsync(userId));
 
-        public virtual Task<TUser> FindByEmailAsync(string email) => Require<IUserEmailStore<TUser, string>>().FindByEmailAsync(email);
+        public TUser FindByName(string userName) => RunSync(() => Store.FindByNameAsync(userName));
 
-        public TUser FindById(string userId) => RunSync(() => FindByIdAsync(userId));
-
-        public TUser FindByName(string userName) => RunSync(() => FindByNameAsync(userName));
-
-        public TUser FindByEmail(string email) => RunSync(() => FindByEmailAsync(email));
+        public TUser FindByEmail(string email) => RunSync(() => Require<IUserEmailStore<TUser, string>>().FindByEmailAsync(email));
 
         public IdentityResult UpdateSecurityStamp(string userId) => RunSync(() => UpdateSecurityStampAsync(userId));
 
         /// <summary>Checks the user name is given and free and the password passes the validator, then stores the user
         /// with the password's hash and a new security stamp.</summary>
-        public virtual async Task<IdentityResult> CreateAsync(TUser user, string password)
+        public async Task<IdentityResult> CreateAsync(TUser user, string password)
         {
             if (user == null) throw new ArgumentNullException(nameof(user));
             if (string.IsNullOrWhiteSpace(user.UserName))
@@ -62,7 +57,7 @@ namespace Microsoft.AspNet.Identity
             return IdentityResult.Success;
         }
 
-        public virtual async Task<IdentityResult> ChangePasswordAsync(string userId, string currentPassword, string newPassword)
+        public async Task<IdentityResult> ChangePasswordAsync(string userId, string currentPassword, string newPassword)
         {
             var user = await FindUserAsync(userId).ConfigureAwait(false);
             var hash = await PasswordStore.GetPasswordHashAsync(user).ConfigureAwait(false);
@@ -71,7 +66,7 @@ namespace Microsoft.AspNet.Identity
             return await UpdatePasswordAsync(user, newPassword).ConfigureAwait(false);
         }
 
-        public virtual async Task<IdentityResult> UpdateSecurityStampAsync(string userId)
+        private async Task<IdentityResult> UpdateSecurityStampAsync(string userId)
         {
             var user = await FindUserAsync(userId).ConfigureAwait(false);
             await StampStore.SetSecurityStampAsync(user, NewSecurityStamp()).ConfigureAwait(false);
@@ -79,8 +74,8 @@ namespace Microsoft.AspNet.Identity
             return IdentityResult.Success;
         }
 
-        /// <summary>A token bound to the user's id and current security stamp, valid for <see cref="TokenLifespan"/>.</summary>
-        public virtual async Task<string> GeneratePasswordResetTokenAsync(string userId)
+        /// <summary>A token bound to the user's id and current security stamp, valid for a day.</summary>
+        public async Task<string> GeneratePasswordResetTokenAsync(string userId)
         {
             var user = await FindUserAsync(userId).ConfigureAwait(false);
             var stamp = await StampStore.GetSecurityStampAsync(user).ConfigureAwait(false);
@@ -89,7 +84,7 @@ namespace Microsoft.AspNet.Identity
 
         /// <summary>Sets a new password when the token is valid for this user's current stamp and not expired;
         /// the stamp then changes, so the token cannot be used again.</summary>
-        public virtual async Task<IdentityResult> ResetPasswordAsync(string userId, string token, string newPassword)
+        public async Task<IdentityResult> ResetPasswordAsync(string userId, string token, string newPassword)
         {
             var user = await FindUserAsync(userId).ConfigureAwait(false);
             var stamp = await StampStore.GetSecurityStampAsync(user).ConfigureAwait(false);
@@ -99,18 +94,14 @@ namespace Microsoft.AspNet.Identity
         }
 
         /// <summary>Identity of the given authentication type with the user's id, name and security stamp claims.</summary>
-        public virtual async Task<ClaimsIdentity> CreateIdentityAsync(TUser user, string authenticationType)
+        public async Task<ClaimsIdentity> CreateIdentityAsync(TUser user, string authenticationType)
         {
             if (user == null) throw new ArgumentNullException(nameof(user));
             var identity = new ClaimsIdentity(authenticationType, ClaimTypes.Name, ClaimTypes.Role);
             identity.AddClaim(new Claim(ClaimTypes.NameIdentifier, user.Id, ClaimValueTypes.String));
             identity.AddClaim(new Claim(ClaimTypes.Name, user.UserName, ClaimValueTypes.String));
-            var stampStore = Store as IUserSecurityStampStore<TUser, string>;
-            if (stampStore != null)
-            {
-                var stamp = await stampStore.GetSecurityStampAsync(user).ConfigureAwait(false);
-                if (stamp != null) identity.AddClaim(new Claim(SecurityStampClaimType, stamp));
-            }
+            var stamp = await StampStore.GetSecurityStampAsync(user).ConfigureAwait(false);
+            if (stamp != null) identity.AddClaim(new Claim(SecurityStampClaimType, stamp));
             return identity;
         }
 
@@ -141,15 +132,6 @@ namespace Microsoft.AspNet.Identity
 
         private static T RunSync<T>(Func<Task<T>> work) => Task.Run(work).GetAwaiter().GetResult();
 
-        public void Dispose()
-        {
-            Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-
-        protected virtual void Dispose(bool disposing)
-        {
-            if (disposing) Store.Dispose();
-        }
+        public void Dispose() => Store.Dispose();
     }
 }

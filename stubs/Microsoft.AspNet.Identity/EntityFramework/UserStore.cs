@@ -21,7 +21,7 @@ namespace Microsoft.AspNet.Identity.EntityFramework
             Context = context ?? throw new ArgumentNullException(nameof(context));
         }
 
-        public DbContext Context { get; private set; }
+        private DbContext Context { get; set; }
 
         /// <summary>When true, disposing the store disposes the context.</summary>
         public bool DisposeContext { get; set; }

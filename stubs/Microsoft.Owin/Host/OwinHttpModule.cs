@@ -128,12 +128,6 @@ namespace System.Web
 {
     public static class HttpContextExtensions
     {
-        public static IOwinContext GetOwinContext(this HttpContext context) =>
-            Microsoft.Owin.Host.SystemWeb.OwinHttpModule.GetContext(new HttpContextWrapper(context));
-
-        public static IOwinContext GetOwinContext(this HttpContextBase context) =>
-            Microsoft.Owin.Host.SystemWeb.OwinHttpModule.GetContext(context);
-
         public static IOwinContext GetOwinContext(this HttpRequest request) =>
             Microsoft.Owin.Host.SystemWeb.OwinHttpModule.GetContext(request.RequestContext.HttpContext);
     }

@@ -1,5 +1,4 @@
 // Stand-in for Owin.IAppBuilder (package Owin) and Microsoft.Owin.Builder.AppBuilder (package Microsoft.Owin).
-using System;
 using System.Collections.Generic;
 using Microsoft.Owin;
 using Owin;
@@ -9,9 +8,7 @@ namespace Owin
     /// <summary>What a Startup class configures. Middleware here are <see cref="OwinRequestHook"/> objects.</summary>
     public interface IAppBuilder
     {
-        IDictionary<string, object> Properties { get; }
-
-        IAppBuilder Use(object middleware, params object[] args);
+        IAppBuilder Use(OwinRequestHook middleware);
     }
 }
 
@@ -21,14 +18,9 @@ namespace Microsoft.Owin.Builder
     {
         internal readonly List<OwinRequestHook> Hooks = new List<OwinRequestHook>();
 
-        public IDictionary<string, object> Properties { get; } = new Dictionary<string, object>(StringComparer.Ordinal);
-
-        public IAppBuilder Use(object middleware, params object[] args)
+        public IAppBuilder Use(OwinRequestHook middleware)
         {
-            var hook = middleware as OwinRequestHook;
-            if (hook == null)
-                throw new NotSupportedException("Only OwinRequestHook middleware is supported by this host.");
-            Hooks.Add(hook);
+            Hooks.Add(middleware);
             return this;
         }
     }

@@ -1,13 +1,11 @@
 // Stand-in for Microsoft.Owin.Security.IAuthenticationManager (package Microsoft.Owin).
-using System.Collections.Generic;
-using System.Linq;
 using System.Security.Claims;
 
 namespace Microsoft.Owin.Security
 {
     public interface IAuthenticationManager
     {
-        ClaimsPrincipal User { get; set; }
+        ClaimsPrincipal User { get; }
 
         void SignIn(AuthenticationProperties properties, params ClaimsIdentity[] identities);
 
@@ -16,8 +14,9 @@ namespace Microsoft.Owin.Security
         void Challenge(params string[] authenticationTypes);
     }
 
-    /// <summary>Keeps what the request asked of the authentication middleware (sign-in grant, sign-out, challenge);
-    /// the middleware of the matching type acts on it when the request ends.</summary>
+    /// <summary>Keeps in the request's environment what the request asked of the authentication middleware
+    /// (sign-in grant, sign-out, challenge). This app runs no middleware that acts on them: its bearer tokens are
+    /// issued by the sign-in actions themselves.</summary>
     internal class AuthenticationManager : IAuthenticationManager
     {
         private readonly OwinContext _context;
@@ -27,30 +26,17 @@ namespace Microsoft.Owin.Security
             _context = context;
         }
 
-        public ClaimsPrincipal User
-        {
-            get { return _context.User; }
-            set { _context.User = value; }
-        }
+        public ClaimsPrincipal User => _context.User;
 
         public void SignIn(AuthenticationProperties properties, params ClaimsIdentity[] identities)
         {
-            var grant = new ClaimsPrincipal(identities);
-            _context.Set("security.SignIn", grant);
+            _context.Set("security.SignIn", new ClaimsPrincipal(identities));
             _context.Set("security.SignInProperties", properties ?? new AuthenticationProperties());
-            var revoked = _context.Get<string[]>("security.SignOut");
-            if (revoked != null)
-                _context.Set("security.SignOut", revoked.Where(t => identities.All(i => i.AuthenticationType != t)).ToArray());
         }
 
         public void SignOut(params string[] authenticationTypes)
         {
-            var revoked = new List<string>(_context.Get<string[]>("security.SignOut") ?? new string[0]);
-            revoked.AddRange(authenticationTypes);
-            _context.Set("security.SignOut", revoked.Distinct().ToArray());
-            var grant = _context.Get<ClaimsPrincipal>("security.SignIn");
-            if (grant != null)
-                _context.Set("security.SignIn", new ClaimsPrincipal(grant.Identities.Where(i => !revoked.Contains(i.AuthenticationType))));
+            _context.Set("security.SignOut", authenticationTypes);
         }
 
         public void Challenge(params string[] authenticationTypes)

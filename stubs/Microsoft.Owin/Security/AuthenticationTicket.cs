@@ -19,12 +19,11 @@ namespace Microsoft.Owin.Security
         public AuthenticationProperties Properties { get; private set; }
     }
 
-    /// <summary>Ticket properties; issue/expiry time and persistence live in the dictionary so they travel with it.</summary>
+    /// <summary>Ticket properties; issue and expiry times live in the dictionary so they travel with it.</summary>
     public class AuthenticationProperties
     {
         private const string IssuedKey = ".issued";
         private const string ExpiresKey = ".expires";
-        private const string PersistentKey = ".persistent";
 
         public AuthenticationProperties() : this(null) { }
 
@@ -34,16 +33,6 @@ namespace Microsoft.Owin.Security
         }
 
         public IDictionary<string, string> Dictionary { get; private set; }
-
-        public bool IsPersistent
-        {
-            get { return Dictionary.ContainsKey(PersistentKey); }
-            set
-            {
-                if (value) Dictionary[PersistentKey] = string.Empty;
-                else Dictionary.Remove(PersistentKey);
-            }
-        }
 
         public DateTimeOffset? IssuedUtc
         {

@@ -9,10 +9,10 @@ namespace Microsoft.Owin.Security.OAuth
 {
     public class OAuthBearerAuthenticationOptions
     {
-        public string AuthenticationType { get; set; } = OAuthDefaults.AuthenticationType;
+        public string AuthenticationType { get; } = OAuthDefaults.AuthenticationType;
 
-        /// <summary>Signs and reads access tokens; <see cref="SignedTicketFormat"/> unless the app sets another.</summary>
-        public ISecureDataFormat<AuthenticationTicket> AccessTokenFormat { get; set; } = new SignedTicketFormat();
+        /// <summary>Signs and reads access tokens.</summary>
+        public ISecureDataFormat<AuthenticationTicket> AccessTokenFormat { get; } = new SignedTicketFormat();
     }
 
     /// <summary>Reads "Authorization: Bearer &lt;token&gt;" and turns a valid token into its identity.</summary>

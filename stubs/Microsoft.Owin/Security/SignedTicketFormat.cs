@@ -17,15 +17,7 @@ namespace Microsoft.Owin.Security
     {
         private const byte FormatVersion = 1;
         private static readonly Lazy<byte[]> ConfiguredKey = new Lazy<byte[]>(ReadKey);
-        private readonly byte[] _key;
-
-        public SignedTicketFormat() : this(ConfiguredKey.Value) { }
-
-        public SignedTicketFormat(byte[] key)
-        {
-            if (key == null || key.Length < 32) throw new ArgumentException("The signing key must have at least 32 bytes.", nameof(key));
-            _key = key;
-        }
+        private readonly byte[] _key = ConfiguredKey.Value;
 
         public string Protect(AuthenticationTicket data)
         {
@@ -129,7 +121,12 @@ namespace Microsoft.Owin.Security
         private static byte[] ReadKey()
         {
             var configured = ConfigurationManager.AppSettings["owin:AccessTokenKey"];
-            if (!string.IsNullOrEmpty(configured)) return Convert.FromBase64String(configured);
+            if (!string.IsNullOrEmpty(configured))
+            {
+                var configuredKey = Convert.FromBase64String(configured);
+                if (configuredKey.Length < 32) throw new ArgumentException("The signing key owin:AccessTokenKey must have at least 32 bytes.");
+                return configuredKey;
+            }
             var key = new byte[32];
             using (var rng = RandomNumberGenerator.Create()) rng.GetBytes(key);
             return key;

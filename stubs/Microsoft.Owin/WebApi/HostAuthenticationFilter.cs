@@ -12,18 +12,18 @@ namespace System.Web.Http
     /// one authentication type finds in the request (e.g. a valid bearer token); otherwise it stays as it is.</summary>
     public class HostAuthenticationFilter : IAuthenticationFilter
     {
+        private readonly string _authenticationType;
+
         public HostAuthenticationFilter(string authenticationType)
         {
-            AuthenticationType = authenticationType ?? throw new ArgumentNullException(nameof(authenticationType));
+            _authenticationType = authenticationType ?? throw new ArgumentNullException(nameof(authenticationType));
         }
-
-        public string AuthenticationType { get; }
 
         public bool AllowMultiple => true;
 
         public Task AuthenticateAsync(HttpAuthenticationContext context, CancellationToken cancellationToken)
         {
-            var identity = OwinHttpModule.GetContext(context.Request).AuthenticateType(AuthenticationType);
+            var identity = OwinHttpModule.GetContext(context.Request).AuthenticateType(_authenticationType);
             if (identity != null)
                 context.Principal = new ClaimsPrincipal(identity);
             return Task.FromResult(0);
