@@ -3,7 +3,7 @@ using WelveRio.Models.IRepository;
 
 namespace WelveRio.Models.Repository
 {
-    // Missing in the first commit; its members are CommonRepositoryMySQL/PostgreSQL's overrides.
+    // The base of CommonRepositoryMySQL/PostgreSQL: the members they override.
     public abstract class CommonRepositoryBase : ICommonRepository
     {
         public abstract CloneDataFromRDBMSToRDBMSViewMode CloneDataFromDBToDB(CloneDataFromDBToDBBindingModel model, string userId);

@@ -10,7 +10,7 @@ using WelveRio.Models.ModelContexts.SQLServerContext;
 
 namespace WelveRio.Models.Repository
 {
-    // The SQL Server bodies of GetQueryParameterDetail, ExecuteQuery and the parameter correction, which no piece held.
+    // The SQL Server bodies of GetQueryParameterDetail, ExecuteQuery and the parameter correction.
     public partial class ManageQueryRepositoryMSSQL : ManageQueryRepositoryBase
     {
         /// <summary>

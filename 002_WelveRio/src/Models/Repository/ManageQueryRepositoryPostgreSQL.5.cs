@@ -14,7 +14,7 @@ using WelveRio.Models.ModelContexts.PostgreSQLContext;
 
 namespace WelveRio.Models.Repository
 {
-    // The PostgreSQL bodies of ExecuteQuery and of the parameter correction in GenerateQuery, which no piece held.
+    // The PostgreSQL bodies of ExecuteQuery and of the parameter correction in GenerateQuery.
     public partial class ManageQueryRepositoryPostgreSQL : ManageQueryRepositoryBase
     {
         /// <summary>

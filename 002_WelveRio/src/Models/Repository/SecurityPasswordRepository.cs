@@ -23,7 +23,7 @@ namespace WelveRio.Models.Repository
     {
         private readonly ISecurityPasswordRepositoryMySQLHelper _securityPasswordHelper = new SecurityPasswordRepositoryMySQLHelper(new MySQLEQQDbContext());
 
-        // Missing in the first commit; as in SecurityPasswordRepositoryPostgreSQL, the password settings row is neither created nor deleted.
+        // As in SecurityPasswordRepositoryPostgreSQL, the password settings row is neither created nor deleted.
         public override CreateSecurityPasswordViewModel CreateSecurityPassword(CreateSecurityPasswordBindingModel model, string userId)
         {
             throw new NotSupportedException();
@@ -280,7 +280,7 @@ namespace WelveRio.Models.Repository
     {
         private readonly ISecurityPasswordRepositoryMSSQLHelper _securityPasswordHelper = new SecurityPasswordRepositoryMSSQLHelper(new SQLServerEQQDbContext());
 
-        // Missing in the first commit; as in SecurityPasswordRepositoryPostgreSQL, the password settings row is neither created nor deleted.
+        // As in SecurityPasswordRepositoryPostgreSQL, the password settings row is neither created nor deleted.
         public override CreateSecurityPasswordViewModel CreateSecurityPassword(CreateSecurityPasswordBindingModel model, string userId)
         {
             throw new NotSupportedException();

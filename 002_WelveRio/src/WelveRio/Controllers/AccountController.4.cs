@@ -9,6 +9,7 @@ using Microsoft.AspNet.Identity.Owin;
 using Microsoft.Owin.Security;
 using WelveRio.Models;
 using WelveRio.Providers;
+using WelveRio.Results;
 using Microsoft.Owin.Security.OAuth;
 using System.Web.Http.ModelBinding;
 using System.Net.Http;

@@ -1,5 +1,6 @@
 using WelveRio.Models;
 using WelveRio.Models.DataControllerModels;
+using Microsoft.SqlServer.TransactSql.ScriptDom;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
-using WelveRio.Models;
 using WelveRio.Models.DataControllerModels;
 
 namespace WelveRio.Helpers
@@ -72,10 +71,9 @@ namespace WelveRio.Helpers
             {
                 return epilogue;
             }
-            GetObjectWrapperCharacter wrapper = Utility.GetObjectWrapperChar();
             string prefix = ConnectionSQLModel.DBSystem == Constants.DBSystemName.MSSQL ? "[" + catalog + "].."
                 : ConnectionSQLModel.DBSystem == Constants.DBSystemName.PostgreSQL ? "\"" + catalog + "_FDW\"."
-                : wrapper.LeftWrapper + catalog + wrapper.RightWrapper + ".";
+                : "`" + catalog + "`.";
             return Regex.Replace(epilogue, @"\b(FROM|JOIN|UPDATE|INTO)(\s+)(?![@#(])([\[`""]?[A-Za-z_][\w$]*[\]`""]?)(?!\s*\.|[\w\]`""]|\()",
                 m => m.Groups[1].Value + m.Groups[2].Value + prefix + m.Groups[3].Value, RegexOptions.IgnoreCase);
         }
@@ -305,13 +303,13 @@ namespace WelveRio.Helpers
                     .Add(GenerateViewCondition(condition, subject, dataType.ToLower()));
             }
 
-            string generatedSQL = createdViewSegment + "\r\nSELECT " + string.Join(",\r\n", columnDetails) + "\r\nFROM " + string.Join("\r\n", tableDetails)
+            string select = "SELECT " + string.Join(",\r\n", columnDetails) + "\r\nFROM " + string.Join("\r\n", tableDetails)
                 + (conditionDetails.Count > 0 ? "\r\nWHERE " + string.Join("\r\nAND ", conditionDetails) : string.Empty);
             if (customConditionDetails.Count > 0)
             {
-                generatedSQL = createdViewSegment + "\r\nSELECT * FROM ( " + generatedSQL.Substring(createdViewSegment.Length + 2) + ") AS " + l + "TempTable" + r + " WHERE " + string.Join("\r\nAND ", customConditionDetails);
+                select = "SELECT * FROM ( " + select + ") AS " + l + "TempTable" + r + " WHERE " + string.Join("\r\nAND ", customConditionDetails);
             }
-            return generatedSQL;
+            return createdViewSegment + "\r\n" + select;
         }
 
         private static string GenerateViewCondition(GetViewConditionListViewModel condition, string subject, string dataType)

@@ -16,11 +16,13 @@ using Microsoft.AspNet.Identity.Owin;
 using WelveRio.Models;
 using WelveRio.Helpers;
 using WelveRio.Providers;
+using WelveRio.Results;
 using WelveRio.Models.DataControllerModels;
 using System.Data;
 using System.Net.Http.Headers;
 using WelveRio.Models.ModelContexts.SQLServerContext;
 using WelveRio.Models.ModelContexts.MySQLContext;
+using ClosedXML.Excel;
 using Newtonsoft.Json;
 
 namespace WelveRio.Controllers

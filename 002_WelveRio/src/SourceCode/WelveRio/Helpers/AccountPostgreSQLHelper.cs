@@ -7,6 +7,7 @@ using Microsoft.AspNet.Identity.EntityFramework;
 using Microsoft.Owin.Infrastructure;
 using Microsoft.Owin.Security;
 using Microsoft.Owin.Security.OAuth;
+using WelveRio.Models.Repository;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;

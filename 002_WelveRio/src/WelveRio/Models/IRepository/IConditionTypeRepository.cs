@@ -1,12 +1,7 @@
-using WelveRio.Models.DataControllerModels;
-
 namespace WelveRio.Models.IRepository
 {
-    // The public members of ConditionTypeRepositoryBase.
+    // Implemented by ConditionTypeRepositoryBase; no caller in the build goes through its members.
     public interface IConditionTypeRepository
     {
-        GetConditionTypesViewModel GetConditionTypes(QueryModel model);
-        GetConditionTypesViewModel GetConditionTypesByDataType(QueryModel model);
-        GetConditionTypesViewModel GetForListTypes(QueryModel model);
     }
 }

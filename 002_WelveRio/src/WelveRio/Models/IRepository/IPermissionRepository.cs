@@ -1,11 +1,7 @@
-using WelveRio.Models.DataControllerModels;
-
 namespace WelveRio.Models.IRepository
 {
-    // The public members of PermissionRepositoryBase.
+    // Implemented by PermissionRepositoryBase; no caller in the build goes through its members.
     public interface IPermissionRepository
     {
-        GetPermissionViewModel GetPermission(int Id, string userId);
-        GetPermissionsViewModel GetPermissions(QueryModel model, string userId);
     }
 }

@@ -1,10 +1,7 @@
-using WelveRio.Models.DataControllerModels;
-
 namespace WelveRio.Models.IRepository
 {
-    // The public members of SQLDataTypeRepositoryBase.
+    // Implemented by SQLDataTypeRepositoryBase; no caller in the build goes through its members.
     public interface ISQLDataTypeRepository
     {
-        GetSQLDataTypesViewModel GetDataTypes(QueryModel model);
     }
 }

@@ -1,10 +1,7 @@
-using WelveRio.Models.DataControllerModels;
-
 namespace WelveRio.Models.IRepository
 {
-    // The public members of StatusRepositoryBase.
+    // Implemented by StatusRepositoryBase; no caller in the build goes through its members.
     public interface IStatusRepository
     {
-        GetStatusViewsModel GetStatuses();
     }
 }

@@ -1,12 +1,7 @@
-using WelveRio.Models.DataControllerModels;
-
 namespace WelveRio.Models.IRepository
 {
-    // The public members of SystemOverviewRepositoryBase.
+    // Implemented by SystemOverviewRepositoryBase; no caller in the build goes through its members.
     public interface ISystemOverviewRepository
     {
-        GetQueryOverviewViewModel GetQueryOverview(CommonEQQRequestModel model, string userId);
-        GetSystemOverviewViewModel GetSystemOverview(CommonEQQRequestModel model, string userId);
-        GetViewOverviewViewModel GetViewOverview(CommonEQQRequestModel model, string userId);
     }
 }

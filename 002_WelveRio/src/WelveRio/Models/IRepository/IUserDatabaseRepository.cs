@@ -1,11 +1,7 @@
-using WelveRio.Models.DataControllerModels;
-
 namespace WelveRio.Models.IRepository
 {
-    // The public members of UserDatabaseRepositoryBase.
+    // Implemented by UserDatabaseRepositoryBase; no caller in the build goes through its members.
     public interface IUserDatabaseRepository
     {
-        CreateUserDatabaseViewModel CreateUserDatabase(CreateUserDatabaseBindingModel model, string userId);
-        GetUserDatabaseViewModel GetUserDatabase(GetUserDatabaseBindingModel model);
     }
 }

@@ -2,13 +2,12 @@ using WelveRio.Models.DataControllerModels;
 
 namespace WelveRio.Models.IRepositoryHelpers
 {
-    // The public members of SecurityPasswordRepositoryMySQLHelper.
+    // The members of SecurityPasswordRepositoryMySQLHelper that its callers use.
     public interface ISecurityPasswordRepositoryMySQLHelper
     {
         GetSecurityPasswordsViewModel GetAllSecurityPasswordsMySQL();
         GetSecurityPasswordViewModel GetSecurityPasswordMySQL(int Id, string userId);
         GetSecurityPasswordsViewModel GetSecurityPasswordsMySQL(QueryModel model, string userId);
         BooleanViewModel UpdateSecurityPasswordMySQL(UpdateSecurityPasswordBindingModel model, string userId);
-        bool ValidatePassword(string newDefaultPassword, UpdateSecurityPasswordBindingModel model);
     }
 }

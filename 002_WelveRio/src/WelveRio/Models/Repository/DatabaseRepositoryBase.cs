@@ -3,7 +3,7 @@ using WelveRio.Models.IRepository;
 
 namespace WelveRio.Models.Repository
 {
-    // Missing in the first commit; its members are the overrides of DatabaseRepositoryMySQL/PostgreSQL.
+    // The base of DatabaseRepositoryMySQL/PostgreSQL: the members they override.
     public abstract class DatabaseRepositoryBase : IDatabaseRepository
     {
         public abstract CreateDatabaseViewModel CreateDatabase(CreateDatabaseBindingModel model, string userId);

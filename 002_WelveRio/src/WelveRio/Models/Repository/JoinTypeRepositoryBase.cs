@@ -3,7 +3,7 @@ using WelveRio.Models.IRepository;
 
 namespace WelveRio.Models.Repository
 {
-    // Missing in the first commit; its member is JoinTypeRepositoryPostgreSQL's override.
+    // The base of JoinTypeRepositoryPostgreSQL: the member it overrides.
     public abstract class JoinTypeRepositoryBase : IJoinTypeRepository
     {
         public abstract GetJoinTypesViewModel GetJoinTypes(QueryModel model);

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace WelveRio.Models.Repository
 {
-    // The SQL Server bodies of TestView, CloneView and VoidView, which no piece of ManageViewRepositoryMSSQL held.
+    // The SQL Server bodies of TestView, CloneView and VoidView.
     public partial class ManageViewRepositoryMSSQL : ManageViewRepositoryBase
     {
         private tQQSQLView GetViewOfActiveUserAndDatabase(SQLServerEQQueryEntities context, string userId, int databaseId, int viewId, bool tracking, out tQQAspNetUser user)

@@ -501,7 +501,7 @@ namespace WelveRio.Models.Repository
             }
         }
 
-        // Missing in the first commit; throws like the MySQL/PostgreSQL siblings when the role level is not met.
+        // Throws, as the MySQL/PostgreSQL siblings do, when the role level is not met.
         private void VerifyUserRole(string userId, Constants.EQQRole role, Constants.EQQPermissionLevel level)
         {
             if (!_utilityWrapper.VerifyUserRole(userId, role, level))
