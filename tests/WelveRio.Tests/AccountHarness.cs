@@ -3,14 +3,12 @@
 // an ASP.NET HttpContext for the request, and SQL to set up and clean up the rows the tests touch.
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Data.Common;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Reflection;
 using System.Security.Claims;
 using System.Threading;
 using System.Threading.Tasks;
@@ -21,14 +19,9 @@ using Microsoft.Owin.Host.SystemWeb;
 using Unity;
 using WelveRio.Controllers;
 using WelveRio.Properties;
-using Xunit;
 
 namespace WelveRio.Tests
 {
-    // Tests that switch the process-wide DB system run alone.
-    [CollectionDefinition("SystemDatabaseServerType", DisableParallelization = true)]
-    public class SystemDatabaseServerTypeCollection { }
-
     internal sealed class AccountHarness : IDisposable
     {
         public const string AdminId = "1c137bf7-9bc8-45f3-958a-33847f6b8c3b";
@@ -48,21 +41,9 @@ namespace WelveRio.Tests
             previousDbSystem = (string)Settings.Default["SystemDatabaseServerType"];
             Settings.Default["SystemDatabaseServerType"] = dbSystem;
             Settings.Default["EmailApiUrl"] = "http://127.0.0.1:8025/AcmeUtilsAPI/api/Email/SendEmail";
-            UseClientConfiguration();
             maxAuditId = Scalar("SELECT COALESCE(MAX(" + Q("AuditId") + "),0) FROM " + T("AuditLog"));
             maxLoginId = Scalar("SELECT COALESCE(MAX(" + Q("Id") + "),0) FROM " + T("LoginHistory"));
             OwinHttpModule.EnsureStarted();
-            UseClientConfiguration();
-        }
-
-        // Mono's System.Web, first touched outside a web host, swaps the process's configuration for the web one, which
-        // has no application file here; the tests keep the test assembly's config (as the site keeps its Web.config).
-        private static void UseClientConfiguration()
-        {
-            var field = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
-            if (field == null || field.GetValue(null)?.GetType().Name != "HttpConfigurationSystem") return;
-            var client = typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem");
-            field.SetValue(null, Activator.CreateInstance(client, true));
         }
 
         public string DbSystem { get; }

@@ -8,7 +8,6 @@ using Xunit;
 
 namespace WelveRio.Tests
 {
-    [Collection("SystemDatabaseServerType")]
     public class AccountRecoveryTests
     {
         private const string AdminEmail = "admin@eqq.local";

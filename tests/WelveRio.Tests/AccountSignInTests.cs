@@ -4,7 +4,6 @@ using System;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Threading.Tasks;
 using System.Web.Http;
 using Microsoft.AspNet.Identity;
 using Microsoft.Owin.Security;
@@ -17,7 +16,6 @@ using Xunit;
 
 namespace WelveRio.Tests
 {
-    [Collection("SystemDatabaseServerType")]
     public class AccountSignInTests
     {
         private static HttpResponseMessage Login(AccountHarness h, string userName, string password) =>

@@ -11,7 +11,6 @@ using Xunit;
 
 namespace WelveRio.Tests
 {
-    [Collection("SystemDatabaseServerType")]
     public class AccountUserManagementTests
     {
         private const string Admin = AccountHarness.AdminId;

@@ -1,7 +1,6 @@
 // Job "Embedded chart" (api/v1/EmbeddedChart) on PostgreSQL: a chart token for the seeded saved query
 // pQQ_Customer_Orders_EQQDemo (scripts/setup-db.sh), the chart rendered from it or from query-string parameters.
 using System;
-using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;

@@ -1,7 +1,6 @@
 // Job "Manage function categories" (api/v1/ManageFunctionCategory) on PostgreSQL and MySQL, and its rules.
 using System;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
 using WelveRio.Models.ModelContexts.PostgreSQLContext;
 using Xunit;

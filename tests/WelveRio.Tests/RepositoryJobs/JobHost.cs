@@ -1,8 +1,7 @@
-// The site's pipeline (AutoMapperConfig.Register, WebApiConfig.Register with the site's container) in memory, with the
+// The site's pipeline (AutoMapperConfig.Initialize, WebApiConfig.Register with the site's container) in memory, with the
 // request signed in as a given user by setting its principal (tokens are the sign-in job's), and HttpContext.Current
 // set as ASP.NET sets it (the controllers read the query string and user agent from it).
 using System;
-using System.Collections.Generic;
 using System.Configuration;
 using System.Reflection;
 using System.IO;
@@ -15,10 +14,6 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
 using Newtonsoft.Json.Linq;
-using Unity;
-using WelveRio.Helpers;
-using WelveRio.Models.DataControllerModels;
-using WelveRio.Models.IRepository;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)] // tests switch the system database's server setting
@@ -31,7 +26,7 @@ namespace System.Runtime.CompilerServices
 
 namespace WelveRio.Tests.RepositoryJobs
 {
-    // Set up before any test builds the site's pipeline.
+    // Set up when the test assembly loads, before any test (JobHost or AccountHarness) touches the site's code.
     internal static class InTestServices
     {
         [System.Runtime.CompilerServices.ModuleInitializer]
@@ -47,7 +42,7 @@ namespace WelveRio.Tests.RepositoryJobs
 
     public static class JobHost
     {
-        public const string AdminId = "1c137bf7-9bc8-45f3-958a-33847f6b8c3b";
+        public const string AdminId = AccountHarness.AdminId;
         private static readonly HttpConfiguration Config;
         private static readonly HttpServer Server;
 
@@ -93,7 +88,7 @@ namespace WelveRio.Tests.RepositoryJobs
                 }
                 Thread.Sleep(100);
             }
-            Assert.True(false, "no audit entry " + action + " for " + userId);
+            Assert.Fail("no audit entry " + action + " for " + userId);
         }
 
         public static void UseDBSystem(string dbSystem)

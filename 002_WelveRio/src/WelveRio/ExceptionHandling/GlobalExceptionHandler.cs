@@ -1,6 +1,5 @@
 using System.Net;
 using System.Net.Http;
-using System.Web.Http;
 using System.Web.Http.ExceptionHandling;
 using System.Web.Http.Results;
 using log4net;

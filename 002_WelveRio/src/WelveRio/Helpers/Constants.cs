@@ -133,9 +133,6 @@ namespace WelveRio.Helpers
         public static readonly List<string> DefaultUser = new List<string> { "admin" };
         public static readonly List<string> DefaultJoinType = new List<string> { "INNER JOIN", "LEFT JOIN", "RIGHT JOIN", "FULL JOIN" };
 
-        // Folder under the application path that holds user-uploaded files.
-        public const string UserUploadPath = "UserUpload/";
-
         // Rows per Excel worksheet (the XLSX format's limit).
         public const int MaxRowExcelPerSheet = 1048576;
 

@@ -186,7 +186,7 @@ namespace WelveRio.Helpers
         // Reads the argument list: [IN | OUT | INOUT | VARIADIC] name type [DEFAULT expr | = expr]
         private void ExtractParameters()
         {
-            string rawParams = GetParameterList();
+            string rawParams = GetParameterList(out _);
             if (rawParams == null)
             {
                 result.ErrorMsgs.Add("Could not find function parameters in the script.");
@@ -231,7 +231,7 @@ namespace WelveRio.Helpers
         // Signature used to call the function: name(:param1, :param2)
         private void GetFunctionSignature()
         {
-            if (GetParameterList() == null)
+            if (GetParameterList(out _) == null)
             {
                 return;
             }
@@ -267,13 +267,8 @@ namespace WelveRio.Helpers
             }
         }
 
-        // The text between the parentheses that follow the function name, or null when there are none
-        private string GetParameterList()
-        {
-            return GetParameterList(out _);
-        }
-
-        // ... and the position just after the closing parenthesis
+        // The text between the parentheses that follow the function name (null when there are none)
+        // and the position just after the closing parenthesis
         private string GetParameterList(out int end)
         {
             end = -1;

@@ -1,12 +1,7 @@
-using WelveRio.Models.DataControllerModels;
-
 namespace WelveRio.Models.IRepository
 {
-    // The public members of ConditionTypeRepositoryBase.
+    // Implemented by ConditionTypeRepositoryBase; nothing in the build calls through it.
     public interface IConditionTypeRepository
     {
-        GetConditionTypesViewModel GetConditionTypes(QueryModel model);
-        GetConditionTypesViewModel GetConditionTypesByDataType(QueryModel model);
-        GetConditionTypesViewModel GetForListTypes(QueryModel model);
     }
 }

@@ -1,10 +1,7 @@
-using WelveRio.Models.DataControllerModels;
-
 namespace WelveRio.Models.IRepository
 {
-    // The public members of JoinTypeRepositoryBase (written from JoinTypeRepositoryPostgreSQL's override).
+    // Implemented by JoinTypeRepositoryBase; nothing in the build calls through it.
     public interface IJoinTypeRepository
     {
-        GetJoinTypesViewModel GetJoinTypes(QueryModel model);
     }
 }

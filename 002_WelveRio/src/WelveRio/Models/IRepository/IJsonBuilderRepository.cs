@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using WelveRio.Models.DataControllerModels;
@@ -9,6 +8,5 @@ namespace WelveRio.Models.IRepository
     public interface IJsonBuilderRepository
     {
         Task<JSONReponseViewModel> ExecuteQuery(GraphBuilderRequestModel model, string userId, string rowSizeStr, string queryLogCode, string rowIndexStr, CancellationToken cancellation);
-        List<GetQueryParameterViewModel> GetQueryParameters(string queryName, string userId);
     }
 }

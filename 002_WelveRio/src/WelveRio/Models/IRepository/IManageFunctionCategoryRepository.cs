@@ -12,6 +12,5 @@ namespace WelveRio.Models.IRepository
         Task<UpdateFunctionCategoryResultViewModel> UpdateFunctionCategoryAsync(UpdateFunctionCategoryBindingModel model, string userId);
         Task<DeleteFunctionCategoryResultViewModel> DeleteFunctionCategoryAsync(int categoryId, string userId);
         Task<CanDeleteCategoryResultViewModel> CanDeleteCategoryAsync(int categoryId);
-        Task<bool> CategoryNameExistsAsync(string categoryName, int? excludeCategoryId = null);
     }
 }

@@ -1,11 +1,7 @@
-using WelveRio.Models.DataControllerModels;
-
 namespace WelveRio.Models.IRepository
 {
-    // The public members of PermissionRepositoryBase.
+    // Implemented by PermissionRepositoryBase; nothing in the build calls through it.
     public interface IPermissionRepository
     {
-        GetPermissionViewModel GetPermission(int Id, string userId);
-        GetPermissionsViewModel GetPermissions(QueryModel model, string userId);
     }
 }

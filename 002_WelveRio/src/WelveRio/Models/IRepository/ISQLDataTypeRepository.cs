@@ -1,10 +1,7 @@
-using WelveRio.Models.DataControllerModels;
-
 namespace WelveRio.Models.IRepository
 {
-    // The public members of SQLDataTypeRepositoryBase.
+    // Implemented by SQLDataTypeRepositoryBase; nothing in the build calls through it.
     public interface ISQLDataTypeRepository
     {
-        GetSQLDataTypesViewModel GetDataTypes(QueryModel model);
     }
 }

@@ -1,17 +1,7 @@
-using WelveRio.Models.DataControllerModels;
-
 namespace WelveRio.Models.IRepository
 {
-    // The public members of SettingQueryTypeRepositoryBase.
+    // Implemented by SettingQueryTypeRepositoryBase; nothing in the build calls through it.
     public interface ISettingQueryTypeRepository
     {
-        BooleanViewModel AssignQueryType(AssignQueryTypeBindingModel model, string userId);
-        CreateSettingQueryTypeViewModel CreateSettingQueryType(CreateSettingQueryTypeBindingModel model, string userId);
-        BooleanViewModel DeleteSettingQueryType(int Id, string userId);
-        GetSettingQueryTypeViewModel GetSettingQueryType(int Id, string userId);
-        GetSettingQueryTypesViewModel GetSettingQueryTypeByDatabase(CommonEQQRequestModel model);
-        GetSettingQueryTypesViewModel GetSettingQueryTypes(QueryModel model, string userId);
-        BooleanViewModel UnassignQueryType(UnAssignQueryTypeBindingModel model, string userId);
-        BooleanViewModel UpdateSettingQueryType(UpdateSettingQueryTypeBindingModel model, string userId);
     }
 }

@@ -1,10 +1,7 @@
-using WelveRio.Models.DataControllerModels;
-
 namespace WelveRio.Models.IRepository
 {
-    // The public members of StatusRepositoryBase.
+    // Implemented by StatusRepositoryBase; nothing in the build calls through it.
     public interface IStatusRepository
     {
-        GetStatusViewsModel GetStatuses();
     }
 }

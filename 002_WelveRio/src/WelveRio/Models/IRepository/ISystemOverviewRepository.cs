@@ -1,12 +1,7 @@
-using WelveRio.Models.DataControllerModels;
-
 namespace WelveRio.Models.IRepository
 {
-    // The public members of SystemOverviewRepositoryBase.
+    // Implemented by SystemOverviewRepositoryBase; nothing in the build calls through it.
     public interface ISystemOverviewRepository
     {
-        GetQueryOverviewViewModel GetQueryOverview(CommonEQQRequestModel model, string userId);
-        GetSystemOverviewViewModel GetSystemOverview(CommonEQQRequestModel model, string userId);
-        GetViewOverviewViewModel GetViewOverview(CommonEQQRequestModel model, string userId);
     }
 }

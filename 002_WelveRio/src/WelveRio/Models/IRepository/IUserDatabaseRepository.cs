@@ -1,11 +1,7 @@
-using WelveRio.Models.DataControllerModels;
-
 namespace WelveRio.Models.IRepository
 {
-    // The public members of UserDatabaseRepositoryBase.
+    // Implemented by UserDatabaseRepositoryBase; nothing in the build calls through it.
     public interface IUserDatabaseRepository
     {
-        CreateUserDatabaseViewModel CreateUserDatabase(CreateUserDatabaseBindingModel model, string userId);
-        GetUserDatabaseViewModel GetUserDatabase(GetUserDatabaseBindingModel model);
     }
 }

@@ -1,14 +1,7 @@
-using System.Collections.Generic;
-using WelveRio.Models.ModelContexts.Identity;
-
 namespace WelveRio.Models.IRepository
 {
-    // The public members of UserRepository.
+    // Implemented by UserRepository; nothing in the build calls through it.
     public interface IUserRepository
     {
-        AspNetUser GetUserByName(string name);
-        AspNetUser GetUserById(string userId);
-        IList<string> GetRolesOfUser(string userId);
-        bool IsInRole(string userId, string roleName);
     }
 }

@@ -9,6 +9,5 @@ namespace WelveRio.Models.IRepositoryHelpers
         GetSecurityPasswordViewModel GetSecurityPasswordMySQL(int Id, string userId);
         GetSecurityPasswordsViewModel GetSecurityPasswordsMySQL(QueryModel model, string userId);
         BooleanViewModel UpdateSecurityPasswordMySQL(UpdateSecurityPasswordBindingModel model, string userId);
-        bool ValidatePassword(string newDefaultPassword, UpdateSecurityPasswordBindingModel model);
     }
 }

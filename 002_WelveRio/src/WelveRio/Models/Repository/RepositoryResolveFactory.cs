@@ -53,12 +53,6 @@ namespace WelveRio.Models.Repository
             return Resolve<IManageQueryRepository, ManageQueryRepositoryMSSQL, NotSupportedOnDBSystem, ManageQueryRepositoryPostgreSQL>("ManageQuery");
         }
 
-        // For a strategy or helper the product has no class of for the database system.
-        public static T NotAvailable<T>(string family)
-        {
-            return (T)new NotSupportedOnDBSystem(typeof(T), string.Format("The {0} is not available for the database system {1}.", family, ConnectionSQLModel.DBSystem)).GetTransparentProxy();
-        }
-
         private TRepository Resolve<TRepository, TMSSQL, TMySQL, TPostgreSQL>(string family)
         {
             var dbSystem = ConnectionSQLModel.DBSystem;
@@ -66,7 +60,8 @@ namespace WelveRio.Models.Repository
                 : dbSystem == Constants.DBSystemName.PostgreSQL ? typeof(TPostgreSQL) : typeof(TMSSQL);
             if (type == typeof(NotSupportedOnDBSystem))
             {
-                return NotAvailable<TRepository>(family + " repository");
+                return (TRepository)new NotSupportedOnDBSystem(typeof(TRepository),
+                    string.Format("The {0} repository is not available for the database system {1}.", family, dbSystem)).GetTransparentProxy();
             }
             return (TRepository)_container.Resolve(type);
         }
