@@ -475,7 +475,7 @@ namespace ValraRia
                 {
                     try
                     {
-                        gridBinding.Rows.Remove(gridBinding.SelectedRows[0]);
+                        siteBindings.Remove((Model.SiteBinding)gridBinding.SelectedRows[0].DataBoundItem);
                     }
                     catch (Exception ex)
                     {

@@ -49,6 +49,30 @@ namespace ValraRia.Tests
         }
 
         [Fact]
+        public void ARemovedBindingLeavesTheListTheDeploymentReads()
+        {
+            RunOnSta(() =>
+            {
+                using (var answers = new MessageBoxAnswerer(DialogResult.Yes))
+                using (var form = new frmValraRia())
+                {
+                    form.Show();
+                    CallHandler(form, "btnBindingAdd_Click");
+                    EnterPortInBindingDialog(5081);
+                    CallHandler(form, "btnBindingAdd_Click");
+                    EnterPortInBindingDialog(5082);
+
+                    Find<DataGridView>(form, "gridBinding").Rows[1].Selected = true;
+                    CallHandler(form, "btnBindingRemove_Click");
+
+                    Assert.Equal(new[] { Resources.I031_EQQFormUninstallRemoveBinding }, answers.Messages);
+                    Assert.Equal(new[] { 5081 }, GridPorts(form));
+                    Assert.Equal(new[] { 5081 }, form.siteBindings.Select(b => b.BindingPort).ToArray());
+                }
+            });
+        }
+
+        [Fact]
         public void APortAlreadyInTheBindingListIsRefused()
         {
             RunOnSta(() =>
