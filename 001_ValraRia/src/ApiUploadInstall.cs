@@ -263,6 +263,10 @@ namespace ValraRia
 
                 Helper.ShowMessage(Properties.Resources.I008_UninstallSuccess, Properties.Resources.Title_Common, MessageBoxButtons.OK, MessageBoxIcon.Information, this);
             }
+            catch (OperationCanceledException)
+            {
+                UpdateLogs(new Model.Log("Uninstalling cancelled."));
+            }
             catch (Exception ex)
             {
                 UpdateLogs(new Model.Log("Uninstalling failed.", Model.LogType.Error, ex.StackTrace));
@@ -289,7 +293,7 @@ namespace ValraRia
                     MessageBoxIcon.Warning,
                     this) == DialogResult.No)
                 {
-                    return;
+                    throw new OperationCanceledException();
                 }
                 isConnError = true;
             }
@@ -334,7 +338,7 @@ namespace ValraRia
                     MessageBoxIcon.Warning,
                     this) == DialogResult.No)
                 {
-                    return;
+                    throw new OperationCanceledException();
                 }
                 isConnError = true;
             }
@@ -371,7 +375,7 @@ namespace ValraRia
                     MessageBoxIcon.Warning,
                     this) == DialogResult.No)
                 {
-                    return;
+                    throw new OperationCanceledException();
                 }
                 isConnError = true;
             }

@@ -159,6 +159,21 @@ namespace ValraRia.Tests
             Server server = Server.Of(type);
             InstallNew(server);
 
+            // the admin password saved in the profile no longer opens the database, and the user stops the uninstall
+            var stopped = OnStartForm((start, answers) =>
+            {
+                ((Model.InstalledProfile)Find<DataGridView>(start, "gridProfiles").SelectedRows[0].DataBoundItem).ServerAdminUserPwd = "Changed#2026";
+                answers.AnswerNoTo = Resources.I028_EQQFormUninstallConnectDBFailed;
+                CallHandler(start, "btnUninstall_Click");
+            });
+            Assert.Contains(Resources.I028_EQQFormUninstallConnectDBFailed, stopped);
+            Assert.DoesNotContain(Resources.I008_UninstallSuccess, stopped);
+            Assert.True(server.DatabaseExists("EQQuery"));
+            using (var sm = new Microsoft.Web.Administration.ServerManager())
+            {
+                Assert.NotNull(sm.Sites[SiteName]);
+            }
+
             var messages = OnStartForm((start, answers) => CallHandler(start, "btnUninstall_Click"));
 
             Assert.Contains(Resources.I008_UninstallSuccess, messages);

@@ -95,6 +95,8 @@ namespace ValraRia.Tests
         private static readonly Type MessageBoxForm = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic);
         private readonly System.Windows.Forms.Timer _timer = new System.Windows.Forms.Timer { Interval = 100 };
         public readonly List<string> Messages = new List<string>();
+        /// <summary>A question answered No whatever the answer to the others.</summary>
+        public string AnswerNoTo;
 
         public MessageBoxAnswerer(DialogResult answerToQuestions = DialogResult.Yes)
         {
@@ -104,7 +106,7 @@ namespace ValraRia.Tests
                 {
                     Messages.Add((string)MessageBoxForm.GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
                     var buttons = (MessageBoxButtons)MessageBoxForm.GetField("msgbox_buttons", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
-                    box.DialogResult = buttons == MessageBoxButtons.YesNo || buttons == MessageBoxButtons.YesNoCancel ? answerToQuestions : DialogResult.OK;
+                    box.DialogResult = buttons == MessageBoxButtons.YesNo || buttons == MessageBoxButtons.YesNoCancel ? (Messages.Last() == AnswerNoTo ? DialogResult.No : answerToQuestions) : DialogResult.OK;
                 }
             };
             _timer.Start();
