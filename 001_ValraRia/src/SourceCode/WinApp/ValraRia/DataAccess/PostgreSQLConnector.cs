@@ -199,7 +199,7 @@ namespace ValraRia.DataAccess
 
                         command.ExecuteNonQuery();
                         var result = outputParameter.Value;
-                        return result == null ? 0 : (int)result;
+                        return result == null || result == DBNull.Value ? 0 : (int)result;
                     }
                 }
             }
