@@ -271,7 +271,7 @@ namespace ValraRia.DataAccess
         {
             Regex regex = new Regex("\\r{0,1}\\nGO\\r{0,1}\\n{0,1}",
                 RegexOptions.IgnoreCase | RegexOptions.Singleline);
-            bool result = true;
+            bool result = false;
             string[] sqlStatements = regex.Split(query);
             try
             {
@@ -289,6 +289,7 @@ namespace ValraRia.DataAccess
                             }
                         }
                     }
+                    result = true;
                 }
             }
             catch (SqlException sEx)
