@@ -141,7 +141,7 @@ namespace ValraRia.DataAccess
 
                         cmd.ExecuteNonQuery();
                         var val = returnValue.Value;
-                        return val == null ? 0 : (int)val;
+                        return val == null || val is DBNull ? 0 : (int)val;
                     }
                 }
 
