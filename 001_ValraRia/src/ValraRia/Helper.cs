@@ -202,6 +202,7 @@ namespace ValraRia
                 {
                     foreach (Microsoft.Web.Administration.Binding bind in site.Bindings)
                     {
+                        if (bind.EndPoint == null) continue;
                         string address = bind.EndPoint.Address.Equals(IPAddress.Any) ? "*" : bind.EndPoint.Address.ToString();
                         bool sameAddress = address == "*" || binding.BindingIPAddress == "*" || address == binding.BindingIPAddress;
                         if (sameAddress && bind.EndPoint.Port == binding.BindingPort &&
