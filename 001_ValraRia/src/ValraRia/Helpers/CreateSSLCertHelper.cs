@@ -50,7 +50,7 @@ namespace ValraRia.Helpers
                     return (string.IsNullOrEmpty(cert.FriendlyName) ? cert.SubjectName.Name.IndexOf("CN=") == 0 ? cert.SubjectName.Name.Substring(3) : cert.SubjectName.Name : cert.FriendlyName);
                 case ".pfx":
                     var data = ReadFile(fileName);
-                    cert.Import(data, password, X509KeyStorageFlags.PersistKeySet);
+                    cert.Import(data, password, X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.MachineKeySet);
                     var storeNamePfx = storeName.Equals(certStoreWebHosting) ? storeName : StoreName.My.ToString();
                     CertificateHelper.InstallWindowsCertificate(cert, storeNamePfx, StoreLocation.LocalMachine);
                     cert = CertificateHelper.GetCertificateBySerialNumber(StoreLocation.LocalMachine, cert.SerialNumber);
