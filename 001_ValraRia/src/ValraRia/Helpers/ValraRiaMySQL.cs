@@ -68,6 +68,7 @@ namespace ValraRia.Helpers
                                         //Read script
                                         var script = File.ReadAllText(path);
                                         res = mysqlDa.RunScriptFile(script);
+                                        if (!res) return false;
                                     }
                                 }
                             }
@@ -110,6 +111,7 @@ namespace ValraRia.Helpers
                                     //Read script
                                     var script = File.ReadAllText(path);
                                     res = mysqlDa.RunScriptFile(script);
+                                    if (!res) return false;
                                 }
                             }
                         }
@@ -127,6 +129,7 @@ namespace ValraRia.Helpers
                                 }
 
                                 res = mysqlDa.RunScriptFile(script);
+                                if (!res) return false;
                             }
                         }
                     }
