@@ -86,7 +86,7 @@ namespace ValraRia.Helpers
                                     foreach (var filePath in files)
                                     {
                                         string readText = File.ReadAllText(filePath);
-                                        isSuccessDeleteView = da.ExecuteScriptFile(readText, true);
+                                        isSuccessDeleteView &= da.ExecuteScriptFile(readText, true);
 
                                         if (readText.Contains("pQQEstablishEQQEnvironmentAfterDropCertificate"))
                                         {
@@ -135,7 +135,7 @@ namespace ValraRia.Helpers
                 foreach (string filePath in files)
                 {
                     string readText = File.ReadAllText(filePath);
-                    isSuccess = da.ExecuteScriptFile(readText, true);
+                    isSuccess &= da.ExecuteScriptFile(readText, true);
                 }
                 return isSuccess;
             }
@@ -151,6 +151,7 @@ namespace ValraRia.Helpers
             try
             {
                 bool isSuccess = false;
+                bool isAllSuccess = true;
                 bool isDbExist = false;
                 foreach (var item in list)
                 {
@@ -175,12 +176,15 @@ namespace ValraRia.Helpers
                                         if (!isDbExist)
                                         {
                                             isSuccess = da.SetUpEqqEnvironment(ParameterList(Path.Combine(parentScriptFolderVersion, item), sQLServerModel));
+                                            isAllSuccess &= isSuccess;
                                             isDbExist = true;
                                         }
                                         isSuccess = da.ExecuteScriptFile(readText, true);
+                                        isAllSuccess &= isSuccess;
                                         continue;
                                     }
                                     isSuccess = da.ExecuteScriptFile(readText, true);
+                                    isAllSuccess &= isSuccess;
                                 }
                             }
                         }
@@ -213,7 +217,7 @@ namespace ValraRia.Helpers
 
                     da.UpdateUser(sQLServerModel.txtSQLServer, sQLServerModel.cbDatabaseNameEnabled ? sQLServerModel.cbDatabaseName : string.Empty);
                 }
-                return isSuccess;
+                return isSuccess && isAllSuccess;
             }
             catch (Exception ex)
             {
