@@ -123,6 +123,10 @@ namespace ValraRia.Helpers
                                     {
                                         string sqlScript = File.ReadAllText(sqlFile);
                                         success = postgreSQLDa.RunScriptFile(sqlScript, connectionString);
+                                        if (!success)
+                                        {
+                                            return false;
+                                        }
                                     }
                                 }
                             }
