@@ -263,6 +263,7 @@ namespace ValraRia
                     else
                     {
                         UpdateLogs(new Log("Executing scripts to upgrade to the latest version: FAILED"));
+                        return;
                     }
                 }
 
@@ -467,6 +468,7 @@ namespace ValraRia
                     else
                     {
                         UpdateLogs(new Log("Executing scripts to upgrade to the latest version: FAILED"));
+                        return;
                     }
                 }
 
