@@ -124,6 +124,11 @@ namespace WelveRio.Helpers
                 result.IsValid = false;
                 result.ErrorMsgs.Add("Invalid CREATE FUNCTION format.");
             }
+            else if (matches.Count > 1)
+            {
+                result.IsValid = false;
+                result.ErrorMsgs.Add("Multiple CREATE FUNCTION statements found.");
+            }
             // Get function name value.
             if (matches.Count == 1)
             {
