@@ -91,7 +91,7 @@ namespace WelveRio.Helpers
             Regex removeSCmt = new Regex(@"(?=\-\-).*", RegexOptions.IgnoreCase); // --...
             Regex dclRgx = new Regex(@"\bdeclare\b\s?[\D|\w].*\s?", RegexOptions.IgnoreCase);
             Regex selRgx = new Regex(@"\bselect\b\s?[\D|\w].*\s?");
-            Regex verSelRgx = new Regex(@"\bas\b\r?\n?(\bselect\b[\w|\D]+[\r?\n?].*\bfrom\b.*[?\bwhere\b\r?\n?].*[?\bgroup by\b\r?\n?].*[?\border by\b\r?\n?].*)", RegexOptions.IgnoreCase); // select query within view
+            Regex verSelRgx = new Regex(@"(?:\bas\b|;)\s*(\bselect\b[^;]+?\bfrom\b[^;]*)", RegexOptions.IgnoreCase); // select query within view
             Regex drpRgx = new Regex(@"\bdrop\b .+", RegexOptions.IgnoreCase);
             Regex udtRgx = new Regex(@"\bupdate\b .+", RegexOptions.IgnoreCase);
             Regex alrtRgx = new Regex(@"\balter\b\s?[\D|\w].*\s?", RegexOptions.IgnoreCase);
