@@ -125,7 +125,7 @@ namespace WelveRio.Models.Repository
         {
             try
             {
-                var roleEnum = Constants.EQQRole.ManageView;
+                var roleEnum = Constants.EQQRole.ManageFunction;
                 var permissionLevel = Constants.EQQPermissionLevel.Use;
                 var userHasRole = _utilityWrapper.VerifyUserRole(userId, roleEnum, permissionLevel);
                 if (!userHasRole)
@@ -522,7 +522,8 @@ namespace WelveRio.Models.Repository
                     var usingDatabase = ent.tQQDatabases.FirstOrDefault(s => s.DatabaseId == model.UsingDatabaseId && s.IsActive);
                     if (usingDatabase == null) throw new Exception("Database Id is not found or inactive.");
 
-                    var dbName = $"_{usingDatabase.Database}";
+                    var sanitizedDbName = System.Text.RegularExpressions.Regex.Replace(usingDatabase.Database, @"[^\w]", "_");
+                    var dbName = $"_{sanitizedDbName}";
                     // Preserve case when HasQuotes is true
                     functionName = (parser.result.HasQuotes ? unquotedFunctionName : unquotedFunctionName.ToLower()) + dbName;
                     
@@ -853,7 +854,18 @@ namespace WelveRio.Models.Repository
                         
                         // Format SQL script for better readability
                         cleanedScript = FormatSqlScript(cleanedScript);
-                        _executor.ExecuteNonQuery(cleanedScript);
+                        try
+                        {
+                            _executor.ExecuteNonQuery(cleanedScript);
+                        }
+                        catch
+                        {
+                            // Restore the previous function definition
+                            var oldSyntax = function.tQQSQLFunctionSyntaxs.FirstOrDefault(f => f.DatabaseType == "PostgreSQL");
+                            if (oldSyntax != null && !string.IsNullOrEmpty(oldSyntax.FunctionContent))
+                                _executor.ExecuteNonQuery(oldSyntax.FunctionContent);
+                            throw;
+                        }
                     }
 
                     // Ensure function name is properly cased before updating
@@ -1027,7 +1039,16 @@ namespace WelveRio.Models.Repository
                                 // Ensure the script is properly cleaned before storing
                                 updatedScript = Helpers.PostgreSQLFunctionParser.CleanScriptForStorage(updatedScript);
                                 
-                                _executor.ExecuteNonQuery(updatedScript);
+                                try
+                                {
+                                    _executor.ExecuteNonQuery(updatedScript);
+                                }
+                                catch
+                                {
+                                    // Restore the previous function definition
+                                    _executor.ExecuteNonQuery(existingSyntax.FunctionContent);
+                                    throw;
+                                }
                                 function.FunctionName = parser.result.HasQuotes ? requestedFunctionName : requestedFunctionName.ToLower();
                                 function.SQLCatalog = targetDatabase;
                                 function.SQLSchema = targetSchema;
@@ -1203,7 +1224,7 @@ namespace WelveRio.Models.Repository
             
             // Simple check for scalar functions - looks for RETURNS clause (not RETURNS TABLE)
             var normalizedScript = script.ToLower();
-            var scalarFunctionPattern = @"returns\s+(smallint|integer|int4|bigint|int8|decimal|numeric|real|float4|double\s+precision|float8|serial|bigserial|char|varchar|text|citext|uuid|date|time|timetz|timestamp|timestamptz|interval|boolean|bool|json|jsonb|bytea)";
+            var scalarFunctionPattern = @"returns\s+(smallint|integer|int4|bigint|int8|decimal|numeric|real|float4|double\s+precision|float8|serial|bigserial|char|varchar|text|citext|uuid|date|time|timetz|timestamp|timestamptz|interval|boolean|bool|json|jsonb|bytea|int|float)";
             
             return System.Text.RegularExpressions.Regex.IsMatch(normalizedScript, scalarFunctionPattern, 
                 System.Text.RegularExpressions.RegexOptions.IgnorePatternWhitespace);
@@ -1248,8 +1269,8 @@ namespace WelveRio.Models.Repository
                 if (!isComment)
                 {
                     // Normalize SQL keywords to uppercase
-                    trimmedLine = System.Text.RegularExpressions.Regex.Replace(trimmedLine, @"\b(CREATE|OR|REPLACE|FUNCTION|RETURNS|LANGUAGE|PLPGSQL|IMMUTABLE|STABLE|VOLATILE|STRICT|SECURITY|DEFINER|INVOKER|AS|BEGIN|END|RETURN|DECLARE|IF|THEN|ELSE|ELSIF|WHILE|LOOP|FOR|FOREACH|CASE|WHEN|SELECT|FROM|WHERE|AND|OR|JOIN|LEFT|RIGHT|INNER|OUTER|FULL|ON|GROUP|ORDER|BY|HAVING|SMALLINT|INTEGER|BIGINT|DECIMAL|NUMERIC|REAL|FLOAT|DOUBLE|PRECISION|SERIAL|BIGSERIAL|CHAR|VARCHAR|TEXT|CITEXT|UUID|DATE|TIME|TIMESTAMP|INTERVAL|BOOLEAN|BOOL|JSON|JSONB|BYTEA)\b", 
-                        m => m.Value.ToUpper(), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                    trimmedLine = System.Text.RegularExpressions.Regex.Replace(trimmedLine, @"'(?:[^']|'')*'|""(?:[^""]|"""")*""|\b(CREATE|OR|REPLACE|FUNCTION|RETURNS|LANGUAGE|PLPGSQL|IMMUTABLE|STABLE|VOLATILE|STRICT|SECURITY|DEFINER|INVOKER|AS|BEGIN|END|RETURN|DECLARE|IF|THEN|ELSE|ELSIF|WHILE|LOOP|FOR|FOREACH|CASE|WHEN|SELECT|FROM|WHERE|AND|OR|JOIN|LEFT|RIGHT|INNER|OUTER|FULL|ON|GROUP|ORDER|BY|HAVING|SMALLINT|INTEGER|BIGINT|DECIMAL|NUMERIC|REAL|FLOAT|DOUBLE|PRECISION|SERIAL|BIGSERIAL|CHAR|VARCHAR|TEXT|CITEXT|UUID|DATE|TIME|TIMESTAMP|INTERVAL|BOOLEAN|BOOL|JSON|JSONB|BYTEA)\b", 
+                        m => m.Groups[1].Success ? m.Value.ToUpper() : m.Value, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 }
                 
                 // Adjust indentation based on SQL structure (only for actual SQL code, not comments)
