@@ -37,11 +37,11 @@ namespace WelveRio.Helpers
         // Removes comments, DELIMITER and USE statements before parsing
         private string PreprocessScript(string sqlScript)
         {
-            // Remove block comments (/* ... */)
-            string cleaned = Regex.Replace(sqlScript, @"/\*.*?\*/", "", RegexOptions.Singleline);
+            // Remove block comments (/* ... */), keeping executable /*! ... */ comments
+            string cleaned = Regex.Replace(sqlScript, @"/\*(?!!).*?\*/", "", RegexOptions.Singleline);
 
             // Remove inline comments (-- and #)
-            cleaned = Regex.Replace(cleaned, @"(--|\#)[^\r\n]*", "");
+            cleaned = Regex.Replace(cleaned, @"('(?:[^'\\]|\\.|'')*'|""(?:[^""\\]|\\.|"""")*"")|(--|\#)[^\r\n]*", m => m.Groups[1].Success ? m.Value : "");
 
             // Remove DELIMITER statements as they're only needed by MySQL console
             cleaned = Regex.Replace(cleaned, @"^\s*DELIMITER\s+.*$", "", RegexOptions.Multiline | RegexOptions.IgnoreCase);
@@ -101,12 +101,17 @@ namespace WelveRio.Helpers
         //Extracts the first function name from a CREATE FUNCTION statement
         private void VisitCreateFunctionNode()
         {
-            Regex functionNameRegex = new Regex(@"CREATE\s+FUNCTION\s+(?<name>(?:`\w+`|\w+))", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+            Regex functionNameRegex = new Regex(@"CREATE\s+FUNCTION\s+(?:(?:`\w+`|\w+)\.)?(?<name>(?:`\w+`|\w+))", RegexOptions.IgnoreCase | RegexOptions.Multiline);
             var matches = functionNameRegex.Matches(script);
             if (matches.Count == 0)
             {
                 result.IsValid = false;
                 result.ErrorMsgs.Add("Invalid CREATE FUNCTION format.");
+            }
+            else if (matches.Count > 1)
+            {
+                result.IsValid = false;
+                result.ErrorMsgs.Add("Multiple CREATE FUNCTION statements found.");
             }
 
             if(matches.Count == 1)
@@ -162,6 +167,7 @@ namespace WelveRio.Helpers
 
             if (!paramsMatch.Success)
             {
+                result.IsValid = false;
                 result.ErrorMsgs.Add("Could not find function parameters in the script.");
                 return;
             }
@@ -280,6 +286,10 @@ namespace WelveRio.Helpers
             var dropIndexRegex= new Regex(@"\bDROP\s+INDEX\b", RegexOptions.IgnoreCase);
             var dropProcRegex = new Regex(@"\bDROP\s+PROCEDURE\b", RegexOptions.IgnoreCase);
             var dropTrigRegex = new Regex(@"\bDROP\s+TRIGGER\b", RegexOptions.IgnoreCase);
+            var truncateRegex = new Regex(@"\bTRUNCATE\s+(?:TABLE\b|`?\w)", RegexOptions.IgnoreCase);
+            var replaceRegex  = new Regex(@"\bREPLACE\s+(?:LOW_PRIORITY\b|DELAYED\b|INTO\b|`?\w)", RegexOptions.IgnoreCase);
+            var createTableRegex = new Regex(@"\bCREATE\s+(?:TEMPORARY\s+)?TABLE\b", RegexOptions.IgnoreCase);
+            var grantRegex    = new Regex(@"\bGRANT\b", RegexOptions.IgnoreCase);
 
             // DML statements
             if (updateRegex.IsMatch(script))  result.ErrorMsgs.Add("UPDATE not allowed inside function.");
@@ -294,6 +304,10 @@ namespace WelveRio.Helpers
                 if (dropIndexRegex.IsMatch(script)) result.ErrorMsgs.Add("DROP INDEX not allowed inside function.");
                 if (dropProcRegex.IsMatch(script))  result.ErrorMsgs.Add("DROP PROCEDURE not allowed inside function.");
                 if (dropTrigRegex.IsMatch(script))  result.ErrorMsgs.Add("DROP TRIGGER not allowed inside function.");
+                if (truncateRegex.IsMatch(script))  result.ErrorMsgs.Add("TRUNCATE not allowed inside function.");
+                if (replaceRegex.IsMatch(script))   result.ErrorMsgs.Add("REPLACE not allowed inside function.");
+                if (createTableRegex.IsMatch(script)) result.ErrorMsgs.Add("CREATE TABLE not allowed inside function.");
+                if (grantRegex.IsMatch(script))     result.ErrorMsgs.Add("GRANT not allowed inside function.");
 
                 result.IsValid = result.ErrorMsgs.Count == 0;
         }
