@@ -180,6 +180,11 @@ namespace WelveRio.Models.Repository
                     Utility.LogInformation(string.Format("CreateSQLFunctionArg - Function: {0}, Parameters: {1}",
                                 sqlFunction?.FunctionName, sqlFunction?.tQQSQLFunctionParameters?.Count()));
 
+                    if (sqlFunction == null)
+                    {
+                        throw new Exception("SQL function Id is not found or inactive.");
+                    }
+
                     var result = new SQLQueryFunctionArgNode()
                     {
                         Name = sqlFunction.FunctionName,
@@ -192,6 +197,10 @@ namespace WelveRio.Models.Repository
                     {
                         var funcParamInfo = argBindingModel.FunctionParamInfos
                             .FirstOrDefault(f => f.ParameterOrder == funcParam.ParameterOrder);
+                        if (funcParamInfo == null)
+                        {
+                            throw new Exception(string.Format("Parameter info for order {0} is not found.", funcParam.ParameterOrder));
+                        }
 
                         bool IsConstant = funcParamInfo.ParameterType == "Constant";
                         string logInfo = string.Format("  Parameter Order: {0}\n", funcParam.ParameterOrder);
