@@ -34,6 +34,19 @@ namespace WelveRio.Controllers
                     return BadRequest(ModelState);
                 }
 
+                string currentUserId = HttpContext.Current.User.Identity.GetUserId();
+                if (model.UserId != currentUserId)
+                {
+                    EQQRole eqqRole = EQQRole.SecurityAdmin;
+                    EQQPermissionLevel eqqPermissionLevel = EQQPermissionLevel.Use;
+                    if (!Utility.VerifyUserRole(currentUserId, eqqRole, eqqPermissionLevel))
+                    {
+                        string message = string.Format("Requires role level '{0} - {1}' for this action.",
+                            Utility.GetEnumDescription(eqqRole), eqqPermissionLevel.ToString());
+                        throw new Exception(message);
+                    }
+                }
+
                 var user = UserManager.FindById(model.UserId);
                 if (user == null) { throw new Exception(string.Format("{0} is not found.", "User")); }
 
