@@ -97,30 +97,6 @@ namespace WelveRio.Models.Repository
                     updatedObj.FirstDataColumn = null;
                 }
 
-                //Remove Template file when Choose Template.
-                if (!string.IsNullOrEmpty(tqqsqlExec.ExcelTemplateToUse) && tqqsqlExec.ExcelTemplateToUse != updatedObj.ExcelTemplateToUse)
-                {
-                    if (setting != null)
-                    {
-                        if (!Directory.Exists(setting.SavedSQLObjectsFolderPath))
-                        {
-                            Directory.CreateDirectory(setting.SavedSQLObjectsFolderPath);
-                        }
-                        string fileName = GetTemplateFilePath(setting.SavedSQLObjectsFolderPath, tqqsqlExec.ExcelTemplateToUse);
-                        if (fileName != null && File.Exists(fileName))
-                        {
-                            try
-                            {
-                                File.Delete(fileName);
-                            }
-                            catch (Exception)
-                            {
-
-                            }
-                        }
-                    }
-                }
-
                 var isExistedProc = context.tQQSQLExecs.Where(a => a.ProcName == updatedObj.ProcName && a.SQLExecId != updatedObj.SQLExecId).FirstOrDefault();
 
                 if (isExistedProc != null)
@@ -173,6 +149,30 @@ namespace WelveRio.Models.Repository
 
                 // query result property stable to client to check status active
                 rs.QueryStatus = context.tQQStatus.Where(a => a.StatusId == updatedObj.StatusId).Select(a => a.StatusDescription).FirstOrDefault();
+
+                //Remove Template file when Choose Template.
+                if (rs.IsSuccess && !string.IsNullOrEmpty(tqqsqlExec.ExcelTemplateToUse) && tqqsqlExec.ExcelTemplateToUse != updatedObj.ExcelTemplateToUse)
+                {
+                    if (setting != null)
+                    {
+                        if (!Directory.Exists(setting.SavedSQLObjectsFolderPath))
+                        {
+                            Directory.CreateDirectory(setting.SavedSQLObjectsFolderPath);
+                        }
+                        string fileName = GetTemplateFilePath(setting.SavedSQLObjectsFolderPath, tqqsqlExec.ExcelTemplateToUse);
+                        if (fileName != null && File.Exists(fileName))
+                        {
+                            try
+                            {
+                                File.Delete(fileName);
+                            }
+                            catch (Exception)
+                            {
+
+                            }
+                        }
+                    }
+                }
 
                 if (rs.IsSuccess && model.ExcelTemplateToUseBase64 != null)
                 {
