@@ -159,7 +159,7 @@ namespace WelveRio.Helpers
                     }
                     else
                     {
-                        dependentDetail = dependentDetail + viewModel.ObjectWrapperCharacter.LeftWrapper + joinColumn.LeftTableAlias + viewModel.ObjectWrapperCharacter.RightWrapper + "." + viewModel.ObjectWrapperCharacter.LeftWrapper + joinColumn.LeftColumnName + viewModel.ObjectWrapperCharacter.RightWrapper + "=" + viewModel.ObjectWrapperCharacter.LeftWrapper + joinColumn.RightTableAlias + viewModel.ObjectWrapperCharacter.RightWrapper + "." + viewModel.ObjectWrapperCharacter.LeftWrapper + joinColumn.LeftColumnName + viewModel.ObjectWrapperCharacter.RightWrapper;
+                        dependentDetail = dependentDetail + viewModel.ObjectWrapperCharacter.LeftWrapper + joinColumn.LeftTableAlias + viewModel.ObjectWrapperCharacter.RightWrapper + "." + viewModel.ObjectWrapperCharacter.LeftWrapper + joinColumn.LeftColumnName + viewModel.ObjectWrapperCharacter.RightWrapper + "=" + viewModel.ObjectWrapperCharacter.LeftWrapper + joinColumn.RightTableAlias + viewModel.ObjectWrapperCharacter.RightWrapper + "." + viewModel.ObjectWrapperCharacter.LeftWrapper + joinColumn.RightColumnName + viewModel.ObjectWrapperCharacter.RightWrapper;
                     }
                 }
                 tableDetails.Add(dependentDetail);
@@ -433,7 +433,7 @@ namespace WelveRio.Helpers
                                        "SELECT " + columns + "\r\n" +
                                        "FROM " + fromTables + "\r\n" +
                                        "WHERE " + whereTableConditions +
-                                       ") AS `TempTable` WHERE " + havingTableConditions;
+                                       ") AS \"TempTable\" WHERE " + havingTableConditions;
                                        
                 }
                 else
@@ -441,7 +441,7 @@ namespace WelveRio.Helpers
                     generatedSQL = createdViewSegment + "\r\nSELECT * FROM ( " +
                                       "SELECT " + columns + "\r\n" +
                                       "FROM " + fromTables +
-                                      ") AS `TempTable` WHERE " + havingTableConditions;
+                                      ") AS \"TempTable\" WHERE " + havingTableConditions;
                 }
             }
             else
