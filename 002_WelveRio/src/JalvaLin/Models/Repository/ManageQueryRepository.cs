@@ -183,7 +183,7 @@ namespace WelveRio.Models.Repository
                         {
                             qQSQLExecParameter.ParamType = QQcType.ConditionTypeDesc;
                         }
-                        qQSQLExecParameter.ParamLabel = qQSQLExecParameter.ColumnName + " " + QQcType.Label;
+                        qQSQLExecParameter.ParamLabel = qQSQLExecParameter.ColumnName + " " + (QQcType != null ? QQcType.Label : parType);
 
                         if (!model.QueryParametersList[i].ParamType.Equals(Utility.GetEnumDescription(Constants.ConditionType.IsNullOrNotNull)))
                         {
