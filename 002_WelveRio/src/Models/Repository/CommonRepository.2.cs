@@ -235,6 +235,10 @@ namespace WelveRio.Models.Repository
                     catch (Exception ex)
                     {
                         transaction.Dispose();
+                        foreach (var entry in db.ChangeTracker.Entries().ToList())
+                        {
+                            entry.State = EntityState.Detached;
+                        }
                         log.AppendLine(string.Format("Copying query {0} to {1} [{2}/{3}]: FAILED", listQuerySource[i].ProcName, data.procName, i + 1, listQuerySource.Count()));
                         log.AppendLine(string.Format("Error detail: {0}", ex.Message));
                         returnObject.Add(data.sourceQueryId, null);
