@@ -347,6 +347,10 @@ namespace WelveRio.Models.Repository
                     catch (Exception ex)
                     {
                         tran.Dispose();
+                        foreach (var entry in ctxSql.ChangeTracker.Entries().ToList())
+                        {
+                            entry.State = EntityState.Detached;
+                        }
                         log.AppendLine(string.Format("Copying view {0} to {1} [{2}/{3}]: FAILED", viewToAdd.SQLName, viewSQLName, ++processedCount, sqlViewsToClone.Count()));
                         log.AppendLine(string.Format("Error detail: {0}", ex.Message));
                         _log.Error(string.Format("Error in copying view {0}", viewToAdd.SQLName), ex);
