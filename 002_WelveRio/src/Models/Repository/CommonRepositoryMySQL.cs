@@ -41,7 +41,7 @@ namespace WelveRio.Models.Repository
                 IEnumerable<string> lookupSource = listQuerySource.Select(ls => ls.ProcName);
                 IEnumerable<string> lookupTarget = listQueryTarget.Select(lt => lt.ProcName);
 
-                List<tqqsqlexec> sqlToBeAdded = model.Overwrite ? listQuerySource : listQuerySource.Where(ls => !lookupTarget.Contains(ls.ProcName)).ToList();
+                List<tqqsqlexec> sqlToBeAdded = model.Overwrite ? listQuerySource : listQuerySource.Where(ls => !lookupTarget.Contains(ls.ProcName.Replace(checkSourceDBId.Database, checkTargetDBId.Database))).ToList();
                 log.AppendLine($"There are {sqlToBeAdded.Count()} queries should be added.");
 
                 for (int i = 0; i < listQuerySource.Count; i++)
@@ -201,6 +201,7 @@ namespace WelveRio.Models.Repository
                         db.SaveChanges();
 
                         var listMasterWhere = db.tqqsqlcreatorstaticwheres.AsNoTracking().Where(s => s.SQLExecId == sourceQueryId).ToList();
+                        var whereIdentities = listMasterWhere.Select(r => r.CreatorSeq).ToList();
                         for (int j = 0; j < listMasterWhere.Count(); j++)
                         {
                             listMasterWhere[j].SQLExecId = listQuerySource[i].SQLExecId;
@@ -209,6 +210,12 @@ namespace WelveRio.Models.Repository
 
                         db.tqqsqlcreatorstaticwheres.AddRange(listMasterWhere);
                         db.SaveChanges();
+
+                        Dictionary<int, int> whereSequence = new Dictionary<int, int>();
+                        for (int j = 0; j < whereIdentities.Count; j++)
+                        {
+                            whereSequence.Add(whereIdentities[j], listMasterWhere[j].CreatorSeq);
+                        }
 
                         var listParam = db.tqqsqlexecparams.AsNoTracking().Where(s => s.SQLExecId == sourceQueryId).ToList();
                         for (int j = 0; j < listParam.Count(); j++)
@@ -234,16 +241,14 @@ namespace WelveRio.Models.Repository
                                 if (originalFunctionRelation.SQLQueryConditionId != null)
                                 {
                                     var originalQueryCondition = db.tqqsqlcreatorstaticwheres.FirstOrDefault(v => v.FunctionId == originalFunctionRelation.FunctionId && v.SQLExecId == originalFunctionRelation.SQLExecId && v.CreatorSeq == originalFunctionRelation.SQLQueryConditionId);
-                                    var destinationMasterWhere = listQuerySource[i].tqqsqlcreatorstaticwheres.FirstOrDefault(w => w.FunctionId == originalQueryCondition.FunctionId && w.SQLExecId == originalQueryCondition.SQLExecId);
-                                    creatorWhereSeq = destinationMasterWhere?.CreatorSeq;
+                                    creatorWhereSeq = whereSequence.ContainsKey(originalFunctionRelation.SQLQueryConditionId.Value) ? whereSequence[originalFunctionRelation.SQLQueryConditionId.Value] : (int?)null;
                                 }
 
                                 int? columnSeq = null;
                                 if (originalFunctionRelation.QueryColumnId != null)
                                 {
                                     var originalQueryColumn = db.tqqsqlcreatorcolumns.FirstOrDefault(v => v.FunctionId == originalFunctionRelation.FunctionId && v.SQLExecId == originalFunctionRelation.SQLExecId && v.SeqNo == originalFunctionRelation.QueryColumnId);
-                                    var destinationQueryColumn = listQuerySource[i].tqqsqlcreatorcolumns.FirstOrDefault(w => w.FunctionId == originalQueryColumn.FunctionId && w.SQLExecId == originalQueryColumn.SQLExecId);
-                                    columnSeq = destinationQueryColumn?.SeqNo;
+                                    columnSeq = columnSequence.ContainsKey(originalFunctionRelation.QueryColumnId.Value) ? columnSequence[originalFunctionRelation.QueryColumnId.Value] : (int?)null;
                                 }
                                 if (!string.IsNullOrEmpty(originalFunctionRelation.ArgsJson))
                                 {
@@ -318,6 +323,10 @@ namespace WelveRio.Models.Repository
                     catch (Exception ex)
                     {
                         dbContextTransaction.Dispose();
+                        foreach (var entry in db.ChangeTracker.Entries().ToList())
+                        {
+                            entry.State = EntityState.Detached;
+                        }
                         log.AppendLine($"Copying query {listQuerySource[i].ProcName} to {procName} [{i + 1}/{listQuerySource.Count()}]: FAILED");
                         log.AppendLine($"Error detail: {ex.Message}");
                         lensupto.Add(sourceQueryId, null);
