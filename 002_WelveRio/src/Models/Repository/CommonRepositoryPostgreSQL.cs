@@ -40,7 +40,7 @@ namespace WelveRio.Models.Repository
                 var listProcNameSource = listQuerySource.Select(s => s.ProcName);
                 var listProcNameTarget = listQueryTarget.Select(s => s.ProcName);
 
-                var listCopyQuery = model.Overwrite ? listQuerySource : listQuerySource.Where(s => !listProcNameTarget.Contains(s.ProcName)).ToList();
+                var listCopyQuery = model.Overwrite ? listQuerySource : listQuerySource.Where(s => !listProcNameTarget.Contains(s.ProcName.Replace(checkSourceDBId.Database, checkTargetDBId.Database))).ToList();
 
                 log.AppendLine(string.Format("There are {0} queries should be added.", listCopyQuery.Count()));
                 for (int i = 0; i < listQuerySource.Count(); i++)
@@ -178,6 +178,7 @@ namespace WelveRio.Models.Repository
                         context.SaveChanges();
 
                         var listStaticWhere = context.tQQSQLCreatorStaticWheres.AsNoTracking().Where(c => c.SQLExecId == sourceQueryId).ToList();
+                        var listStaticWhereSeq = listStaticWhere.Select(c => c.CreatorSeq).ToList();
                         for (int cc = 0; cc < listStaticWhere.Count; cc++)
                         {
                             listStaticWhere[cc].SQLExecId = listQuerySource[i].SQLExecId;
@@ -186,6 +187,11 @@ namespace WelveRio.Models.Repository
 
                         context.tQQSQLCreatorStaticWheres.AddRange(listStaticWhere);
                         context.SaveChanges();
+                        var mapStaticWhere = new Dictionary<int, int>();
+                        for (int cc = 0; cc < listStaticWhereSeq.Count; cc++)
+                        {
+                            mapStaticWhere.Add(listStaticWhereSeq[cc], listStaticWhere[cc].CreatorSeq);
+                        }
 
                         var listQueryParam = context.tQQSQLExecParams.AsNoTracking().Where(c => c.SQLExecId == sourceQueryId).ToList();
                         for (int cc = 0; cc < listQueryParam.Count; cc++)
@@ -207,16 +213,16 @@ namespace WelveRio.Models.Repository
                                 if (itemFunction.SQLQueryConditionId != null)
                                 {
                                     var originalQueryCondition = context.tQQSQLCreatorStaticWheres.Where(v => v.FunctionId == itemFunction.FunctionId && v.SQLExecId == itemFunction.SQLExecId && v.CreatorSeq == itemFunction.SQLQueryConditionId).FirstOrDefault();
-                                    var itemQueryCondition = listQuerySource[i].tQQSQLCreatorStaticWheres.Where(v => v.FunctionId == originalQueryCondition.FunctionId && v.SQLExecId == originalQueryCondition.SQLExecId && v.CreatorSeq == originalQueryCondition.CreatorSeq).FirstOrDefault();
-                                    newQueryConditionId = itemQueryCondition?.CreatorSeq;
+                                    int mappedConditionSeq;
+                                    if (mapStaticWhere.TryGetValue((int)itemFunction.SQLQueryConditionId, out mappedConditionSeq)) newQueryConditionId = mappedConditionSeq;
                                 }
 
                                 int? newQueryTableId = null;
                                 if (itemFunction.QueryColumnId != null)
                                 {
                                     var originalQueryColumn = context.tQQSQLCreatorColumns.Where(v => v.FunctionId == itemFunction.FunctionId && v.SQLExecId == itemFunction.SQLExecId && v.SeqNo == itemFunction.QueryColumnId).FirstOrDefault();
-                                    var itemTableQuery = listQuerySource[i].tQQSQLCreatorColumns.Where(v => v.FunctionId == originalQueryColumn.FunctionId && v.SQLExecId == originalQueryColumn.SQLExecId && v.SeqNo == originalQueryColumn.SeqNo).FirstOrDefault();
-                                    newQueryTableId = itemTableQuery?.SeqNo;
+                                    int mappedColumnSeq;
+                                    if (mapColumnQuery.TryGetValue((int)itemFunction.QueryColumnId, out mappedColumnSeq)) newQueryTableId = mappedColumnSeq;
                                 }
 
                                 if (!string.IsNullOrEmpty(itemFunction.ArgsJson))
@@ -287,6 +293,10 @@ namespace WelveRio.Models.Repository
                     catch (Exception ex)
                     {
                         transaction.Dispose();
+                        foreach (var entry in context.ChangeTracker.Entries().Where(e => e.State != System.Data.Entity.EntityState.Unchanged).ToList())
+                        {
+                            entry.State = System.Data.Entity.EntityState.Detached;
+                        }
                         log.AppendLine(string.Format("Copying query {0} to {1} [{2}/{3}]: FAILED", listQuerySource[i].ProcName, procName, (i + 1), listQuerySource.Count()));
                         log.AppendLine(string.Format("Error detail: {0}", ex.Message));
                         retVal.Add(sourceQueryId, null);
