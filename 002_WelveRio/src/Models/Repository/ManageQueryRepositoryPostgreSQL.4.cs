@@ -263,6 +263,10 @@ namespace WelveRio.Models.Repository
                 foreach (var item in model.QuerySelectedColumnsList.Where(c => c.HasFunction))
                 {
                     var col = inputQuery.QuerySelectedColumnsList.FirstOrDefault(c => c.NewColumnName == item.NewColumnName);
+                    if (col == null)
+                    {
+                        continue;
+                    }
 
                     col.FunctionCategoryIds = item.FunctionCategoryIds;
                     col.FunctionParamInfos = item.FunctionParamInfos;
