@@ -99,12 +99,30 @@ namespace WelveRio.Models.Repository
                             //create new object
                             System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"^\s*\b;\b", System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                             string[] subParts = regex.Split(sqlContent);
-                            foreach (string item in subParts)
+                            try
                             {
-                                if (item.Length > 0 && !string.IsNullOrEmpty(item.Trim()))
+                                foreach (string item in subParts)
                                 {
-                                    context.Database.ExecuteSqlCommand(item);
+                                    if (item.Length > 0 && !string.IsNullOrEmpty(item.Trim()))
+                                    {
+                                        context.Database.ExecuteSqlCommand(item);
+                                    }
                                 }
+                            }
+                            catch
+                            {
+                                //restore old object
+                                if (!string.IsNullOrEmpty(updatedObj.ViewContent))
+                                {
+                                    foreach (string oldItem in regex.Split(updatedObj.ViewContent))
+                                    {
+                                        if (!string.IsNullOrEmpty(oldItem.Trim()))
+                                        {
+                                            context.Database.ExecuteSqlCommand(oldItem);
+                                        }
+                                    }
+                                }
+                                throw;
                             }
                             //execute success then update new data
                             updatedObj.SQLName = parse.result.TechnicalImportedViewName;
