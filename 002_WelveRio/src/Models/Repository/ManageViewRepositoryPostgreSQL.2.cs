@@ -375,7 +375,7 @@ namespace WelveRio.Models.Repository
 
                         var DatabaseColumnResult = _executor.ExecuteRawQuery<GetViewSelectedTableColumnListViewModel>(query2, param2);
                         rs.ViewSelectedTablesList.Add(selectedTable);
-                        rs.ViewSelectedTablesList[i + 1].Columns = DatabaseColumnResult;
+                        selectedTable.Columns = DatabaseColumnResult;
                     }
                 }
 
