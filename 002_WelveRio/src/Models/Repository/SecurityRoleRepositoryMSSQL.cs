@@ -328,7 +328,17 @@ namespace WelveRio.Models.Repository
                 newRoleTemplate.UpdateAppData = model.UpdateAppData;
                 newRoleTemplate.ManageFunction = model.ManageFunction;
                 securityRoleContext.tQQAspNetUserRoleTemplates.Add(newRoleTemplate);
-                securityRoleContext.SaveChanges();
+                try
+                {
+                    securityRoleContext.SaveChanges();
+                }
+                catch (Exception)
+                {
+                    securityRoleContext.Entry(newRoleTemplate).State = EntityState.Detached;
+                    securityRoleContext.tQQAspNetRoles.Remove(newRole);
+                    securityRoleContext.SaveChanges();
+                    throw;
+                }
                 var res = new CreateSecurityRoleViewModel
                 {
                     Id = newRole.Id
