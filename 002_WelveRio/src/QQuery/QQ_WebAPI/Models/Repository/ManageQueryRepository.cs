@@ -242,7 +242,7 @@ namespace WelveRio.Models.Repository
                             {
                                 managesqlexecparam.ParamType = paramTypeObj.ConditionTypeDesc;
                             }
-                            managesqlexecparam.ParamLabel = managesqlexecparam.ColumnName + " " + paramTypeObj.Label;
+                            managesqlexecparam.ParamLabel = managesqlexecparam.ColumnName + " " + model.QueryParametersList[i].ParamType;
                             if (!model.QueryParametersList[i].ParamType.Equals(Utility.GetEnumDescription(Constants.ConditionType.IsNullOrNotNull)))
                             {
                                 string sqlQuery = null;
