@@ -89,6 +89,7 @@ namespace WelveRio.Models.Repository
                                 }
                             }
 
+                            var transaction = context.Database.BeginTransaction();
                             context.Database.ExecuteSqlCommand("DECLARE @dropSql nvarchar(max) = N'DROP VIEW [dbo].' + QUOTENAME(@p0); IF  EXISTS (SELECT * FROM sys.views WHERE object_id = OBJECT_ID(N'[dbo].' + QUOTENAME(@p0))) EXEC(@dropSql)", view.SQLName);
 
                             view.SQLName = parseResult.Visitor.TechnicalImportedViewName;
@@ -125,6 +126,7 @@ namespace WelveRio.Models.Repository
                                     bool y = context.Database.ExecuteSqlCommand(executeCommand) > 0;
                                 }
                             }
+                            transaction.Commit();
                             result.IsSuccess = true;
                             result.ViewStatus = stt.StatusDescription;
                             result.ViewContent = view.ViewContent;
