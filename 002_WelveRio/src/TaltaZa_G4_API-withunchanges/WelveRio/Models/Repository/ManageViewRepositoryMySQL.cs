@@ -252,6 +252,8 @@ namespace WelveRio.Models.Repository
                 {
                     var match = result.ViewSelectedColumnsList
                                        .FirstOrDefault(c => c.NewColumnName == item.NewColumnName);
+                    if (match == null)
+                        continue;
                     match.FunctionCategoryIds = item.FunctionCategoryIds;
                     match.FunctionParamInfos = item.FunctionParamInfos;
                 }
