@@ -80,7 +80,7 @@ namespace WelveRio.Models.Repository
                 var listSourceViewNameSource = sourceViews.Select(s => s.SQLName.Replace("_" + s.SQLCatalog, ""));
                 var listTargetViewNameSource = context.tqqsqlviews.AsNoTracking().Where(s => s.SQLCatalog == checkTargetDBId.Database).ToList().Select(s => s.SQLName.Replace("_" + s.SQLCatalog, ""));
                 var listViewNameToAdd = listSourceViewNameSource.Where(s => !listTargetViewNameSource.Contains(s)).Select(s => s.Replace(checkSourceDBId.Database, checkTargetDBId.Database)).ToList();
-                var viewsAvailableOverwrite = model.Overwrite ? sourceViews : sourceViews.Where(s => !listViewNameToAdd.Contains(s.SQLName)).ToList();
+                var viewsAvailableOverwrite = model.Overwrite ? sourceViews : sourceViews.Where(s => listViewNameToAdd.Contains(s.SQLName.Replace("_" + s.SQLCatalog, "").Replace(checkSourceDBId.Database, checkTargetDBId.Database))).ToList();
                 log.AppendLine(string.Format("There are {0} views should be added.", viewsAvailableOverwrite.Count()));
                 int viewIndex = 0;
                 var dicResult = new Dictionary<int, int?>();
@@ -300,8 +300,8 @@ namespace WelveRio.Models.Repository
                                                         (v.FromValue?.Equals(originalViewCondition.FromValue) == true || v.FromValue == originalViewCondition.FromValue) &&
                                                         v.FunctionId == originalViewCondition.FunctionId &&
                                                         (v.ToValue?.Equals(originalViewCondition.ToValue) == true || v.ToValue == originalViewCondition.ToValue) &&
-                                                        v.SQLViewTableId == originalViewCondition.SQLViewTableId &&
-                                                        v.TableColumnId == originalViewCondition.TableColumnId);
+                                                        v.SQLViewTableId == (originalViewCondition.SQLViewTableId == null ? (int?)null : dicTableIdMapping[originalViewCondition.SQLViewTableId.Value]) &&
+                                                        v.TableColumnId == (originalViewCondition.TableColumnId == null ? (int?)null : columnIdMapping[originalViewCondition.TableColumnId.Value]));
                                             updatedViewConditionIdByFunction = updatedViewCondition?.SQLViewConditionId;
                                         }
                                         int? updatedViewColumnIdByFunction = null;
@@ -312,8 +312,8 @@ namespace WelveRio.Models.Repository
                                                 v.SQLViewId == originalFunctionRelation.SQLViewId &&
                                                 v.SQLViewColumnId == originalFunctionRelation.SQLViewColumnId);
                                             var updatedViewColumn = viewToAdd.tqqsqlviewcolumns.FirstOrDefault(v =>
-                                                        v.SQLViewTableId == originalViewColumn.SQLViewTableId &&
-                                                        v.TableColumnId == originalViewColumn.TableColumnId &&
+                                                        v.SQLViewTableId == (originalViewColumn.SQLViewTableId == null ? (int?)null : dicTableIdMapping[originalViewColumn.SQLViewTableId.Value]) &&
+                                                        v.TableColumnId == (originalViewColumn.TableColumnId == null ? (int?)null : columnIdMapping[originalViewColumn.TableColumnId.Value]) &&
                                                         v.ExcelColumn == originalViewColumn.ExcelColumn &&
                                                         v.NewColumnName == originalViewColumn.NewColumnName &&
                                                         v.Expression == originalViewColumn.Expression &&
