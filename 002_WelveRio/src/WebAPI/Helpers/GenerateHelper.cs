@@ -328,7 +328,7 @@ namespace WelveRio.Helpers
                 if (item.ConditionTypeLabel.Equals(Utility.GetEnumDescription(Constants.ConditionType.ListInclude)) || item.ConditionTypeLabel.Equals(Utility.GetEnumDescription(Constants.ConditionType.ListExclude)))
                 {
                     // Check if we have function arguments
-                    if (item.FunctionArgs != null && item.FunctionArgs.Args.Any())
+                    if (item.FunctionArgs?.Args != null && item.FunctionArgs.Args.Any())
                     {
                         string formattedValue = FormatConstantBasedOnDataType(item.FromValue, item.IsDataType);
                         rowSql = $"({functionSyntax}{item.ConditionType}({formattedValue}))";
@@ -527,7 +527,7 @@ namespace WelveRio.Helpers
                 }
                 else
                 {
-                    if (item.IsDataType.Contains("datetime"))
+                    if (!string.IsNullOrEmpty(item.IsDataType) && item.IsDataType.Contains("datetime"))
                     {
                         DateTime fromDate = DateTime.ParseExact(item.FromValue.Trim('\'').Trim(), "MM/dd/yyyy", CultureInfo.InvariantCulture);
                         string formattedFromValue = fromDate.ToString("yyyy-MM-dd HH:mm:ss.fff");
@@ -983,7 +983,7 @@ namespace WelveRio.Helpers
                 string orderColumnName = item.ColumnName;
 
                 // search for this parameter's column type
-                GetQuerySelectedColumnListViewModel hasSelectedColumn = queryModel.QuerySelectedColumnsList.Where(a => a.ColumnName.Equals(item.ColumnName) && (string.IsNullOrEmpty(a.GroupingOption) || !a.GroupingOption.Equals(Constants.GroupingOption.WHERE))).FirstOrDefault();
+                GetQuerySelectedColumnListViewModel hasSelectedColumn = queryModel.QuerySelectedColumnsList.Where(a => a.ColumnName != null && a.ColumnName.Equals(item.ColumnName) && (string.IsNullOrEmpty(a.GroupingOption) || !a.GroupingOption.Equals(Constants.GroupingOption.WHERE))).FirstOrDefault();
                 if (hasSelectedColumn != null)
                 {
                     if (!string.IsNullOrEmpty(hasSelectedColumn.NewColumnName))
