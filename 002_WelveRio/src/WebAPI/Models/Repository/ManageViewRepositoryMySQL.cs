@@ -301,6 +301,10 @@ namespace WelveRio.Models.Repository
                     foreach (var funcParam in function.tqqsqlfunctionparameters)
                     {
                         var paramInfo = argBindingModel.FunctionParamInfos.FirstOrDefault(f => f.ParameterOrder == funcParam.ParameterOrder);
+                        if (paramInfo == null)
+                        {
+                            continue;
+                        }
                         var isConstant = paramInfo.ParameterType == "Constant";
 
                         if (_log.IsDebugEnabled)
