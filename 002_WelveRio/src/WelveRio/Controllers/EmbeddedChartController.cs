@@ -378,7 +378,7 @@ namespace WelveRio.Controllers
             };
             
             // Set colors to use
-            string colorsToUse = usingCustomColors ? config.chartColors : JsonConvert.SerializeObject(defaultColors);
+            string colorsToUse = usingCustomColors ? JsonConvert.SerializeObject(JsonConvert.DeserializeObject(config.chartColors), new JsonSerializerSettings { StringEscapeHandling = StringEscapeHandling.EscapeHtml }) : JsonConvert.SerializeObject(defaultColors);
             
             return $@"
 <!DOCTYPE html>
@@ -407,7 +407,7 @@ namespace WelveRio.Controllers
     </div>
     <script>
         // Convert server-side data to JavaScript
-        const filteredData = {JsonConvert.SerializeObject(rawData)};
+        const filteredData = {JsonConvert.SerializeObject(rawData, new JsonSerializerSettings { StringEscapeHandling = StringEscapeHandling.EscapeHtml })};
         const chartType = '{HttpUtility.JavaScriptStringEncode(resultType)}';
         
         // Extract labels and data from the query results
