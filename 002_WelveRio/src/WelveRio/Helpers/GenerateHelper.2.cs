@@ -60,7 +60,7 @@ namespace WelveRio.Helpers
                             {
                                 if (selCol.IsDataType.Contains("int") && (selCol.GroupingOption.Equals(Utility.GetEnumDescription(Constants.GroupingOption.AVG)) || selCol.GroupingOption.Equals(Utility.GetEnumDescription(Constants.GroupingOption.SUM))))
                                 {
-                                    query = selCol.GroupingOption + "(CAST(" + queryModel.ObjectWrapperCharacter.LeftWrapper + selCol.ColumnName + queryModel.ObjectWrapperCharacter.RightWrapper + "  AS UNSIGNED INTEGER)) AS " + queryModel.ObjectWrapperCharacter.LeftWrapper + selCol.NewColumnName + queryModel.ObjectWrapperCharacter.RightWrapper;
+                                    query = selCol.GroupingOption + "(CAST(" + queryModel.ObjectWrapperCharacter.LeftWrapper + selCol.ColumnName + queryModel.ObjectWrapperCharacter.RightWrapper + "  AS BIGINT)) AS " + queryModel.ObjectWrapperCharacter.LeftWrapper + selCol.NewColumnName + queryModel.ObjectWrapperCharacter.RightWrapper;
                                     columnList.Add(query);
                                 }
                                 else
@@ -81,7 +81,7 @@ namespace WelveRio.Helpers
                             {
                                 if (selCol.IsDataType.Contains("int") && (selCol.GroupingOption.Equals(Utility.GetEnumDescription(Constants.GroupingOption.AVG)) || selCol.GroupingOption.Equals(Utility.GetEnumDescription(Constants.GroupingOption.SUM))))
                                 {
-                                    query = selCol.GroupingOption + "(CAST(" + queryModel.ObjectWrapperCharacter.LeftWrapper + selCol.ColumnName + queryModel.ObjectWrapperCharacter.RightWrapper + "  AS UNSIGNED INTEGER)) AS " + queryModel.ObjectWrapperCharacter.LeftWrapper + selCol.ColumnName + queryModel.ObjectWrapperCharacter.RightWrapper;
+                                    query = selCol.GroupingOption + "(CAST(" + queryModel.ObjectWrapperCharacter.LeftWrapper + selCol.ColumnName + queryModel.ObjectWrapperCharacter.RightWrapper + "  AS BIGINT)) AS " + queryModel.ObjectWrapperCharacter.LeftWrapper + selCol.ColumnName + queryModel.ObjectWrapperCharacter.RightWrapper;
                                     columnList.Add(query);
                                 }
                                 else
@@ -124,11 +124,11 @@ namespace WelveRio.Helpers
                                 }
                                 else if (selCol.NewColumnDataType.Equals(Constants.NewColumnDataType.Datetime.ToString()))
                                 {
-                                    appendTemp = "CONVERT('''," + exec.RealParamName + ",''', timestamp)";
+                                    appendTemp = "CAST('''||" + exec.RealParamName + "||''' AS timestamp)";
                                 }
                                 else if (selCol.NewColumnDataType.Equals(Constants.NewColumnDataType.Bit.ToString()))
                                 {
-                                    appendTemp = "''',CONVERT(" + exec.RealParamName + ",CHAR(10)),'''";
+                                    appendTemp = "'''||CAST(" + exec.RealParamName + " AS VARCHAR(10))||'''";
                                 }
                                 else if (selCol.NewColumnDataType.Equals(Constants.NewColumnDataType.Float.ToString()))
                                 {
@@ -392,7 +392,7 @@ namespace WelveRio.Helpers
                     else
                     {
                         var conditionResult = con.ConditionType;
-                        conditionResult = conditionResult.Replace("Value", "'" + con.FromValue + "'");
+                        conditionResult = conditionResult.Replace("Value", "'" + con.FromValue.Replace("'", "''''") + "'");
                         finalCondition = "(" + conditionColumnName + conditionResult + ")";
                     }
                 }
@@ -1019,7 +1019,7 @@ namespace WelveRio.Helpers
                                 string.IsNullOrEmpty(grps)
                                 ? "mySqlCountStmt := 'SELECT COUNT(*) \r\n FROM (SELECT * FROM " + tableName + whereExprMk + "'||\r\n" + whereExpr + "|| ' )t';\r" +
                                  "EXECUTE mySqlCountStmt INTO count_result;\r"
-                                : "mySqlCountStmt := 'SELECT COUNT(*) \r\n FROM (SELECT * FROM " + tableName + whereExprMk + "'||\r\n" + whereExpr + "||\r\n" + grps + "|| ' )t';\r" +
+                                : "mySqlCountStmt := 'SELECT COUNT(*) \r\n FROM (SELECT " + (groupingList.Count == 0 ? "*" : string.Join(", ", groupingList)) + " FROM " + tableName + whereExprMk + "'||\r\n" + whereExpr + "||\r\n" + grps + "|| ' )t';\r" +
                                  "EXECUTE mySqlCountStmt INTO count_result;\r"
                             )
 
