@@ -317,7 +317,7 @@ namespace WelveRio.Helpers
             string operation = condition.ConditionTypeDesc;
             bool isDate = dataType.Contains("date") || dataType.Contains("timestamp");
             Func<string, string> dayStart = value => "'" + DateTime.ParseExact(value.Trim('\'').Trim(), "MM/dd/yyyy", CultureInfo.InvariantCulture).ToString("yyyy-MM-dd HH:mm:ss") + "'";
-            Func<string, string> dayEnd = value => "'" + DateTime.ParseExact(value.Trim('\'').Trim(), "MM/dd/yyyy", CultureInfo.InvariantCulture).Date.Add(TimeSpan.Parse(DateTimeRounding)).ToString("yyyy-MM-dd HH:mm:ss.fff") + "'";
+            Func<string, string> dayEnd = value => "'" + DateTime.ParseExact(value.Trim('\'').Trim(), "MM/dd/yyyy", CultureInfo.InvariantCulture).Date.Add(TimeSpan.Parse(dataType.Contains("smalldatetime") ? SmallDateTimeRounding : DateTimeRounding)).ToString("yyyy-MM-dd HH:mm:ss.fff") + "'";
 
             if (condition.ConditionType.Equals(Utility.GetEnumDescription(Constants.ConditionType.ListInclude)) || condition.ConditionType.Equals(Utility.GetEnumDescription(Constants.ConditionType.ListExclude)))
             {
