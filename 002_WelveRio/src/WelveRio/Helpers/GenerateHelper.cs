@@ -158,7 +158,7 @@ namespace WelveRio.Helpers
                                 string queryConverter = string.Empty;
                                 if (item.NewColumnDataType.Equals(Constants.NewColumnDataType.Nvarchar.ToString()))
                                 {
-                                    queryConverter = "'''+" + param.RealParamName + "+'''";
+                                    queryConverter = "'''+REPLACE(" + param.RealParamName + ",'''','''''')+'''";
                                 }
                                 else if (item.NewColumnDataType.Equals(Constants.NewColumnDataType.Datetime.ToString()))
                                 {
@@ -334,7 +334,7 @@ namespace WelveRio.Helpers
                         }
                         else
                         {
-                            columnSection = "(" + (string.IsNullOrEmpty(newCol.Expression) ? "'''+REPLACE(CAST(" + paramscol.RealParamName + " as NVARCHAR(255)), '', '''')+'''" : newCol.Expression) + ")";
+                            columnSection = "(" + (string.IsNullOrEmpty(newCol.Expression) ? "'''+REPLACE(CAST(" + paramscol.RealParamName + " as NVARCHAR(255)), '''', '''''')+'''" : newCol.Expression) + ")";
                         }
                     }
                 }
@@ -396,7 +396,7 @@ namespace WelveRio.Helpers
                         {
                             if(item.FunctionArgs != null && item.FunctionArgs.Args.Any())
                             {
-                                condition = $"({funcSyntax} BETWEEN {item.FromValue.Replace("'", "''''")} AND {item.ToValue.Replace("'", "''''")} + '{SmallDateTimeRounding}')";
+                                condition = $"({funcSyntax} BETWEEN {item.FromValue.Replace("'", "''''")} AND {item.ToValue.Replace("'", "''''")} + ''{SmallDateTimeRounding}'')";
                             }
                             else
                             {
@@ -407,7 +407,7 @@ namespace WelveRio.Helpers
                         {
                             if (item.FunctionArgs != null && item.FunctionArgs.Args.Any())
                             {
-                                condition = $"({funcSyntax} BETWEEN {item.FromValue.Replace("'", "''''")} AND {item.ToValue.Replace("'", "''''")} + '{DateTimeRounding}')";
+                                condition = $"({funcSyntax} BETWEEN {item.FromValue.Replace("'", "''''")} AND {item.ToValue.Replace("'", "''''")} + ''{DateTimeRounding}'')";
                             }
                             else
                             {
@@ -624,10 +624,10 @@ namespace WelveRio.Helpers
                                 queryModel.QuerySelectedColumnsList.Where(a => !string.IsNullOrEmpty(a.NewColumnName) && a.NewColumnName.Equals(paramCrit.ColumnName)).Select(a => a.NewColumnDataType).FirstOrDefault();
                             if (prefaceColumnDataType.Equals(Constants.NewColumnDataType.Float.ToString()))
                             {
-                                condition_param = "('+REPLACE(CAST(" + paramscol.RealParamName + " as NVARCHAR(255)), '', '''')+') ";
+                                condition_param = "('+REPLACE(CAST(" + paramscol.RealParamName + " as NVARCHAR(255)), '''', '''''')+') ";
                             }
                             else {
-                                condition_param = "('''+REPLACE(CAST(" + paramscol.RealParamName + " as NVARCHAR(255)), '', '''')+''') ";
+                                condition_param = "('''+REPLACE(CAST(" + paramscol.RealParamName + " as NVARCHAR(255)), '''', '''''')+''') ";
                             }
                             
                         }
@@ -1033,7 +1033,7 @@ namespace WelveRio.Helpers
                             GetQueryParameterExecListViewModel paramscol = queryModel.QueryParametersExecList.Where(a => a.ColumnName.Equals(columnName)).FirstOrDefault();
                             if (paramscol != null)
                             {
-                                columnName = "(SELECT '''+" + paramscol.RealParamName + "+''' )";
+                                columnName = "(SELECT '''+REPLACE(" + paramscol.RealParamName + ",'''','''''')+''' )";
                                 string order = columnName + " " + item.SortType;
                                 orderBylist.Add(order);
                             }
