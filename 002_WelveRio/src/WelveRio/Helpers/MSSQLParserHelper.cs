@@ -20,7 +20,7 @@ namespace WelveRio.Helpers
             TSqlFragment fragment = parser.Parse(new StringReader(query), out parseErrors);
 
             var visitor = new MSSQLVisitor();
-            fragment.Accept(visitor);
+            fragment?.Accept(visitor);
 
             parserResult.Visitor = visitor;
             if (parseErrors.Count > 0)
@@ -51,7 +51,7 @@ namespace WelveRio.Helpers
                 ParseError CreateViewError = new ParseError(0, 0, 0, 0, "Invalid CREATE VIEW segment. Please make sure you supplied CREATE VIEW segment.");
                 ParseErrors.Add(CreateViewError);
             }
-            if (!string.IsNullOrEmpty(Visitor.TechnicalImportedViewName) && !ValidateViewName(Visitor.TechnicalImportedViewName))
+            if (!string.IsNullOrEmpty(Visitor.TechnicalImportedViewName) && (!ValidateViewName(Visitor.TechnicalImportedViewName) || !Visitor.TechnicalImportedViewName.ToLower().StartsWith("vqq")))
             {
                 ParseError TechinicalViewNameError = new ParseError(0, 0, 0, 0, "Invalid CREATE VIEW segment. Please make sure technical view name starts with vQQ and does not contain invalid characters.");
                 ParseErrors.Add(TechinicalViewNameError);
@@ -169,10 +169,7 @@ namespace WelveRio.Helpers
         public override void ExplicitVisit(CreateViewStatement node)
         {
             _createViewCount++;
-            if (node.SchemaObjectName.BaseIdentifier.Value.ToLower().StartsWith("vqq"))
-            {
-                _technicalImportedViewName = node.SchemaObjectName.BaseIdentifier.Value;
-            }
+            _technicalImportedViewName = node.SchemaObjectName.BaseIdentifier.Value;
             base.Visit(node);
         }
 
@@ -294,7 +291,7 @@ namespace WelveRio.Helpers
                 }
             }
             
-            base.Visit(node);
+            base.ExplicitVisit(node);
         }
     }
 
