@@ -25,6 +25,21 @@ namespace WelveRio.Helpers
 {
     public class ReportHelper
     {
+        private static Assembly _reportAssembly;
+        private static readonly object _reportAssemblyLock = new object();
+
+        private static Assembly LoadReportAssembly(string binDir)
+        {
+            lock (_reportAssemblyLock)
+            {
+                if (_reportAssembly == null)
+                {
+                    _reportAssembly = Assembly.Load(File.ReadAllBytes(binDir + "\\WelveRio.dll"));
+                }
+                return _reportAssembly;
+            }
+        }
+
         public static Task GeneratePDF(Dictionary<string, IList> dataSources, string filePath, string reportName)
         {
             try
@@ -32,7 +47,7 @@ namespace WelveRio.Helpers
                 return Task.Run(() =>
                 {
                     var binDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "bin");
-                    Assembly _assembly = Assembly.Load(File.ReadAllBytes(binDir + "\\WelveRio.dll"));
+                    Assembly _assembly = LoadReportAssembly(binDir);
                     using (Stream reportStream = _assembly.GetManifestResourceStream(reportName))
                     {
                         try
@@ -79,7 +94,7 @@ namespace WelveRio.Helpers
                 return Task.Run(() =>
                 {
                     var binDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "bin");
-                    Assembly _assembly = Assembly.Load(File.ReadAllBytes(binDir + "\\WelveRio.dll"));
+                    Assembly _assembly = LoadReportAssembly(binDir);
                     using (Stream reportStream = _assembly.GetManifestResourceStream(reportName))
                     {
                         try
@@ -162,7 +177,7 @@ namespace WelveRio.Helpers
                 for (int j = 0; j < dataHeader.Count; j++)
                 {
                     var success = data[i].TryGetValue(dataHeader[j], out object value);
-                    if (!success)
+                    if (!success || value == null)
                     {
                         value = string.Empty;
                     }
@@ -332,7 +347,7 @@ namespace WelveRio.Helpers
                             throw new Exception("Request Canceled");
                         }
                         var success = tempData[m][i].TryGetValue(dataHeader[j], out object value);
-                        if (!success)
+                        if (!success || value == null)
                         {
                             value = string.Empty;
                         }
@@ -505,7 +520,7 @@ namespace WelveRio.Helpers
                         {
                             var activeRange = ws.Cells[$"{columnInfo.ExcelColumn}{startIndex}"];
                             var success = item.TryGetValue(columnInfo.OutputColumnName, out object value);
-                            if (!success)
+                            if (!success || value == null)
                             {
                                 value = string.Empty;
                             }
