@@ -73,12 +73,12 @@ namespace WelveRio.Helpers
             {
                 if (string.IsNullOrEmpty(comparision))
                 {
-                    string result = string.Format("{0}.Contains(\"{1}\")", filterName, filterValue);
+                    string result = string.Format("{0}.Contains(\"{1}\")", filterName, EscapeFilterText(filterValue));
                     return result;
                 }
                 else
                 {
-                    string result = string.Format("{0} {2} \"{1}\"", filterName, filterValue, comparision);
+                    string result = string.Format("{0} {2} \"{1}\"", filterName, EscapeFilterText(filterValue), CheckComparison(comparision));
                     return result;
                 }
             }
@@ -95,12 +95,12 @@ namespace WelveRio.Helpers
                 {
                     if (filterProperty.PropertyType.IsGenericType && filterProperty.PropertyType.GetGenericTypeDefinition() == typeof(Nullable<>))
                     {
-                        string result = string.Format("{0}.HasValue AND ({0}.Value.Year.ToString().Contains(\"{1}\") OR {0}.Value.Month.ToString().Contains(\"{1}\") OR {0}.Value.Day.ToString().Contains(\"{1}\"))", filterName, filterValue);
+                        string result = string.Format("{0}.HasValue AND ({0}.Value.Year.ToString().Contains(\"{1}\") OR {0}.Value.Month.ToString().Contains(\"{1}\") OR {0}.Value.Day.ToString().Contains(\"{1}\"))", filterName, EscapeFilterText(filterValue));
                         return result;
                     }
                     else
                     {
-                        string result = string.Format("{0}.Year.ToString().Contains(\"{1}\") OR {0}.Month.ToString().Contains(\"{1}\") OR {0}.Day.ToString().Contains(\"{1}\")", filterName, filterValue);
+                        string result = string.Format("{0}.Year.ToString().Contains(\"{1}\") OR {0}.Month.ToString().Contains(\"{1}\") OR {0}.Day.ToString().Contains(\"{1}\")", filterName, EscapeFilterText(filterValue));
                         return result;
                     }
                 }
@@ -109,15 +109,36 @@ namespace WelveRio.Helpers
             {
                 if (string.IsNullOrEmpty(comparision))
                 {
-                    string result = string.Format("{0} = {1}", filterName, filterValue);
+                    string result = string.Format("{0} = {1}", filterName, CheckFilterLiteral(filterValue));
                     return result;
                 }
                 else
                 {
-                    string result = string.Format("{0} {2} {1}", filterName, filterValue, comparision);
+                    string result = string.Format("{0} {2} {1}", filterName, CheckFilterLiteral(filterValue), CheckComparison(comparision));
                     return result;
                 }
             }
+        }
+
+        private static readonly string[] AllowedComparisons = { "=", "==", "!=", "<>", "<", "<=", ">", ">=" };
+
+        private static string EscapeFilterText(string value)
+        {
+            return value == null ? value : value.Replace("\\", "\\\\").Replace("\"", "\\\"");
+        }
+
+        private static string CheckComparison(string comparision)
+        {
+            if (!AllowedComparisons.Contains(comparision.Trim()))
+                throw new ArgumentException("Invalid comparison operator.");
+            return comparision;
+        }
+
+        private static string CheckFilterLiteral(string value)
+        {
+            if (value == null || !Regex.IsMatch(value, @"^[\w.+\-]*$"))
+                throw new ArgumentException("Invalid filter value.");
+            return value;
         }
 
         public static string GetOrderString(List<OrderModel> orders)
@@ -329,16 +350,16 @@ namespace WelveRio.Helpers
                     {
                         foreach (var temp in listForeignKeys)
                         {
-                            string format = temp.ValueQuoteWrap ? "SELECT {0} FROM {1} WHERE {0} = '{2}'" : "SELECT {0} FROM {1} WHERE {0} = {2}";
-                            string query = string.Format(format, temp.Value1, temp.Key, temp.Value2);
+                            string format = "SELECT {0} FROM {1} WHERE {0} = {{0}}";
+                            string query = string.Format(format, temp.Value1, temp.Key);
                             int result = 0;
                             if (temp.ValueQuoteWrap)
                             {
-                                result = context.Database.SqlQuery<string>(query).Count();
+                                result = context.Database.SqlQuery<string>(query, Convert.ToString(temp.Value2)).Count();
                             }
                             else
                             {
-                                result = context.Database.SqlQuery<int>(query).Count();
+                                result = context.Database.SqlQuery<int>(query, Convert.ToInt32(temp.Value2)).Count();
                             }
                             if (result == 0)
                             {
@@ -353,16 +374,16 @@ namespace WelveRio.Helpers
                     {
                         foreach (var temp in listForeignKeys)
                         {
-                            string format = temp.ValueQuoteWrap ? "SELECT {0} FROM {1} WHERE {0} = '{2}'" : "SELECT {0} FROM {1} WHERE {0} = {2}";
-                            string query = string.Format(format, temp.Value1, temp.Key, temp.Value2);
+                            string format = "SELECT {0} FROM {1} WHERE {0} = {{0}}";
+                            string query = string.Format(format, temp.Value1, temp.Key);
                             int result = 0;
                             if (temp.ValueQuoteWrap)
                             {
-                                result = context.Database.SqlQuery<string>(query).Count();
+                                result = context.Database.SqlQuery<string>(query, Convert.ToString(temp.Value2)).Count();
                             }
                             else
                             {
-                                result = context.Database.SqlQuery<int>(query).Count();
+                                result = context.Database.SqlQuery<int>(query, Convert.ToInt32(temp.Value2)).Count();
                             }
                             if (result == 0)
                             {
@@ -377,16 +398,16 @@ namespace WelveRio.Helpers
                     {
                         foreach (var temp in listForeignKeys)
                         {
-                            string format = temp.ValueQuoteWrap ? "SELECT {0} FROM {1} WHERE {0} = '{2}'" : "SELECT {0} FROM {1} WHERE {0} = {2}";
-                            string query = string.Format(format, temp.Value1, temp.Key, temp.Value2);
+                            string format = "SELECT {0} FROM {1} WHERE {0} = {{0}}";
+                            string query = string.Format(format, temp.Value1, temp.Key);
                             int result = 0;
                             if (temp.ValueQuoteWrap)
                             {
-                                result = context.Database.SqlQuery<string>(query).Count();
+                                result = context.Database.SqlQuery<string>(query, Convert.ToString(temp.Value2)).Count();
                             }
                             else
                             {
-                                result = context.Database.SqlQuery<int>(query).Count();
+                                result = context.Database.SqlQuery<int>(query, Convert.ToInt32(temp.Value2)).Count();
                             }
                             if (result == 0)
                             {
