@@ -145,7 +145,7 @@ namespace WelveRio.Models.DataControllerModels
         {
             get
             {
-                if (string.IsNullOrEmpty(LeftJoinClause) && string.IsNullOrEmpty(RightJoinClause))
+                if (string.IsNullOrEmpty(LeftJoinClause) || string.IsNullOrEmpty(RightJoinClause))
                     return $"[{LeftTableAlias}].[{LeftColumnName}]=[{RightTableAlias}].[{RightColumnName}]";
                 else
                     return $"{LeftJoinClause}={RightJoinClause}";
