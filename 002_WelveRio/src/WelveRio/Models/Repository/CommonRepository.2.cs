@@ -42,7 +42,7 @@ namespace WelveRio.Models.Repository
                 List<SqlDb.tqqsqlexec> listQueryTarget = db.tqqsqlexecs.AsNoTracking().Where(s => s.SQLCatalog == checkTargetDBId.Database).ToList();
                 var sourceProcNames = listQuerySource.Select(s => s.ProcName);
                 var targetProcNames = listQueryTarget.Select(s => s.ProcName);
-                List<SqlDb.tqqsqlexec> listToProceed = model.Overwrite ? listQuerySource : listQuerySource.Where(s => !targetProcNames.Contains(s.ProcName)).ToList();
+                List<SqlDb.tqqsqlexec> listToProceed = model.Overwrite ? listQuerySource : listQuerySource.Where(s => !targetProcNames.Contains(s.ProcName.Replace(checkSourceDBId.Database, checkTargetDBId.Database))).ToList();
                 log.AppendLine($"There are {listToProceed.Count()} queries should be added.");
                 for (int i = 0; i < listQuerySource.Count; i++)
                 {
@@ -210,6 +210,10 @@ namespace WelveRio.Models.Repository
                     catch (Exception ex)
                     {
                         transaction.Dispose();
+                        foreach (var entry in db.ChangeTracker.Entries().Where(e => e.State != System.Data.Entity.EntityState.Unchanged && e.State != System.Data.Entity.EntityState.Detached).ToList())
+                        {
+                            entry.State = System.Data.Entity.EntityState.Detached;
+                        }
                         log.AppendLine($"Copying query {listQuerySource[i].ProcName} to {procName} [{i + 1}/{listQuerySource.Count()}]: FAILED");
                         log.AppendLine($"Error detail: {ex.Message}");
                         res.Add(sourceQueryId, null);
