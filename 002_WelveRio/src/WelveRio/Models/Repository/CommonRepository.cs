@@ -181,26 +181,6 @@ namespace WelveRio.Models.Repository
                                 entities.Entry(viewToAdd).State = EntityState.Modified;
                                 entities.SaveChanges();
                             }
-                            if (!viewToAdd.IsCreatedView.GetValueOrDefault(false))
-                            {
-                                var rgx = new Regex(@"(?<=;)\s*", RegexOptions.IgnoreCase | RegexOptions.Multiline);
-                                string[] sqlStatements = rgx.Split(viewToAdd.ViewContent);
-                                foreach (var item in sqlStatements)
-                                {
-                                    if (item.Length > 0 && !string.IsNullOrEmpty(item.Trim()))
-                                    {
-                                        try
-                                        {
-                                            entities.Database.ExecuteSqlCommand(item);
-                                        }
-                                        catch
-                                        {
-                                            throw;
-                                        }
-                                    }
-                                }
-                            }
-
                             var viewTablesIdMapping = new Dictionary<int, int>();
                             var viewTables = entities.tqqsqlviewtables.Where(s => s.SQLViewId == viewIdSource).AsNoTracking().ToList();
                             var viewTablesIds = viewTables.Select(s => s.SQLViewTableId).ToList();
@@ -289,6 +269,25 @@ namespace WelveRio.Models.Repository
                             }
                             entities.tqqsqlviewjoincolumns.AddRange(viewJoinColumns);
                             entities.SaveChanges();
+                            if (!viewToAdd.IsCreatedView.GetValueOrDefault(false))
+                            {
+                                var rgx = new Regex(@"(?<=;)\s*", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+                                string[] sqlStatements = rgx.Split(viewToAdd.ViewContent);
+                                foreach (var item in sqlStatements)
+                                {
+                                    if (item.Length > 0 && !string.IsNullOrEmpty(item.Trim()))
+                                    {
+                                        try
+                                        {
+                                            entities.Database.ExecuteSqlCommand(item);
+                                        }
+                                        catch
+                                        {
+                                            throw;
+                                        }
+                                    }
+                                }
+                            }
                             transaction.Commit();
                             result.Add(viewIdSource, viewToAdd.SQLViewId);
 
@@ -314,6 +313,10 @@ namespace WelveRio.Models.Repository
                         catch (Exception ex)
                         {
                             transaction.Dispose();
+                            foreach (var entry in entities.ChangeTracker.Entries().ToList())
+                            {
+                                entry.State = EntityState.Detached;
+                            }
                             log.AppendLine(string.Format("Copying view {0} to {1} [{2}/{3}]: FAILED", viewToAdd.SQLName, viewSQLName, ++x, sourceSqlViewsTQQ.Count()));
                             log.AppendLine($"Error detail: {ex.Message}");
                             _log.Error($"Error in copying view {viewToAdd.SQLName}", ex);
