@@ -262,7 +262,9 @@ namespace WelveRio.Models.Repository
                                 }
 
                                 // view condition
+                                Dictionary<int, int> viewConditionIdMap = new Dictionary<int, int>();
                                 List<tQQSQLViewCondition> viewConditions = dbc.tQQSQLViewConditions.AsNoTracking().Where(s => s.SQLViewId == viewIdSource).ToList();
+                                var viewConditionKeys = viewConditions.Select(s => s.SQLViewConditionId).ToList();
                                 for (int i = 0; i < viewConditions.Count; i++)
                                 {
                                     viewConditions[i].SQLViewId = viewToAdd.SQLViewId;
@@ -275,6 +277,10 @@ namespace WelveRio.Models.Repository
 
                                 dbc.tQQSQLViewConditions.AddRange(viewConditions);
                                 dbc.SaveChanges();
+                                for (int i = 0; i < viewConditionKeys.Count; i++)
+                                {
+                                    viewConditionIdMap.Add(viewConditionKeys[i], viewConditions[i].SQLViewConditionId);
+                                }
 
                                 // view join column
                                 List<tQQSQLViewJoinColumn> viewJoinColumns = dbc.tQQSQLViewJoinColumns.AsNoTracking().Where(s => s.SQLViewId == viewIdSource).ToList();
@@ -314,8 +320,8 @@ namespace WelveRio.Models.Repository
                                             var originalViewCondition = dbc.tQQSQLViewConditions.Where(v => v.FunctionId == ((int?)originalFunctionRelation.FunctionId)
                                                 && v.SQLViewId == ((int?)originalFunctionRelation.SQLViewId) && v.SQLViewConditionId == originalFunctionRelation.SQLViewConditionId).FirstOrDefault();
 
-                                            var newViewCondition = viewToAdd.tQQSQLViewConditions.FirstOrDefault(v => v.FunctionId == ((int?)originalFunctionRelation.FunctionId)
-                                                && v.SQLViewId == ((int?)newViewId) && v.SQLViewConditionId == originalFunctionRelation.SQLViewConditionId);
+                                            var newViewCondition = viewConditions.FirstOrDefault(v => v.FunctionId == ((int?)originalFunctionRelation.FunctionId)
+                                                && v.SQLViewId == ((int?)newViewId) && viewConditionIdMap.ContainsKey(originalFunctionRelation.SQLViewConditionId.Value) && v.SQLViewConditionId == viewConditionIdMap[originalFunctionRelation.SQLViewConditionId.Value]);
 
                                             newViewConditionId = newViewCondition?.SQLViewConditionId;
                                         }
@@ -328,8 +334,8 @@ namespace WelveRio.Models.Repository
                                             var originalViewColumn = dbc.tQQSQLViewColumns.Where(v => v.FunctionId == ((int?)originalFunctionRelation.FunctionId)
                                                 && v.SQLViewId == ((int?)originalFunctionRelation.SQLViewId) && v.SQLViewColumnId == originalFunctionRelation.SQLViewColumnId).FirstOrDefault();
 
-                                            var newViewColumn = viewToAdd.tQQSQLViewColumns.FirstOrDefault(v => v.FunctionId == ((int?)originalFunctionRelation.FunctionId)
-                                                && v.SQLViewId == ((int?)newViewId) && v.SQLViewColumnId == originalFunctionRelation.SQLViewColumnId);
+                                            var newViewColumn = viewColumns.FirstOrDefault(v => v.FunctionId == ((int?)originalFunctionRelation.FunctionId)
+                                                && v.SQLViewId == ((int?)newViewId) && viewColumnIdMap.ContainsKey(originalFunctionRelation.SQLViewColumnId.Value) && v.SQLViewColumnId == viewColumnIdMap[originalFunctionRelation.SQLViewColumnId.Value]);
 
                                             newViewColumnId = newViewColumn?.SQLViewColumnId;
                                         }
