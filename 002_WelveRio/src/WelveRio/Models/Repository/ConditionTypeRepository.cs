@@ -105,7 +105,7 @@ namespace WelveRio.Models.Repository
                     CurrentPage = model.Page
                 };
 
-                var types = db.tQQConditionDataTypes.Include("tQQConditionTypes").Include("tQQSQLDataTypes").AsQueryable();
+                var types = db.tQQConditionDataTypes.Include("tQQConditionType").Include("tQQSQLDataType").AsQueryable();
 
                 if (model.Order != null)
                     types = (IQueryable<tQQConditionDataType>)types.OrderBy(model.Order.FieldName + " " + model.Order.Type);
@@ -256,7 +256,7 @@ namespace WelveRio.Models.Repository
                     CurrentPage = model.Page
                 };
 
-                var types = db.tqqconditiondatatypes.Include("tqqconditiontypes").Include("tqqsqldatatypes").AsQueryable();
+                var types = db.tqqconditiondatatypes.Include("tqqconditiontype").Include("tqqsqldatatype").AsQueryable();
 
                 if (model.Order != null)
                     types = (IQueryable<tqqconditiondatatype>)types.OrderBy(model.Order.FieldName + " " + model.Order.Type);
