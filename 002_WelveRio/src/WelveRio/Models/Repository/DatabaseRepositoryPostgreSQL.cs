@@ -346,7 +346,7 @@ namespace WelveRio.Models.Repository
                 newDatabase.IsActive = model.IsActive;
                 context.tQQDatabases.Add(newDatabase);
                 context.SaveChanges();
-                var newDB = context.tQQDatabases.FirstOrDefault(db => db.Database == model.Database);
+                var newDB = context.tQQDatabases.FirstOrDefault(db => db.ServerInstance == model.ServerInstance && db.Database == model.Database);
                 context.tQQTypeQueryByDatabases.Add(new tQQTypeQueryByDatabase() { DatabaseId = newDB.DatabaseId, QuickQueryTypeKey = whoOrWhat.QuickQueryTypeKey });
                 context.tQQTypeQueryByDatabases.Add(new tQQTypeQueryByDatabase() { DatabaseId = newDB.DatabaseId, QuickQueryTypeKey = dataAudit.QuickQueryTypeKey });
                 var verifyDatas = new List<KeyWithTwoValuesPair>();
