@@ -82,7 +82,7 @@ namespace WelveRio.Models.Repository
                 excelInfo.SQLExecId = sqlExec.SQLExecId;
                 excelInfo.CollectionId = sqlExec.CollectionId;
                 excelInfo.WorksheetToPopulate = sqlExec.WorksheetToPopulate ?? model.CommandName;
-                if (sqlExec.WorksheetToPopulate != null)
+                if (!String.IsNullOrEmpty(sqlExec.ExcelTemplateToUse))
                 {
                     excelInfo.ExcelTemplateToUse = Path.Combine(generalSettings.SavedSQLObjectsFolderPath, sqlExec.ExcelTemplateToUse);
                 }
@@ -223,7 +223,7 @@ namespace WelveRio.Models.Repository
                 excelTemplateToUse = sqlExec.ExcelTemplateToUse;
                 excelInfo.SQLExecId = sqlExec.SQLExecId;
                 excelInfo.WorksheetToPopulate = sqlExec.WorksheetToPopulate ?? model.CommandName;
-                if (sqlExec.WorksheetToPopulate != null)
+                if (!String.IsNullOrEmpty(sqlExec.ExcelTemplateToUse))
                 {
                     excelInfo.ExcelTemplateToUse = Path.Combine(generalSettings.SavedSQLObjectsFolderPath, sqlExec.ExcelTemplateToUse);
                 }
