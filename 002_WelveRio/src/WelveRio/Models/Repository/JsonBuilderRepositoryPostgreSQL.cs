@@ -22,7 +22,7 @@ namespace WelveRio.Models.Repository
         }
         public override async Task<JSONReponseViewModel> ExecuteQuery(GraphBuilderRequestModel model, string userId, string rowSizeStr, string queryLogCode, string rowIndexStr, CancellationToken cancellation)
         {
-            return await ExecuteQueryPostgreSQL(model, userId, rowSizeStr, rowIndexStr, queryLogCode, cancellation);
+            return await ExecuteQueryPostgreSQL(model, userId, rowSizeStr, queryLogCode, rowIndexStr, cancellation);
         }
 
         public override List<GetQueryParameterViewModel> GetQueryParameters(string queryName, string userId)
