@@ -281,6 +281,10 @@ namespace WelveRio.Models.Repository
                     foreach (QuerySelectedColumnListBindingModel func in model.QuerySelectedColumnsList.Where(c => c.HasFunction))
                     {
                         var itemToUpdate = createdQueryObj.QuerySelectedColumnsList.FirstOrDefault(c => c.NewColumnName == func.NewColumnName);
+                        if (itemToUpdate == null)
+                        {
+                            continue;
+                        }
                         itemToUpdate.FunctionCategoryIds = func.FunctionCategoryIds;
                         itemToUpdate.FunctionParamInfos = func.FunctionParamInfos;
                     }
