@@ -342,7 +342,7 @@ namespace WelveRio.Models.Repository
                             {
                                 sqlParam.ParamType = paramLookup.ConditionTypeDesc;
                             }
-                            sqlParam.ParamLabel = sqlParam.ColumnName + " " + paramLookup.Label;
+                            sqlParam.ParamLabel = sqlParam.ColumnName + " " + (paramLookup != null ? paramLookup.Label : paramType);
 
                             if (!model.QueryParametersList[i].ParamType.Equals(Utility.GetEnumDescription(Constants.ConditionType.IsNullOrNotNull)))
                             {
