@@ -29,10 +29,10 @@ namespace WelveRio.Models.Repository
                 }
 
                 var SQLView = context.tqqsqlviews.AsNoTracking().
-                                                    Include("tQQSQLViewColumns").
-                                                    Include("tQQSQLViewConditions").
-                                                    Include("tQQSQLViewJoinColumns").
-                                                    Include("tQQSQLViewTables").
+                                                    Include("tqqsqlviewcolumns").
+                                                    Include("tqqsqlviewconditions").
+                                                    Include("tqqsqlviewjoincolumns").
+                                                    Include("tqqsqlviewtables").
                                                     Where(s => s.SQLViewId == model.SQLViewId).
                                                     FirstOrDefault();
 
