@@ -74,7 +74,7 @@ namespace WelveRio.Models.Repository
 
                         if (!string.IsNullOrEmpty(newColName_j_tmp))
                         {
-                            if (newColName_j_tmp.Equals(newColName_i_tmp) || newColName_j_tmp.Equals(colName_i_tmp))
+                            if (newColName_j_tmp.Equals(newColName_i_tmp) || (newColName_j_tmp.Equals(colName_i_tmp) && string.IsNullOrEmpty(newColName_i_tmp)))
                             {
                                 if (itemJ.DisplayOnOutput && itemI.DisplayOnOutput)
                                 {
