@@ -122,12 +122,21 @@ namespace WelveRio.Models.Repository
                         //create view
                         Regex regex = new Regex(@"^\s*\bGO\b", RegexOptions.IgnoreCase | RegexOptions.Multiline);
                         string[] results = regex.Split(query);
-                        foreach (var stmt in results)
+                        try
                         {
-                            if (stmt.Length > 0 && !String.IsNullOrEmpty(stmt.Trim()))
+                            foreach (var stmt in results)
                             {
-                                _executor.ExecuteNonQuery(stmt);
+                                if (stmt.Length > 0 && !String.IsNullOrEmpty(stmt.Trim()))
+                                {
+                                    _executor.ExecuteNonQuery(stmt);
+                                }
                             }
+                        }
+                        catch
+                        {
+                            dbContext.tQQSQLViews.Remove(view);
+                            dbContext.SaveChanges();
+                            throw;
                         }
 
                         result.SQLViewId = view.SQLViewId;
