@@ -370,8 +370,8 @@ namespace WelveRio.Models.Repository
                                     new SqlParameter() { ParameterName = "@table", Value = tableObj.Table, Direction = ParameterDirection.Input}
                                 };
                     List<GetViewSelectedTableColumnListViewModel> columns = this._executor.ExecuteStoredProcedure<GetViewSelectedTableColumnListViewModel>(store, parameters);
+                    tableObj.Columns = columns;
                     viewReturn.ViewSelectedTablesList.Add(tableObj);
-                    viewReturn.ViewSelectedTablesList[i + 1].Columns = columns;
                 }
                 #endregion
 
