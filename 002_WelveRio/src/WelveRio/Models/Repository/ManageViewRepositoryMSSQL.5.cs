@@ -253,6 +253,10 @@ namespace WelveRio.Models.Repository
                         foreach (var param in func.tQQSQLFunctionParameters)
                         {
                             var argNode = argStructure.Args.FirstOrDefault(a => a.ParameterOrder == param.ParameterOrder);
+                            if (argNode == null)
+                            {
+                                continue;
+                            }
                             var isConstant = argNode.ParameterType == "Constant";
 
                             viewFunc.FunctionParamInfos.Add(new FunctionParamViewBindingModel
@@ -336,6 +340,10 @@ namespace WelveRio.Models.Repository
                         foreach (var param in func.tQQSQLFunctionParameters)
                         {
                             var argNode = argStructure.Args.FirstOrDefault(a => a.ParameterOrder == param.ParameterOrder);
+                            if (argNode == null)
+                            {
+                                continue;
+                            }
                             var isConstant = argNode.ParameterType == "Constant";
 
                             viewFunc.FunctionParamInfos.Add(new FunctionParamViewBindingModel
