@@ -251,6 +251,10 @@ namespace WelveRio.Models.Repository
                     foreach (var funcParam in sqlViewTableObj.tQQSQLFunctionParameters)
                     {
                         var paramObj = argBindingModel.FunctionParamInfos.FirstOrDefault(f => f.ParameterOrder == funcParam.ParameterOrder);
+                        if (paramObj == null)
+                        {
+                            continue;
+                        }
 
                         bool isConstant = paramObj.ParameterType == "Constant";
 
