@@ -97,6 +97,10 @@ namespace WelveRio.Models.Repository
                                 newList.Add(dbArray[outer].Trim());
                         }
                     }
+                    else if (!String.IsNullOrEmpty(dbArray[outer]) && !newList.Contains(dbArray[outer].Trim()))
+                    {
+                        newList.Add(dbArray[outer].Trim());
+                    }
                 }
                 return newList;
             }
@@ -173,7 +177,7 @@ namespace WelveRio.Models.Repository
             {
                 List<string> viewColumns = GetViewsModel(viewId).Select(v => v.ColumnName).ToList();
                 var currentHashSet = new HashSet<string>(viewColumns);
-                if (!firstHashSet.SequenceEqual(currentHashSet))
+                if (!firstHashSet.SetEquals(currentHashSet))
                 {
                     return false;
                 }
