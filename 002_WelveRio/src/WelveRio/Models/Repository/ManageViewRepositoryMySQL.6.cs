@@ -375,7 +375,7 @@ namespace WelveRio.Models.Repository
                         List<GetViewSelectedTableColumnListViewModel> listColumns = _executor.ExecuteStoredProcedure<GetViewSelectedTableColumnListViewModel>(sp, parms);
 
                         rs.ViewSelectedTablesList.Add(selected);
-                        rs.ViewSelectedTablesList[i + 1].Columns = listColumns;
+                        selected.Columns = listColumns;
                     }
                 }
 
