@@ -242,12 +242,27 @@ namespace WelveRio.Models.Repository
                             _executor.ExecuteNonQuery(string.Format("DROP VIEW IF EXISTS `EQQuery`.`{0}`", view.SQLName.Replace("`", "``")));
                             Regex regex = new Regex(@"^\s*\b;\b", RegexOptions.Multiline | RegexOptions.IgnoreCase);
                             var queries = regex.Split(content);
-                            foreach (var query in queries)
+                            try
                             {
-                                if (query.Length > 0 && !string.IsNullOrEmpty(query.Trim()))
+                                foreach (var query in queries)
                                 {
-                                    _executor.ExecuteNonQuery(query);
+                                    if (query.Length > 0 && !string.IsNullOrEmpty(query.Trim()))
+                                    {
+                                        _executor.ExecuteNonQuery(query);
+                                    }
                                 }
+                            }
+                            catch
+                            {
+                                _executor.ExecuteNonQuery(string.Format("DROP VIEW IF EXISTS `EQQuery`.`{0}`", parserHelper.result.TechnicalImportedViewName.Replace("`", "``")));
+                                foreach (var oldQuery in regex.Split(view.ViewContent ?? string.Empty))
+                                {
+                                    if (oldQuery.Length > 0 && !string.IsNullOrEmpty(oldQuery.Trim()))
+                                    {
+                                        _executor.ExecuteNonQuery(oldQuery);
+                                    }
+                                }
+                                throw;
                             }
 
                             view.SQLName = parserHelper.result.TechnicalImportedViewName;
