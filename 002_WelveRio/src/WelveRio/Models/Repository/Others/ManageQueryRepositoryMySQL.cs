@@ -188,6 +188,11 @@ namespace WelveRio.Models.Repository
                         .Include(f => f.tqqsqlfunctionsyntaxs)
                         .FirstOrDefault(f => f.FunctionId == argBindingModel.FunctionId && f.IsActive);
 
+                    if (arg == null)
+                    {
+                        throw new Exception(string.Format("Function Id {0} is not found or inactive.", argBindingModel.FunctionId));
+                    }
+
                     // Add this logging statement to help with debugging
                     Utility.LogInformation(string.Format("CreateSQLFunctionArg - Function: {0}, Parameters: {1}",
                         arg?.FunctionName,
@@ -213,6 +218,10 @@ namespace WelveRio.Models.Repository
                     foreach (var funcParam in arg.tqqsqlfunctionparameters)
                     {
                         var paramInfo = argBindingModel.FunctionParamInfos.FirstOrDefault(f => f.ParameterOrder == funcParam.ParameterOrder);
+                        if (paramInfo == null)
+                        {
+                            throw new Exception(string.Format("Parameter info for order {0} is not found.", funcParam.ParameterOrder));
+                        }
 
                         // Determine if parameter is constant
                         bool isConstantParam = paramInfo.ParameterType == "Constant";
