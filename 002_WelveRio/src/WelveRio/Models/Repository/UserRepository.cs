@@ -169,7 +169,7 @@ namespace WelveRio.Models.Repository
         {
             using (MySQLEQQueryEntities eqQueryEntities = new MySQLEQQueryEntities())
             {
-                var data = eqQueryEntities.tqqaspnetuserroles.Include("tQQAspNetRole").Where(s => s.UserId == userId && s.tqqaspnetrole.Name == roleName).FirstOrDefault();
+                var data = eqQueryEntities.tqqaspnetuserroles.Include("tqqaspnetrole").Where(s => s.UserId == userId && s.tqqaspnetrole.Name == roleName).FirstOrDefault();
                 if (data == null)
                 {
                     return false;
