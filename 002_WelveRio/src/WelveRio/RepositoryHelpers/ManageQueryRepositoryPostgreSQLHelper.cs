@@ -58,9 +58,14 @@ namespace WelveRio.RepositoryHelpers
 
             bool isEmptyValue = String.IsNullOrEmpty(value);
             // Handle array types
-            if (isArray && !isEmptyValue)
+            if (isArray)
             {
-                return HandleArrayParameter(normalizedType, value);
+                Dictionary<string, object> arrayResult = HandleArrayParameter(normalizedType, value);
+                if (isEmptyValue)
+                {
+                    arrayResult["Value"] = null;
+                }
+                return arrayResult;
             }
 
             // Handle single value types
