@@ -87,9 +87,21 @@ namespace WelveRio.RepositoryHelpers
                         }
 
                         sqlCmd.Parameters.Clear();
-                        sqlCmd.CommandText = string.Format("GRANT ALL PRIVILEGES ON DATABASE \"{0}\" TO \"EQQLogin\";GRANT SELECT ON ALL TABLES IN SCHEMA \"{1}\" TO \"EQQLogin\";GRANT SELECT ON ALL TABLES IN SCHEMA information_schema TO \"EQQLogin\";", database.Replace("\"", "\"\""), "public");
+                        sqlCmd.CommandText = string.Format("GRANT ALL PRIVILEGES ON DATABASE \"{0}\" TO \"EQQLogin\";", database.Replace("\"", "\"\""));
                         sqlCmd.CommandType = CommandType.Text;
                         sqlCmd.ExecuteNonQuery();
+
+                        NpgsqlConnectionStringBuilder targetBuilder = new NpgsqlConnectionStringBuilder(connectionString) { Database = database };
+                        using (NpgsqlConnection targetConn = new NpgsqlConnection(targetBuilder.ToString()))
+                        {
+                            targetConn.Open();
+                            using (NpgsqlCommand targetCmd = targetConn.CreateCommand())
+                            {
+                                targetCmd.CommandText = string.Format("GRANT SELECT ON ALL TABLES IN SCHEMA \"{0}\" TO \"EQQLogin\";GRANT SELECT ON ALL TABLES IN SCHEMA information_schema TO \"EQQLogin\";", "public");
+                                targetCmd.CommandType = CommandType.Text;
+                                targetCmd.ExecuteNonQuery();
+                            }
+                        }
                     }
                 }
 
@@ -119,7 +131,8 @@ namespace WelveRio.RepositoryHelpers
             try
             {
                 string query = "SELECT SCHEMA_NAME FROM INFORMATION_SCHEMA.SCHEMATA WHERE SCHEMA_NAME = @name";
-                return ExecuteQuery(connectionStringSettings, query, schema);
+                NpgsqlConnectionStringBuilder builder = new NpgsqlConnectionStringBuilder(connectionStringSettings.ConnectionString) { Database = targetDatabase };
+                return ExecuteQuery(new ConnectionStringSettings(connectionStringSettings.Name, builder.ToString(), connectionStringSettings.ProviderName), query, schema);
             }
             catch
             {
