@@ -32,10 +32,10 @@ namespace WelveRio.Models.Repository
                 }
 
 
-                var rs_row = db.tqqsqlviews.Include("tQQSQLViewColumns")
-                    .Include("tQQSQLViewConditions")
-                    .Include("tQQSQLViewJoinColumns")
-                    .Include("tQQSQLViewTables").Where(s => s.SQLViewId == id).FirstOrDefault();
+                var rs_row = db.tqqsqlviews.Include("tqqsqlviewcolumns")
+                    .Include("tqqsqlviewconditions")
+                    .Include("tqqsqlviewjoincolumns")
+                    .Include("tqqsqlviewtables").Where(s => s.SQLViewId == id).FirstOrDefault();
                 if (rs_row == null)
                 {
                     throw new Exception(string.Format("{0} is not found.", "View"));
