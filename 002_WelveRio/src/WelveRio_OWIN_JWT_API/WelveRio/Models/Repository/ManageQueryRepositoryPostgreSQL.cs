@@ -351,6 +351,10 @@ namespace WelveRio.Models.Repository
                                 .Include(f => f.tQQSQLFunctionSyntaxs)
                                 .FirstOrDefault(f => f.FunctionId == argBindingModel.FunctionId && f.IsActive == true);
                     Utility.LogInformation($"CreateSQLFunctionArg - Function: {function?.FunctionName}, Parameters: {function?.tQQSQLFunctionParameters?.Count()}");
+                    if (function == null)
+                    {
+                        throw new Exception("SQL function Id is not found or inactive.");
+                    }
 
                     var funcArg = new SQLQueryFunctionArgNode()
                     {
@@ -363,6 +367,10 @@ namespace WelveRio.Models.Repository
                     {
                         var argBindingParam = argBindingModel.FunctionParamInfos
                             .FirstOrDefault(f => f.ParameterOrder == funcParam.ParameterOrder);
+                        if (argBindingParam == null)
+                        {
+                            throw new Exception(string.Format("Parameter info for order {0} is not found.", funcParam.ParameterOrder));
+                        }
 
                         bool isConstant = argBindingParam.ParameterType == "Constant";
 
