@@ -56,7 +56,7 @@ namespace WelveRio.Models.Repository
                 tQQSQLExec updatedObj = Mapper.Map<tQQSQLExec>(model);
 
                 //Check SQL exist
-                var sql = context.tQQSQLExecs.Where(s => s.SQLExecId == updatedObj.SQLExecId).FirstOrDefault();
+                var sql = context.tQQSQLExecs.AsNoTracking().Where(s => s.SQLExecId == updatedObj.SQLExecId).FirstOrDefault();
 
                 if (sql == null)
                 {
