@@ -304,7 +304,7 @@ namespace WelveRio.Models.Repository
                              };
                     var selectedCols = _executor.ExecuteRawQuery<GetViewSelectedTableColumnListViewModel>(spQueryColumn, sqlParam);
                     viewTablesList.ViewSelectedTablesList.Add(depSelectTable);
-                    viewTablesList.ViewSelectedTablesList[i + 1].Columns = selectedCols;
+                    depSelectTable.Columns = selectedCols;
                 }
 
                 var dbViewColumns = model.ViewSelectedColumnsList.Select(f => Mapper.Map<tQQSQLViewColumn>(f))
