@@ -37,7 +37,7 @@ namespace WelveRio.Models.Repository
 
                 //Check if object exists
                 var objToFind = cont.tqqsqlexecs.Where(s => s.SQLExecId == model.SQLExecId);
-                if (objToFind == null)
+                if (!objToFind.Any())
                 {
                     throw new Exception(string.Format("{0} is not found.", "Query"));
                 }
@@ -131,7 +131,7 @@ namespace WelveRio.Models.Repository
 
                 //Check if object exists
                 var objToFind = cont.tqqsqlexecs.Where(s => s.SQLExecId == model.SQLExecId);
-                if (objToFind == null)
+                if (!objToFind.Any())
                 {
                     throw new Exception(string.Format("{0} is not found.", "Query"));
                 }
@@ -217,7 +217,7 @@ namespace WelveRio.Models.Repository
                 var updatedObj = AutoMapper.Mapper.Map<tqqsqlexec>(model);
                 //Check if object exists
                 var objToFind = cont.tqqsqlexecs.Where(s => s.SQLExecId == updatedObj.SQLExecId);
-                if (objToFind == null)
+                if (!objToFind.Any())
                 {
 					throw new Exception(string.Format("{0} is not found.", "Query"));
 				}
