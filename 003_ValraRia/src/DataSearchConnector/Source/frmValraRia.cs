@@ -108,12 +108,14 @@ namespace ValraRia
                     catch (Exception)
                     {
                         int index = 0;
+                        bool copied = false;
                         while (index < maxRetries)
                         {
                             index++;
                             try
                             {
                                 File.Copy(newPath, newPath.Replace(sourcePath, destinationPath), true);
+                                copied = true;
                                 break;
                             }
                             catch
@@ -121,7 +123,8 @@ namespace ValraRia
 
                             }
                         }
-                        throw;
+                        if (!copied)
+                            throw;
                     }
 
                 }
@@ -429,7 +432,7 @@ namespace ValraRia
                                     foreach (string script in files)
                                     {
                                         string content = File.ReadAllText(script);
-                                        result = _da.ExecuteScriptFile(content, true);
+                                        result = _da.ExecuteScriptFile(content, true) && result;
                                         if (content.Contains("pQQEstablishEQQEnvironmentAfterDropCertificate"))
                                         {
                                             _da.SetUpEqqEnvironmentAfterDropCertificate(certFolder);
@@ -496,6 +499,7 @@ namespace ValraRia
             try
             {
                 bool isFinished = false;
+                bool failed = false;
                 foreach (string folder in list)
                 {
                     //Chỉ chạy script theo đúng database
@@ -522,11 +526,13 @@ namespace ValraRia
                                             result = _da.SetUpEqqEnvironment(ParameterList(Path.Combine(freshInstallScriptFolderPath, folder)));
                                             isFinished = true;
                                         }
-                                        result = _da.ExecuteScriptFile(content, true);
+                                        result = _da.ExecuteScriptFile(content, true) && !failed;
+                                        failed = !result;
                                     }
                                     else
                                     {
-                                        result = _da.ExecuteScriptFile(content, true);
+                                        result = _da.ExecuteScriptFile(content, true) && !failed;
+                                        failed = !result;
                                     }
                                 }
                             }
@@ -632,7 +638,9 @@ namespace ValraRia
                             }
                             if (content.Contains("pQQCreateCertificateAndUserOnClientDbSeparately"))
                             {
-                                string certFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Databases", "Certificate");
+                                string certFolder = cbSeparateDbServer.Checked
+                                    ? Path.Combine(txtSeparateDbLocation.Text, "Databases", "Certificate")
+                                    : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Databases", "Certificate");
                                 if (cbDemo.Checked)
                                 {
                                     result = _da.CreateUserAndCertOnClientDb(certFolder, "EQQDemo");
