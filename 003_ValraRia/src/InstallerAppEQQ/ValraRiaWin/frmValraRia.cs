@@ -194,6 +194,7 @@ namespace ValraRia
                     else
                     {
                         UpdateLogs(new Model.Log("Executing scripts to upgrade to the latest version: FAILED", null));
+                        return;
                     }
                 }
 
