@@ -167,7 +167,7 @@ namespace ValraRia.DataAccess
                         returnParameter.Direction = ParameterDirection.Output;
                         command.Parameters.Add(returnParameter);
                         command.ExecuteNonQuery();
-                        return returnParameter.Value == null ? 0 : (int)returnParameter.Value;
+                        return (returnParameter.Value == null || returnParameter.Value == DBNull.Value) ? 0 : (int)returnParameter.Value;
                     }
                 }
             }
