@@ -248,7 +248,8 @@ namespace ValraRia.DataAccess
             string[] queryArray = regex.Split(query);
             try
             {
-                if (this.OpenConnection())
+                executeStatus = this.OpenConnection();
+                if (executeStatus)
                 {
                     for (int i = 0; i < queryArray.Length; i++)
                     {
