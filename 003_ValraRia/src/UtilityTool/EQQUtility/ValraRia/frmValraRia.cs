@@ -24,6 +24,7 @@ namespace ValraRia
         private bool _isEQQDemoInstalledOK;
         private string _latestInstalledVersion;
         private int _installMode; // 0-Fresh install, 1 - Upgrade
+        private bool _bindingFailed;
 
         private System.ComponentModel.IContainer components;
         private MetroFramework.Controls.MetroTabControl tabEQQ;
@@ -196,6 +197,7 @@ namespace ValraRia
             {
                 Helper.ShowMessage("Something is wrong with IIS. Make sure IIS is installed on the machine.", Properties.Resources.Title_Common, MessageBoxButtons.OK, MessageBoxIcon.Error, this, true);
                 System.Windows.Forms.Application.Exit();
+                return;
             }
             LoadWebsiteForm();
 
@@ -212,6 +214,7 @@ namespace ValraRia
             {
                 Helper.ShowMessage("Something is wrong with IIS. Make sure IIS is installed on the machine.", Properties.Resources.Title_Common, MessageBoxButtons.OK, MessageBoxIcon.Error, this, true);
                 System.Windows.Forms.Application.Exit();
+                return;
             }
             LoadWebsiteForm();
 
@@ -518,6 +521,7 @@ namespace ValraRia
 
         public void BindingSite()
         {
+            _bindingFailed = false;
             if (_applicationPool == "None")
             {
                 _applicationPool = RegisterNewApplicationPool(_siteName);
@@ -651,7 +655,13 @@ namespace ValraRia
                         }
                     }
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    _bindingFailed = true;
+                    UpdateLogs(new Log("BindingSite() Error", LogType.Error, JsonConvert.SerializeObject(ex)), false);
+                    Helper.ShowMessage(ex.Message, ValraRia.Properties.Resources.Title_Common, MessageBoxButtons.OK,
+                        MessageBoxIcon.Error, this, true);
+                }
             }
         }
         private bool DeployWebsite(bool isUpgradeMode)
@@ -685,6 +695,7 @@ namespace ValraRia
                 if (allowToInstall)
                 {
                     BindingSite();
+                    allowToInstall = !_bindingFailed;
                 }
             }
             else
