@@ -523,6 +523,7 @@ namespace ValraRia
                     else
                     {
                         UpdateLogs(new Log("Executing scripts to upgrade to the latest version: FAILED", null));
+                        return;
 
                     }
                 }
