@@ -182,7 +182,7 @@ namespace ValraRia
                 return false;
             }
 
-            if (!cbDemo.Checked && string.IsNullOrEmpty(cbbMySQLDatabase.Text))
+            if (!cbMySQLDemoOnly.Checked && string.IsNullOrEmpty(cbbMySQLDatabase.Text))
             {
                 Helper.ShowMessage(Properties.Resources.E012_InvalidDatabaseName, Properties.Resources.Title_Common);
                 return false;
@@ -278,7 +278,7 @@ namespace ValraRia
                                     foreach (var file in Directory.GetFiles(System.IO.Path.Combine(path, folder), "*.sql"))
                                     {
                                         var script = File.ReadAllText(file);
-                                        result = _mysqlDa.RunScriptFile(script);
+                                        result = _mysqlDa.RunScriptFile(script) && result;
                                     }
                                 }
                             }
@@ -325,6 +325,10 @@ namespace ValraRia
                             {
                                 var script = File.ReadAllText(file);
                                 result = _mysqlDa.RunScriptFile(script);
+                                if (!result)
+                                {
+                                    return false;
+                                }
                             }
                         }
                     }
@@ -338,6 +342,10 @@ namespace ValraRia
                                 script = string.Format(script, txtMySQLHostName.Text);
                             }
                             result = _mysqlDa.RunScriptFile(script);
+                            if (!result)
+                            {
+                                return false;
+                            }
                         }
                     }
                    
