@@ -292,6 +292,7 @@ namespace ValraRia
                     this,
                     true);
                 Application.Exit();
+                return;
             }
 
             LoadWebsiteForm();
@@ -378,6 +379,7 @@ namespace ValraRia
                     this,
                     true);
                 Application.Exit();
+                return;
             }
 
             LoadWebsiteForm();
