@@ -156,7 +156,7 @@ namespace ValraRia.Helpers
                 {
                     //Read script
                     var script = File.ReadAllText(scriptpath);
-                    res = mysqlDa.RunScriptFile(string.Format(script, hostName));
+                    res &= mysqlDa.RunScriptFile(string.Format(script, hostName));
                 }
                 return res;
             }
