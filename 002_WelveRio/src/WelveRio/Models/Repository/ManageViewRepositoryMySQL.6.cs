@@ -217,6 +217,10 @@ namespace WelveRio.Models.Repository
                         foreach (var param in detailFunc.tqqsqlfunctionparameters)
                         {
                             var pInfo = fnArgs.Args.FirstOrDefault(a => a.ParameterOrder == param.ParameterOrder);
+                            if (pInfo == null)
+                            {
+                                continue;
+                            }
                             var isConstant = pInfo.ParameterType == "Constant";
 
                             fn.FunctionCategoryIds = points;
@@ -301,6 +305,10 @@ namespace WelveRio.Models.Repository
                         foreach (var param in detailFunc.tqqsqlfunctionparameters)
                         {
                             var pInfo = fnArgs.Args.FirstOrDefault(a => a.ParameterOrder == param.ParameterOrder);
+                            if (pInfo == null)
+                            {
+                                continue;
+                            }
                             var isConstant = pInfo.ParameterType == "Constant";
 
                             fn.FunctionParamInfos.Add(new FunctionParamViewBindingModel
