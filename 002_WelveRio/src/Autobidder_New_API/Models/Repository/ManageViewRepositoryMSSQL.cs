@@ -206,6 +206,8 @@ namespace WelveRio.Models.Repository
                 foreach (var item in model.ViewSelectedColumnsList.Where(c => c.HasFunction))
                 {
                     var res = result.ViewSelectedColumnsList.FirstOrDefault(c => c.NewColumnName == item.NewColumnName);
+                    if (res == null)
+                        continue;
                     res.FunctionCategoryIds = item.FunctionCategoryIds;
                     res.FunctionParamInfos = item.FunctionParamInfos;
                 }
