@@ -180,7 +180,7 @@ namespace WelveRio.Models.Repository
 
                     if (!string.IsNullOrEmpty(newColumnNameNow))
                     {
-                        if (newColumnNameNow.Equals(newColumnName2) || newColumnNameNow.Equals(columnName2))
+                        if (newColumnNameNow.Equals(newColumnName2) || (newColumnNameNow.Equals(columnName2) && string.IsNullOrEmpty(newColumnName2)))
                         {
                             //both but not all
                             if (modelNow.DisplayOnOutput && model2.DisplayOnOutput)
