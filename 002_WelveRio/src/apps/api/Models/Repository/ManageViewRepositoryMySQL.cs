@@ -363,7 +363,7 @@ namespace WelveRio.Models.Repository
 
                     var columnsOfTable = _executor.ExecuteStoredProcedure<GetViewSelectedTableColumnListViewModel>(storedProcedureForColumns, parameters);
                     returnModel.ViewSelectedTablesList.Add(chosenTable);
-                    returnModel.ViewSelectedTablesList[i + 1].Columns = columnsOfTable;
+                    chosenTable.Columns = columnsOfTable;
                 }
 
 
