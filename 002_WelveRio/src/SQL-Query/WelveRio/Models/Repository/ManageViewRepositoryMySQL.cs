@@ -185,7 +185,7 @@ namespace WelveRio.Models.Repository
                 var hashSet2 = new HashSet<string>(viewColumnList2);
 
                 // Compare the current list with the first list
-                if (!hashSet1.SequenceEqual(hashSet2))
+                if (!hashSet1.SetEquals(hashSet2))
                 {
                     return false;
                 }
