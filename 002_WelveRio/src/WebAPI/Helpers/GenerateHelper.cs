@@ -292,7 +292,7 @@ namespace WelveRio.Helpers
                         }
                         else
                         {
-                            input = "(" + (string.IsNullOrEmpty(col.Expression) ? "''',REPLACE(CAST(" + outputExists.RealParamName + " as CHAR(255)), '', ''''),'''" : col.Expression) + ")";
+                            input = "(" + (string.IsNullOrEmpty(col.Expression) ? "''',REPLACE(CAST(" + outputExists.RealParamName + " as CHAR(255)), '''', ''''''),'''" : col.Expression) + ")";
                         }
                     }
 
@@ -593,11 +593,11 @@ namespace WelveRio.Helpers
 
                             if (newColumnDataType.Equals(Constants.NewColumnDataType.Float.ToString()))
                             {
-                                newColumnName = "(',REPLACE(CAST(" + outputExists.RealParamName + " as CHAR(255)), '', ''''),N') ";
+                                newColumnName = "(',REPLACE(CAST(" + outputExists.RealParamName + " as CHAR(255)), '''', ''''''),N') ";
                             }
                             else
                             {
-                                newColumnName = "(''',REPLACE(CAST(" + outputExists.RealParamName + " as CHAR(255)), '', ''''),N''') ";
+                                newColumnName = "(''',REPLACE(CAST(" + outputExists.RealParamName + " as CHAR(255)), '''', ''''''),N''') ";
                             }
                         }
                     }

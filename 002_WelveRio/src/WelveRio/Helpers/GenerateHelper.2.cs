@@ -289,7 +289,7 @@ namespace WelveRio.Helpers
                         }
                         else
                         {
-                            conditionColumnName = "(" + (string.IsNullOrEmpty(col.Expression) ? "''',REPLACE(CAST(" + output.RealParamName + " as CHAR(255)), '', ''''),'''" : col.Expression) + ")";
+                            conditionColumnName = "(" + (string.IsNullOrEmpty(col.Expression) ? "''',REPLACE(CAST(" + output.RealParamName + " as CHAR(255)), '''', ''''''),'''" : col.Expression) + ")";
                         }
                     }
                 }
@@ -562,11 +562,11 @@ namespace WelveRio.Helpers
                             var dataType = queryModel.QuerySelectedColumnsList.Where(a => !string.IsNullOrEmpty(a.NewColumnName) && a.NewColumnName.Equals(item.ColumnName)).Select(a => a.NewColumnDataType).FirstOrDefault();
                             if (dataType.Equals(Constants.NewColumnDataType.Float.ToString()))
                             {
-                                paramName = "(',REPLACE(CAST(" + exec.RealParamName + " as CHAR(255)), '', ''''),') ";
+                                paramName = "(',REPLACE(CAST(" + exec.RealParamName + " as CHAR(255)), '''', ''''''),') ";
                             }
                             else
                             {
-                                paramName = "(''',REPLACE(CAST(" + exec.RealParamName + " as CHAR(255)), '', ''''),''') ";
+                                paramName = "(''',REPLACE(CAST(" + exec.RealParamName + " as CHAR(255)), '''', ''''''),''') ";
                             }
                         }
                     }
