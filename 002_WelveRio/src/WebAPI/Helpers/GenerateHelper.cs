@@ -1065,7 +1065,7 @@ namespace WelveRio.Helpers
                 string count = string.Empty;
                 if (!string.IsNullOrEmpty(groups2))
                 {
-                    count = "IF RowIndex='-1' THEN \r\n set @mySqlCountStmt=CONCAT( N'SELECT COUNT(*) \r\n FROM (SELECT * FROM " + joinedPaths2 + whereContains2 + "',\r\n" + parameters2 + ",\r\n" + groups2 + ",') derivedTable');\r\n PREPARE stmt FROM @mySqlCountStmt;\r\n EXECUTE stmt;DEALLOCATE PREPARE stmt;\r\nEND IF;\r\n";
+                    count = "IF RowIndex='-1' THEN \r\n set @mySqlCountStmt=CONCAT( N'SELECT COUNT(*) \r\n FROM (SELECT " + (groups.Count == 0 ? "*" : string.Join(", ", groups)) + " FROM " + joinedPaths2 + whereContains2 + "',\r\n" + parameters2 + ",\r\n" + groups2 + ",') derivedTable');\r\n PREPARE stmt FROM @mySqlCountStmt;\r\n EXECUTE stmt;DEALLOCATE PREPARE stmt;\r\nEND IF;\r\n";
                 }
                 else
                 {
