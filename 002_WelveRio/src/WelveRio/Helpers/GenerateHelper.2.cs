@@ -914,7 +914,7 @@ namespace WelveRio.Helpers
             foreach (var item in queryModel.QuerySortsByList)
             {
                 string temp = item.ColumnName;
-                var newCol = queryModel.QuerySelectedColumnsList.Where(a => a.ColumnName.Equals(item.ColumnName) &&
+                var newCol = queryModel.QuerySelectedColumnsList.Where(a => a.ColumnName != null && a.ColumnName.Equals(item.ColumnName) &&
                                                                     (string.IsNullOrEmpty(a.GroupingOption) || !a.GroupingOption.Equals(Constants.GroupingOption.WHERE)))
                                                         .FirstOrDefault();
                 if (newCol != null)

@@ -988,7 +988,7 @@ namespace WelveRio.Helpers
             foreach (GetQuerySortByListViewModel item in queryModel.QuerySortsByList)
             {
                 string columnName = item.ColumnName;
-                GetQuerySelectedColumnListViewModel selCol = queryModel.QuerySelectedColumnsList.Where(a => a.ColumnName.Equals(item.ColumnName) && (string.IsNullOrEmpty(a.GroupingOption) || !a.GroupingOption.Equals(Constants.GroupingOption.WHERE))).FirstOrDefault();
+                GetQuerySelectedColumnListViewModel selCol = queryModel.QuerySelectedColumnsList.Where(a => a.ColumnName != null && a.ColumnName.Equals(item.ColumnName) && (string.IsNullOrEmpty(a.GroupingOption) || !a.GroupingOption.Equals(Constants.GroupingOption.WHERE))).FirstOrDefault();
                 if (selCol!=null)
                 {
                     if (!string.IsNullOrEmpty(selCol.NewColumnName))
@@ -996,7 +996,7 @@ namespace WelveRio.Helpers
                         columnName = selCol.NewColumnName;
                     }
                 }
-                string columnDataType = queryModel.QuerySelectedColumnsList.Where(a => a.ColumnName.Equals(columnName) || (!string.IsNullOrEmpty(a.NewColumnName) && a.NewColumnName.Equals(columnName))).Select(a => a.IsDataType).FirstOrDefault();
+                string columnDataType = queryModel.QuerySelectedColumnsList.Where(a => (a.ColumnName != null && a.ColumnName.Equals(columnName)) || (!string.IsNullOrEmpty(a.NewColumnName) && a.NewColumnName.Equals(columnName))).Select(a => a.IsDataType).FirstOrDefault();
                 if(!string.IsNullOrEmpty(columnDataType) && columnDataType.Equals("text"))
                 {
                     if (queryModel.HasPivot == true && !string.IsNullOrEmpty(selCol.NewColumnName))
