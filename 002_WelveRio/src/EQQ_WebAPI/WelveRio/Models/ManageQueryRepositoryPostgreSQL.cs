@@ -76,27 +76,6 @@ namespace WelveRio.Models.Repository
                     updatedObj.FirstDataColumn = null;
                 }
 
-                if (!string.IsNullOrEmpty(q.ExcelTemplateToUse) && q.ExcelTemplateToUse != updatedObj.ExcelTemplateToUse)
-                {
-                    if (control != null)
-                    {
-                        if (!Directory.Exists(control.SavedSQLObjectsFolderPath))
-                            Directory.CreateDirectory(control.SavedSQLObjectsFolderPath);
-                        string oldPath = ResolveTemplatePath(control.SavedSQLObjectsFolderPath, q.ExcelTemplateToUse);
-                        if (oldPath != null && File.Exists(oldPath))
-                        {
-                            try
-                            {
-                                File.Delete(oldPath);
-                            }
-                            catch
-                            {
-                                //ignore
-                            }
-                        }
-                    }
-                }
-
                 #region Statements: Check if query name is in used
 
                 tQQSQLExec duplicate = db.tQQSQLExecs.FirstOrDefault(l => l.ProcName == updatedObj.ProcName && l.SQLExecId != updatedObj.SQLExecId);
@@ -147,6 +126,27 @@ namespace WelveRio.Models.Repository
                 db.Entry(updatedObj).State = System.Data.Entity.EntityState.Modified;
                 var rs = new UpdateQueryBasicInformationViewModel();
                 rs.IsSuccess = db.SaveChanges() > 0;
+
+                if (rs.IsSuccess && !string.IsNullOrEmpty(q.ExcelTemplateToUse) && q.ExcelTemplateToUse != updatedObj.ExcelTemplateToUse)
+                {
+                    if (control != null)
+                    {
+                        if (!Directory.Exists(control.SavedSQLObjectsFolderPath))
+                            Directory.CreateDirectory(control.SavedSQLObjectsFolderPath);
+                        string oldPath = ResolveTemplatePath(control.SavedSQLObjectsFolderPath, q.ExcelTemplateToUse);
+                        if (oldPath != null && File.Exists(oldPath))
+                        {
+                            try
+                            {
+                                File.Delete(oldPath);
+                            }
+                            catch
+                            {
+                                //ignore
+                            }
+                        }
+                    }
+                }
                 // Update result
                 rs.QueryStatus = db.tQQStatuses.Where(a => a.StatusId == updatedObj.StatusId).Select(a => a.StatusDescription).FirstOrDefault();
 
