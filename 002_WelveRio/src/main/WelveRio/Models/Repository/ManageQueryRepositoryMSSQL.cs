@@ -276,7 +276,7 @@ namespace WelveRio.Models.Repository
                                 paramSqlObj.ParamType = conditionTypeInfo.ConditionTypeDesc;
                             }
 
-                            paramSqlObj.ParamLabel = paramSqlObj.ColumnName + " " + conditionTypeInfo.Label;
+                            paramSqlObj.ParamLabel = paramSqlObj.ColumnName + " " + (conditionTypeInfo != null ? conditionTypeInfo.Label : paramType);
 
                             if (!model.QueryParametersList[idx].ParamType.Equals(Utility.GetEnumDescription(Constants.ConditionType.IsNullOrNotNull)))
                             {
