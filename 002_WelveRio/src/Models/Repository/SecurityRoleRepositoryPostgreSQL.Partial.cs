@@ -381,7 +381,17 @@ namespace WelveRio.Models.Repository
                 userRoleTemplate.UpdateAppData = model.UpdateAppData;
                 userRoleTemplate.ManageFunction = model.ManageFunction;
                 PostgreSQLEQQ.tQQAspNetUserRoleTemplates.Add(userRoleTemplate);
-                PostgreSQLEQQ.SaveChanges();
+                try
+                {
+                    PostgreSQLEQQ.SaveChanges();
+                }
+                catch (Exception)
+                {
+                    PostgreSQLEQQ.Entry(userRoleTemplate).State = EntityState.Detached;
+                    PostgreSQLEQQ.tQQAspNetRoles.Remove(role);
+                    PostgreSQLEQQ.SaveChanges();
+                    throw;
+                }
 
                 var newRole = new CreateSecurityRoleViewModel
                 {

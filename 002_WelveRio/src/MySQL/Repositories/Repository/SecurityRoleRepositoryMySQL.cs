@@ -308,7 +308,17 @@ namespace WelveRio.Models.Repository
                 newUserRoleTemplate.ManageFunction = model.ManageFunction;
 
                 context.tqqaspnetuserroletemplates.Add(newUserRoleTemplate);
-                context.SaveChanges();
+                try
+                {
+                    context.SaveChanges();
+                }
+                catch (Exception)
+                {
+                    context.Entry(newUserRoleTemplate).State = EntityState.Detached;
+                    context.tqqaspnetroles.Remove(newRole);
+                    context.SaveChanges();
+                    throw;
+                }
 
                 return new CreateSecurityRoleViewModel()
                 {
