@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using System.Linq.Dynamic.Core;
+using System.Reflection;
 
 namespace WelveRio.Models.Repository
 {
@@ -205,7 +206,18 @@ namespace WelveRio.Models.Repository
 
                 if (model.Order != null)
                 {
-                    roles = roles.OrderBy(model.Order.FieldName + " " + model.Order.Type);
+                    var orderFieldName = Convert.ToString(model.Order.FieldName);
+                    var orderProperty = string.IsNullOrWhiteSpace(orderFieldName) ? null : typeof(GetSecurityRoleViewModel).GetProperty(orderFieldName.Trim(), BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+                    var orderType = (Convert.ToString(model.Order.Type) ?? string.Empty).Trim().ToLowerInvariant();
+                    bool validOrderType = orderType == "" || orderType == "asc" || orderType == "ascending" || orderType == "desc" || orderType == "descending";
+                    if (orderProperty != null && validOrderType)
+                    {
+                        roles = roles.OrderBy(orderProperty.Name + " " + orderType);
+                    }
+                    else
+                    {
+                        roles = roles.OrderBy(s => s.Id);
+                    }
                 }
                 else
                 {
