@@ -379,7 +379,7 @@ namespace WelveRio.Helpers
             var regex_declare = new System.Text.RegularExpressions.Regex(@"\bdeclare\b\s?[\D|\w].*\s?", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             var regex_select = new System.Text.RegularExpressions.Regex(@"\bselect\b\s?[\D|\w].*\s?");
 
-            var regex_select_2 = new System.Text.RegularExpressions.Regex(@"\bas\b\r?\n?(\bselect\b[\w|\D]+[\r?\n?].*\bfrom\b.*[?\bwhere\b\r?\n?].*[?\bgroup by\b\r?\n?].*[?\border by\b\r?\n?].*)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            var regex_select_2 = new System.Text.RegularExpressions.Regex(@"(?:\bas\b|;)\s*(\bselect\b[^;]+?\bfrom\b[^;]*)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
             var regex_drop = new System.Text.RegularExpressions.Regex(@"\bdrop\b .+", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             var regex_update = new System.Text.RegularExpressions.Regex(@"\bupdate\b .+", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
