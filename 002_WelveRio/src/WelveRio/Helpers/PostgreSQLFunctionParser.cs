@@ -45,7 +45,7 @@ namespace WelveRio.Helpers
         private string PreprocessScript(string sqlScript)
         {
             string cleaned = Regex.Replace(sqlScript, @"/\*.*?\*/", "", RegexOptions.Singleline);
-            cleaned = Regex.Replace(cleaned, @"--[^\r\n]*", "");
+            cleaned = Regex.Replace(cleaned, @"('(?:[^']|'')*')|--[^\r\n]*", m => m.Groups[1].Success ? m.Value : "");
             cleaned = Regex.Replace(cleaned, @"^\s*\\\w+.*$", "", RegexOptions.Multiline);
             return cleaned;
         }

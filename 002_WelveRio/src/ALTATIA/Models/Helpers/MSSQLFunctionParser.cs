@@ -32,7 +32,7 @@ namespace WelveRio.Helpers
             // Remove multi-line comments
             string preprocessed = Regex.Replace(sqlScript, @"/\*.*?\*/", "", RegexOptions.Singleline);
 
-            preprocessed = Regex.Replace(preprocessed, @"--[^\r\n]*", "");
+            preprocessed = Regex.Replace(preprocessed, @"('(?:[^']|'')*')|--[^\r\n]*", m => m.Groups[1].Success ? m.Value : "");
 
             // Loại bỏ các câu lệnh SET riêng lẻ (ANSI_NULLS, QUOTED_IDENTIFIER, v.v.)
             preprocessed = Regex.Replace(
