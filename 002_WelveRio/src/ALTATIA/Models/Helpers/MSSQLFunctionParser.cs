@@ -187,6 +187,7 @@ namespace WelveRio.Helpers
 
             if (!match.Success)
             {
+                result.IsValid = false;
                 result.ErrorMsgs.Add("Could not find function parameters in the script.");
             }
             else
@@ -214,6 +215,7 @@ namespace WelveRio.Helpers
                         Match paramMatch = Regex.Match(paramTrimmed, @"@(?<name>[A-Za-z0-9_]+)\s+(?<type>[A-Za-z0-9\(\), ]+)", RegexOptions.IgnoreCase);
                         if (!paramMatch.Success)
                         {
+                            result.IsValid = false;
                             result.ErrorMsgs.Add($"Invalid parameter format: '{paramTrimmed}'");
                         }
                         else
