@@ -239,7 +239,7 @@ namespace WelveRio.Models.Repository
 
                 var result = DB.tQQSQLExecs.Where(s => s.SQLExecId == updatedObj.SQLExecId);
 
-                if (result == null)
+                if (!result.Any())
                 {
                     throw new Exception(string.Format("{0} is not found.", "Query"));
                 }

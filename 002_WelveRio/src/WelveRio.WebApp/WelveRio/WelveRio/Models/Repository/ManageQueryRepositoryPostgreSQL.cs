@@ -200,7 +200,7 @@ namespace WelveRio.Models.Repository
                 tQQSQLExec updatedObj = Mapper.Map<tQQSQLExec>(model);
                 var objQuery = context.tQQSQLExecs
                         .Where(s => s.SQLExecId == updatedObj.SQLExecId);               
-                if (objQuery == null)
+                if (!objQuery.Any())
                     throw new Exception(String.Format("{0} is not found.", "Query"));
 
                 #region select query name must be unique
