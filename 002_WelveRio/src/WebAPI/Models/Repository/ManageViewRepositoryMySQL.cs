@@ -278,6 +278,10 @@ namespace WelveRio.Models.Repository
                         }
                         _log.Debug(debugInfo.ToString());
                     }
+                    if (function == null)
+                    {
+                        throw new Exception("SQL function Id is not found or inactive.");
+                    }
 
                     string syntaxTemplate = function.tqqsqlfunctionsyntaxs.FirstOrDefault(s => s.DatabaseType == Helpers.ConnectionSQLModel.DBSystem.ToString())?.SyntaxTemplate;
 

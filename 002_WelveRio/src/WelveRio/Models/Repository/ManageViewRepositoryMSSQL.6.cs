@@ -241,6 +241,10 @@ namespace WelveRio.Models.Repository
 
                         _log.Debug(debugInfo.ToString());
                     }
+                    if (sqlViewTableObj == null)
+                    {
+                        throw new Exception("SQL function Id is not found or inactive.");
+                    }
                     var sqlViewFunctionArgNodeObj = new SQLViewFunctionArgNode
                     {
                         Name = sqlViewTableObj.FunctionName,
