@@ -449,6 +449,10 @@ namespace WelveRio.Models.Repository
                         catch (Exception ex)
                         {
                             dbTransaction.Dispose();
+                            foreach (var entry in dbc.ChangeTracker.Entries().ToList())
+                            {
+                                entry.State = System.Data.Entity.EntityState.Detached;
+                            }
                             log.AppendLine(String.Format("Copying view {0} to {1} [{2}/{3}]: FAILED", viewToAdd.SQLName, viewSQLName, ++ ct, viewSourceIds.Count()));
                             log.AppendLine(String.Format("Error detail: {0}", ex.Message));
                             _log.Error(String.Format("Error in copying view {0}", viewToAdd.SQLName), ex);

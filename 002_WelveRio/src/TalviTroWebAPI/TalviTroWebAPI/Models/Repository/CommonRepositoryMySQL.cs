@@ -409,6 +409,10 @@ namespace WelveRio.Models.Repository
                         catch (Exception ex)
                         {
                             transactionView.Dispose();
+                            foreach (var entry in context.ChangeTracker.Entries().ToList())
+                            {
+                                entry.State = System.Data.Entity.EntityState.Detached;
+                            }
                             log.AppendLine(string.Format("Copying view {0} to {1} [{2}/{3}]: FAILED", viewToAdd.SQLName, viewSQLName, ++viewIndex, sourceViews.Count()));
                             log.AppendLine(string.Format("Error detail: {0}", ex.Message));
                             _log.Error(string.Format("Error in copying view {0}", viewToAdd.SQLName), ex);
