@@ -293,7 +293,9 @@ namespace ValraRia.Helpers
 
                                     if (readtext.Contains("pQQCreateCertificateAndUserOnClientDbSeparately"))
                                     {
-                                        string certificateFolderPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Databases", "Certificate");
+                                        string certificateFolderPath = sQLServerModel.cbSeparateDbServerChecked
+                                            ? Path.Combine(sQLServerModel.txtSeparateDbLocation, "Databases", "Certificate")
+                                            : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Databases", "Certificate");
 
                                         if (sQLServerModel.cbDemoChecked)
                                         {
