@@ -498,7 +498,7 @@ namespace ValraRia
                 SetApplicationPool();
             }
 
-            return true;
+            return !_common.BindingFailed;
         }
 
         private void btnBrowseWebsiteFolder_Click(object sender, EventArgs e)

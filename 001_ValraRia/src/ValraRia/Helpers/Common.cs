@@ -31,6 +31,9 @@ namespace ValraRia.Helpers
 
         private IWin32Window Owner => _notifier as IWin32Window;
 
+        /// <summary>Whether the last BindingSite failed to add one of the bindings.</summary>
+        public bool BindingFailed { get; private set; }
+
         #region Database types
         public List<DbTypeItemModel> GetDbTypeItems()
         {
@@ -154,6 +157,7 @@ namespace ValraRia.Helpers
         /// </summary>
         public string BindingSite(string applicationPool, string siteName, BindingList<SiteBinding> siteBindings, string pathPackage, bool sslRequire, string clientSslFlag)
         {
+            BindingFailed = false;
             if (applicationPool == "None")
             {
                 applicationPool = RegisterNewApplicationPool(siteName);
@@ -243,6 +247,7 @@ namespace ValraRia.Helpers
                 }
                 catch (Exception ex)
                 {
+                    BindingFailed = true;
                     _notifier.UpdateLogs(new Log("BindingSite() Error", LogType.Error, JsonConvert.SerializeObject(ex)), false);
                 }
             }
