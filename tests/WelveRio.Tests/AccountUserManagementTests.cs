@@ -66,6 +66,11 @@ namespace WelveRio.Tests
             using (var h = new AccountHarness(db))
             {
                 string id = h.CreateFixtureUser("resetdefault", "Before@2026a");
+                string other = h.CreateFixtureUser("resetother", "Other@2026a");
+
+                // a user without SecurityAdmin can't reset another user's password
+                var refused = h.Call(() => h.Controller(other).ResetPasswordDefaultAsync(new ResetPasswordDefaultBindingModel { UserId = id }));
+                Assert.Contains("Requires role level 'SecurityAdmin - Use' for this action.", AccountHarness.Body(refused));
 
                 var response = h.Call(() => h.Controller(Admin).ResetPasswordDefaultAsync(new ResetPasswordDefaultBindingModel { UserId = id }));
 

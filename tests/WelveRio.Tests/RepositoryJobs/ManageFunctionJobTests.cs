@@ -128,6 +128,27 @@ namespace WelveRio.Tests.RepositoryJobs
             }
         }
 
+        // RETURNS int is a scalar function, and the script is created with its string literals as written
+        [Theory]
+        [InlineData("fqq_jobtest_twice", "(n int) RETURNS int LANGUAGE sql AS $$ SELECT n * 2 $$;", "(21)", "42")]
+        [InlineData("fqq_jobtest_greet", "(s text) RETURNS text LANGUAGE sql AS $$ SELECT 'order from ' || s $$;", "('Ann')", "order from Ann")]
+        public void ScalarFunctionIsCreatedAsWritten(string name, string rest, string call, string expected)
+        {
+            var created = JobHost.Send(HttpMethod.Post, "ManageFunction/CreateImportedFunction",
+                new { Data = Encoding.UTF8.GetBytes("CREATE OR REPLACE FUNCTION public." + name + rest), IsGlobalFunction = true }).Json();
+            var id = (int?)created["functionId"];
+            try
+            {
+                Assert.True(id != null, created.ToString());
+                Assert.Equal(expected, Convert.ToString(Sql("SELECT public." + name + call)));
+            }
+            finally
+            {
+                if (id != null) JobHost.Send(HttpMethod.Delete, "ManageFunction/DeleteImportedFunction/" + id);
+                RemoveSavedScripts(name);
+            }
+        }
+
         [Fact]
         public void ScriptThatDoesNotParseIsRefused()
         {
