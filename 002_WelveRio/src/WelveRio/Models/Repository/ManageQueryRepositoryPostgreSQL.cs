@@ -1,458 +1,771 @@
-using AutoMapper;
 using WelveRio.Helpers;
 using WelveRio.Models.DataControllerModels;
-using WelveRio.Models.ModelContexts.PostgreSQLContext;
-using Npgsql;
+using WelveRio.Models.IRepository;
+using WelveRio.Models.IRepositoryHelpers;
 using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Data.Common;
-using System.Data.Entity;
 using System.Linq;
-using System.Linq.Expressions;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace WelveRio.Models.Repository
 {
     public partial class ManageQueryRepositoryPostgreSQL : ManageQueryRepositoryBase
     {
-        private UpdateQueryParametersListViewModel UpdateParameterListPostgreSQL(
-            UpdateCreatedQueryBindingModel model, string userId)
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        /// <param name="exportQueryResult">Instance of export query result</param>
+        /// <param name="postgreSQLEQQDbContext">Instance of PostgreSQL EQQ database context</param>
+        /// <param name="utilityWrapper">Instance of utility wrapper</param>
+        /// <param name="executor">Instance of query executor</param>
+        /// <param name="licenseHelperWrapper">Instance of license helper wrapper</param>
+        /// <param name="postgreSQLHelper">Instance of PostgreSQL helper</param>
+        /// <param name="segmentGeneratorPostgreSQL">Instance of segment generator PostgreSQL</param>
+        public ManageQueryRepositoryPostgreSQL(ExportQueryResultContext exportQueryResult, IPostgreSQLEQQDbContext postgreSQLEQQDbContext, IUtilityWrapper utilityWrapper, IQueryExecutor executor, ILicenseHelperWrapper licenseHelperWrapper, IManageQueryRepositoryPostgreSQLHelper postgreSQLHelper, ISegmentGeneratorPostgreSQL segmentGeneratorPostgreSQL)
         {
-            using (PostgreSQLEQQueryEntities ctx = _postgreSQLEQQDbContext.Create())
+            _exportQueryResult = exportQueryResult;
+            _postgreSQLEQQDbContext = postgreSQLEQQDbContext;
+            _utilityWrapper = utilityWrapper;
+            _executor = executor;
+            _licenseHelperWrapper = licenseHelperWrapper;
+            _postgreSQLHelper = postgreSQLHelper;
+            _segmentGeneratorPostgreSQL = segmentGeneratorPostgreSQL;
+        }
+
+        #region Properties
+        private ExportQueryResultContext _exportQueryResult;
+
+        /// <summary>
+        /// Read Only EQQDBContext using PostgreSQL
+        /// </summary>
+        private readonly IPostgreSQLEQQDbContext _postgreSQLEQQDbContext;
+
+        /// <summary>
+        /// Read Only Utility Wrapper
+        /// </summary>
+        private readonly IUtilityWrapper _utilityWrapper;
+
+        /// <summary>
+        /// Provides an instance of query executor repository.
+        /// </summary>
+        private readonly IQueryExecutor _executor;
+
+        /// <summary>
+        /// Provides an instance of license hlper wrapper repository.
+        /// </summary>
+        private readonly ILicenseHelperWrapper _licenseHelperWrapper;
+
+        /// <summary>
+        /// Provides an instance of PostgreSQL helper repository.
+        /// </summary>
+        private readonly IManageQueryRepositoryPostgreSQLHelper _postgreSQLHelper;
+
+        /// <summary>
+        /// Provides an instance of segment generator PostgreSQL repository.
+        /// </summary>
+        private readonly ISegmentGeneratorPostgreSQL _segmentGeneratorPostgreSQL;
+        #endregion Properties
+
+        /// <summary>
+        /// Performs an operation that activates the query.
+        /// </summary>
+        /// <param name="model">The instance of <see cref="UpdateQueryStatusBindingModel"/></param>
+        /// <param name="userId">The user Id who make an action.</param>
+        /// <returns>An instance of <see cref="BooleanViewModel"/>.</returns>
+        /// <exception cref="Exception">Exception Message.</exception>
+        public override BooleanViewModel ActivateQuery(UpdateQueryStatusBindingModel model, string userId)
+        {
+            try
             {
-                tQQAspNetUser user = ctx.tQQAspNetUsers.FirstOrDefault(s => s.Id == userId && !s.LockoutEnabled);
+                #region Authorization
+                var targetRole = Constants.EQQRole.ManageQQ;
+                var targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
 
-                if (user == null)
+                if (!checkInRole)
                 {
-                    throw new Exception("User Id is not found or inactive.");
+                    var exceptionMessage = string.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
                 }
+                #endregion
 
-                // Check DatabaseId
-                tQQDatabase _database = ctx.tQQDatabases.FirstOrDefault(s => s.DatabaseId == model.DatabaseId && s.IsActive);
-                if (_database == null)
+                return ActivateQueryPostgreSQL(model, userId);
+            }
+            catch (Exception)
+            {
+
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Performs an operation that clones the query.
+        /// </summary>
+        /// <param name="model">The instance of <see cref="CloneCreatedQueryBindingModel"/>.</param>
+        /// <param name="userId">The user Id who make an action.</param>
+        /// <returns>An instance of <see cref="CloneCreatedQueryViewModel"/>.</returns>
+        /// <exception cref="Exception">Exception Message.</exception>
+        public override CloneCreatedQueryViewModel CloneQuery(CloneCreatedQueryBindingModel model, string userId)
+        {
+            try
+            {
+                #region Authorization
+                var targetRole = Constants.EQQRole.ManageQQ;
+                var targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+
+                if (!checkInRole)
                 {
-                    throw new Exception("Database Id is not found or inactive.");
+                    var exceptionMessage = string.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
                 }
+                #endregion
 
-                tQQSQLExec updatedObj = Mapper.Map<tQQSQLExec>(model);
+                return CloneQueryPostgreSQL(model, userId);
+            }
+            catch (Exception)
+            {
 
-                var obj = ctx.tQQSQLExecs.Where(s => s.SQLExecId == updatedObj.SQLExecId);
-                if (obj == null)
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Performs an operation that creates basic information of the query.
+        /// </summary>
+        /// <param name="model">The instance of <see cref="AddCreatedQueryBindingModel"/>.</param>
+        /// <param name="userId">The user Id who make an action.</param>
+        /// <returns>An instance of <see cref="AddCreatedQueryViewModel"/>.</returns>
+        /// <exception cref="Exception">Exception Message.</exception>
+        public override AddCreatedQueryViewModel CreateBasicInformation(AddCreatedQueryBindingModel model, string userId)
+        {
+            try
+            {
+                #region Authorization
+                var targetRole = Constants.EQQRole.ManageQQ;
+                var targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+
+                if (!checkInRole)
                 {
-                    throw new Exception(string.Format("{0} is not found.", "Query"));
+                    var exceptionMessage = string.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
                 }
+                #endregion
 
+                return CreateBasicInformationPostgreSQL(model, userId);
+            }
+            catch (Exception)
+            {
 
+                throw;
+            }
+        }
 
-                var viewCheck = ctx.tQQSQLViews.FirstOrDefault(a => a.SQLName.Equals(updatedObj.FromObjectName));
+        /// <summary>
+        /// Performs an operation that executes the select query.
+        /// </summary>
+        /// <param name="model">The instance of <see cref="ParameterModel"/>.</param>
+        /// <param name="userId">The user Id who make the action.</param>
+        /// <param name="cancellationToken">Cancellation token.</param>
+        /// <returns>An instance of <see cref="UseQueryResultViewModel"/>.</returns>
+        /// <exception cref="Exception">Exception Message.</exception>
+        public override async Task<UseQueryResultViewModel> ExecuteQuery(ParameterModel model, string userId, CancellationToken cancellationToken)
+        {
+            try
+            {
+                #region Authorization
+                var targetRole = Constants.EQQRole.ManageQQ;
+                var targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
 
-                if (viewCheck != null)
+                if (!checkInRole)
                 {
-                    string sttActiveStr = Utility.GetEnumDescription(Constants.Status.Active);
-                    var statusActive = ctx.tQQStatuses.FirstOrDefault(a => a.StatusDescription.Equals(sttActiveStr));
-
-                    if (statusActive != null)
-                    {
-                        if (viewCheck.StatusId != statusActive.StatusId)
-                        {
-                            throw new Exception("View To Use is not active.");
-                        }
-                    }
+                    var exceptionMessage = string.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
                 }
+                #endregion
 
-                if (model.QuerySelectedColumnsList.Count > 0)
+                return await ExecuteQueryPostgreSQL(model, userId, cancellationToken);
+            }
+            catch (Exception)
+            {
+
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Performs an operation that exports the data in the result.
+        /// </summary>
+        /// <param name="model">The instance of <see cref="ExportQueryResultBindingModel"/>.</param>
+        /// <param name="userId">The user Id who export result from a query.</param>
+        /// <param name="cancellationToken">Cancellation token.</param>
+        /// <returns>An instance of <see cref="ExportQueryResultViewModel"/>.</returns>
+        /// <exception cref="Exception">Exception Message.</exception>
+        /// <exception cref="NotSupportedException">The file type is not supported.</exception>
+        public override async Task<ExportQueryResultViewModel> ExportQueryResult(ExportQueryResultBindingModel model, string userId, CancellationToken cancellationToken)
+        {
+            try
+            {
+                #region Execute query and get the result
+                var getQueryResultModel = new ParameterModel
                 {
-                    string sttStr = Utility.GetEnumDescription(Constants.Status.AllSaved);
-                    var status1 = ctx.tQQStatuses.FirstOrDefault(a => a.StatusDescription == sttStr);
-
-                    if (status1 != null)
-                    {
-                        updatedObj.StatusId = status1.StatusId;
-                    }
-                }
-                else
-                {
-                    string sttStr = Utility.GetEnumDescription(Constants.Status.InProcess);
-                    var status1 = ctx.tQQStatuses.FirstOrDefault(a => a.StatusDescription == sttStr);
-
-                    if (status1 != null)
-                    {
-                        updatedObj.StatusId = status1.StatusId;
-                    }
-                }
-
-                updatedObj.ChangedBy = user.UserName;
-                updatedObj.DateLastChanged = DateTime.Now;
-
-                ctx.tQQSQLExecs.Attach(updatedObj);
-                ctx.Entry(updatedObj).State = EntityState.Modified;
-
-                List<int> addedList = new List<int>();
-                var currUser = ctx.tQQAspNetUsers.FirstOrDefault(a => a.Id == userId);
-                if (ValidateParameterList(model.QueryParametersList))
-                {
-                    var oldSQLParamList = ctx.tQQSQLCreatorParams.Where(s => s.SQLExecId == model.SQLExecId).ToList();
-                    ctx.tQQSQLCreatorParams.RemoveRange(oldSQLParamList);
-
-                    var oldSQLExecParamList = ctx.tQQSQLExecParams.Where(s => s.SQLExecId == model.SQLExecId).ToList();
-                    ctx.tQQSQLExecParams.RemoveRange(oldSQLExecParamList);
-
-                    int cnt = 1;
-                    for (int i = 0; i < model.QueryParametersList.Count; i++)
-                    {
-                        if (model.QueryParametersList[i].IsDataType.Equals(Constants.NewColumnDataType.Nvarchar.ToString()))
-                        {
-                            if (!model.QueryParametersList[i].ISMaxChar.HasValue)
-                            {
-                                model.QueryParametersList[i].ISMaxChar = -1;
-                            }
-                        }
-
-                        tQQSQLCreatorParam crList = Mapper.Map<tQQSQLCreatorParam>(model.QueryParametersList[i]);                        
-                        crList.SQLExecId = model.SQLExecId;
-                        crList.CreatorSeq = i + 1;
-                        crList.DateLastChanged = DateTime.Now;
-                        crList.DateCreated = DateTime.Now;
-                        crList.CreatedBy = currUser.UserName;
-                        crList.ChangedBy = currUser.UserName;
-
-                        if (crList.ParamType.Equals(Utility.GetEnumDescription(Constants.ConditionType.IsNullOrNotNull)))
-                        {
-                            crList.ISDataType = "varchar";
-                            crList.ISMaxChar = 20;
-                        }
-
-                        ctx.tQQSQLCreatorParams.Add(crList);
-
-                        if (model.QueryParametersList[i].ParamType.Equals(Utility.GetEnumDescription(Constants.ConditionType.ListInclude)) ||
-                            model.QueryParametersList[i].ParamType.Equals(Utility.GetEnumDescription(Constants.ConditionType.ListExclude)))
-                        {
-                            for (int j = 1; j <= model.QueryParametersList[i].MaxEntries.Value; j++)
-                            {
-                                tQQSQLExecParam sqlParam = Mapper.Map<tQQSQLExecParam>(model.QueryParametersList[i]);
-                                sqlParam.SQLExecId = model.SQLExecId;
-                                sqlParam.ParamLabel = sqlParam.ColumnName + " " + j;
-                                sqlParam.CreatorSeq = i + 1;
-                                sqlParam.ParamSeq = cnt;
-                                sqlParam.IsRequired = j <= sqlParam.MinRequired;
-                                sqlParam.IsDataType = sqlParam.IsDataType == null ? string.Empty : sqlParam.IsDataType;
-                                var paramType = model.QueryParametersList[i].ParamType;
-                                var paramLookup = ctx.tQQConditionTypes.FirstOrDefault(a => a.Label.Equals(paramType));
-                                if (paramLookup != null)
-                                {
-                                    sqlParam.ParamType = paramLookup.ConditionTypeDesc;
-                                }
-
-                                #region GetColumnsInfo
-
-                                #region ExtraQuery
-                                string getColumnInfo = @"
-                                    SELECT 
-                                        DATA_TYPE AS ""IsDataType"", 
-                                        CHARACTER_MAXIMUM_LENGTH AS ""ISMaxChar"", 
-                                        NUMERIC_PRECISION AS ""IsPrecision"", 
-                                        NUMERIC_SCALE AS ""IsScale""
-                                    FROM information_schema.COLUMNS
-                                    WHERE TABLE_NAME = @Table AND COLUMN_NAME = @Column";
-                                #endregion
-
-                                NpgsqlParameter[] columnInfoParams = new NpgsqlParameter[]
-                                {
-                                    new NpgsqlParameter()
-                                    {
-                                        ParameterName = "@Table",
-                                        Value = model.FromObjectName,
-                                        Direction = ParameterDirection.Input
-                                    },
-                                    new NpgsqlParameter()
-                                    {
-                                        ParameterName = "@Column",
-                                        Value = sqlParam.ColumnName,
-                                        Direction = ParameterDirection.Input
-                                    }
-                                };
-
-                                var columnInfo = _executor.ExecuteRawQuery<GetQueryParameterColumnInfoViewModel>(getColumnInfo, columnInfoParams).FirstOrDefault();
-
-                                if (columnInfo != null)
-                                {
-                                    sqlParam.IsDataType = columnInfo.IsDataType;
-                                    sqlParam.IsMaxChar = columnInfo.IsMaxChar;
-                                    sqlParam.IsPrecision = columnInfo.IsPrecision;
-                                    sqlParam.ParamScale = columnInfo.IsScale;
-                                    sqlParam.ParamDataType = columnInfo.IsDataType + (sqlParam.IsMaxChar == null ? string.Empty : ("(" + (sqlParam.IsMaxChar == -1 ? "1000" : sqlParam.IsMaxChar.ToString()) + ")"));
-                                }
-                                else
-                                {
-                                    if (sqlParam.IsDataType.Contains("varchar"))
-                                    {
-                                        sqlParam.ParamDataType = ("varchar(1000)");
-                                    }
-                                    else
-                                    {
-                                        sqlParam.ParamDataType = sqlParam.IsDataType;
-                                    }
-                                }
-
-
-                                #endregion
-
-                                sqlParam.DateLastChanged = DateTime.Now;
-                                sqlParam.DateCreated = DateTime.Now;
-                                sqlParam.CreatedBy = currUser.UserName;
-                                sqlParam.ChangedBy = currUser.UserName;
-
-                                #region ExtraQuery
-                                string queryMakeRealParamName = @"SELECT * FROM public.""fQQMakeValidParameterName""(@ParamName)";
-                                #endregion
-
-                                var theName = _executor.ExecuteRawQuery<string>(queryMakeRealParamName, new NpgsqlParameter("@ParamName", sqlParam.ParamLabel + sqlParam.CreatorSeq)).FirstOrDefault();
-                                sqlParam.ParamFieldName = theName;
-                                sqlParam.RealParamName = theName;
-
-                                ctx.tQQSQLExecParams.Add(sqlParam);
-
-                                cnt++;
-                            }
-                        }
-                        else if (model.QueryParametersList[i].ParamType.Equals(Utility.GetEnumDescription(Constants.ConditionType.FromToRange)))
-                        {
-
-                            tQQSQLExecParam sqlParam = Mapper.Map<tQQSQLExecParam>(model.QueryParametersList[i]);
-                            sqlParam.SQLExecId = model.SQLExecId;
-                            sqlParam.ParamLabel = "From " + sqlParam.ColumnName;
-                            sqlParam.ParamSeq = cnt;
-                            sqlParam.CreatorSeq = i + 1;
-                            sqlParam.IsRequired = model.QueryParametersList[i].ParamRequired.Equals("Yes");
-                            sqlParam.IsDataType = sqlParam.IsDataType == null ? string.Empty : sqlParam.IsDataType;
-                            var paramType = model.QueryParametersList[i].ParamType;
-                            var paramLookup = ctx.tQQConditionTypes.FirstOrDefault(a => a.Label.Equals(paramType));
-                            if (paramLookup != null)
-                            {
-                                sqlParam.ParamType = paramLookup.ConditionTypeDesc;
-                            }
-
-
-                            #region GetColumnsInfo
-
-                            #region ExtraQuery
-                            string getColumnInfo = @"
-                                    SELECT 
-                                        DATA_TYPE AS ""IsDataType"", 
-                                        CHARACTER_MAXIMUM_LENGTH AS ""ISMaxChar"", 
-                                        NUMERIC_PRECISION AS ""IsPrecision"", 
-                                        NUMERIC_SCALE AS ""IsScale""
-                                    FROM information_schema.COLUMNS
-                                    WHERE TABLE_NAME = @Table AND COLUMN_NAME = @Column";
-                            #endregion
-
-                            NpgsqlParameter[] columnInfoParams = new NpgsqlParameter[]
-                            {
-                                    new NpgsqlParameter()
-                                    {
-                                        ParameterName = "@Table",
-                                        Value = model.FromObjectName,
-                                        Direction = ParameterDirection.Input
-                                    },
-                                    new NpgsqlParameter()
-                                    {
-                                        ParameterName = "@Column",
-                                        Value = sqlParam.ColumnName,
-                                        Direction = ParameterDirection.Input
-                                    }
-                            };
-
-                            var columnInfo = _executor.ExecuteRawQuery<GetQueryParameterColumnInfoViewModel>(getColumnInfo, columnInfoParams).FirstOrDefault();
-
-                            if (columnInfo != null)
-                            {
-                                sqlParam.IsDataType = columnInfo.IsDataType;
-                                sqlParam.IsMaxChar = columnInfo.IsMaxChar;
-                                sqlParam.IsPrecision = columnInfo.IsPrecision;
-                                sqlParam.ParamScale = columnInfo.IsScale;
-                                sqlParam.ParamDataType = columnInfo.IsDataType + (sqlParam.IsMaxChar == null ? string.Empty : ("(" + (sqlParam.IsMaxChar == -1 ? "1000" : sqlParam.IsMaxChar.ToString()) + ")"));
-                            }
-                            else
-                            {
-                                if (sqlParam.IsDataType.Contains("varchar"))
-                                {
-                                    sqlParam.ParamDataType = ("varchar(1000)");
-                                }
-                                else
-                                {
-                                    sqlParam.ParamDataType = sqlParam.IsDataType;
-                                }
-                            }
-                            #endregion
-
-                            sqlParam.DateLastChanged = DateTime.Now;
-                            sqlParam.DateCreated = DateTime.Now;
-                            sqlParam.CreatedBy = currUser.UserName;
-                            sqlParam.ChangedBy = currUser.UserName;
-
-                            #region ExtraQuery
-                            string queryMakeRealParamName = @"SELECT * FROM public.""fQQMakeValidParameterName""(@ParamName)";
-                            #endregion
-
-                            var theName = _executor.ExecuteRawQuery<string>(queryMakeRealParamName, new NpgsqlParameter("@ParamName", sqlParam.ParamLabel + sqlParam.CreatorSeq)).FirstOrDefault();
-                            sqlParam.ParamFieldName = theName;
-                            sqlParam.RealParamName = theName;
-
-                            var secondParam = new tQQSQLExecParam();
-                            secondParam.SQLExecId = sqlParam.SQLExecId;
-                            secondParam.ChangedBy = sqlParam.ChangedBy;
-                            secondParam.ColumnName = sqlParam.ColumnName;
-                            secondParam.CreatedBy = sqlParam.CreatedBy;
-                            secondParam.CreatorSeq = sqlParam.CreatorSeq;
-                            secondParam.DateCreated = sqlParam.DateCreated;
-                            secondParam.DateLastChanged = sqlParam.DateLastChanged;
-                            secondParam.IsDataType = sqlParam.IsDataType;
-                            secondParam.IsMaxChar = sqlParam.IsMaxChar;
-                            secondParam.IsPrecision = sqlParam.IsPrecision;
-                            secondParam.IsRequired = sqlParam.IsRequired;
-                            secondParam.ParamDataType = sqlParam.ParamDataType;
-                            secondParam.ParamType = sqlParam.ParamType;
-                            secondParam.ParamLabel = "To " + secondParam.ColumnName;
-                            secondParam.ParamSeq = cnt + 1;
-
-                            #region ExtraQuery
-                            queryMakeRealParamName = @"SELECT * FROM public.""fQQMakeValidParameterName""(@ParamName)";
-                            #endregion
-
-                            var theName2 = _executor.ExecuteRawQuery<string>(queryMakeRealParamName, new NpgsqlParameter("@ParamName", secondParam.ParamLabel + secondParam.CreatorSeq)).FirstOrDefault();
-                            secondParam.ParamFieldName = theName2;
-                            secondParam.RealParamName = theName2;
-
-                            ctx.tQQSQLExecParams.Add(sqlParam);
-                            ctx.tQQSQLExecParams.Add(secondParam);
-
-                            cnt += 2;
-                        }
-                        else
-                        {
-                            tQQSQLExecParam sqlParam = Mapper.Map<tQQSQLExecParam>(model.QueryParametersList[i]);
-                            sqlParam.SQLExecId = model.SQLExecId;
-                            sqlParam.ParamSeq = cnt;
-                            sqlParam.CreatorSeq = i + 1;
-                            sqlParam.IsRequired = model.QueryParametersList[i].ParamRequired.Equals("Yes");
-                            sqlParam.IsDataType = sqlParam.IsDataType == null ? string.Empty : sqlParam.IsDataType;
-                            var paramType = model.QueryParametersList[i].ParamType;
-                            var paramLookup = ctx.tQQConditionTypes.FirstOrDefault(a => a.Label.Equals(paramType));
-                            if (paramLookup != null)
-                            {
-                                sqlParam.ParamType = paramLookup.ConditionTypeDesc;
-                            }
-                            sqlParam.ParamLabel = sqlParam.ColumnName + " " + (paramLookup != null ? paramLookup.Label : paramType);
-
-                            if (!model.QueryParametersList[i].ParamType.Equals(Utility.GetEnumDescription(Constants.ConditionType.IsNullOrNotNull)))
-                            {
-                                #region GetColumnsInfo
-
-                                #region ExtraQuery
-                                string getColumnInfo = @"
-                                    SELECT 
-                                        DATA_TYPE AS ""IsDataType"", 
-                                        CHARACTER_MAXIMUM_LENGTH AS ""ISMaxChar"", 
-                                        NUMERIC_PRECISION AS ""IsPrecision"", 
-                                        NUMERIC_SCALE AS ""IsScale""
-                                    FROM information_schema.COLUMNS
-                                    WHERE TABLE_NAME = @Table AND COLUMN_NAME = @Column";
-                                #endregion
-
-                                NpgsqlParameter[] columnInfoParams = new NpgsqlParameter[]
-                                {
-                                    new NpgsqlParameter()
-                                    {
-                                        ParameterName = "@Table",
-                                        Value = model.FromObjectName,
-                                        Direction = ParameterDirection.Input
-                                    },
-                                    new NpgsqlParameter()
-                                    {
-                                        ParameterName = "@Column",
-                                        Value = sqlParam.ColumnName,
-                                        Direction = ParameterDirection.Input
-                                    }
-                                };
-
-                                var columnInfo = _executor.ExecuteRawQuery<GetQueryParameterColumnInfoViewModel>(getColumnInfo, columnInfoParams).FirstOrDefault();
-
-                                if (columnInfo != null)
-                                {
-                                    sqlParam.IsDataType = columnInfo.IsDataType;
-                                    sqlParam.IsMaxChar = columnInfo.IsMaxChar;
-                                    sqlParam.IsPrecision = columnInfo.IsPrecision;
-                                    sqlParam.ParamScale = columnInfo.IsScale;
-                                    sqlParam.ParamDataType = columnInfo.IsDataType + (sqlParam.IsMaxChar == null ? string.Empty : ("(" + (sqlParam.IsMaxChar == -1 ? "1000" : sqlParam.IsMaxChar.ToString()) + ")"));
-                                }
-                                else
-                                {
-                                    if (sqlParam.IsDataType.Contains("varchar"))
-                                    {
-                                        sqlParam.ParamDataType = ("varchar(1000)");
-                                    }
-                                    else
-                                    {
-                                        sqlParam.ParamDataType = sqlParam.IsDataType;
-                                    }
-                                }
-
-                                #endregion
-                            }
-                            else
-                            {
-                                sqlParam.IsDataType = "varchar";
-                                sqlParam.IsMaxChar = 20;
-                                sqlParam.ParamDataType = sqlParam.IsDataType + "(" + sqlParam.IsMaxChar + ")";
-                            }
-
-                            sqlParam.DateLastChanged = DateTime.Now;
-                            sqlParam.DateCreated = DateTime.Now;
-                            sqlParam.CreatedBy = currUser.UserName;
-                            sqlParam.ChangedBy = currUser.UserName;
-
-                            #region ExtraQuery
-                            string queryMakeRealParamName = @"SELECT * FROM public.""fQQMakeValidParameterName""(@ParamName)";
-                            #endregion
-
-                            var theName = _executor.ExecuteRawQuery<string>(queryMakeRealParamName, new NpgsqlParameter("@ParamName", sqlParam.ParamLabel + sqlParam.CreatorSeq)).FirstOrDefault();
-                            sqlParam.ParamFieldName = theName;
-                            sqlParam.RealParamName = theName;
-
-                            ctx.tQQSQLExecParams.Add(sqlParam);
-
-                            cnt++;
-                        }
-                    }
-
-                    ctx.SaveChanges();
-                }
-
-                var result = ctx.tQQSQLExecs.Include(e => e.tQQSQLCreatorColumns)
-                    .Include(e => e.tQQSQLCreatorParams)
-                    .Include(e => e.tQQSQLCreatorSortBies)
-                    .Include(e => e.tQQSQLCreatorStaticWheres)
-                    .Include(e => e.tQQSQLExecParams).FirstOrDefault(s => s.SQLExecId == model.SQLExecId);
-
-                if (result == null)
-                {
-                    throw new Exception(string.Format("{0} is not found.", "Query"));
-                }
-
-                var qObj = Mapper.Map<GetCreatedQueryDetailViewModel>(result);
-
-                // reorder parameter lists
-                qObj.QueryParametersList = qObj.QueryParametersList.OrderBy(s => s.CreatorSeq).ToList();
-                for (int i = 0; i < qObj.QueryParametersList.Count; i++)
-                {
-                    qObj.QueryParametersList[i].OrderIndex = i + 1;
-                }
-
-                return new UpdateQueryParametersListViewModel
-                {
-                    QueryParametersList = qObj.QueryParametersList,
-                    QueryStatus = result.tQQStatus.StatusDescription,
+                    CommandName = model.CommandName,
+                    DatabaseId = model.DatabaseId,
+                    Parameters = model.EQQParameters,
+                    Id = model.Id
                 };
+                var queryData = await ExecuteQuery(getQueryResultModel, userId, cancellationToken);
+                #endregion
+
+                #region CSV Export
+                if (model.FileType == Constants.ExportType.CSV.ToString())
+                {
+                    return _exportQueryResult.ExportQueryResultCSV(model, queryData);
+                }
+                #endregion
+
+                #region XLXS Export
+                if (model.FileType == Constants.ExportType.XLSX.ToString())
+                {
+                    return await _exportQueryResult.ExportQueryResultXLSX(model, queryData, userId, cancellationToken);
+                }
+                #endregion
+
+                #region JSON Export
+                if (model.FileType == Constants.ExportType.JSON.ToString())
+                {
+                    return _exportQueryResult.ExportQueryResultJSON(model, queryData, cancellationToken);
+                }
+                #endregion
+
+                throw new NotSupportedException("The file type is not supported.");
+            }
+            catch (Exception)
+            {
+
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Performs an operation that generates the query and same the query to the database.
+        /// </summary>
+        /// <param name="model">The instance of <see cref="GenerateCreatedQueryBindingModel"/>.</param>
+        /// <param name="userId">The user Id who generates the query.</param>
+        /// <returns>An instance of <see cref="GenerateCreatedQueryViewModel"/>.</returns>
+        /// <exception cref="Exception">Exception Message.</exception>
+        public override GenerateCreatedQueryViewModel GenerateQuery(GenerateCreatedQueryBindingModel model, string userId)
+        {
+            try
+            {
+                #region Authorization
+                var targetRole = Constants.EQQRole.ManageQQ;
+                var targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+
+                if (!checkInRole)
+                {
+                    var exceptionMessage = string.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+                #endregion
+
+                return GenerateQueryPostgreSQL(model, userId);
+            }
+            catch (Exception)
+            {
+
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Performs an operation that gets columns list of a view.
+        /// </summary>
+        /// <param name="model">The instance of <see cref="QueryViewToUseBindingModel"/>.</param>
+        /// <param name="userId">The user Id who get the columns.</param>
+        /// <returns>An instance of <see cref="QueryViewToUseViewModel"/>.</returns>
+        /// <exception cref="Exception">Exception Message.</exception>
+        public override QueryViewToUseViewModel GetColumnsOfView(QueryViewToUseBindingModel model, string userId)
+        {
+            try
+            {
+                #region Authorization
+                var targetRole = Constants.EQQRole.ManageQQ;
+                var targetPermissionLevel = Constants.EQQPermissionLevel.View;
+                var checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+
+                if (!checkInRole)
+                {
+                    var exceptionMessage = string.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+                #endregion
+
+                return GetColumnsOfViewPostgreSQL(model, userId);
+            }
+            catch (Exception)
+            {
+
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Get information detail of a created query.
+        /// </summary>
+        /// <param name="id">The unique Id of the view</param>
+        /// <param name="model">The instance of <see cref="CommonEQQRequestModel"/></param>
+        /// <param name="userId">The user Id who get the detail.</param>
+        /// <returns>An instance of <see cref="GetCreatedQueryDetailViewModel"/></returns>
+        /// <exception cref="Exception">Exception message.</exception>
+        public override GetCreatedQueryDetailViewModel GetDetailCreatedQuery(int id, CommonEQQRequestModel model, string userId)
+        {
+            try
+            {
+                #region Authorization
+                var targetRole = Constants.EQQRole.ManageQQ;
+                var targetPermissionLevel = Constants.EQQPermissionLevel.View;
+                var checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+
+                if (!checkInRole)
+                {
+                    var exceptionMessage = string.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+                #endregion
+
+                return GetDetailCreatedQueryPostgreSQL(id, model, userId);
+            }
+            catch (Exception)
+            {
+
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Get history of queries that user have created.
+        /// </summary>
+        /// <param name="model">The instance of <see cref="QueryModel"/>.</param>
+        /// <param name="userId">The user Id who get the information.</param>
+        /// <returns>An instance of <see cref="GetQueriesManageViewModel"/></returns>
+        /// <exception cref="Exception">Exception Message.</exception>
+        public override GetQueriesManageViewModel GetManageQueries(QueryModel model, string userId)
+        {
+            try
+            {
+                #region Authorization
+                var targetRole = Constants.EQQRole.ManageQQ;
+                var targetPermissionLevel = Constants.EQQPermissionLevel.View;
+                var checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+
+                if (!checkInRole)
+                {
+                    var exceptionMessage = string.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+                #endregion
+
+                return GetManageQueriesPostgreSQL(model, userId);
+            }
+            catch (Exception)
+            {
+
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Performs an operation that gets the detail of a query.
+        /// </summary>
+        /// <param name="key">The key.</param>
+        /// <param name="userId">The user Id.</param>
+        /// <returns>An instance of <see cref="GetUseQueryDetailViewModel"/>.</returns>
+        /// <exception cref="Exception">Exception Message.</exception>
+        public override GetUseQueryDetailViewModel GetQueryParameterDetail(int key, string userId)
+        {
+            try
+            {
+                #region Authorization
+                var targetRole = Constants.EQQRole.ManageQQ;
+                var targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+
+                if (!checkInRole)
+                {
+                    var exceptionMessage = string.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+                #endregion
+
+                return GetQueryParameterDetailPostgreSQL(key, userId);
+            }
+            catch (Exception)
+            {
+
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Performs an operation that inactivates the query.
+        /// </summary>
+        /// <param name="model">The instance of <see cref="UpdateQueryStatusBindingModel"/></param>
+        /// <param name="userId">The user Id who make an action.</param>
+        /// <returns>An instance of <see cref="BooleanViewModel"/>.</returns>
+        /// <exception cref="Exception">Exception Message.</exception>
+        public override BooleanViewModel InactivateQuery(UpdateQueryStatusBindingModel model, string userId)
+        {
+            try
+            {
+                #region Authorization
+                var targetRole = Constants.EQQRole.ManageQQ;
+                var targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+
+                if (!checkInRole)
+                {
+                    var exceptionMessage = string.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+                #endregion
+
+                return InactivateQueryPostgreSQL(model, userId);
+            }
+            catch (Exception)
+            {
+
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Performs an operation that saves all changes of the created query.
+        /// </summary>
+        /// <param name="model">The instance of <see cref="UpdateQueryStatusBindingModel"/>.</param>
+        /// <param name="userId">The user Id who save changes.</param>
+        /// <returns>An instance of <see cref="BooleanViewModel"/>.</returns>
+        /// <exception cref="Exception">Exception Message.</exception>
+        public override BooleanViewModel SaveAllQuery(UpdateQueryStatusBindingModel model, string userId)
+        {
+            try
+            {
+                #region Authorization
+                var targetRole = Constants.EQQRole.ManageQQ;
+                var targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+
+                if (!checkInRole)
+                {
+                    var exceptionMessage = string.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+                #endregion
+
+                return SaveAllQueryPostgreSQL(model, userId);
+            }
+            catch (Exception)
+            {
+
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Performs an operation that updates basic information of the query.
+        /// </summary>
+        /// <param name="model">The instance of <see cref="UpdateCreatedQueryBindingModel"/>.</param>
+        /// <param name="userId">The user Id who update the basic information.</param>
+        /// <returns>An instance of <see cref="UpdateQueryBasicInformationViewModel"/>.</returns>
+        /// <exception cref="Exception">Exception Message.</exception>
+        public override UpdateQueryBasicInformationViewModel UpdateBasicInformation(UpdateCreatedQueryBindingModel model, string userId)
+        {
+            try
+            {
+                #region Authorization
+                var targetRole = Constants.EQQRole.ManageQQ;
+                var targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+
+                if (!checkInRole)
+                {
+                    var exceptionMessage = string.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+                #endregion
+
+                return UpdateBasicInformationPostgreSQL(model, userId);
+            }
+            catch (Exception)
+            {
+
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Performs an operation that updates a column list of the query.
+        /// </summary>
+        /// <param name="model">The instance of <see cref="UpdateCreatedQueryBindingModel"/>.</param>
+        /// <param name="userId">The user Id who update the column.</param>
+        /// <returns>An instance of <see cref="UpdateQueryColumnsListViewModel"/>.</returns>
+        /// <exception cref="Exception">Exception Message.</exception>
+        public override UpdateQueryColumnsListViewModel UpdateColumnList(UpdateCreatedQueryBindingModel model, string userId)
+        {
+            try
+            {
+                #region Authorization
+                var targetRole = Constants.EQQRole.ManageQQ;
+                var targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+
+                if (!checkInRole)
+                {
+                    var exceptionMessage = string.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+                #endregion
+
+                return UpdateColumnListPostgreSQL(model, userId);
+            }
+            catch (Exception)
+            {
+
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Performs an operation that updates a condition list of the query.
+        /// </summary>
+        /// <param name="model">The instance of <see cref="UpdateCreatedQueryBindingModel"/>.</param>
+        /// <param name="userId">The user Id who update the column.</param>
+        /// <returns>An instance of <see cref="UpdateQueryConditionsListViewModel"/>.</returns>
+        /// <exception cref="Exception">Exception Message.</exception>
+        public override UpdateQueryConditionsListViewModel UpdateConditionList(UpdateCreatedQueryBindingModel model, string userId)
+        {
+            try
+            {
+                #region Authorization
+                var targetRole = Constants.EQQRole.ManageQQ;
+                var targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+
+                if (!checkInRole)
+                {
+                    var exceptionMessage = string.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+                #endregion
+
+                return UpdateConditionListPostgreSQL(model, userId);
+            }
+            catch (Exception)
+            {
+
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Performs an operation that updates epilogue of the query.
+        /// </summary>
+        /// <param name="model">The instance of <see cref="UpdateCreatedQueryBindingModel"/>.</param>
+        /// <param name="userId">The user Id who update the epilogue.</param>
+        /// <returns>An instance of <see cref="UpdateQueryEpilogueViewModel"/>.</returns>
+        /// <exception cref="Exception">Exception Message.</exception>
+        public override UpdateQueryEpilogueViewModel UpdateEpilogue(UpdateCreatedQueryBindingModel model, string userId)
+        {
+            try
+            {
+                #region Authorization
+                var targetRole = Constants.EQQRole.ManageQQ;
+                var targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+
+                if (!checkInRole)
+                {
+                    var exceptionMessage = string.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                var isAllowingEpilogue = _licenseHelperWrapper.IsAllowingEpilogue();
+
+                if (!isAllowingEpilogue)
+                {
+                    throw new Exception("Epilogue feature is not allowed in current license.");
+                }
+                #endregion
+
+                return UpdateEpiloguePostgreSQL(model, userId);
+            }
+            catch (Exception)
+            {
+
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Performs an operation that updates paramter list of the query.
+        /// </summary>
+        /// <param name="model">The instance of <see cref="UpdateCreatedQueryBindingModel"/>.</param>
+        /// <param name="userId">The user Id who update the column.</param>
+        /// <returns>An instance of <see cref="UpdateQueryParametersListViewModel"/>.</returns>
+        /// <exception cref="Exception">Exception Message.</exception>
+        public override UpdateQueryParametersListViewModel UpdateParameterList(UpdateCreatedQueryBindingModel model, string userId)
+        {
+            try
+            {
+                #region Authorization
+                var targetRole = Constants.EQQRole.ManageQQ;
+                var targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+
+                if (!checkInRole)
+                {
+                    var exceptionMessage = string.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+                #endregion
+
+                return UpdateParameterListPostgreSQL(model, userId);
+            }
+            catch (Exception)
+            {
+
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Performs an update query status.
+        /// </summary>
+        /// <param name="model">The instance of <see cref="UpdateQueryStatusBindingModel"/>.</param>
+        /// <param name="userId">The user Id who make an action.</param>
+        /// <returns>An instance of <see cref="BooleanViewModel"/></returns>
+        /// <exception cref="Exception">exception message</exception>
+        public override BooleanViewModel UpdateQueryStatus(UpdateQueryStatusBindingModel model, string userId)
+        {
+            try
+            {
+                #region Authorization
+                var targetRole = Constants.EQQRole.ManageQQ;
+                var targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+
+                if (!checkInRole)
+                {
+                    var exceptionMessage = string.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+                #endregion
+
+                return UpdateQueryStatusPostgreSQL(model, userId);
+            }
+            catch (Exception)
+            {
+
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Performs an operation that updates query type.
+        /// </summary>
+        /// <param name="model">The instance of <see cref="UpdateQueryTypeBindingModel"/>.</param>
+        /// <param name="userId">The user Id who make an action.</param>
+        /// <returns>An instance of <see cref="BooleanViewModel"/></returns>
+        /// <exception cref="Exception">exception message</exception>
+        public override BooleanViewModel UpdateQueryType(UpdateQueryTypeBindingModel model, string userId)
+        {
+            try
+            {
+                #region Authorization
+                var targetRole = Constants.EQQRole.ManageQQ;
+                var targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+
+                if (!checkInRole)
+                {
+                    var exceptionMessage = string.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+                #endregion
+
+                return UpdateQueryTypePostgreSQL(model, userId);
+            }
+            catch (Exception)
+            {
+
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Performs an operation that updates a sort list of the query.
+        /// </summary>
+        /// <param name="model">The instance of <see cref="UpdateCreatedQueryBindingModel"/>.</param>
+        /// <param name="userId">The user Id who update the column.</param>
+        /// <returns>An instance of <see cref="UpdateQuerySortsByListViewModel"/>.</returns>
+        /// <exception cref="Exception">Exception Message.</exception>
+        public override UpdateQuerySortsByListViewModel UpdateSortByList(UpdateCreatedQueryBindingModel model, string userId)
+        {
+            try
+            {
+                #region Authorization
+                var targetRole = Constants.EQQRole.ManageQQ;
+                var targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+
+                if (!checkInRole)
+                {
+                    var exceptionMessage = string.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+                #endregion
+
+                return UpdateSortByListPostgreSQL(model, userId);
+            }
+            catch (Exception)
+            {
+
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Performs an operation that voids the query.
+        /// </summary>
+        /// <param name="model">The instance of <see cref="UpdateQueryStatusBindingModel"/></param>
+        /// <param name="userId">The user Id who make an action.</param>
+        /// <returns>An instance of <see cref="BooleanViewModel"/>.</returns>
+        /// <exception cref="Exception">Exception Message.</exception>
+        public override BooleanViewModel VoidQuery(UpdateQueryStatusBindingModel model, string userId)
+        {
+            try
+            {
+                #region Authorization
+                var targetRole = Constants.EQQRole.ManageQQ;
+                var targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+
+                if (!checkInRole)
+                {
+                    var exceptionMessage = string.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+                #endregion
+
+                return VoidQueryPostgreSQL(model, userId);
+            }
+            catch (Exception)
+            {
+
+                throw;
             }
         }
     }

@@ -1,251 +1,615 @@
+using WelveRio.Helpers;
+using static WelveRio.Helpers.Constants;
 using WelveRio.Models.DataControllerModels;
-using WelveRio.Models.ModelContexts;
-using WelveRio.Models.ModelContexts.MySQLContext;
+using WelveRio.Models.IRepository;
+using WelveRio.Models.IRepositoryHelpers;
 using WelveRio.Models.ModelContexts.SQLServerContext;
-using Microsoft.SqlServer.TransactSql.ScriptDom;
-using MySql.Data.MySqlClient;
-using Npgsql;
 using System;
-using System.Collections.Generic;
-using System.Data.Entity;
+using System.Data.SqlClient;
+using System.IO;
 using System.Linq;
 using System.Text;
-using System.Text.RegularExpressions;
-using WelveRio.Helpers;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace WelveRio.Models.Repository
 {
-    public partial class ManageViewRepositoryMSSQL: ManageViewRepositoryBase
+    public partial class ManageViewRepositoryMSSQL : ManageViewRepositoryBase
     {
-        private List<string> GetDatabaseNames(string source)
+        private readonly ISQLServerEQQDbContext _sQLServerEQQDbContext;
+        private readonly IUtilityWrapper _utilityWrapper;
+        private readonly IQueryExecutor _executor;
+        private readonly ILicenseHelperWrapper _licenseHelperWrapper;
+
+        public ManageViewRepositoryMSSQL(ISQLServerEQQDbContext sQLServerEQQDbContext, IUtilityWrapper utilityWrapper, IQueryExecutor executor, ILicenseHelperWrapper licenseHelperWrapper)
         {
-            Regex databaseNameFromRegEx = null;
-            Regex databaseNameJoinRegEx = null;
+            _sQLServerEQQDbContext = sQLServerEQQDbContext;
+            _utilityWrapper = utilityWrapper;
+            _executor = executor;
+            _licenseHelperWrapper = licenseHelperWrapper;
+        }
 
-            MatchCollection databaseNameFromRegExResult = null;
-            MatchCollection databaseNameJoinRegExResult = null;
-
-            databaseNameFromRegEx = new Regex(@"FROM (?<database>\[?.+?[\w]?\]?\.)(?<schema>\[?.+?\w]?\]?\.)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
-            databaseNameJoinRegEx = new Regex(@"JOIN (?<database>\[?.+?[\w]?\]?\.)(?<schema>\[?.+?\w]?\]?\.)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
-            databaseNameFromRegExResult = databaseNameFromRegEx.Matches(source);
-            databaseNameJoinRegExResult = databaseNameJoinRegEx.Matches(source);
-
-            string[] dbArray = new string[databaseNameFromRegExResult.Count + databaseNameJoinRegExResult.Count];
-
-            if (databaseNameFromRegExResult.Count > 0 || databaseNameJoinRegExResult.Count > 0)
+        public override GetViewsManageViewModel GetManageViews(QueryModel model, string userId)
+        {
+            try
             {
-                for (int outerFrom = 0; outerFrom < databaseNameFromRegExResult.Count; outerFrom++)
+                EQQRole targetRole = EQQRole.ManageView;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.View;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
                 {
-                    //** check if it commented. Do not add to dbArray
-                    if (!databaseNameFromRegExResult[outerFrom].Groups["database"].Value.Trim().StartsWith("("))
-                        if (!databaseNameFromRegExResult[outerFrom].Groups["schema"].Value.Contains("=") && !databaseNameFromRegExResult[outerFrom].Groups["database"].Value.Trim().StartsWith("--"))
-                        {
-                            dbArray[outerFrom] = databaseNameFromRegExResult[outerFrom].Groups["database"].Value.Replace("from ", String.Empty).Replace("dbo", String.Empty).Replace("select ", String.Empty).Replace(".", String.Empty).Trim().Trim(new char[] { '[', ']' });
-                        }
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
                 }
 
+                return GetManageViewsMSSQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
 
-                for (int outerFromJoin = 0; outerFromJoin < databaseNameJoinRegExResult.Count; outerFromJoin++)
+        public override GetCreatedViewDetailViewModel GetDetailCreatedView(int id, CommonEQQRequestModel model, string userId)
+        {
+            try
+            {
+                EQQRole targetRole = EQQRole.ManageView;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.View;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
                 {
-                    bool checkVariable = false;
-                    //** check if it commented. Do not add to dbArray
-                    if (!databaseNameJoinRegExResult[outerFromJoin].Groups["database"].Value.Trim().StartsWith("("))
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                return GetDetailCreatedViewMSSQL(id, model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override GetImportedViewDetailViewModel GetDetailImportedView(int id, CommonEQQRequestModel model, string userId)
+        {
+            try
+            {
+                EQQRole targetRole = EQQRole.ManageView;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.View;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                return GetDetailImportedViewMSSQL(id, model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override GetOnClauseRelationshipsViewModel GetOnClausesForTable(GetOnClauseBindingModel model, string userId)
+        {
+            try
+            {
+                EQQRole targetRole = EQQRole.ManageView;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.Use;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                return GetOnClausesForTableMSSQL(model, userId);
+
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override GetColumnsForTableDefineOnClauseViewModel GetColumnsForTableDefineClause(GetColumnForTableDefineOnClauseBindingModel model, string userId)
+        {
+            try
+            {
+                EQQRole targetRole = EQQRole.ManageView;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.Use;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                return GetColumnsForTableDefineClauseMSSQL(model, userId);
+
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override AddCreatedViewViewModel CreateBasicInformation(AddCreatedViewBindingModel model, string userId)
+        {
+            try
+            {
+                EQQRole targetRole = EQQRole.ManageView;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.Use;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                return CreateBasicInformationMSSQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+        public override UpdateBasicInformationViewModel UpdateBasicInformation(UpdateCreatedViewBindingModel model, string userId)
+        {
+            try
+            {
+                EQQRole targetRole = EQQRole.ManageView;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.Use;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                return UpdateBasicInformationMSSQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override UpdateViewTablesListViewModel UpdateTableList(UpdateCreatedViewBindingModel model, string userId)
+        {
+            try
+            {
+                EQQRole targetRole = EQQRole.ManageView;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.Use;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                return UpdateTableListMSSQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override UpdateViewColumnsListViewModel UpdateColumnList(UpdateCreatedViewBindingModel model, string userId)
+        {
+            try
+            {
+                EQQRole targetRole = EQQRole.ManageView;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.Use;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                return UpdateColumnListMSSQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override UpdateViewConditionsListViewModel UpdateConditionList(UpdateCreatedViewBindingModel model, string userId)
+        {
+            try
+            {
+                EQQRole targetRole = EQQRole.ManageView;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.Use;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                return UpdateConditionListMSSQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override BooleanViewModel SaveAllView(UpdateViewStatusBindingModel model, string userId)
+        {
+            try
+            {
+                EQQRole targetRole = EQQRole.ManageView;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.Use;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                return SaveAllViewMSSQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override BooleanViewModel ActivateView(UpdateViewStatusBindingModel model, string userId)
+        {
+            try
+            {
+                EQQRole targetRole = EQQRole.ManageView;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.Use;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                return ActivateViewMSSQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override BooleanViewModel InactivateView(UpdateViewStatusBindingModel model, string userId)
+        {
+            try
+            {
+                EQQRole targetRole = EQQRole.ManageView;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.Use;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                return InactivateViewMSSQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override BooleanViewModel VoidView(UpdateViewStatusBindingModel model, string userId)
+        {
+            try
+            {
+                EQQRole targetRole = EQQRole.ManageView;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.Use;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                return VoidViewMSSQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override CloneCreatedViewViewModel CloneView(CloneCreatedViewBindingModel model, string userId)
+        {
+            try
+            {
+                EQQRole targetRole = EQQRole.ManageView;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.Use;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                return CloneViewMSSQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        private async Task<ViewResultViewModel> GetTestViewResult(TestViewBindingModel model, string userId, CancellationToken cancellationToken, string formatDateTime = null)
+        {
+            try
+            {
+                EQQRole targetRole = EQQRole.ManageView;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.Use;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                ViewResultViewModel rs = await GetTestViewResultMSSQL(model, userId, cancellationToken, formatDateTime);
+
+                return rs;
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override async Task<ViewResultViewModel> TestView(TestViewBindingModel model, string userId, CancellationToken cancellationToken)
+        {
+            try
+            {
+                string dateTimeFormat = "MM/dd/yyyy HH:mm:ss";
+                ViewResultViewModel rs = await GetTestViewResult(model, userId, cancellationToken, dateTimeFormat);
+
+                return rs;
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override async Task<ExportTestViewResultViewModel> ExportTestViewResult(ExportTestViewResultBindingModel model, string userId, CancellationToken cancellationToken)
+        {
+            try
+            {
+                TestViewBindingModel getTestViewResultModel = new TestViewBindingModel
+                {
+                    CommandName = model.CommandName,
+                    DatabaseId = model.DatabaseId,
+                    EQQParameters = model.EQQParameters,
+                    Id = model.Id
+                };
+                ViewResultViewModel testViewData = await GetTestViewResult(getTestViewResultModel, userId, cancellationToken);
+
+
+                if (model.FileType == ExportType.CSV.ToString())
+                {
+                    string dateTimeFormat = "MM/dd/yyyy HH:mm:ss";
+                    string csvString = ReportHelper.ConvertListDataToCSV(testViewData.Data, dateTimeFormat);
+
+                    if (String.IsNullOrEmpty(csvString))
                     {
-                        if (!databaseNameJoinRegExResult[outerFromJoin].Groups["schema"].Value.Contains("=") && !databaseNameJoinRegExResult[outerFromJoin].Groups["database"].Value.Trim().StartsWith("--"))
-                        {
-                            dbArray[outerFromJoin + databaseNameFromRegExResult.Count] = databaseNameJoinRegExResult[outerFromJoin].Groups["database"].Value.Replace("from ", String.Empty).Replace("dbo", String.Empty).Replace("select ", String.Empty).Replace(".", String.Empty).Trim().Trim(new char[] { '[', ']' });
-                            checkVariable = true;
-                        }
+                        throw new Exception("View result is empty!");
                     }
-                    if (checkVariable)
+
+                    ExportTestViewResultViewModel rs = new ExportTestViewResultViewModel();
+                    rs.FileData = Convert.ToBase64String(Encoding.UTF8.GetBytes(csvString));
+                    rs.FileType = "text/csv";
+                    rs.FileName = testViewData.ViewName + ".csv";
+
+                    return rs;
+                }
+                else if (model.FileType == ExportType.XLSX.ToString())
+                {
+                    int limitRowExcelPerSheet = Constants.MaxRowExcelPerSheet;
+                    ExcelExportInfo excelExportInfo = new ExcelExportInfo();
+                    excelExportInfo.WorksheetToPopulate = testViewData.ViewName;
+                    using (SQLServerEQQueryEntities context = _sQLServerEQQDbContext.Create())
                     {
-                        int index = dbArray[outerFromJoin + databaseNameFromRegExResult.Count].ToLower().IndexOf("join");
-                        if (index != -1)
-                        {
-                            string databaseName = dbArray[outerFromJoin + databaseNameFromRegExResult.Count].ToLower().Substring(index + "join".Length);
-                            dbArray[outerFromJoin + databaseNameFromRegExResult.Count] = databaseName;
-                        }
+                        tQQControl qqControl = context.tQQControls.FirstOrDefault();
+                        if (qqControl.LimitRowExcelPerSheet != null)
+                            limitRowExcelPerSheet = qqControl.LimitRowExcelPerSheet.Value;
                     }
-                }
+                    
+                    string dateTimeFormatExcel = "mm/dd/yyyy hh:mm:ss";
+                    OfficeOpenXml.ExcelPackage pkg = ReportHelper.ConvertListDataToXLSXEPPlus(testViewData.Data, excelExportInfo, limitRowExcelPerSheet, cancellationToken, dateTimeFormatExcel);
 
-                int lastChangedIndex = -1;
-                List<string> newList = new List<string>();
-                for (int outer = 0; outer < dbArray.Length; outer++)
+                    ExportTestViewResultViewModel rs = new ExportTestViewResultViewModel();
+                    rs.FileData = Convert.ToBase64String(pkg.GetAsByteArray());
+                    pkg.Dispose();
+                    rs.FileType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet;charset=utf-8";
+                    rs.FileName = testViewData.ViewName + ".xlsx";
+
+                    return rs;
+                }
+                else if (model.FileType == ExportType.JSON.ToString())
                 {
-                    bool checker = false;
-                    if (dbArray[outer] != null)
-                        for (int inner = 0; inner < dbArray.Length; inner++)
-                        {
-                            if (dbArray[inner] != null)
-                            {
-                                if (outer != inner && dbArray[outer].Trim().Equals(dbArray[inner].Trim()))
-                                {
-                                    checker = true;
-                                }
-                                else if (newList.Count == 0)
-                                {
-                                    newList.Add(dbArray[outer].Trim());
-                                    lastChangedIndex = outer;
-                                }
-                            }
-                        }
-                    if (!checker)
+                    string dateTimeFormat = "MM/dd/yyyy HH:mm:ss";
+                    string jsonString = ReportHelper.ConvertListDataToJSON(testViewData.Data, testViewData.TotalItems, cancellationToken, dateTimeFormat);
+
+                    if (String.IsNullOrEmpty(jsonString))
                     {
-                        if (outer != lastChangedIndex)
-                        {
-                            if (!String.IsNullOrEmpty(dbArray[outer]))
-                                newList.Add(dbArray[outer].Trim());
-                        }
+                        throw new Exception("View result is empty!");
                     }
-                    else if (!String.IsNullOrEmpty(dbArray[outer]) && !newList.Contains(dbArray[outer].Trim()))
-                    {
-                        newList.Add(dbArray[outer].Trim());
-                    }
+
+                    ExportTestViewResultViewModel rs = new ExportTestViewResultViewModel();
+                    rs.FileData = Convert.ToBase64String(Encoding.UTF8.GetBytes(jsonString));
+                    rs.FileType = "application/json";
+                    rs.FileName = testViewData.ViewName + ".json";
+
+                    return rs;
                 }
-                return newList;
-            }
-            else
-                return null;
-        }
-
-        private string GetCloneViewName(string viewName, string technicalViewName)
-        {
-            var _sysConstraintViewColumnNameMin1 = 0;
-            _sysConstraintViewColumnNameMin1 = 128;
-            var trialAttempts = 100;
-            var randomStringDelimiter = "_Cloned_";
-            var randomStringLength = 5;
-            var sqlViewNameLengthThreshold = _sysConstraintViewColumnNameMin1 - (technicalViewName.Length + randomStringDelimiter.Length + randomStringLength);
-
-            if (sqlViewNameLengthThreshold <= 0)
-            {
-                viewName = TruncateViewName(viewName, -sqlViewNameLengthThreshold);
-            }
-            var existingNames = new List<string>();
-
-            using (var eqEntityContext = _sQLServerEQQDbContext.Create())
-            {
-                existingNames = eqEntityContext.tQQSQLViews.Select(a => a.ViewName).ToList();
-            }
-
-            int attempts = 0;
-            while (attempts < trialAttempts)
-            {
-                var imaginaryName = viewName + Utility.CreateRandomString(randomStringLength, randomStringDelimiter);
-                if (!existingNames.Contains(imaginaryName))
-                {
-                    return imaginaryName;
-                }
-                attempts++;
-            }
-            throw new Exception("Unable to clone the view.");
-        }
-
-        private List<ViewModel> GetViewsModel(int viewId)
-        {
-            using (var eqEntityContext = _sQLServerEQQDbContext.Create())
-            {
-                var sqlQuery = (from v in eqEntityContext.tQQSQLViews
-                                join t in eqEntityContext.tQQSQLViewColumns on
-                                v.SQLViewId equals t.SQLViewId
-
-                                join t1 in eqEntityContext.tQQTableColumns on t.TableColumnId
-                                equals t1.TableColumnId
-                                where v.SQLViewId == viewId
-                                select new ViewModel
-                                {
-                                    SQLViewId = v.SQLViewId,
-                                    ColumnName = t.NewColumnName ?? t1.ColumnName
-                                }).ToList();
-
-                return sqlQuery;
-            }
-        }
-
-        private bool AreAllColumnNamesMatching(List<int> viewIds)
-        {
-            //** check whether column names have the same first view to others or not
-            if (!viewIds.Any())
-            {
-                return false;
-            }
-
-            List<string> firstViewColumnList = GetViewsModel(viewIds.First()).Select(v => v.ColumnName).ToList();
-            var firstHashSet = new HashSet<string>(firstViewColumnList);
-
-            foreach (var viewId in viewIds.Skip(1))
-            {
-                List<string> viewColumns = GetViewsModel(viewId).Select(v => v.ColumnName).ToList();
-                var currentHashSet = new HashSet<string>(viewColumns);
-                if (!firstHashSet.SetEquals(currentHashSet))
-                {
-                    return false;
-                }
-            }
-            return true;
-        }
-
-        private string GenerateCreatedViewUnionAll(List<SelectedViewsUnionAll> models, string unionType, string userId)
-        {
-            return GenerateCreatedViewUnionAllMSSQL(models, unionType, userId);
-        }
-
-        private string GenerateCreatedViewUnionAllMSSQL(List<SelectedViewsUnionAll> models, string unionType, string userId)
-        {
-            using(var context = _sQLServerEQQDbContext.Create())
-            {
-                unionType = string.IsNullOrEmpty(unionType)
-                    ? "UNION"
-                    : string.Join(" ", unionType.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)).ToUpperInvariant();
-                if (unionType != "UNION" && unionType != "UNION ALL")
-                {
-                    throw new ArgumentException("Unsupported union type.", nameof(unionType));
-                }
-                StringBuilder sb = new StringBuilder();
-                // Collect all distinct column names across all models
-                var allColumns = models.SelectMany(m => m.ViewColumnsList)
-                                       .Select(c => c.ColumnName)
-                                       .Distinct()
-                                       .ToList();
-
-                // First SELECT statement (no UNION)
-                var firstModel = models.First();
-                sb.Append("SELECT ");
-                sb.Append(BuildColumnSelectList(firstModel.ViewColumnsList, allColumns));
-                sb.Append($" FROM [{firstModel.SQLName?.Replace("]", "]]")}]");
-
-                // Remaining SELECT statements joined by UNION
-                foreach (var model in models.Skip(1))
-                {
-                    sb.Append($"\r\n{unionType}\r\n");
-                    sb.Append("SELECT ");
-                    sb.Append(BuildColumnSelectList(model.ViewColumnsList, allColumns));
-                    sb.Append($" FROM [{model.SQLName?.Replace("]", "]]")}]");
-                }
-                sb.Append($"\r\nGO");
-                return sb.ToString();
-            }
-        }
-        private string BuildColumnSelectList(List<GetQueryViewColumnViewModel> viewColumns, List<string> allColumns)
-        {
-            var columnExpressions = allColumns.Select(columnName =>
-            {
-                // Find matching column in this view
-                var viewColumn = viewColumns.FirstOrDefault(c => c.ColumnName == columnName);
-
-                // If column exists → use it directly
-                if (viewColumn != null)
-                {
-                    return $"[{viewColumn.ColumnName?.Replace("]", "]]")}]";
-                }
-                // If not → add NULL AS [ColumnName]
                 else
                 {
-                    return $"NULL AS [{columnName?.Replace("]", "]]")}]";
+                    throw new NotImplementedException();
                 }
-            });
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
 
-            return string.Join(", ", columnExpressions);
+        public override GenerateCreatedViewViewModel GenerateView(GenerateCreatedViewBindingModel model, string userId)
+        {
+            try
+            {
+                EQQRole targetRole = EQQRole.ManageView;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.Use;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                return GenerateViewMSSQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override BooleanViewModel UpdateViewStatus(UpdateViewStatusBindingModel model, string userId)
+        {
+            try
+            {
+                EQQRole targetRole = EQQRole.ManageView;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.Use;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                return UpdateViewStatusMSSQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override DefineClauseDataTypeColumnViewModel CheckDefineClauseDataType(DefineClauseDataTypeColumnsBindingModel model, string userId)
+        {
+            try
+            {
+                EQQRole targetRole = EQQRole.ManageView;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.Use;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                return CheckDefineClauseDataTypeMSSQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override CreateImportedViewViewModel CreateImportedView(ImportViewBindingModel model, string userId)
+        {
+            try
+            {
+                EQQRole targetRole = EQQRole.ManageView;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.Use;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                return CreateImportedViewMSSQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override UpdateImportedViewViewModel UpdateImportedView(ImportViewBindingModel model, string userId)
+        {
+            try
+            {
+                EQQRole targetRole = EQQRole.ManageView;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.Use;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                return UpdateImportedViewMSSQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override ImportedViewInfoViewModel GetImportViewInfoFromUploadFile(ImportViewBindingModel model, string userId)
+        {
+            try
+            {
+                EQQRole targetRole = EQQRole.ManageView;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.Use;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                return GetImportViewInfoFromUploadFileMSSQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override GetViewsToUseViewModel GetViewsToUse(CommonEQQRequestModel model, int sqlExecId, string userId)
+        {
+            try
+            {
+                EQQRole targetRole = EQQRole.ManageQQ;
+                EQQPermissionLevel targetPermissionLevel = EQQPermissionLevel.View;
+                bool checkInRole = _utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    string exceptionMessage = String.Format("Requires role level '{0} - {1}' for this action.", Utility.GetEnumDescription(targetRole), targetPermissionLevel.ToString());
+                    throw new Exception(exceptionMessage);
+                }
+
+                return GetViewsToUseMSSQL(model, sqlExecId, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
         }
     }
 }

@@ -1,335 +1,580 @@
-using AutoMapper;
-using WelveRio.Helpers;
-using WelveRio.Models.DataControllerModels;
-using WelveRio.Models.IRepository;
-using WelveRio.Models.IRepositoryHelpers;
-using WelveRio.Models.ModelContexts.MySQLContext;
-using System;
-using System.Data.Common;
+using System.Data.Entity;
 using System.Linq;
-using System.Text.RegularExpressions;
+using WelveRio.Models.IRepository;
+using WelveRio.Models.ModelContexts.MySQLContext;
 
 namespace WelveRio.Models.Repository
 {
+    using System;
+    using WelveRio.Helpers;
+
     public partial class ManageViewRepositoryMySQL : ManageViewRepositoryBase
     {
-        #region MySQL methods
-        private GetViewsToUseViewModel GetViewsToUseMySQL(CommonEQQRequestModel model,
-           int sqlExecId, string userId)
+        private readonly IMySQLEQQDbContext _mySQLEQQDbContext;
+        private readonly IUtilityWrapper _utilityWrapper;
+        private readonly IRepositoryHelpers.IQueryExecutor _executor;
+        private readonly ILicenseHelperWrapper _licenseHelperWrapper;
+
+        public ManageViewRepositoryMySQL(IMySQLEQQDbContext mySQLEQQDbContext, IUtilityWrapper utilityWrapper, IRepositoryHelpers.IQueryExecutor executor, ILicenseHelperWrapper licenseHelperWrapper)
         {
-            using (var mySQLEQQEntitiesModel = _mySQLEQQDbContext.Create())
+            _mySQLEQQDbContext = mySQLEQQDbContext;
+            _utilityWrapper = utilityWrapper;
+            _executor = executor;
+            _licenseHelperWrapper = licenseHelperWrapper;
+        }
+
+        public override DataControllerModels.GetViewsManageViewModel GetManageViews(DataControllerModels.QueryModel model, string userId)
+        {
+            try
             {
-                var user = mySQLEQQEntitiesModel.tqqaspnetusers.Where(s => s.Id == userId && !s.LockoutEnabled)
-                    .FirstOrDefault();
-                if (user == null)
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageView;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.View;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
                 {
-                    throw new Exception("User Id is not found or inactive.");
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
                 }
-
-                var checkDB = mySQLEQQEntitiesModel.tqqdatabases.
-                    Where(s => s.DatabaseId == model.DatabaseId && s.IsActive).FirstOrDefault();
-                if (checkDB == null)
-                {
-                    throw new Exception("Database Id is not found or inactive.");
-                }
-
-                GetViewsToUseViewModel imv = new GetViewsToUseViewModel();
-                var sttActiveStr = Utility.GetEnumDescription(Constants.Status.Active);
-                var sttActive = mySQLEQQEntitiesModel.tqqstatus.Where(a => a.StatusDescription.Equals(sttActiveStr))
-                    .FirstOrDefault();
-                if (sttActive != null)
-                {
-                    var importedViewList = mySQLEQQEntitiesModel.tqqsqlviews.Where(a => a.SQLCatalog.Equals(checkDB.Database)
-                        && a.StatusId == sttActive.StatusId).AsEnumerable().Select(f => Mapper.Map<ViewToUseViewModel>(f)).ToList();
-                    imv.Data = importedViewList;
-                    foreach (var item in imv.Data)
-                    {
-                        item.ViewStatus = mySQLEQQEntitiesModel.tqqstatus.Where(a => a.StatusId == item.StatusId).Select(a => a.StatusDescription).FirstOrDefault();
-                    }
-                }
-
-                var query = mySQLEQQEntitiesModel.tqqsqlexecs.Where(a => a.SQLExecId == sqlExecId).FirstOrDefault();
-                if (query != null)
-                {
-                    var view = mySQLEQQEntitiesModel.tqqsqlviews.Where(a => a.SQLName.Equals(query.FromObjectName)).FirstOrDefault();
-                    if (view != null)
-                    {
-                        if (view.StatusId != sttActive.StatusId)
-                        {
-                            var vm = Mapper.Map<ViewToUseViewModel>(view);
-                            vm.ViewStatus = mySQLEQQEntitiesModel.tqqstatus.Where(a => a.StatusId == view.StatusId).Select(a => a.StatusDescription).FirstOrDefault();
-                            imv.Data.Add(vm);
-                        }
-                    }
-                }
-                return imv;
+                return GetManageViewsMySQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
             }
         }
 
-        private ImportedViewInfoViewModel GetImportViewInfoFromUploadFileMySQL(ImportViewBindingModel model,
-            string userId)
+        public override DataControllerModels.GetCreatedViewDetailViewModel GetDetailCreatedView(int id, DataControllerModels.CommonEQQRequestModel model, string userId)
         {
-            using (var mySQLEQQEntitiesModel = _mySQLEQQDbContext.Create())
+            try
             {
-                var user = mySQLEQQEntitiesModel.tqqaspnetusers.Where(s => s.Id == userId && !s.LockoutEnabled)
-                    .FirstOrDefault();
-                if (user == null)
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageView;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.View;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
                 {
-                    throw new Exception("User Id is not found or inactive.");
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
                 }
-
-                var checkDB = mySQLEQQEntitiesModel.tqqdatabases.
-                    Where(s => s.DatabaseId == model.UsingDatabaseId && s.IsActive).FirstOrDefault();
-                if (checkDB == null)
-                {
-                    throw new Exception("Database Id is not found or inactive.");
-                }
-
-
-                ImportedViewInfoViewModel iv = new ImportedViewInfoViewModel();
-
-                string content = string.Empty;
-                if (model.Data != null)
-                {
-                    content = Utility.ReadTextFromBinary(model.Data);
-                }
-                var parserHelper = new MySQLParserHelper(content);
-                parserHelper.ParseFromScript();
-                if (parserHelper.result.ErrorMsgs != null && parserHelper.result.ErrorMsgs.Count > 0)
-                {
-                    foreach (var errMsg in parserHelper.result.ErrorMsgs)
-                    {
-                        throw new Exception(errMsg);
-                    }
-                }
-                else
-                {
-                    if (parserHelper.result.TechnicalImportedViewName.Length > 64)
-                    {
-                        throw new Exception(string.Format("Technical name of this view exceeds limit length {0}. Please shorten your view name.",
-                            64));
-                    }
-
-                    IQueryable<tqqsqlview> viewList;
-
-                    if (model.SqlViewId > 0)
-                    {
-                        viewList = mySQLEQQEntitiesModel.tqqsqlviews.Where(a => a.SQLName.Equals(parserHelper.result.TechnicalImportedViewName)
-                                && a.SQLViewId != model.SqlViewId);
-                    }
-                    else
-                    {
-                        viewList = mySQLEQQEntitiesModel.tqqsqlviews
-                            .Where(a => a.SQLName.Equals(parserHelper.result.TechnicalImportedViewName));
-                    }
-
-                    if (viewList.Count() > 0)
-                    {
-                        throw new Exception("This technical name already exists on either database or view management table.");
-                    }
-
-
-                    var paramDatabase = mySQLEQQEntitiesModel.tqqdatabases.Where(a => a.DatabaseId == model.UsingDatabaseId).FirstOrDefault();
-                    if (paramDatabase != null)
-                    {
-                        var databaseNames = GetDatabaseNames(content);
-                        foreach (var dbName in databaseNames)
-                        {
-                            if (!dbName.Trim().ToLower().Equals(paramDatabase.Database.ToLower()))
-                            {
-                                throw new Exception(string.Format("Create view failed! You cannot create view outside of {0} database.", paramDatabase.Database));
-                            }
-                        }
-
-
-                        iv.SQLName = parserHelper.result.TechnicalImportedViewName;
-                        Regex regex = new Regex("vQQ|vqq|vQq|vqQ|VQQ|VqQ|VQq|Vqq");
-                        var vName = regex.Replace(iv.SQLName, "");
-                        Regex re = new Regex("_[" + paramDatabase.Database + "]+$", RegexOptions.IgnoreCase);
-                        vName = re.Replace(vName, "");
-                        vName = vName.Replace("_", " ").Trim();
-                        System.Globalization.CultureInfo cultInfo = new System.Globalization.CultureInfo("en-US", false);
-                        var TexInfo = cultInfo.TextInfo;
-                        iv.ViewName = TexInfo.ToTitleCase(vName);
-                    }
-                }
-
-                return iv;
+                return GetDetailCreatedViewMySQL(id, model, userId);
             }
-        }
-        private UpdateImportedViewViewModel UpdateImportedViewMySQL(ImportViewBindingModel model,
-            string userId)
-        {
-            using (var mySQLEQQEntitiesModel = _mySQLEQQDbContext.Create())
+            catch (Exception)
             {
-                var user = mySQLEQQEntitiesModel.tqqaspnetusers.Where(s => s.Id == userId && !s.LockoutEnabled)
-                .FirstOrDefault();
-                if (user == null)
-                {
-                    throw new Exception("User Id is not found or inactive.");
-                }
-
-                var checkDB = mySQLEQQEntitiesModel.tqqdatabases.
-                    Where(s => s.DatabaseId == model.UsingDatabaseId && s.IsActive).FirstOrDefault();
-                if (checkDB == null)
-                {
-                    throw new Exception("Database Id is not found or inactive.");
-                }
-
-                UpdateImportedViewViewModel iv = new UpdateImportedViewViewModel();
-                var view = mySQLEQQEntitiesModel.tqqsqlviews.Where(a => a.SQLViewId == model.SqlViewId).FirstOrDefault();
-                if (view == null)
-                {
-                    throw new Exception(string.Format("{0} is not found.", "View"));
-                }
-
-                string content = string.Empty;
-                if (model.Data != null)
-                {
-                    content = Utility.ReadTextFromBinary(model.Data);
-                }
-
-                if (!string.IsNullOrEmpty(content))
-                {
-                    var parserHelper = new MySQLParserHelper(content);
-                    parserHelper.ParseFromScript();
-                    if (parserHelper.result.ErrorMsgs != null && parserHelper.result.ErrorMsgs.Count > 0)
-                    {
-                        foreach (var errMsg in parserHelper.result.ErrorMsgs)
-                        {
-                            throw new Exception(errMsg);
-                        }
-                    }
-                    else
-                    {
-                        if (parserHelper.result.TechnicalImportedViewName.Length > 64)
-                        {
-                            throw new Exception(string.Format("Technical name of this view exceeds limit length {0}. Please shorten your view name.",
-                                64));
-                        }
-
-                        var viewList = mySQLEQQEntitiesModel.tqqsqlviews
-                            .Where(a => a.SQLName.Equals(parserHelper.result.TechnicalImportedViewName)
-                                && a.SQLViewId != model.SqlViewId);
-                        if (viewList.Count() > 0)
-                        {
-                            throw new Exception("This technical name already exists on either database or view management table.");
-                        }
-
-
-                        if (!parserHelper.result.TechnicalImportedViewName.ToLower().Equals(view.SQLName.ToLower()))
-                        {
-                            var queryList = mySQLEQQEntitiesModel.tqqsqlexecs.Where(a => a.FromObjectName
-                            .Equals(view.SQLName)).ToList();
-                            if (queryList.Count > 0)
-                            {
-                                throw new Exception("Some queries are using this view, you cannot change the view name in your new uploaded file.");
-                            }
-                        }
-
-                        var paramDatabase = mySQLEQQEntitiesModel.tqqdatabases.Where(a => a.DatabaseId == model.UsingDatabaseId).FirstOrDefault();
-                        if (paramDatabase != null)
-                        {
-                            var databaseNames = GetDatabaseNames(content);
-                            foreach (var dbName in databaseNames)
-                            {
-                                if (!dbName.Trim().ToLower().Equals(paramDatabase.Database.ToLower()))
-                                {
-                                    throw new Exception(string.Format("Create view failed! You cannot create view outside of {0} database.", paramDatabase.Database));
-                                }
-                            }
-
-                            _executor.ExecuteNonQuery(string.Format("DROP VIEW IF EXISTS `EQQuery`.`{0}`", view.SQLName.Replace("`", "``")));
-                            Regex regex = new Regex(@"^\s*\b;\b", RegexOptions.Multiline | RegexOptions.IgnoreCase);
-                            var queries = regex.Split(content);
-                            try
-                            {
-                                foreach (var query in queries)
-                                {
-                                    if (query.Length > 0 && !string.IsNullOrEmpty(query.Trim()))
-                                    {
-                                        _executor.ExecuteNonQuery(query);
-                                    }
-                                }
-                            }
-                            catch
-                            {
-                                _executor.ExecuteNonQuery(string.Format("DROP VIEW IF EXISTS `EQQuery`.`{0}`", parserHelper.result.TechnicalImportedViewName.Replace("`", "``")));
-                                foreach (var oldQuery in regex.Split(view.ViewContent ?? string.Empty))
-                                {
-                                    if (oldQuery.Length > 0 && !string.IsNullOrEmpty(oldQuery.Trim()))
-                                    {
-                                        _executor.ExecuteNonQuery(oldQuery);
-                                    }
-                                }
-                                throw;
-                            }
-
-                            view.SQLName = parserHelper.result.TechnicalImportedViewName;
-                            view.ViewName = model.ViewName;
-                            view.ViewContent = content;
-                            view.SQLCatalog = paramDatabase.Database;
-                            view.SQLSchema = paramDatabase.Schema;
-                            view.SourceServerName = paramDatabase.ServerInstance;
-                            view.SQLTip = model.ViewTip;
-                            view.SQLComment = model.ViewDescr;
-                            view.DateLastChanged = DateTime.Now;
-                            view.IsCreatedView = false;
-
-                            var sttStr = Utility.GetEnumDescription(Constants.Status.AllSaved);
-                            var stt = mySQLEQQEntitiesModel.tqqstatus.Where(a => a.StatusDescription == sttStr).FirstOrDefault();
-                            if (stt != null)
-                            {
-                                view.StatusId = stt.StatusId;
-                            }
-
-                            var curUser = mySQLEQQEntitiesModel.tqqaspnetusers.Where(a => a.Id == userId).FirstOrDefault();
-                            if (curUser != null)
-                            {
-                                view.ChangedBy = curUser.UserName;
-                            }
-
-                            mySQLEQQEntitiesModel.tqqsqlviews.Attach(view);
-                            mySQLEQQEntitiesModel.Entry(view).State = System.Data.Entity.EntityState.Modified;
-                            mySQLEQQEntitiesModel.SaveChanges();
-                            iv.IsSuccess = true;
-                            iv.ViewStatus = stt.StatusDescription;
-                            iv.ViewContent = view.ViewContent;
-                        }
-                    }
-                }
-                else
-                {
-                    view.ViewName = model.ViewName;
-                    view.SQLTip = model.ViewTip;
-                    view.SQLComment = model.ViewDescr;
-                    view.DateLastChanged = DateTime.Now;
-
-                    var sttStr = Utility.GetEnumDescription(Constants.Status.AllSaved);
-                    var stt = mySQLEQQEntitiesModel.tqqstatus.Where(a => a.StatusDescription == sttStr).FirstOrDefault();
-                    if (stt != null)
-                    {
-                        view.StatusId = stt.StatusId;
-                    }
-
-                    var curUser = mySQLEQQEntitiesModel.tqqaspnetusers.Where(a => a.Id == userId).FirstOrDefault();
-                    if (curUser != null)
-                    {
-                        view.ChangedBy = curUser.UserName;
-                    }
-
-                    mySQLEQQEntitiesModel.tqqsqlviews.Attach(view);
-                    mySQLEQQEntitiesModel.Entry(view).State = System.Data.Entity.EntityState.Modified;
-                    mySQLEQQEntitiesModel.SaveChanges();
-                    iv.IsSuccess = true;
-                    iv.ViewStatus = stt.StatusDescription;
-                }
-
-                return iv;
+                throw;
             }
         }
 
+        public override DataControllerModels.GetImportedViewDetailViewModel GetDetailImportedView(int id, DataControllerModels.CommonEQQRequestModel model, string userId)
+        {
+            try
+            {
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageView;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.View;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
+                }
+                return GetDetailImportedViewMySQL(id, model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
 
-        #endregion MySQL methods
+        public override DataControllerModels.GetOnClauseRelationshipsViewModel GetOnClausesForTable(DataControllerModels.GetOnClauseBindingModel model, string userId)
+        {
+            try
+            {
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageView;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
+                }
+                return GetOnClausesForTableMySQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override DataControllerModels.GetColumnsForTableDefineOnClauseViewModel GetColumnsForTableDefineClause(DataControllerModels.GetColumnForTableDefineOnClauseBindingModel model, string userId)
+        {
+            try
+            {
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageView;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
+                }
+                return GetColumnsForTableDefineClauseMySQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override DataControllerModels.AddCreatedViewViewModel CreateBasicInformation(DataControllerModels.AddCreatedViewBindingModel model, string userId)
+        {
+            try
+            {
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageView;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
+                }
+                return CreateBasicInformationMySQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override DataControllerModels.UpdateBasicInformationViewModel UpdateBasicInformation(DataControllerModels.UpdateCreatedViewBindingModel model, string userId)
+        {
+            try
+            {
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageView;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
+                }
+                return UpdateBasicInformationMySQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override DataControllerModels.UpdateViewTablesListViewModel UpdateTableList(DataControllerModels.UpdateCreatedViewBindingModel model, string userId)
+        {
+            try
+            {
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageView;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
+                }
+                return UpdateTableListMySQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override DataControllerModels.UpdateViewColumnsListViewModel UpdateColumnList(DataControllerModels.UpdateCreatedViewBindingModel model, string userId)
+        {
+            try
+            {
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageView;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
+                }
+                return UpdateColumnListMySQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override DataControllerModels.UpdateViewConditionsListViewModel UpdateConditionList(DataControllerModels.UpdateCreatedViewBindingModel model, string userId)
+        {
+            try
+            {
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageView;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
+                }
+                return UpdateConditionListMySQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override DataControllerModels.BooleanViewModel SaveAllView(DataControllerModels.UpdateViewStatusBindingModel model, string userId)
+        {
+            try
+            {
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageView;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
+                }
+                return SaveAllViewMySQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override DataControllerModels.BooleanViewModel ActivateView(DataControllerModels.UpdateViewStatusBindingModel model, string userId)
+        {
+            try
+            {
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageView;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
+                }
+                return ActivateViewMySQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override DataControllerModels.BooleanViewModel InactivateView(DataControllerModels.UpdateViewStatusBindingModel model, string userId)
+        {
+            try
+            {
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageView;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
+                }
+                return InactivateViewMySQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override DataControllerModels.BooleanViewModel VoidView(DataControllerModels.UpdateViewStatusBindingModel model, string userId)
+        {
+            try
+            {
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageView;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
+                }
+                return VoidViewMySQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override DataControllerModels.CloneCreatedViewViewModel CloneView(DataControllerModels.CloneCreatedViewBindingModel model, string userId)
+        {
+            try
+            {
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageView;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
+                }
+                return CloneViewMySQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        private async System.Threading.Tasks.Task<DataControllerModels.ViewResultViewModel> GetTestViewResult(DataControllerModels.TestViewBindingModel model, string userId, System.Threading.CancellationToken cancellationToken, string formatDateTime = null)
+        {
+            try
+            {
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageView;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
+                }
+                return await this.GetTestViewResultMySQL(model, userId, cancellationToken, formatDateTime);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override async System.Threading.Tasks.Task<DataControllerModels.ViewResultViewModel> TestView(DataControllerModels.TestViewBindingModel model, string userId, System.Threading.CancellationToken cancellationToken)
+        {
+            try
+            {
+                string dateTimeFormat = "MM/dd/yyyy HH:mm:ss";
+
+                var rs = await this.GetTestViewResult(model, userId, cancellationToken, dateTimeFormat);
+                return rs;
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override async System.Threading.Tasks.Task<DataControllerModels.ExportTestViewResultViewModel> ExportTestViewResult(DataControllerModels.ExportTestViewResultBindingModel model, string userId, System.Threading.CancellationToken cancellationToken)
+        {
+            try
+            {
+                var getTestViewResultModel = new DataControllerModels.TestViewBindingModel()
+                {
+                    CommandName = model.CommandName,
+                    DatabaseId = model.DatabaseId,
+                    EQQParameters = model.EQQParameters,
+                    Id = model.Id
+                };
+
+                var testViewData = await this.GetTestViewResult(getTestViewResultModel, userId, cancellationToken);
+                if (model.FileType == Constants.ExportType.CSV.ToString())
+                {
+                    string dateTimeFormat = "MM/dd/yyyy HH:mm:ss";
+                    //convert data to csv string
+                    var csvString = ReportHelper.ConvertListDataToCSV(testViewData.Data, dateTimeFormat);
+                    if (string.IsNullOrEmpty(csvString))
+                    {
+                        throw new Exception("View result is empty!");
+                    }
+                    var returnResult = new DataControllerModels.ExportTestViewResultViewModel()
+                    {
+                        FileData = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(csvString)),
+                        FileType = "text/csv",
+                        FileName = $"{testViewData.ViewName}.csv",
+                    };
+                    return returnResult;
+                }
+                else if (model.FileType == Constants.ExportType.XLSX.ToString())
+                {
+                    int limitRowExcelPerSheet = Constants.MaxRowExcelPerSheet;
+                    var excelExportInfo = new DataControllerModels.ExcelExportInfo();
+                    excelExportInfo.WorksheetToPopulate = testViewData.ViewName;
+                    using (var context = _mySQLEQQDbContext.Create())
+                    {
+                        var tQQControl = context.tqqcontrols.FirstOrDefault();
+                        if (tQQControl != null && tQQControl.LimitRowExcelPerSheet.HasValue)
+                            limitRowExcelPerSheet = tQQControl.LimitRowExcelPerSheet.Value;
+                    }
+
+                    string dateTimeFormat = "mm/dd/yyyy hh:mm:ss";
+                    OfficeOpenXml.ExcelPackage pkg = ReportHelper.ConvertListDataToXLSXEPPlus(testViewData.Data, excelExportInfo, limitRowExcelPerSheet, cancellationToken, dateTimeFormat);
+                    var returnResult = new DataControllerModels.ExportTestViewResultViewModel()
+                    {
+                        FileData = Convert.ToBase64String(pkg.GetAsByteArray()),
+                        FileType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet;charset=utf-8",
+                        FileName = $"{testViewData.ViewName}.xlsx",
+                    };
+                    pkg.Dispose();
+                    return returnResult;
+                }
+                else if (model.FileType == Constants.ExportType.JSON.ToString())
+                {
+                    string dateTimeFormat = "MM/dd/yyyy HH:mm:ss";
+                    //convert data to json string
+                    var jsonString = ReportHelper.ConvertListDataToJSON(testViewData.Data, testViewData.TotalItems, cancellationToken, dateTimeFormat);
+                    if (string.IsNullOrEmpty(jsonString))
+                    {
+                        throw new Exception("View result is empty!");
+                    }
+                    var returnResult = new DataControllerModels.ExportTestViewResultViewModel()
+                    {
+                        FileData = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(jsonString)),
+                        FileType = "application/json",
+                        FileName = $"{testViewData.ViewName}.json",
+                    };
+                    return returnResult;
+                }
+
+                throw new NotImplementedException();
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override DataControllerModels.GenerateCreatedViewViewModel GenerateView(DataControllerModels.GenerateCreatedViewBindingModel model, string userId)
+        {
+            try
+            {
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageView;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
+                }
+                return GenerateViewMySQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override DataControllerModels.BooleanViewModel UpdateViewStatus(DataControllerModels.UpdateViewStatusBindingModel model, string userId)
+        {
+            try
+            {
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageView;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
+                }
+                return UpdateViewStatusMySQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override DataControllerModels.DefineClauseDataTypeColumnViewModel CheckDefineClauseDataType(DataControllerModels.DefineClauseDataTypeColumnsBindingModel model, string userId)
+        {
+            try
+            {
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageView;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
+                }
+                return CheckDefineClauseDataTypeMySQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override DataControllerModels.CreateImportedViewViewModel CreateImportedView(DataControllerModels.ImportViewBindingModel model, string userId)
+        {
+            try
+            {
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageView;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
+                }
+                return CreateImportedViewMySQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override DataControllerModels.UpdateImportedViewViewModel UpdateImportedView(DataControllerModels.ImportViewBindingModel model, string userId)
+        {
+            try
+            {
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageView;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
+                }
+                return UpdateImportedViewMySQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override DataControllerModels.ImportedViewInfoViewModel GetImportViewInfoFromUploadFile(DataControllerModels.ImportViewBindingModel model, string userId)
+        {
+            try
+            {
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageView;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.Use;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
+                }
+                return GetImportViewInfoFromUploadFileMySQL(model, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override DataControllerModels.GetViewsToUseViewModel GetViewsToUse(DataControllerModels.CommonEQQRequestModel model, int sqlExecId, string userId)
+        {
+            try
+            {
+                Constants.EQQRole targetRole = Constants.EQQRole.ManageQQ;
+                Constants.EQQPermissionLevel targetPermissionLevel = Constants.EQQPermissionLevel.View;
+                var checkInRole = this._utilityWrapper.VerifyUserRole(userId, targetRole, targetPermissionLevel);
+                if (!checkInRole)
+                {
+                    var exceptionMessage = $"Requires role level '{targetRole.GetEnumDescription()} - {targetPermissionLevel.ToString()}' for this action.";
+                    throw new Exception(exceptionMessage);
+                }
+                return GetViewsToUseMySQL(model, sqlExecId, userId);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
     }
 }
