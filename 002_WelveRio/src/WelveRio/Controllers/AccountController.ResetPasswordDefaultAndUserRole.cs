@@ -51,26 +51,25 @@ namespace WelveRio.Controllers
                 if (user == null) { throw new Exception(string.Format("{0} is not found.", "User")); }
 
                 string resetToken = await UserManager.GeneratePasswordResetTokenAsync(model.UserId);
-                string param1 = resetToken;
 
                 if (ConnectionSQLModel.DBSystem == DBSystemName.MSSQL)
                 {
-                    using (var m = new Models.ModelContexts.SQLServerContext.SQLServerEQQueryEntities())
+                    using (var context = new Models.ModelContexts.SQLServerContext.SQLServerEQQueryEntities())
                     {
-                        tQQDefaultPasswordSetting tqqDPS = m.tQQDefaultPasswordSettings.FirstOrDefault();
-                        var param2 = tqqDPS != null ? tqqDPS.PasswordDefault : "QuickQuery@123";
-                        var result = await UserManager.ResetPasswordAsync(model.UserId, param1, param2);
+                        tQQDefaultPasswordSetting defaultPasswordSetting = context.tQQDefaultPasswordSettings.FirstOrDefault();
+                        var defaultPassword = defaultPasswordSetting != null ? defaultPasswordSetting.PasswordDefault : "QuickQuery@123";
+                        var result = await UserManager.ResetPasswordAsync(model.UserId, resetToken, defaultPassword);
 
                         return Ok(new BooleanViewModel(result.Succeeded));
                     }
                 }
                 else if (ConnectionSQLModel.DBSystem == DBSystemName.MySQL)
                 {
-                    using (var m = new MySQLEQQueryEntities())
+                    using (var context = new MySQLEQQueryEntities())
                     {
-                        tqqdefaultpasswordsetting tqqDPS = m.tqqdefaultpasswordsettings.FirstOrDefault();
-                        var param2 = tqqDPS != null ? tqqDPS.PasswordDefault : "QuickQuery@123";
-                        var result = await UserManager.ResetPasswordAsync(model.UserId, param1, param2);
+                        tqqdefaultpasswordsetting defaultPasswordSetting = context.tqqdefaultpasswordsettings.FirstOrDefault();
+                        var defaultPassword = defaultPasswordSetting != null ? defaultPasswordSetting.PasswordDefault : "QuickQuery@123";
+                        var result = await UserManager.ResetPasswordAsync(model.UserId, resetToken, defaultPassword);
 
                         return Ok(new BooleanViewModel(result.Succeeded));
                     }
@@ -86,8 +85,8 @@ namespace WelveRio.Controllers
             }
             catch (Exception ex)
             {
-                string param2 = Utility.GetAllMessages(ex, "\r\nInnerException:");
-                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.NotFound, param2, ex));
+                string errorMessage = Utility.GetAllMessages(ex, "\r\nInnerException:");
+                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.NotFound, errorMessage, ex));
             }
         }
 
@@ -110,54 +109,54 @@ namespace WelveRio.Controllers
 
                 if (ConnectionSQLModel.DBSystem == DBSystemName.MSSQL)
                 {
-                    using (var m = new Models.ModelContexts.SQLServerContext.SQLServerEQQueryEntities())
+                    using (var context = new Models.ModelContexts.SQLServerContext.SQLServerEQQueryEntities())
                     {
-                        tQQAspNetUserRole updateUserRoleReturn = m.tQQAspNetUserRoles.Include(e => e.tQQAspNetUser).Where(e =>
+                        tQQAspNetUserRole userRole = context.tQQAspNetUserRoles.Include(e => e.tQQAspNetUser).Where(e =>
                             e.UserId == model.UserId && e.RoleId == model.RoleId).FirstOrDefault();
-                        if (updateUserRoleReturn == null) { throw new Exception(string.Format("{0} is not found.", "UserRole")); }
-                        if (Constants.DefaultUser.Contains(updateUserRoleReturn.tQQAspNetUser.UserName))
+                        if (userRole == null) { throw new Exception(string.Format("{0} is not found.", "UserRole")); }
+                        if (Constants.DefaultUser.Contains(userRole.tQQAspNetUser.UserName))
                         {
                             throw new Exception("Default User Permission is not allowed to modify.");
                         }
 
-                        updateUserRoleReturn.UseQQ = model.UseQQ;
-                        updateUserRoleReturn.ManageQQ = model.ManageQQ;
-                        updateUserRoleReturn.ManageView = model.ManageView;
-                        updateUserRoleReturn.SettingsAdmin = model.SettingsAdmin;
-                        updateUserRoleReturn.SecurityAdmin = model.SecurityAdmin;
-                        updateUserRoleReturn.UpdateAppData = model.UpdateAppData;
-                        updateUserRoleReturn.ManageFunction = model.ManageFunction;
+                        userRole.UseQQ = model.UseQQ;
+                        userRole.ManageQQ = model.ManageQQ;
+                        userRole.ManageView = model.ManageView;
+                        userRole.SettingsAdmin = model.SettingsAdmin;
+                        userRole.SecurityAdmin = model.SecurityAdmin;
+                        userRole.UpdateAppData = model.UpdateAppData;
+                        userRole.ManageFunction = model.ManageFunction;
 
-                        bool result = m.SaveChanges() > 0;
+                        bool result = context.SaveChanges() > 0;
 
-                        if (result) { await AuditLoggerService.LogAdminActionAsync(userId, "UpdateUserRole", JsonConvert.SerializeObject(new { id = updateUserRoleReturn.RoleId }), LicenseHelperWrapper.GetClientIPAddress()); }
+                        if (result) { await AuditLoggerService.LogAdminActionAsync(userId, "UpdateUserRole", JsonConvert.SerializeObject(new { id = userRole.RoleId }), LicenseHelperWrapper.GetClientIPAddress()); }
 
                         return Ok(new BooleanViewModel(result));
                     }
                 }
                 else if (ConnectionSQLModel.DBSystem == DBSystemName.MySQL)
                 {
-                    using (var m = new MySQLEQQueryEntities())
+                    using (var context = new MySQLEQQueryEntities())
                     {
-                        tqqaspnetuserrole updateUserRoleReturn = m.tqqaspnetuserroles.Include(e => e.tqqaspnetuser).Where(e =>
+                        tqqaspnetuserrole userRole = context.tqqaspnetuserroles.Include(e => e.tqqaspnetuser).Where(e =>
                             e.UserId == model.UserId && e.RoleId == model.RoleId).FirstOrDefault();
-                        if (updateUserRoleReturn == null) { throw new Exception(string.Format("{0} is not found.", "UserRole")); }
-                        if (Constants.DefaultUser.Contains(updateUserRoleReturn.tqqaspnetuser.UserName))
+                        if (userRole == null) { throw new Exception(string.Format("{0} is not found.", "UserRole")); }
+                        if (Constants.DefaultUser.Contains(userRole.tqqaspnetuser.UserName))
                         {
                             throw new Exception("Default User Permission is not allowed to modify.");
                         }
 
-                        updateUserRoleReturn.UseQQ = model.UseQQ;
-                        updateUserRoleReturn.ManageQQ = model.ManageQQ;
-                        updateUserRoleReturn.ManageView = model.ManageView;
-                        updateUserRoleReturn.SettingsAdmin = model.SettingsAdmin;
-                        updateUserRoleReturn.SecurityAdmin = model.SecurityAdmin;
-                        updateUserRoleReturn.UpdateAppData = model.UpdateAppData;
-                        updateUserRoleReturn.ManageFunction = model.ManageFunction;
+                        userRole.UseQQ = model.UseQQ;
+                        userRole.ManageQQ = model.ManageQQ;
+                        userRole.ManageView = model.ManageView;
+                        userRole.SettingsAdmin = model.SettingsAdmin;
+                        userRole.SecurityAdmin = model.SecurityAdmin;
+                        userRole.UpdateAppData = model.UpdateAppData;
+                        userRole.ManageFunction = model.ManageFunction;
 
-                        bool result = m.SaveChanges() > 0;
+                        bool result = context.SaveChanges() > 0;
 
-                        if (result) { await AuditLoggerService.LogAdminActionAsync(userId, "UpdateUserRole", JsonConvert.SerializeObject(new { id = updateUserRoleReturn.RoleId }), LicenseHelperWrapper.GetClientIPAddress()); }
+                        if (result) { await AuditLoggerService.LogAdminActionAsync(userId, "UpdateUserRole", JsonConvert.SerializeObject(new { id = userRole.RoleId }), LicenseHelperWrapper.GetClientIPAddress()); }
 
                         return Ok(new BooleanViewModel(result));
                     }
@@ -174,8 +173,8 @@ namespace WelveRio.Controllers
             }
             catch (Exception ex)
             {
-                string param2 = Utility.GetAllMessages(ex, "\r\nInnerException:");
-                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.NotFound, param2, ex));
+                string errorMessage = Utility.GetAllMessages(ex, "\r\nInnerException:");
+                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.NotFound, errorMessage, ex));
             }
         }
 

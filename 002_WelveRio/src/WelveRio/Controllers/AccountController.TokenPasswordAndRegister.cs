@@ -88,7 +88,7 @@ namespace WelveRio.Controllers
 							var dataExpire = Mapper.Map<GetSettingControlViewModel>(dataControl);
 							if (dataExpire.ExpireTime.HasValue)
 							{
-								minutes = (double)dataExpire.ExpireTime.Value;
+								minutes = dataExpire.ExpireTime.Value;
 							}
 							dataExpire = null;
 						}
@@ -110,7 +110,7 @@ namespace WelveRio.Controllers
 							var dataExpire = Mapper.Map<GetSettingControlViewModel>(dataControl);
 							if (dataExpire.ExpireTime.HasValue)
 							{
-								minutes = (double)dataExpire.ExpireTime.Value;
+								minutes = dataExpire.ExpireTime.Value;
 							}
 							dataExpire = null;
 						}
@@ -184,16 +184,15 @@ namespace WelveRio.Controllers
 
 				UserManager.PasswordValidator = SetNewPasswordValidator(User.Identity.GetUserId());
 
-				IdentityResult result = await UserManager.ChangePasswordAsync(User.Identity.GetUserId(), model.OldPassword,
+				resultIdentity = await UserManager.ChangePasswordAsync(User.Identity.GetUserId(), model.OldPassword,
 					model.NewPassword);
-				resultIdentity = result;
 				if (!resultIdentity.Succeeded)
 				{
 					return GetErrorValidatePasswordResult(resultIdentity);
 				}
 
 				// update status not mandatory to changed at first time. (setting control)
-				// update special flag at aspnetuserlogins [DefaultPassword] to false.
+				// update special flag at tQQAspNetUsers [DefaultPassword] to false.
 				// check value from param.
 				if (ConnectionSQLModel.DBSystem == Constants.DBSystemName.MSSQL)
 				{
@@ -333,8 +332,7 @@ namespace WelveRio.Controllers
 					PhoneNumber = model.PhoneNumber
 				};
 
-				IdentityResult result = await UserManager.CreateAsync(user, model.Password);
-				resultIdentity = result;
+				resultIdentity = await UserManager.CreateAsync(user, model.Password);
 				if (!resultIdentity.Succeeded)
 				{
 					return ShowErrorResult(resultIdentity);

@@ -180,7 +180,7 @@ namespace WelveRio.Controllers
             try
             {
                 // Get the current user's id using Microsoft Identity
-                var userName = User.Identity.GetUserId();
+                var userId = User.Identity.GetUserId();
 
                 // Decode the token - all configuration is contained within
                 var chartConfig = ChartTokenHelper.DecodeChartConfig(token);
@@ -211,7 +211,7 @@ namespace WelveRio.Controllers
                 response.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("text/html");
 
                 // Log the embedded query execution for audit purposes
-                await _auditService.LogQueryExecutionAsync(userName, null, 
+                await _auditService.LogQueryExecutionAsync(userId, null, 
                 requestmodel.QueryName ?? "Unknown", queryResults.TotalItems.Value, _licenseHelperWrapper.GetClientIPAddress(),
                 requestmodel.Parameters);
 
@@ -262,7 +262,7 @@ namespace WelveRio.Controllers
             try
             {
                 // Get the current user's id using Microsoft Identity
-                var userName = User.Identity.GetUserId();
+                var userId = User.Identity.GetUserId();
 
                 // Create temporary chart config for display purposes
                 var tempConfig = new ChartConfig
@@ -294,7 +294,7 @@ namespace WelveRio.Controllers
                 response.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("text/html");
 
                 // Log the embedded query execution for audit purposes
-                await _auditService.LogQueryExecutionAsync(userName, null, requestmodel.QueryName ?? "Unknown", queryResults.TotalItems.Value, _licenseHelperWrapper.GetClientIPAddress(),
+                await _auditService.LogQueryExecutionAsync(userId, null, requestmodel.QueryName ?? "Unknown", queryResults.TotalItems.Value, _licenseHelperWrapper.GetClientIPAddress(),
                      requestmodel.Parameters);
 
                 return response;

@@ -47,9 +47,7 @@ namespace WelveRio.Controllers
 
                 var userId = User.Identity.GetUserId();
                 var returnEntity = await _repository.GetFunctionCategoriesAsync(queryModel, userId);
-                var resultModel = returnEntity;
-
-                return Ok(resultModel);
+                return Ok(returnEntity);
             }
             catch (Exception ex)
             {
@@ -67,9 +65,7 @@ namespace WelveRio.Controllers
             {
 
                 var returnEntity = await _repository.GetFunctionCategoryAsync(categoryId);
-                var resultModel = returnEntity;
-
-                return Ok(resultModel);
+                return Ok(returnEntity);
             }
             catch (Exception ex)
             {
@@ -90,12 +86,11 @@ namespace WelveRio.Controllers
 
                 var userId = User.Identity.GetUserId();
                 var returnEntity = await _repository.CreateFunctionCategoryAsync(model, userId);
-                var resultModel = returnEntity;
                 await _auditService.LogAdminActionAsync(userId, "CreateFunctionCategory",
                     JsonConvert.SerializeObject(new { function_category = model.FunctionCategory }),
                     _licenseHelperWrapper.GetClientIPAddress());
 
-                return Ok(resultModel);
+                return Ok(returnEntity);
             }
             catch (Exception ex)
             {
@@ -116,12 +111,11 @@ namespace WelveRio.Controllers
 
                 var userId = User.Identity.GetUserId();
                 var returnEntity = await _repository.UpdateFunctionCategoryAsync(model, userId);
-                var resultModel = returnEntity;
                 await _auditService.LogAdminActionAsync(userId, "UpdateFunctionCategory",
                     JsonConvert.SerializeObject(new { function_category_id = model.FunctionCategoryId, function_category = model.FunctionCategory }),
                     _licenseHelperWrapper.GetClientIPAddress());
 
-                return Ok(resultModel);
+                return Ok(returnEntity);
             }
             catch (Exception ex)
             {
@@ -139,12 +133,11 @@ namespace WelveRio.Controllers
             {
                 var userId = User.Identity.GetUserId();
                 var returnEntity = await _repository.DeleteFunctionCategoryAsync(categoryId, userId);
-                var resultModel = returnEntity;
                 await _auditService.LogAdminActionAsync(userId, "DeleteFunctionCategory",
                     JsonConvert.SerializeObject(new { function_category_id = categoryId }),
                     _licenseHelperWrapper.GetClientIPAddress());
 
-                return Ok(resultModel);
+                return Ok(returnEntity);
             }
             catch (Exception ex)
             {
@@ -162,9 +155,7 @@ namespace WelveRio.Controllers
             {
 
                 var returnEntity = await _repository.CanDeleteCategoryAsync(categoryId);
-                var resultModel = returnEntity;
-
-                return Ok(resultModel);
+                return Ok(returnEntity);
             }
             catch (Exception ex)
             {

@@ -1337,10 +1337,10 @@ namespace WelveRio.Helpers
             {
 
                 RequiredLength = result == null ? 6 : result.RequiredLength.GetValueOrDefault(),
-                RequireNonLetterOrDigit = result == null ? true : (bool)result.RequireNonLetterOrDigit,
-                RequireDigit = result == null ? true : (bool)result.RequireDigit,
-                RequireLowercase = result == null ? true : (bool)result.RequireLowerCase,
-                RequireUppercase = result == null ? true : (bool)result.RequireUpperCase
+                RequireNonLetterOrDigit = result == null ? true : result.RequireNonLetterOrDigit,
+                RequireDigit = result == null ? true : result.RequireDigit,
+                RequireLowercase = result == null ? true : result.RequireLowerCase,
+                RequireUppercase = result == null ? true : result.RequireUpperCase
             };
         }
 

@@ -1013,18 +1013,18 @@ namespace WelveRio.Helpers
             string groups2 = string.Join(", ", groups);
 
 
-            string ILoginSegment = string.Empty;
+            string orderBySegment = string.Empty;
             string epilogue2 = !string.IsNullOrEmpty(queryModel.Epilogue) ? AddSchemaToAllTables(queryModel.Epilogue, queryModel.SQLCatalog) : string.Empty;
             string epilogue = string.IsNullOrEmpty(queryModel.Epilogue) ? string.Empty : $"IF IsEpilogue THEN\r\n{epilogue2}\r\nEND IF;";
 
 
             if (orderByPaths.Count > 0)
             {
-                ILoginSegment = string.Join(", ", orderByPaths);
+                orderBySegment = string.Join(", ", orderByPaths);
             }
             else
             {
-                ILoginSegment = queryModel.QuerySelectedColumnsList.Where(a => a.DisplayOnOutput)
+                orderBySegment = queryModel.QuerySelectedColumnsList.Where(a => a.DisplayOnOutput)
                     .Select(a => string.IsNullOrEmpty(a.Expression)
                         ? (!a.HasFunction
                             ? queryModel.ObjectWrapperCharacter.LeftWrapper + a.ColumnName + queryModel.ObjectWrapperCharacter.RightWrapper
@@ -1039,13 +1039,13 @@ namespace WelveRio.Helpers
                 parameters2 = "''";
             }
 
-            if (string.IsNullOrEmpty(ILoginSegment))
+            if (string.IsNullOrEmpty(orderBySegment))
             {
-                ILoginSegment = "''";
+                orderBySegment = "''";
             }
             else
             {
-                ILoginSegment = "'ORDER BY " + ILoginSegment + " '";
+                orderBySegment = "'ORDER BY " + orderBySegment + " '";
             }
 
             if (string.IsNullOrEmpty(groups2))
@@ -1060,7 +1060,7 @@ namespace WelveRio.Helpers
 
             if (whereContains.Count > 0 || ((queryModel.QueryParametersExecList.Count > 0 && queryModel.QueryParametersExecList[0].IsRequired) && !queryModel.QueryParametersExecList[0].ParamTypeLabel.Equals(Constants.ConditionType.Output.ToString())))
             {
-                string opt = "SET @mySqlStmt = CONCAT('SELECT " + fields2 + "\r\nFROM " + joinedPaths2 + whereContains2 + "',\r\n" + parameters2 + ",\r\n" + groups2 + ",\r\n" + ILoginSegment + ",\r\n'LIMIT ? , ?');\r\nPREPARE stmt FROM @mySqlStmt;\r\nSET @RowIndex = IFNULL(NULLIF(CAST(RowIndex AS SIGNED), -1), 0);\r\nSET @RowSize = IFNULL(CAST(RowSize AS SIGNED), (SELECT COUNT(1) FROM " + joinedPaths2 + "));\r\nEXECUTE stmt USING @RowIndex, @RowSize;\r\nDEALLOCATE PREPARE stmt;\r\n";
+                string opt = "SET @mySqlStmt = CONCAT('SELECT " + fields2 + "\r\nFROM " + joinedPaths2 + whereContains2 + "',\r\n" + parameters2 + ",\r\n" + groups2 + ",\r\n" + orderBySegment + ",\r\n'LIMIT ? , ?');\r\nPREPARE stmt FROM @mySqlStmt;\r\nSET @RowIndex = IFNULL(NULLIF(CAST(RowIndex AS SIGNED), -1), 0);\r\nSET @RowSize = IFNULL(CAST(RowSize AS SIGNED), (SELECT COUNT(1) FROM " + joinedPaths2 + "));\r\nEXECUTE stmt USING @RowIndex, @RowSize;\r\nDEALLOCATE PREPARE stmt;\r\n";
 
                 string count = string.Empty;
                 if (!string.IsNullOrEmpty(groups2))
@@ -1083,7 +1083,7 @@ namespace WelveRio.Helpers
             }
             else
             {
-                string opt = "SET @mySqlStmt = CONCAT('SELECT " + fields2 + "\r\nFROM " + joinedPaths2 + "\r\nWHERE 1=1 ',\r\n" + parameters2 + ",\r\n" + groups2 + ",\r\n" + ILoginSegment + ",\r\n'LIMIT ? , ?');\r\nPREPARE stmt FROM @mySqlStmt;\r\nSET @RowIndex = IFNULL(NULLIF(CAST(RowIndex AS SIGNED), -1), 0);\r\nSET @RowSize = IFNULL(CAST(RowSize AS SIGNED), (SELECT COUNT(1) FROM " + joinedPaths2 + "));\r\nEXECUTE stmt USING @RowIndex, @RowSize;\r\nDEALLOCATE PREPARE stmt;\r\n";
+                string opt = "SET @mySqlStmt = CONCAT('SELECT " + fields2 + "\r\nFROM " + joinedPaths2 + "\r\nWHERE 1=1 ',\r\n" + parameters2 + ",\r\n" + groups2 + ",\r\n" + orderBySegment + ",\r\n'LIMIT ? , ?');\r\nPREPARE stmt FROM @mySqlStmt;\r\nSET @RowIndex = IFNULL(NULLIF(CAST(RowIndex AS SIGNED), -1), 0);\r\nSET @RowSize = IFNULL(CAST(RowSize AS SIGNED), (SELECT COUNT(1) FROM " + joinedPaths2 + "));\r\nEXECUTE stmt USING @RowIndex, @RowSize;\r\nDEALLOCATE PREPARE stmt;\r\n";
 
                 string count = string.Empty;
                 if (!string.IsNullOrEmpty(groups2))

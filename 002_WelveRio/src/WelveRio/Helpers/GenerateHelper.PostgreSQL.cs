@@ -350,8 +350,8 @@ namespace WelveRio.Helpers
                     {
                         DateTime from = DateTime.ParseExact(con.FromValue.Trim('\'').Trim(), "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                         DateTime to = DateTime.ParseExact(con.ToValue.Trim('\'').Trim(), "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
-                        TimeSpan TwelveNoon = TimeSpan.Parse(DateTimeRounding);
-                        DateTime adjustedTo = to.Date + TwelveNoon;
+                        TimeSpan endOfDay = TimeSpan.Parse(DateTimeRounding);
+                        DateTime adjustedTo = to.Date + endOfDay;
                         
                         string fromValue = from.ToString("yyyy-MM-dd HH:mm:ss");
                         string toValue = adjustedTo.ToString("yyyy-MM-dd HH:mm:ss.fff");
@@ -403,8 +403,8 @@ namespace WelveRio.Helpers
                     {
                         DateTime fromDateFixed = DateTime.ParseExact(con.FromValue.Trim('\'').Trim(), "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                         DateTime toDateFixed = DateTime.ParseExact(con.FromValue.Trim('\'').Trim(), "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
-                        TimeSpan TwelveNoon = TimeSpan.Parse(DateTimeRounding);
-                        DateTime toDateFixedtemp = toDateFixed.Date + TwelveNoon;
+                        TimeSpan endOfDay = TimeSpan.Parse(DateTimeRounding);
+                        DateTime toDateFixedtemp = toDateFixed.Date + endOfDay;
                         
                         string fromValue = fromDateFixed.ToString("yyyy-MM-dd HH:mm:ss");
                         string toValue = toDateFixedtemp.ToString("yyyy-MM-dd HH:mm:ss.fff");
@@ -441,8 +441,8 @@ namespace WelveRio.Helpers
                     {
                         DateTime fromDateFixed = DateTime.ParseExact(con.FromValue.Trim('\'').Trim(), "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                         DateTime toDateFixed = DateTime.ParseExact(con.FromValue.Trim('\'').Trim(), "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
-                        TimeSpan TwelveNoon = TimeSpan.Parse(DateTimeRounding);
-                        DateTime toDateFixedtemp = toDateFixed.Date + TwelveNoon;
+                        TimeSpan endOfDay = TimeSpan.Parse(DateTimeRounding);
+                        DateTime toDateFixedtemp = toDateFixed.Date + endOfDay;
                         
                         string fromValue = fromDateFixed.ToString("yyyy-MM-dd HH:mm:ss");
                         string toValue = toDateFixedtemp.ToString("yyyy-MM-dd HH:mm:ss.fff");
@@ -475,8 +475,8 @@ namespace WelveRio.Helpers
                     if (IsPostgreSqlTimeType(con.IsDataType))
                     {
                         DateTime toDateFixed = DateTime.ParseExact(con.FromValue.Trim('\'').Trim(), "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
-                        TimeSpan TwelveNoon = TimeSpan.Parse(DateTimeRounding);
-                        DateTime toDateFixedtemp = toDateFixed.Date + TwelveNoon;
+                        TimeSpan endOfDay = TimeSpan.Parse(DateTimeRounding);
+                        DateTime toDateFixedtemp = toDateFixed.Date + endOfDay;
                         string toValue = toDateFixedtemp.ToString("yyyy-MM-dd HH:mm:ss.fff");
                         
                         if (con.FunctionArgs != null && con.FunctionArgs.Args.Any())

@@ -400,7 +400,7 @@ namespace WelveRio.Helpers
                             }
                             else
                             {
-                                condition = "(" + columnSection + "BETWEEN " + item.FromValue.Replace("'", "''") + " AND " + item.ToValue.Replace("'", "''") + "+'' 23:59'')";
+                                condition = "(" + columnSection + "BETWEEN " + item.FromValue.Replace("'", "''") + " AND " + item.ToValue.Replace("'", "''") + "+''" + SmallDateTimeRounding + "'')";
                             }
                         }
                         else
@@ -411,7 +411,7 @@ namespace WelveRio.Helpers
                             }
                             else
                             {
-                                condition = "(" + columnSection + "BETWEEN " + item.FromValue.Replace("'", "''") + " AND " + item.ToValue.Replace("'", "''") + "+'' 23:59:59.997'')";
+                                condition = "(" + columnSection + "BETWEEN " + item.FromValue.Replace("'", "''") + " AND " + item.ToValue.Replace("'", "''") + "+''" + DateTimeRounding + "'')";
                             }
                         }
                     }
@@ -466,7 +466,7 @@ namespace WelveRio.Helpers
                             }
                             else
                             {
-                                condition = "(" + columnSection + "BETWEEN " + item.FromValue.Replace("'", "''") + " AND " + item.FromValue.Replace("'", "''") + "+'' 23:59'')";
+                                condition = "(" + columnSection + "BETWEEN " + item.FromValue.Replace("'", "''") + " AND " + item.FromValue.Replace("'", "''") + "+''" + SmallDateTimeRounding + "'')";
                             }
                         }
                         else
@@ -477,7 +477,7 @@ namespace WelveRio.Helpers
                             }
                             else
                             {
-                                condition = "(" + columnSection + "BETWEEN " + item.FromValue.Replace("'", "''") + " AND " + item.FromValue.Replace("'", "''") + "+'' 23:59:59.997'')";
+                                condition = "(" + columnSection + "BETWEEN " + item.FromValue.Replace("'", "''") + " AND " + item.FromValue.Replace("'", "''") + "+''" + DateTimeRounding + "'')";
                             }
                         }
                     }
@@ -510,7 +510,7 @@ namespace WelveRio.Helpers
                             }
                             else
                             {
-                                condition = "(" + columnSection + "NOT BETWEEN " + item.FromValue.Replace("'", "''") + " AND " + item.FromValue.Replace("'", "''") + "+'' 23:59'')";
+                                condition = "(" + columnSection + "NOT BETWEEN " + item.FromValue.Replace("'", "''") + " AND " + item.FromValue.Replace("'", "''") + "+''" + SmallDateTimeRounding + "'')";
                             }
                         }
                         else
@@ -521,7 +521,7 @@ namespace WelveRio.Helpers
                             }
                             else
                             {
-                                condition = "(" + columnSection + "NOT BETWEEN " + item.FromValue.Replace("'", "''") + " AND " + item.FromValue.Replace("'", "''") + "+'' 23:59:59.997'')";
+                                condition = "(" + columnSection + "NOT BETWEEN " + item.FromValue.Replace("'", "''") + " AND " + item.FromValue.Replace("'", "''") + "+''" + DateTimeRounding + "'')";
                             }
                         }
                     }
@@ -551,7 +551,7 @@ namespace WelveRio.Helpers
                             }
                             else
                             {
-                                condition = "(" + columnSection + item.ConditionType + item.FromValue.Replace("'", "''") + "+'' 23:59'')";
+                                condition = "(" + columnSection + item.ConditionType + item.FromValue.Replace("'", "''") + "+''" + SmallDateTimeRounding + "'')";
                             }
                         }
                         else
@@ -562,7 +562,7 @@ namespace WelveRio.Helpers
                             }
                             else
                             {
-                                condition = "(" + columnSection + item.ConditionType + item.FromValue.Replace("'", "''") + "+'' 23:59:59.997'')";
+                                condition = "(" + columnSection + item.ConditionType + item.FromValue.Replace("'", "''") + "+''" + DateTimeRounding + "'')";
                             }
                         }
                     }

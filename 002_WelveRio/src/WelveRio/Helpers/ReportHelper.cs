@@ -498,9 +498,9 @@ namespace WelveRio.Helpers
                         foreach (var keyValuePairs in columnGroupDups)
                         {
                             checkColumnAssignment = false;
-                            foreach (var keyValuePated in keyValuePairs)
+                            foreach (var keyValuePair in keyValuePairs)
                             {
-                                checkColumnAssignment = keyValuePated.Value.ExcelColumn == columnInfo.ExcelColumn;
+                                checkColumnAssignment = keyValuePair.Value.ExcelColumn == columnInfo.ExcelColumn;
                                 if (checkColumnAssignment)
                                 {
                                     break;

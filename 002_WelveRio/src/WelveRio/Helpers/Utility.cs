@@ -62,8 +62,8 @@ namespace WelveRio.Helpers
         #region filter, order, split
         public static string GetWhereConditionString(Type t, string filterName, string filterValue, string comparision = null)
         {
-            var temps = t.GetProperties();
-            var filterProperty = temps.Where(s => s.Name == filterName).FirstOrDefault();
+            var properties = t.GetProperties();
+            var filterProperty = properties.Where(s => s.Name == filterName).FirstOrDefault();
             var propType = filterProperty.PropertyType;
             if (propType.IsGenericType && propType.GetGenericTypeDefinition() == typeof(Nullable<>))
             {
@@ -73,13 +73,11 @@ namespace WelveRio.Helpers
             {
                 if (string.IsNullOrEmpty(comparision))
                 {
-                    string result = string.Format("{0}.Contains(\"{1}\")", filterName, EscapeFilterText(filterValue));
-                    return result;
+                    return string.Format("{0}.Contains(\"{1}\")", filterName, EscapeFilterText(filterValue));
                 }
                 else
                 {
-                    string result = string.Format("{0} {2} \"{1}\"", filterName, EscapeFilterText(filterValue), CheckComparison(comparision));
-                    return result;
+                    return string.Format("{0} {2} \"{1}\"", filterName, EscapeFilterText(filterValue), CheckComparison(comparision));
                 }
             }
             else if (propType.Name.ToLower() == "datetime")
@@ -88,20 +86,17 @@ namespace WelveRio.Helpers
                 if (DateTime.TryParse(filterValue, out temp))
                 {
                     DateTime tomorrowDate = temp.AddDays(1);
-                    string result = string.Format("{0} >= DateTime({1}, {2}, {3}) AND {0} < DateTime({4}, {5}, {6})", filterName, temp.Year, temp.Month, temp.Day, tomorrowDate.Year, tomorrowDate.Month, tomorrowDate.Day);
-                    return result;
+                    return string.Format("{0} >= DateTime({1}, {2}, {3}) AND {0} < DateTime({4}, {5}, {6})", filterName, temp.Year, temp.Month, temp.Day, tomorrowDate.Year, tomorrowDate.Month, tomorrowDate.Day);
                 }
                 else
                 {
                     if (filterProperty.PropertyType.IsGenericType && filterProperty.PropertyType.GetGenericTypeDefinition() == typeof(Nullable<>))
                     {
-                        string result = string.Format("{0}.HasValue AND ({0}.Value.Year.ToString().Contains(\"{1}\") OR {0}.Value.Month.ToString().Contains(\"{1}\") OR {0}.Value.Day.ToString().Contains(\"{1}\"))", filterName, EscapeFilterText(filterValue));
-                        return result;
+                        return string.Format("{0}.HasValue AND ({0}.Value.Year.ToString().Contains(\"{1}\") OR {0}.Value.Month.ToString().Contains(\"{1}\") OR {0}.Value.Day.ToString().Contains(\"{1}\"))", filterName, EscapeFilterText(filterValue));
                     }
                     else
                     {
-                        string result = string.Format("{0}.Year.ToString().Contains(\"{1}\") OR {0}.Month.ToString().Contains(\"{1}\") OR {0}.Day.ToString().Contains(\"{1}\")", filterName, EscapeFilterText(filterValue));
-                        return result;
+                        return string.Format("{0}.Year.ToString().Contains(\"{1}\") OR {0}.Month.ToString().Contains(\"{1}\") OR {0}.Day.ToString().Contains(\"{1}\")", filterName, EscapeFilterText(filterValue));
                     }
                 }
             }
@@ -109,13 +104,11 @@ namespace WelveRio.Helpers
             {
                 if (string.IsNullOrEmpty(comparision))
                 {
-                    string result = string.Format("{0} = {1}", filterName, CheckFilterLiteral(filterValue));
-                    return result;
+                    return string.Format("{0} = {1}", filterName, CheckFilterLiteral(filterValue));
                 }
                 else
                 {
-                    string result = string.Format("{0} {2} {1}", filterName, CheckFilterLiteral(filterValue), CheckComparison(comparision));
-                    return result;
+                    return string.Format("{0} {2} {1}", filterName, CheckFilterLiteral(filterValue), CheckComparison(comparision));
                 }
             }
         }
@@ -148,8 +141,7 @@ namespace WelveRio.Helpers
             {
                 orderItems.Add(string.Format("{0} {1}", orders[i].FieldName, orders[i].Type));
             }
-            string result = string.Join(",", orderItems);
-            return result;
+            return string.Join(",", orderItems);
         }
 
         /// <summary>
@@ -159,9 +151,7 @@ namespace WelveRio.Helpers
         /// <returns></returns>
         public static string SplitYearFromDate(DateTime date)
         {
-            string result = "";
-            result = Convert.ToDateTime(date).Year.ToString();
-            return result;
+            return date.Year.ToString();
         }
         #endregion
 
@@ -619,8 +609,7 @@ namespace WelveRio.Helpers
                 {
                     using (StreamReader reader = new StreamReader(ms))
                     {
-                        string retVal = reader.ReadToEnd();
-                        return retVal;
+                        return reader.ReadToEnd();
                     }
                 }
             }
@@ -656,21 +645,15 @@ namespace WelveRio.Helpers
         {
             if (ConnectionSQLModel.DBSystem == Constants.DBSystemName.MSSQL)
             {
-                WelveRio.Models.DataControllerModels.GetObjectWrapperCharacter returnData = new WelveRio.Models.DataControllerModels.GetObjectWrapperCharacter("[", "]", Constants.DBSystemName.MSSQL);
-
-                return returnData;
+                return new WelveRio.Models.DataControllerModels.GetObjectWrapperCharacter("[", "]", Constants.DBSystemName.MSSQL);
             }
             else if (ConnectionSQLModel.DBSystem == Constants.DBSystemName.MySQL)
             {
-                WelveRio.Models.DataControllerModels.GetObjectWrapperCharacter returnData = new WelveRio.Models.DataControllerModels.GetObjectWrapperCharacter("`", "`", Constants.DBSystemName.MySQL);
-
-                return returnData;
+                return new WelveRio.Models.DataControllerModels.GetObjectWrapperCharacter("`", "`", Constants.DBSystemName.MySQL);
             }
             else if (ConnectionSQLModel.DBSystem == Constants.DBSystemName.PostgreSQL)
             {
-                WelveRio.Models.DataControllerModels.GetObjectWrapperCharacter returnData = new WelveRio.Models.DataControllerModels.GetObjectWrapperCharacter("\"", "\"", Constants.DBSystemName.PostgreSQL);
-
-                return returnData;
+                return new WelveRio.Models.DataControllerModels.GetObjectWrapperCharacter("\"", "\"", Constants.DBSystemName.PostgreSQL);
             }
             else
             {

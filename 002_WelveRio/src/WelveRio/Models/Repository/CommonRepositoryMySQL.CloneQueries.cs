@@ -16,7 +16,7 @@ namespace WelveRio.Models.Repository
     {
         private Dictionary<int, int?> CloneQueriesFromDBToDBMySQL(CloneDataFromDBToDBBindingModel model, string userId, ref StringBuilder log)
         {
-            Dictionary<int, int?> lensupto = new Dictionary<int, int?>();
+            Dictionary<int, int?> newQueryIdBySourceId = new Dictionary<int, int?>();
 
             using (MySQLEQQueryEntities db = _mySQLEQQDbContext.Create())
             {
@@ -24,24 +24,24 @@ namespace WelveRio.Models.Repository
                 if (checkUser == null)
                     throw new Exception("User Id is not found or inactive.");
 
-                var checkSourceDBId = db.tqqdatabases.AsNoTracking().FirstOrDefault(s => s.DatabaseId == model.SourceDatabaseId);
-                var checkTargetDBId = db.tqqdatabases.AsNoTracking().FirstOrDefault(s => s.DatabaseId == model.TargetDatabaseId);
+                var sourceDatabase = db.tqqdatabases.AsNoTracking().FirstOrDefault(s => s.DatabaseId == model.SourceDatabaseId);
+                var targetDatabase = db.tqqdatabases.AsNoTracking().FirstOrDefault(s => s.DatabaseId == model.TargetDatabaseId);
 
-                if (checkSourceDBId == null)
+                if (sourceDatabase == null)
                     throw new Exception("Invalid source database Id.");
 
-                if (checkTargetDBId == null)
+                if (targetDatabase == null)
                     throw new Exception("Invalid target database Id.");
 
                 log.AppendLine("Checking Queries...");
 
-                var listQuerySource = db.tqqsqlexecs.AsNoTracking().Where(s => s.SQLCatalog == checkSourceDBId.Database).ToList();
-                var listQueryTarget = db.tqqsqlexecs.AsNoTracking().Where(s => s.SQLCatalog == checkTargetDBId.Database).ToList();
+                var listQuerySource = db.tqqsqlexecs.AsNoTracking().Where(s => s.SQLCatalog == sourceDatabase.Database).ToList();
+                var listQueryTarget = db.tqqsqlexecs.AsNoTracking().Where(s => s.SQLCatalog == targetDatabase.Database).ToList();
 
                 IEnumerable<string> lookupSource = listQuerySource.Select(ls => ls.ProcName);
                 IEnumerable<string> lookupTarget = listQueryTarget.Select(lt => lt.ProcName);
 
-                List<tqqsqlexec> sqlToBeAdded = model.Overwrite ? listQuerySource : listQuerySource.Where(ls => !lookupTarget.Contains(ls.ProcName.Replace(checkSourceDBId.Database, checkTargetDBId.Database))).ToList();
+                List<tqqsqlexec> sqlToBeAdded = model.Overwrite ? listQuerySource : listQuerySource.Where(ls => !lookupTarget.Contains(ls.ProcName.Replace(sourceDatabase.Database, targetDatabase.Database))).ToList();
                 log.AppendLine($"There are {sqlToBeAdded.Count()} queries should be added.");
 
                 for (int i = 0; i < listQuerySource.Count; i++)
@@ -49,8 +49,8 @@ namespace WelveRio.Models.Repository
                     #region preparation
 
                     int sourceQueryId = listQuerySource[i].SQLExecId;
-                    string procName = listQuerySource[i].ProcName.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
-                    string fromObjectName = listQuerySource[i].FromObjectName.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
+                    string procName = listQuerySource[i].ProcName.Replace(sourceDatabase.Database, targetDatabase.Database);
+                    string fromObjectName = listQuerySource[i].FromObjectName.Replace(sourceDatabase.Database, targetDatabase.Database);
                     var checkExisting = db.tqqsqlexecs.AsNoTracking().FirstOrDefault(s => s.ProcName == procName);
                     var dbContextTransaction = db.Database.BeginTransaction();
 
@@ -65,7 +65,7 @@ namespace WelveRio.Models.Repository
                         {
                             var skipAlreadyExist = db.tqqsqlexecs.AsNoTracking().FirstOrDefault(s => s.ProcName == procName);
                             log.AppendLine($"Copying query {listQuerySource[i].ProcName} to {procName} [{i + 1}/{listQuerySource.Count()}]: SKIPPED - ALREADY EXISTS");
-                            lensupto.Add(sourceQueryId, skipAlreadyExist.SQLExecId);
+                            newQueryIdBySourceId.Add(sourceQueryId, skipAlreadyExist.SQLExecId);
                             dbContextTransaction.Dispose();
                             continue;
                         }
@@ -136,19 +136,19 @@ namespace WelveRio.Models.Repository
                             listQuerySource[i].SQLExecId = 0;
                         }
 
-                        listQuerySource[i].SQLCatalog = checkTargetDBId.Database;
+                        listQuerySource[i].SQLCatalog = targetDatabase.Database;
                         listQuerySource[i].FromObjectName = fromObjectName;
                         listQuerySource[i].ProcName = procName;
-                        listQuerySource[i].DropStatement = listQuerySource[i].DropStatement?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
-                        listQuerySource[i].CreateSegment = listQuerySource[i].CreateSegment?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
-                        listQuerySource[i].ParameterSegment = listQuerySource[i].ParameterSegment?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
-                        listQuerySource[i].AsBeginInitializeSegment = listQuerySource[i].AsBeginInitializeSegment?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
-                        listQuerySource[i].ProcessParams = listQuerySource[i].ProcessParams?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
-                        listQuerySource[i].SelectStatement = listQuerySource[i].SelectStatement?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
-                        listQuerySource[i].StaticWhere = listQuerySource[i].StaticWhere?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
-                        listQuerySource[i].DynamicWhere = listQuerySource[i].DynamicWhere?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
-                        listQuerySource[i].SortBy = listQuerySource[i].SortBy?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
-                        listQuerySource[i].ProcEnd = listQuerySource[i].ProcEnd?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
+                        listQuerySource[i].DropStatement = listQuerySource[i].DropStatement?.Replace(sourceDatabase.Database, targetDatabase.Database);
+                        listQuerySource[i].CreateSegment = listQuerySource[i].CreateSegment?.Replace(sourceDatabase.Database, targetDatabase.Database);
+                        listQuerySource[i].ParameterSegment = listQuerySource[i].ParameterSegment?.Replace(sourceDatabase.Database, targetDatabase.Database);
+                        listQuerySource[i].AsBeginInitializeSegment = listQuerySource[i].AsBeginInitializeSegment?.Replace(sourceDatabase.Database, targetDatabase.Database);
+                        listQuerySource[i].ProcessParams = listQuerySource[i].ProcessParams?.Replace(sourceDatabase.Database, targetDatabase.Database);
+                        listQuerySource[i].SelectStatement = listQuerySource[i].SelectStatement?.Replace(sourceDatabase.Database, targetDatabase.Database);
+                        listQuerySource[i].StaticWhere = listQuerySource[i].StaticWhere?.Replace(sourceDatabase.Database, targetDatabase.Database);
+                        listQuerySource[i].DynamicWhere = listQuerySource[i].DynamicWhere?.Replace(sourceDatabase.Database, targetDatabase.Database);
+                        listQuerySource[i].SortBy = listQuerySource[i].SortBy?.Replace(sourceDatabase.Database, targetDatabase.Database);
+                        listQuerySource[i].ProcEnd = listQuerySource[i].ProcEnd?.Replace(sourceDatabase.Database, targetDatabase.Database);
 
                         if (listQuerySource[i].SQLExecId == 0)
                         {
@@ -275,7 +275,7 @@ namespace WelveRio.Models.Repository
                                     }
                                 }
 
-                                tqqsqlfunctionrelation originalRelation = new tqqsqlfunctionrelation
+                                tqqsqlfunctionrelation clonedRelation = new tqqsqlfunctionrelation
                                 {
                                     FunctionId = originalFunctionRelation.FunctionId,
                                     SQLExecId = newExecId,
@@ -287,7 +287,7 @@ namespace WelveRio.Models.Repository
                                     CreatedDate = DateTime.Now,
                                     CreatedBy = checkUser.UserName
                                 };
-                                db.tqqsqlfunctionrelations.Add(originalRelation);
+                                db.tqqsqlfunctionrelations.Add(clonedRelation);
                             }
 
                             db.SaveChanges();
@@ -296,7 +296,7 @@ namespace WelveRio.Models.Repository
                         #endregion master prepration
 
                         dbContextTransaction.Commit();
-                        lensupto.Add(sourceQueryId, listQuerySource[i].SQLExecId);
+                        newQueryIdBySourceId.Add(sourceQueryId, listQuerySource[i].SQLExecId);
 
                         try
                         {
@@ -329,13 +329,13 @@ namespace WelveRio.Models.Repository
                         }
                         log.AppendLine($"Copying query {listQuerySource[i].ProcName} to {procName} [{i + 1}/{listQuerySource.Count()}]: FAILED");
                         log.AppendLine($"Error detail: {ex.Message}");
-                        lensupto.Add(sourceQueryId, null);
+                        newQueryIdBySourceId.Add(sourceQueryId, null);
                         _log.Error($"Error in copying query {listQuerySource[i].ProcName}", ex);
                     }
                 }
 
             }
-            return lensupto;
+            return newQueryIdBySourceId;
         }
     }
 }

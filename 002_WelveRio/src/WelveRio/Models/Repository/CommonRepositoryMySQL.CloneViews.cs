@@ -24,13 +24,13 @@ namespace WelveRio.Models.Repository
                 {
                     throw new Exception("User Id is not found or inactive.");
                 }
-                var checkSourceDBId = context.tqqdatabases.AsNoTracking().FirstOrDefault(s => s.DatabaseId == model.SourceDatabaseId);
-                var checkTargetDBId = context.tqqdatabases.AsNoTracking().FirstOrDefault(s => s.DatabaseId == model.TargetDatabaseId);
-                if (checkSourceDBId == null)
+                var sourceDatabase = context.tqqdatabases.AsNoTracking().FirstOrDefault(s => s.DatabaseId == model.SourceDatabaseId);
+                var targetDatabase = context.tqqdatabases.AsNoTracking().FirstOrDefault(s => s.DatabaseId == model.TargetDatabaseId);
+                if (sourceDatabase == null)
                 {
                     throw new Exception("Invalid source database Id.");
                 }
-                if (checkTargetDBId == null)
+                if (targetDatabase == null)
                 {
                     throw new Exception("Invalid target database Id.");
                 }
@@ -44,13 +44,13 @@ namespace WelveRio.Models.Repository
                             new MySqlParameter()
                             {
                                 ParameterName = "@ServerInstance",
-                                Value = checkTargetDBId.ServerInstance,
+                                Value = targetDatabase.ServerInstance,
                                 Direction = System.Data.ParameterDirection.Input
                             },
                             new MySqlParameter()
                             {
                                 ParameterName = "@DatabaseName",
-                                Value = checkTargetDBId.Database,
+                                Value = targetDatabase.Database,
                                 Direction = System.Data.ParameterDirection.Input
                             }
                 };
@@ -76,18 +76,18 @@ namespace WelveRio.Models.Repository
                     }
                 }
                 log.AppendLine("Checking Views...");
-                var sourceViews = context.tqqsqlviews.AsNoTracking().Where(s => s.SQLCatalog == checkSourceDBId.Database).ToList();
+                var sourceViews = context.tqqsqlviews.AsNoTracking().Where(s => s.SQLCatalog == sourceDatabase.Database).ToList();
                 var listSourceViewNameSource = sourceViews.Select(s => s.SQLName.Replace("_" + s.SQLCatalog, ""));
-                var listTargetViewNameSource = context.tqqsqlviews.AsNoTracking().Where(s => s.SQLCatalog == checkTargetDBId.Database).ToList().Select(s => s.SQLName.Replace("_" + s.SQLCatalog, ""));
-                var listViewNameToAdd = listSourceViewNameSource.Where(s => !listTargetViewNameSource.Contains(s)).Select(s => s.Replace(checkSourceDBId.Database, checkTargetDBId.Database)).ToList();
-                var viewsAvailableOverwrite = model.Overwrite ? sourceViews : sourceViews.Where(s => listViewNameToAdd.Contains(s.SQLName.Replace("_" + s.SQLCatalog, "").Replace(checkSourceDBId.Database, checkTargetDBId.Database))).ToList();
+                var listTargetViewNameSource = context.tqqsqlviews.AsNoTracking().Where(s => s.SQLCatalog == targetDatabase.Database).ToList().Select(s => s.SQLName.Replace("_" + s.SQLCatalog, ""));
+                var listViewNameToAdd = listSourceViewNameSource.Where(s => !listTargetViewNameSource.Contains(s)).Select(s => s.Replace(sourceDatabase.Database, targetDatabase.Database)).ToList();
+                var viewsAvailableOverwrite = model.Overwrite ? sourceViews : sourceViews.Where(s => listViewNameToAdd.Contains(s.SQLName.Replace("_" + s.SQLCatalog, "").Replace(sourceDatabase.Database, targetDatabase.Database))).ToList();
                 log.AppendLine(string.Format("There are {0} views should be added.", viewsAvailableOverwrite.Count()));
                 int viewIndex = 0;
                 var dicResult = new Dictionary<int, int?>();
                 foreach (var viewToAdd in sourceViews)
                 {
                     var viewIdSource = viewToAdd.SQLViewId;
-                    var viewSQLName = viewToAdd.SQLName.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
+                    var viewSQLName = viewToAdd.SQLName.Replace(sourceDatabase.Database, targetDatabase.Database);
                     using (var transactionView = context.Database.BeginTransaction())
                     {
                         try
@@ -102,7 +102,7 @@ namespace WelveRio.Models.Repository
                             }
                             else
                             {
-                                var checkViewExist = context.tqqsqlviews.AsNoTracking().FirstOrDefault(s => s.SQLCatalog == checkTargetDBId.Database && s.SQLName == viewSQLName);
+                                var checkViewExist = context.tqqsqlviews.AsNoTracking().FirstOrDefault(s => s.SQLCatalog == targetDatabase.Database && s.SQLName == viewSQLName);
                                 if (checkViewExist != null)
                                 {
                                     viewToAdd.SQLViewId = checkViewExist.SQLViewId;
@@ -147,14 +147,14 @@ namespace WelveRio.Models.Repository
                                 {
                                     viewToAdd.SQLViewId = 0;
                                 }
-                                viewToAdd.SQLCatalog = checkTargetDBId.Database;
+                                viewToAdd.SQLCatalog = targetDatabase.Database;
                                 viewToAdd.SQLName = viewSQLName;
-                                viewToAdd.SourceDatabaseIDs = checkTargetDBId.DatabaseId.ToString();
+                                viewToAdd.SourceDatabaseIDs = targetDatabase.DatabaseId.ToString();
 
                                 /////////////// Translating View Script /////////////
                                 if (viewToAdd.IsCreatedView == null || viewToAdd.IsCreatedView == false)
                                 {
-                                    var translatedViewScript = viewToAdd.ViewContent.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
+                                    var translatedViewScript = viewToAdd.ViewContent.Replace(sourceDatabase.Database, targetDatabase.Database);
                                     var mySQLHelper = new MySQLParserHelper(translatedViewScript);
                                     mySQLHelper.ParseFromScript();
                                     viewToAdd.ViewContent = translatedViewScript.Replace(mySQLHelper.result.TechnicalImportedViewName, viewSQLName);
@@ -392,7 +392,7 @@ namespace WelveRio.Models.Repository
                                     {
                                         _manageViewRepository.GenerateView(new GenerateCreatedViewBindingModel()
                                         {
-                                            DatabaseId = checkTargetDBId.DatabaseId,
+                                            DatabaseId = targetDatabase.DatabaseId,
                                             SQLViewId = viewToAdd.SQLViewId
                                         }, userId);
                                     }

@@ -107,8 +107,8 @@ namespace WelveRio.Models.Repository
 
                     foreach (var item in model.QueryIds)
                     {
-                        var ececQuery = _manageQueryRepository.GetDetailCreatedQuery(item, new CommonEQQRequestModel() { DatabaseId = model.DatabaseId }, userId);
-                        ListQueries.Add(ececQuery);
+                        var createdQuery = _manageQueryRepository.GetDetailCreatedQuery(item, new CommonEQQRequestModel() { DatabaseId = model.DatabaseId }, userId);
+                        ListQueries.Add(createdQuery);
                     }
                 }
 

@@ -22,32 +22,32 @@ namespace WelveRio.Models.Repository
                     throw new Exception("User Id is not found or inactive.");
                 }
 
-                var checkSourceDBId = context.tQQDatabases.AsNoTracking().Where(s => s.DatabaseId == model.SourceDatabaseId).FirstOrDefault();
-                var checkTargetDBId = context.tQQDatabases.AsNoTracking().Where(s => s.DatabaseId == model.TargetDatabaseId).FirstOrDefault();
-                if (checkSourceDBId == null)
+                var sourceDatabase = context.tQQDatabases.AsNoTracking().Where(s => s.DatabaseId == model.SourceDatabaseId).FirstOrDefault();
+                var targetDatabase = context.tQQDatabases.AsNoTracking().Where(s => s.DatabaseId == model.TargetDatabaseId).FirstOrDefault();
+                if (sourceDatabase == null)
                 {
                     throw new Exception("Invalid source database Id.");
                 }
 
-                if (checkTargetDBId == null)
+                if (targetDatabase == null)
                 {
                     throw new Exception("Invalid target database Id.");
                 }
 
                 log.AppendLine("Checking Queries...");
-                var listQuerySource = context.tQQSQLExecs.AsNoTracking().Where(s => s.SQLCatalog == checkSourceDBId.Database).ToList();
-                var listQueryTarget = context.tQQSQLExecs.AsNoTracking().Where(s => s.SQLCatalog == checkTargetDBId.Database).ToList();
+                var listQuerySource = context.tQQSQLExecs.AsNoTracking().Where(s => s.SQLCatalog == sourceDatabase.Database).ToList();
+                var listQueryTarget = context.tQQSQLExecs.AsNoTracking().Where(s => s.SQLCatalog == targetDatabase.Database).ToList();
                 var listProcNameSource = listQuerySource.Select(s => s.ProcName);
                 var listProcNameTarget = listQueryTarget.Select(s => s.ProcName);
 
-                var listCopyQuery = model.Overwrite ? listQuerySource : listQuerySource.Where(s => !listProcNameTarget.Contains(s.ProcName.Replace(checkSourceDBId.Database, checkTargetDBId.Database))).ToList();
+                var listCopyQuery = model.Overwrite ? listQuerySource : listQuerySource.Where(s => !listProcNameTarget.Contains(s.ProcName.Replace(sourceDatabase.Database, targetDatabase.Database))).ToList();
 
                 log.AppendLine(string.Format("There are {0} queries should be added.", listCopyQuery.Count()));
                 for (int i = 0; i < listQuerySource.Count(); i++)
                 {
                     var sourceQueryId = listQuerySource[i].SQLExecId;
-                    var procName = listQuerySource[i].ProcName.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
-                    var fromObjectName = listQuerySource[i].FromObjectName.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
+                    var procName = listQuerySource[i].ProcName.Replace(sourceDatabase.Database, targetDatabase.Database);
+                    var fromObjectName = listQuerySource[i].FromObjectName.Replace(sourceDatabase.Database, targetDatabase.Database);
                     var checkExisting = context.tQQSQLExecs.AsNoTracking().Where(s => s.ProcName == procName).FirstOrDefault();
 
                     var transaction = context.Database.BeginTransaction();
@@ -119,19 +119,19 @@ namespace WelveRio.Models.Repository
                             listQuerySource[i].SQLExecId = 0;
                         }
 
-                        listQuerySource[i].SQLCatalog = checkTargetDBId.Database;
+                        listQuerySource[i].SQLCatalog = targetDatabase.Database;
                         listQuerySource[i].FromObjectName = fromObjectName;
                         listQuerySource[i].ProcName = procName;
-                        listQuerySource[i].DropStatement = listQuerySource[i].DropStatement?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
-                        listQuerySource[i].CreateSegment = listQuerySource[i].CreateSegment?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
-                        listQuerySource[i].ParameterSegment = listQuerySource[i].ParameterSegment?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
-                        listQuerySource[i].AsBeginInitializeSegment = listQuerySource[i].AsBeginInitializeSegment?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
-                        listQuerySource[i].ProcessParams = listQuerySource[i].ProcessParams?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
-                        listQuerySource[i].SelectStatement = listQuerySource[i].SelectStatement?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
-                        listQuerySource[i].StaticWhere = listQuerySource[i].StaticWhere?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
-                        listQuerySource[i].DynamicWhere = listQuerySource[i].DynamicWhere?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
-                        listQuerySource[i].SortBy = listQuerySource[i].SortBy?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
-                        listQuerySource[i].ProcEnd = listQuerySource[i].ProcEnd?.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
+                        listQuerySource[i].DropStatement = listQuerySource[i].DropStatement?.Replace(sourceDatabase.Database, targetDatabase.Database);
+                        listQuerySource[i].CreateSegment = listQuerySource[i].CreateSegment?.Replace(sourceDatabase.Database, targetDatabase.Database);
+                        listQuerySource[i].ParameterSegment = listQuerySource[i].ParameterSegment?.Replace(sourceDatabase.Database, targetDatabase.Database);
+                        listQuerySource[i].AsBeginInitializeSegment = listQuerySource[i].AsBeginInitializeSegment?.Replace(sourceDatabase.Database, targetDatabase.Database);
+                        listQuerySource[i].ProcessParams = listQuerySource[i].ProcessParams?.Replace(sourceDatabase.Database, targetDatabase.Database);
+                        listQuerySource[i].SelectStatement = listQuerySource[i].SelectStatement?.Replace(sourceDatabase.Database, targetDatabase.Database);
+                        listQuerySource[i].StaticWhere = listQuerySource[i].StaticWhere?.Replace(sourceDatabase.Database, targetDatabase.Database);
+                        listQuerySource[i].DynamicWhere = listQuerySource[i].DynamicWhere?.Replace(sourceDatabase.Database, targetDatabase.Database);
+                        listQuerySource[i].SortBy = listQuerySource[i].SortBy?.Replace(sourceDatabase.Database, targetDatabase.Database);
+                        listQuerySource[i].ProcEnd = listQuerySource[i].ProcEnd?.Replace(sourceDatabase.Database, targetDatabase.Database);
                         if (listQuerySource[i].SQLExecId == 0)
                         {
                             context.tQQSQLExecs.Add(listQuerySource[i]);
@@ -217,12 +217,12 @@ namespace WelveRio.Models.Repository
                                     if (mapStaticWhere.TryGetValue((int)itemFunction.SQLQueryConditionId, out mappedConditionSeq)) newQueryConditionId = mappedConditionSeq;
                                 }
 
-                                int? newQueryTableId = null;
+                                int? newQueryColumnId = null;
                                 if (itemFunction.QueryColumnId != null)
                                 {
                                     var originalQueryColumn = context.tQQSQLCreatorColumns.Where(v => v.FunctionId == itemFunction.FunctionId && v.SQLExecId == itemFunction.SQLExecId && v.SeqNo == itemFunction.QueryColumnId).FirstOrDefault();
                                     int mappedColumnSeq;
-                                    if (mapColumnQuery.TryGetValue((int)itemFunction.QueryColumnId, out mappedColumnSeq)) newQueryTableId = mappedColumnSeq;
+                                    if (mapColumnQuery.TryGetValue((int)itemFunction.QueryColumnId, out mappedColumnSeq)) newQueryColumnId = mappedColumnSeq;
                                 }
 
                                 if (!string.IsNullOrEmpty(itemFunction.ArgsJson))
@@ -253,7 +253,7 @@ namespace WelveRio.Models.Repository
                                     FunctionId = itemFunction.FunctionId,
                                     SQLExecId = newExecId,
                                     SQLQueryConditionId = newQueryConditionId,
-                                    QueryColumnId = newQueryTableId,
+                                    QueryColumnId = newQueryColumnId,
                                     RelationType = itemFunction.RelationType,
                                     ArgsJson = JsonConvert.SerializeObject(newJsonObj),
                                     OrderIndex = 1,
@@ -271,9 +271,9 @@ namespace WelveRio.Models.Repository
                         try
                         {
                             var sttActiveStr = Utility.GetEnumDescription(Constants.Status.Active);
-                            var statusCompleted = context.tQQStatuses.Where(a => a.StatusDescription.Equals(sttActiveStr)).FirstOrDefault();
+                            var statusActive = context.tQQStatuses.Where(a => a.StatusDescription.Equals(sttActiveStr)).FirstOrDefault();
                             var itemView = context.tQQSQLViews.Where(v => v.SQLName == fromObjectName).FirstOrDefault();
-                            if (statusCompleted != null && itemView.StatusId == statusCompleted.StatusId)
+                            if (statusActive != null && itemView.StatusId == statusActive.StatusId)
                             {
                                 _manageQueryRepository.GenerateQuery(new GenerateCreatedQueryBindingModel()
                                 {

@@ -30,14 +30,14 @@ namespace WelveRio.Models.Repository
                 if (checkUserExist == null)
                     throw new Exception("User Id is not found or inactive.");
 
-                var checkSourceDBId = dbc.tQQDatabases.AsNoTracking().Where(s => s.DatabaseId == model.SourceDatabaseId).FirstOrDefault();
-                var checkTargetDBId = dbc.tQQDatabases.AsNoTracking().Where(s => s.DatabaseId == model.TargetDatabaseId).FirstOrDefault();
+                var sourceDatabase = dbc.tQQDatabases.AsNoTracking().Where(s => s.DatabaseId == model.SourceDatabaseId).FirstOrDefault();
+                var targetDatabase = dbc.tQQDatabases.AsNoTracking().Where(s => s.DatabaseId == model.TargetDatabaseId).FirstOrDefault();
 
 
-                if (checkSourceDBId == null)
+                if (sourceDatabase == null)
                     throw new Exception("Invalid source database Id.");
 
-                if (checkTargetDBId == null)
+                if (targetDatabase == null)
                     throw new Exception("Invalid target database Id.");
 
                 List<tQQTable> listTableTableSource = dbc.tQQTables.AsNoTracking().Where(s => s.DatabaseId == model.SourceDatabaseId).ToList();
@@ -58,8 +58,8 @@ namespace WelveRio.Models.Repository
 
                 NpgsqlParameter[] parameters = new NpgsqlParameter[]
                 {
-                    new NpgsqlParameter { ParameterName="@ServerInstance", Value= checkTargetDBId.ServerInstance, Direction=ParameterDirection.Input},
-                    new NpgsqlParameter { ParameterName="@DatabaseName", Value= checkTargetDBId.Database, Direction=ParameterDirection.Input},
+                    new NpgsqlParameter { ParameterName="@ServerInstance", Value= targetDatabase.ServerInstance, Direction=ParameterDirection.Input},
+                    new NpgsqlParameter { ParameterName="@DatabaseName", Value= targetDatabase.Database, Direction=ParameterDirection.Input},
                 };
 
                 _executor.ExecuteNonQuery(sqlRefind, parameters);
@@ -87,9 +87,9 @@ namespace WelveRio.Models.Repository
                 log.AppendLine("Checking Views...");
 
                 // create view in target from source
-                List<tQQSQLView> viewSourceIds = dbc.tQQSQLViews.AsNoTracking().Where(s => s.SQLCatalog == checkSourceDBId.Database).ToList();
+                List<tQQSQLView> viewSourceIds = dbc.tQQSQLViews.AsNoTracking().Where(s => s.SQLCatalog == sourceDatabase.Database).ToList();
 
-                List<tQQSQLView> viewInTargetIds = dbc.tQQSQLViews.AsNoTracking().Where(s => s.SQLCatalog == checkTargetDBId.Database).ToList();
+                List<tQQSQLView> viewInTargetIds = dbc.tQQSQLViews.AsNoTracking().Where(s => s.SQLCatalog == targetDatabase.Database).ToList();
 
                 var viewTargetIds = viewSourceIds.Select(s => s.SQLName.Replace("_" + s.SQLCatalog, ""));
 
@@ -107,7 +107,7 @@ namespace WelveRio.Models.Repository
                 {
                     var viewToAdd = item;
                     var viewIdSource = viewToAdd.SQLViewId;
-                    var viewSQLName = viewToAdd.SQLName.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
+                    var viewSQLName = viewToAdd.SQLName.Replace(sourceDatabase.Database, targetDatabase.Database);
                     using (var dbTransaction = dbc.Database.BeginTransaction())
                     {
                         try
@@ -124,7 +124,7 @@ namespace WelveRio.Models.Repository
                             }
                             else
                             {
-                                var checkViewExist = dbc.tQQSQLViews.AsNoTracking().Where(s => s.SQLCatalog == checkTargetDBId.Database && s.SQLName == viewSQLName).FirstOrDefault();
+                                var checkViewExist = dbc.tQQSQLViews.AsNoTracking().Where(s => s.SQLCatalog == targetDatabase.Database && s.SQLName == viewSQLName).FirstOrDefault();
                                 if (checkViewExist != null)
                                 {
                                     viewToAdd.SQLViewId = checkViewExist.SQLViewId;
@@ -167,12 +167,12 @@ namespace WelveRio.Models.Repository
                                 else
                                     viewToAdd.SQLViewId = 0;
 
-                                viewToAdd.SQLCatalog = checkTargetDBId.Database;
+                                viewToAdd.SQLCatalog = targetDatabase.Database;
                                 viewToAdd.SQLName = viewSQLName;
-                                viewToAdd.SourceDatabaseIDs = checkTargetDBId.DatabaseId.ToString();
+                                viewToAdd.SourceDatabaseIDs = targetDatabase.DatabaseId.ToString();
                                 if (viewToAdd.IsCreatedView == null || (viewToAdd.IsCreatedView != null && !viewToAdd.IsCreatedView.Value))
                                 {
-                                    string newViewContent = viewToAdd.ViewContent.Replace(checkSourceDBId.Database, checkTargetDBId.Database);
+                                    string newViewContent = viewToAdd.ViewContent.Replace(sourceDatabase.Database, targetDatabase.Database);
 
                                     PostgreSQLParserHelper parser = new PostgreSQLParserHelper(newViewContent);
                                     parser.ParseFromScript();
@@ -318,7 +318,7 @@ namespace WelveRio.Models.Repository
                                         if (originalFunctionRelation.SQLViewConditionId.HasValue)
                                         {
                                             var originalViewCondition = dbc.tQQSQLViewConditions.Where(v => v.FunctionId == ((int?)originalFunctionRelation.FunctionId)
-                                                && v.SQLViewId == ((int?)originalFunctionRelation.SQLViewId) && v.SQLViewConditionId == originalFunctionRelation.SQLViewConditionId).FirstOrDefault();
+                                                && v.SQLViewId == originalFunctionRelation.SQLViewId && v.SQLViewConditionId == originalFunctionRelation.SQLViewConditionId).FirstOrDefault();
 
                                             var newViewCondition = viewConditions.FirstOrDefault(v => v.FunctionId == ((int?)originalFunctionRelation.FunctionId)
                                                 && v.SQLViewId == ((int?)newViewId) && viewConditionIdMap.ContainsKey(originalFunctionRelation.SQLViewConditionId.Value) && v.SQLViewConditionId == viewConditionIdMap[originalFunctionRelation.SQLViewConditionId.Value]);
@@ -332,7 +332,7 @@ namespace WelveRio.Models.Repository
                                         if (originalFunctionRelation.SQLViewColumnId.HasValue)
                                         {
                                             var originalViewColumn = dbc.tQQSQLViewColumns.Where(v => v.FunctionId == ((int?)originalFunctionRelation.FunctionId)
-                                                && v.SQLViewId == ((int?)originalFunctionRelation.SQLViewId) && v.SQLViewColumnId == originalFunctionRelation.SQLViewColumnId).FirstOrDefault();
+                                                && v.SQLViewId == originalFunctionRelation.SQLViewId && v.SQLViewColumnId == originalFunctionRelation.SQLViewColumnId).FirstOrDefault();
 
                                             var newViewColumn = viewColumns.FirstOrDefault(v => v.FunctionId == ((int?)originalFunctionRelation.FunctionId)
                                                 && v.SQLViewId == ((int?)newViewId) && viewColumnIdMap.ContainsKey(originalFunctionRelation.SQLViewColumnId.Value) && v.SQLViewColumnId == viewColumnIdMap[originalFunctionRelation.SQLViewColumnId.Value]);
@@ -432,7 +432,7 @@ namespace WelveRio.Models.Repository
                                 {
                                     _manageViewRepository.GenerateView(new GenerateCreatedViewBindingModel()
                                     {
-                                        DatabaseId = checkTargetDBId.DatabaseId,
+                                        DatabaseId = targetDatabase.DatabaseId,
                                         SQLViewId = viewToAdd.SQLViewId
                                     }, userId);
                                 }

@@ -412,7 +412,7 @@ namespace WelveRio.Models.Repository
                 // Extract text content from binary data
                 var scriptContent = model.Data != null ? Utility.ReadTextFromBinary(model.Data) : string.Empty;
                 
-                // Clean script for storage (remove comments but keep description info)
+                // Clean script for storage
                 var cleanedScript = Helpers.PostgreSQLFunctionParser.CleanScriptForStorage(scriptContent);
                 
                 // Remove DROP FUNCTION statements
@@ -1433,12 +1433,12 @@ namespace WelveRio.Models.Repository
             return $"{formattedName}{parameterPart}";
         }
         
-        private string ConvertParamsToPlaceholders(string sql, bool hasBacktick)
+        private string ConvertParamsToPlaceholders(string sql, bool hasQuotes)
         {
             if (string.IsNullOrWhiteSpace(sql)) return sql;
 
             // Quote identifiers with double quotes if fQQ prefix is present
-            if (hasBacktick)
+            if (hasQuotes)
             {
                 sql = Regex.Replace(sql,
                     @"(?<!"")(\bfQQ\w+\b)(?!"")",

@@ -171,7 +171,7 @@ namespace WelveRio.Models.Repository
 
                     if (newColumnNameNow.Equals(columnName2))
                     {
-                        //if new name is not empty, column name is not render in output. Cannot check for duplicate. REQ 124
+                        //if new name is not empty, column name is not render in output. Cannot check for duplicate.
                         if (string.IsNullOrEmpty(newColumnName2) && modelNow.DisplayOnOutput && model2.DisplayOnOutput)
                         {
                             throw new Exception(String.Format("View output field {0} is specified more than once. See Excel column: {1}", model2.ColumnName, model2.ExcelColumn));

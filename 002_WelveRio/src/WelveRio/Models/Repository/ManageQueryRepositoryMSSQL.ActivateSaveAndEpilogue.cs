@@ -82,7 +82,7 @@ namespace WelveRio.Models.Repository
                 var inactiveStt = DB.tQQStatus.Where(a => a.StatusDescription == sttStrInact).FirstOrDefault();
 
                 var sttStrAllSaved = WelveRio.Helpers.Utility.GetEnumDescription(WelveRio.Helpers.Constants.Status.AllSaved);
-                var savedSttt = DB.tQQStatus.Where(a => a.StatusDescription == sttStrAllSaved).FirstOrDefault();
+                var allSavedStatus = DB.tQQStatus.Where(a => a.StatusDescription == sttStrAllSaved).FirstOrDefault();
 
                 if (generatedStt != null && inactiveStt != null)
                 {

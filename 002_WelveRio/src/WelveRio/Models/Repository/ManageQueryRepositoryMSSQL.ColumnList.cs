@@ -269,10 +269,10 @@ namespace WelveRio.Models.Repository
 
                     foreach (var item in createdQueryObj.QueryConditionsList)
                     {
-                        var ectypeval = context.tQQConditionTypes.Where(a => a.ConditionTypeDesc.Equals(item.ConditionType)).FirstOrDefault();
-                        if (ectypeval != null)
+                        var conditionType = context.tQQConditionTypes.Where(a => a.ConditionTypeDesc.Equals(item.ConditionType)).FirstOrDefault();
+                        if (conditionType != null)
                         {
-                            item.ConditionTypeLabel = ectypeval.Label;
+                            item.ConditionTypeLabel = conditionType.Label;
                         }
                     }
 

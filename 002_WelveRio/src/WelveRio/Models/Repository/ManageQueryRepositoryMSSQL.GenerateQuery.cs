@@ -93,8 +93,8 @@ namespace WelveRio.Models.Repository
                     item.FunctionArgs = JsonConvert.DeserializeObject<SQLQueryFunctionArgNode>(qqFuncRelation.ArgsJson);
                 }
 
-                tQQDatabase pqQuery = context.tQQDatabases.Where(s => s.DatabaseId == model.DatabaseId).FirstOrDefault();
-                if (pqQuery != null)
+                tQQDatabase database = context.tQQDatabases.Where(s => s.DatabaseId == model.DatabaseId).FirstOrDefault();
+                if (database != null)
                 {
                     string queryStrView = "select COLUMN_NAME as ColumnName,"
                             + "DATA_TYPE as ISDataType,CHARACTER_MAXIMUM_LENGTH as ISMaxChar"

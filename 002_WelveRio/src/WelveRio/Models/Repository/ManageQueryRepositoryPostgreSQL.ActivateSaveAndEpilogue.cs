@@ -32,13 +32,12 @@ namespace WelveRio.Models.Repository
                     throw new Exception(string.Format("{0} is not found.", "Query"));
 
                 #region View Status validation
-                var tQVActiveStatus = context.tQQSQLViews.FirstOrDefault(a => a.SQLName.Equals(updatedObj.FromObjectName));
-                if (tQVActiveStatus != null)
+                var viewToUse = context.tQQSQLViews.FirstOrDefault(a => a.SQLName.Equals(updatedObj.FromObjectName));
+                if (viewToUse != null)
                 {
                     string sttActiveStr = Helpers.Utility.GetEnumDescription(Constants.Status.Active);
                     var sttActive = context.tQQStatuses.FirstOrDefault(a => a.StatusDescription.Equals(sttActiveStr));
-                    var tQVSttACt = tQVActiveStatus.StatusId;
-                    if (sttActive != null && tQVSttACt != sttActive.StatusId)
+                    if (sttActive != null && viewToUse.StatusId != sttActive.StatusId)
                         throw new Exception("View To Use is not active.");
                 }
                 #endregion
@@ -204,19 +203,18 @@ namespace WelveRio.Models.Repository
                     throw new Exception(String.Format("{0} is not found.", "Query"));
 
                 #region select query name must be unique
-                var eqqtbl = context.tQQSQLExecs.FirstOrDefault(a => a.ProcName == updatedObj.ProcName && a.SQLExecId != updatedObj.SQLExecId);
-                if (eqqtbl != null)
+                var duplicateQuery = context.tQQSQLExecs.FirstOrDefault(a => a.ProcName == updatedObj.ProcName && a.SQLExecId != updatedObj.SQLExecId);
+                if (duplicateQuery != null)
                     throw new Exception("Query name is in used.");
                 #endregion
 
                 #region View Status validation
-                var tQVActiveStatus = context.tQQSQLViews.FirstOrDefault(a => a.SQLName.Equals(updatedObj.FromObjectName));
-                if (tQVActiveStatus != null)
+                var viewToUse = context.tQQSQLViews.FirstOrDefault(a => a.SQLName.Equals(updatedObj.FromObjectName));
+                if (viewToUse != null)
                 {
                     string sttActiveStr = Helpers.Utility.GetEnumDescription(Constants.Status.Active);
                     var sttActive = context.tQQStatuses.FirstOrDefault(a => a.StatusDescription.Equals(sttActiveStr));
-                    var tQVSttACt = tQVActiveStatus.StatusId;
-                    if (sttActive != null && tQVSttACt != sttActive.StatusId)
+                    if (sttActive != null && viewToUse.StatusId != sttActive.StatusId)
                         throw new Exception("View To Use is not active.");
                 }
                 #endregion

@@ -18,16 +18,16 @@ namespace WelveRio.Models.Repository
         {
             using (PostgreSQLEQQueryEntities db = _postgreSQLEQQDbContext.Create())
             {
-                tQQAspNetUser uid = db.tQQAspNetUsers.FirstOrDefault(s => s.Id == userId && !s.LockoutEnabled);
+                tQQAspNetUser currentUser = db.tQQAspNetUsers.FirstOrDefault(s => s.Id == userId && !s.LockoutEnabled);
 
-                if (uid == null)
+                if (currentUser == null)
                 {
                     throw new Exception("User Id is not found or inactive.");
                 }
 
-                tQQDatabase dbsid = db.tQQDatabases.FirstOrDefault(s => s.DatabaseId == model.DatabaseId && s.IsActive);
+                tQQDatabase database = db.tQQDatabases.FirstOrDefault(s => s.DatabaseId == model.DatabaseId && s.IsActive);
 
-                if (dbsid == null)
+                if (database == null)
                 {
                     throw new Exception("Database Id is not found or inactive.");
                 }
@@ -89,7 +89,7 @@ namespace WelveRio.Models.Repository
                     }
                 }
 
-                updatedObj.ChangedBy = uid.UserName;
+                updatedObj.ChangedBy = currentUser.UserName;
                 updatedObj.DateLastChanged = DateTime.Now;
 
                 db.tQQSQLExecs.Attach(updatedObj);

@@ -174,8 +174,8 @@ namespace WelveRio.Models.Repository
 
         private string GetCloneQueryName(string queryName, string procName)
         {
-            //MySQL 64 Char limit for the Object Name 
-            var MySQLObjectSize = 64;
+            //64 Char limit for the Object Name 
+            var maxObjectNameLength = 64;
 
             var MaxIteration = 100;
 
@@ -186,11 +186,11 @@ namespace WelveRio.Models.Repository
             var randomStrLength = 5;
 
             /*
-            check if the the char length of generated name will goes to MySQL(64 Char limit for the Object Name) or not
-            if yes then simply truncate the queryName and term the total generated char countable to the MySQL's char limit
+            check if the the char length of generated name will goes over the 64 Char limit for the Object Name or not
+            if yes then simply truncate the queryName and term the total generated char countable to the char limit
             if not then simple add the created name along with the exiting query name
             */
-            int truncateLength = MySQLObjectSize - (procName.Length + cloneStr.Length + randomStrLength);
+            int truncateLength = maxObjectNameLength - (procName.Length + cloneStr.Length + randomStrLength);
             if (truncateLength <= 0)
             {
                 queryName = TruncateQueryName(queryName, (-1 * truncateLength));

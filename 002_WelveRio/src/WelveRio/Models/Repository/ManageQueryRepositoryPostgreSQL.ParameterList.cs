@@ -108,21 +108,21 @@ namespace WelveRio.Models.Repository
                             }
                         }
 
-                        tQQSQLCreatorParam crList = Mapper.Map<tQQSQLCreatorParam>(model.QueryParametersList[i]);                        
-                        crList.SQLExecId = model.SQLExecId;
-                        crList.CreatorSeq = i + 1;
-                        crList.DateLastChanged = DateTime.Now;
-                        crList.DateCreated = DateTime.Now;
-                        crList.CreatedBy = currUser.UserName;
-                        crList.ChangedBy = currUser.UserName;
+                        tQQSQLCreatorParam creatorParam = Mapper.Map<tQQSQLCreatorParam>(model.QueryParametersList[i]);                        
+                        creatorParam.SQLExecId = model.SQLExecId;
+                        creatorParam.CreatorSeq = i + 1;
+                        creatorParam.DateLastChanged = DateTime.Now;
+                        creatorParam.DateCreated = DateTime.Now;
+                        creatorParam.CreatedBy = currUser.UserName;
+                        creatorParam.ChangedBy = currUser.UserName;
 
-                        if (crList.ParamType.Equals(Utility.GetEnumDescription(Constants.ConditionType.IsNullOrNotNull)))
+                        if (creatorParam.ParamType.Equals(Utility.GetEnumDescription(Constants.ConditionType.IsNullOrNotNull)))
                         {
-                            crList.ISDataType = "varchar";
-                            crList.ISMaxChar = 20;
+                            creatorParam.ISDataType = "varchar";
+                            creatorParam.ISMaxChar = 20;
                         }
 
-                        ctx.tQQSQLCreatorParams.Add(crList);
+                        ctx.tQQSQLCreatorParams.Add(creatorParam);
 
                         if (model.QueryParametersList[i].ParamType.Equals(Utility.GetEnumDescription(Constants.ConditionType.ListInclude)) ||
                             model.QueryParametersList[i].ParamType.Equals(Utility.GetEnumDescription(Constants.ConditionType.ListExclude)))

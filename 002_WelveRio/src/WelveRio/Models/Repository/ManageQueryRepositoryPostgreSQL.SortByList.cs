@@ -34,14 +34,14 @@ namespace WelveRio.Models.Repository
                 if (existingQuery == null)
                     throw new Exception(string.Format("{0} is not found.", "Query"));
                 //do not allow statuses other than Active
-                var sftToFind =db.tQQSQLViews.Where(a => a.SQLName.Equals(updatedObj.FromObjectName) ).FirstOrDefault();
-                if (sftToFind != null)
+                var viewToUse =db.tQQSQLViews.Where(a => a.SQLName.Equals(updatedObj.FromObjectName) ).FirstOrDefault();
+                if (viewToUse != null)
                 {
                     var sttActiveStr = Utility.GetEnumDescription(Helpers.Constants.Status.Active);
-                    var toChkStatus = db.tQQStatuses.Where(a => a.StatusDescription.Equals(sttActiveStr)).FirstOrDefault();
-                    if (toChkStatus != null)
+                    var activeStatus = db.tQQStatuses.Where(a => a.StatusDescription.Equals(sttActiveStr)).FirstOrDefault();
+                    if (activeStatus != null)
                     {
-                        if (sftToFind.StatusId != toChkStatus.StatusId)
+                        if (viewToUse.StatusId != activeStatus.StatusId)
                         {
                             throw new Exception("View To Use is not active.");
                         }

@@ -198,7 +198,7 @@ namespace WelveRio.Models.Repository
                             .Include(f => f.tqqsqlfunctionparameters)
                             .FirstOrDefault(f => f.FunctionId == functionId);
 
-                        List<int> points = context.tqqsqlfunctioncattags
+                        List<int> functionCategoryIds = context.tqqsqlfunctioncattags
                                     .Where(c => c.FunctionId == functionId)
                                     .Select(c => c.FunctionCategoryId)
                                     .ToList();
@@ -223,7 +223,7 @@ namespace WelveRio.Models.Repository
                             }
                             var isConstant = pInfo.ParameterType == "Constant";
 
-                            fn.FunctionCategoryIds = points;
+                            fn.FunctionCategoryIds = functionCategoryIds;
                             fn.FunctionParamInfos.Add(new FunctionParamViewBindingModel
                             {
                                 SQLViewTableId = isConstant ? 0 : pInfo.SQLViewTableId,
@@ -295,12 +295,12 @@ namespace WelveRio.Models.Repository
 
                         var fnArgs = JsonConvert.DeserializeObject<SQLViewFunctionArgNode>(relation.ArgsJson);
 
-                        List<int> points = context.tqqsqlfunctioncattags
+                        List<int> functionCategoryIds = context.tqqsqlfunctioncattags
                                     .Where(c => c.FunctionId == functionId)
                                     .Select(c => c.FunctionCategoryId)
                                     .ToList();
 
-                        fn.FunctionCategoryIds = points;
+                        fn.FunctionCategoryIds = functionCategoryIds;
 
                         foreach (var param in detailFunc.tqqsqlfunctionparameters)
                         {
