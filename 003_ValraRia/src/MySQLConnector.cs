@@ -37,7 +37,7 @@ namespace ValraRia.DataAccess
         /// <summary>
         /// Check Connection string to server
         /// </summary>
-        /// <returns>Result of the query from the database</returns>
+        /// <returns>True when the connection opens</returns>
         public bool CheckConnection(bool showMessage = true)
         {
             if (this.OpenConnection())
@@ -92,7 +92,7 @@ namespace ValraRia.DataAccess
         /// <summary>
         /// Open database connection
         /// </summary>
-        /// <returns>Result of the query from the database</returns>
+        /// <returns>True when the connection opens</returns>
         private bool OpenConnection()
         {
             try
@@ -214,8 +214,7 @@ namespace ValraRia.DataAccess
                             {
                                 var result = new Dictionary<string, Object>();
                                 fields.ForEach(field => result.Add(field, (dataReader.GetValue(dataReader.GetOrdinal(field)))));
-                                dynamic dyn = GetDynamicObject(result);
-                                list.Add(dyn);
+                                list.Add(GetDynamicObject(result));
                             }
                         }
 
@@ -384,7 +383,7 @@ namespace ValraRia.DataAccess
         }
 
         /// <summary>
-        /// Execute a query without any value returned
+        /// Execute a query and return the first column of its first row
         /// </summary>
         /// <param name="query">Query to be executed</param>
         /// <param name="sqlParameters">SQL Parameter List</param>
@@ -418,7 +417,7 @@ namespace ValraRia.DataAccess
         /// <summary>
         /// Execute script with transaction
         /// </summary>
-        /// <param name="query">SQL Query</param>
+        /// <param name="sql">SQL Query</param>
         /// <param name="sqlParameters">SQL Parameter List. Default is null</param>
         public void ExecuteNonQueryWithTransaction(string sql, List<ParameterModel> sqlParameters = null)
         {

@@ -92,7 +92,7 @@ namespace ValraRia.DataAccess
         /// <summary>
         /// Check Connection string to server
         /// </summary>
-        /// <returns>Result of the query from the database</returns>
+        /// <returns>True when the connection opens</returns>
         public bool CheckConnectionString(bool showMessage = true)
         {
             if (this.OpenConnection())

@@ -34,12 +34,12 @@ namespace ValraRia
             ValraRiaModels valraRiaModel = MappingValraRiaModels();
             if (!_installationPostgreSQL.ValidatePostgreSQLDatabaseInformation(false, valraRiaModel.postgreModel))
             {
-                this.tabEQQ.SelectedIndex = 0;
+                this.tabEQQ.SelectedIndex = (int)Constants.MenuTab.EQQConfiguration;
                 return;
             }
             if (!CheckPostgreSQLConnection(false, null, null, null, null, null, true))
             {
-                this.tabEQQ.SelectedIndex = 0;
+                this.tabEQQ.SelectedIndex = (int)Constants.MenuTab.EQQConfiguration;
                 return;
             }
             if (!_common.ValidateWebsiteInformation(this.txtSiteName.Text, this.txtPathWebSiteFolder.Text, this.gridBinding.Rows.Count, siteBindings))
@@ -55,7 +55,7 @@ namespace ValraRia
             }
             if (false == _postgreSQLDa.CheckConnection(true))
             {
-                this.tabEQQ.SelectedIndex = 0;
+                this.tabEQQ.SelectedIndex = (int)Constants.MenuTab.EQQConfiguration;
                 return;
             }
 
@@ -71,7 +71,7 @@ namespace ValraRia
                 string eqqueryConnstr = string.Format("Host={0};Port={1};Database={2};Username={3};Password={4};", this.txtPostgreServer.Text, this.txtPostgrePort.Text, "EQQuery", this.txtPostgreUser.Text, this.txtPostgrePassword.Text);
                 string eqqdemoConnstr = string.Format("Host={0};Port={1};Database={2};Username={3};Password={4};", this.txtPostgreServer.Text, this.txtPostgrePort.Text, "EQQDemo", this.txtPostgreUser.Text, this.txtPostgrePassword.Text);
                 string masterConnstr = string.Format("Host={0};Port={1};Database={2};Username={3};Password={4};", this.txtPostgreServer.Text, this.txtPostgrePort.Text, "postgres", this.txtPostgreUser.Text, this.txtPostgrePassword.Text);
-                string version, latestPathOfControlFolder, sourceEqqControlFolder, destEqqControlFolder;
+                string latestPathOfControlFolder, sourceEqqControlFolder, destEqqControlFolder;
                 if (rbPostgreNew.Checked)
                 {
                     UpdateLogs(new Log("Installing mode: INSTALL.", null));
@@ -233,8 +233,7 @@ namespace ValraRia
                 }
                 UpdateLogs(new Log("Updating installed version...", null));
                 // Update latest version to database
-                version = _latestInstalledVersion;
-                _postgreSQLDa.UpdateVersion(version, eqqueryConnstr + "CommandTimeout=30;");
+                _postgreSQLDa.UpdateVersion(_latestInstalledVersion, eqqueryConnstr + "CommandTimeout=30;");
                 UpdateLogs(new Log("Done updating installed version.", null));
 
                 UpdateLogs(new Log("Setting up client data...", null));

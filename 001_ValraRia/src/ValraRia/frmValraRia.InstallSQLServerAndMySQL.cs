@@ -29,13 +29,13 @@ namespace ValraRia
             ValraRiaModels models = MappingValraRiaModels();
             if (!_installationSQLServer.ValidateDatabaseInformation(false, models.sQLServerModel))
             {
-                this.tabEQQ.SelectedIndex = 0;
+                this.tabEQQ.SelectedIndex = (int)Constants.MenuTab.EQQConfiguration;
                 return;
             }
 
             if (!CheckSQLServerConnection(false, null, null, null, null, true))
             {
-                this.tabEQQ.SelectedIndex = 0;
+                this.tabEQQ.SelectedIndex = (int)Constants.MenuTab.EQQConfiguration;
                 return;
             }
 
@@ -53,7 +53,7 @@ namespace ValraRia
             _da = new DataAccess.SQLServerDataAccess(connectionString, this, true);
             if (!_da.CheckConnection(true))
             {
-                this.tabEQQ.SelectedIndex = 0;
+                this.tabEQQ.SelectedIndex = (int)Constants.MenuTab.EQQConfiguration;
                 return;
             }
             try
@@ -143,8 +143,8 @@ namespace ValraRia
                         UpdateLogs(new Log("Executing scripts post installing.."));
                         string folderPath = System.AppDomain.CurrentDomain.BaseDirectory + @"InstallPackage\2_SQLServer\6_PostInstall";
 
-                        string[] array = System.IO.Directory.GetFiles(folderPath, "*.sql");
-                        foreach (string file in array)
+                        string[] postInstallScripts = System.IO.Directory.GetFiles(folderPath, "*.sql");
+                        foreach (string file in postInstallScripts)
                         {
                             string scriptString = System.IO.File.ReadAllText(file);
                             _da.ExecuteScriptFile(scriptString, true);
@@ -222,8 +222,8 @@ namespace ValraRia
                     else
                     {
                         //UPGRADE
-                        string cmd = @"InstallPackage\2_SQLServer\1_Scripts to run after restore database\1_EQQDemo\3 Update datetime fields.sql";
-                        _installationSQLServer.ExecuteScript(cmd, _da);
+                        string scriptPath = @"InstallPackage\2_SQLServer\1_Scripts to run after restore database\1_EQQDemo\3 Update datetime fields.sql";
+                        _installationSQLServer.ExecuteScript(scriptPath, _da);
                     }
 
                     UpdateLogs(new Log("Executing scripts to upgrade to the latest version..."));
@@ -232,8 +232,8 @@ namespace ValraRia
 
                     string folderScriptPostInstallPath = System.AppDomain.CurrentDomain.BaseDirectory + @"InstallPackage\2_SQLServer\6_PostInstall";
 
-                    string[] arrayFolderScriptPostInstallPath = System.IO.Directory.GetFiles(folderScriptPostInstallPath, "*.sql");
-                    foreach (string file in arrayFolderScriptPostInstallPath)
+                    string[] postInstallScripts = System.IO.Directory.GetFiles(folderScriptPostInstallPath, "*.sql");
+                    foreach (string file in postInstallScripts)
                     {
                         string scriptString = System.IO.File.ReadAllText(file);
                         _da.ExecuteScriptFile(scriptString, true);
@@ -307,13 +307,13 @@ namespace ValraRia
             ValraRiaModels models = MappingValraRiaModels();
             if (!_installationMySQL.ValidateMySQLDatabaseInformation(false, models.mySQLModel))
             {
-                this.tabEQQ.SelectedIndex = 0;
+                this.tabEQQ.SelectedIndex = (int)Constants.MenuTab.EQQConfiguration;
                 return;
             }
 
             if (!CheckMySQLConnection(false, null, null, null, null, null, true))
             {
-                this.tabEQQ.SelectedIndex = 0;
+                this.tabEQQ.SelectedIndex = (int)Constants.MenuTab.EQQConfiguration;
                 return;
             }
 
@@ -331,7 +331,7 @@ namespace ValraRia
 
             if (!_mysqlDa.CheckConnection(true))
             {
-                this.tabEQQ.SelectedIndex = 0;
+                this.tabEQQ.SelectedIndex = (int)Constants.MenuTab.EQQConfiguration;
                 return;
             }
 
@@ -370,8 +370,8 @@ namespace ValraRia
                         isInstallEQQueryOk = true;
                         UpdateLogs(new Log("Creating EQQDemo database..."));
                         List<string> allFolders = _common.GetAllSubFoldersInParentFolder(_common.MakeValidScriptFolderPath(Constants.DBSystemName.MySQL, false));
-                        List<string> allFolders1 = new List<string> {  allFolders[0]};
-                        if (_installationMySQL.ExecuteMySQLScriptsToCreateDB(_mysqlDa, allFolders1, models.mySQLModel, null) == false)
+                        List<string> demoFolders = new List<string> {  allFolders[0]};
+                        if (_installationMySQL.ExecuteMySQLScriptsToCreateDB(_mysqlDa, demoFolders, models.mySQLModel, null) == false)
                         {
                             Helper.ShowMessage(string.Format(Properties.Resources.E011_RestoreDBFailed, "EQQDemo"), Properties.Resources.Title_Common, MessageBoxButtons.OK, MessageBoxIcon.Error, this, true);
                             UpdateLogs(new Log(string.Format(Properties.Resources.E011_RestoreDBFailed, "EQQDemo")));
@@ -425,8 +425,8 @@ namespace ValraRia
                     }
                     else
                     {
-                        string cmd = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InstallPackage", "3_MySQL", "2_NewInstallation", "1_EQQDemo", "2_EQQDemo_Procedures.sql");
-                        _installationMySQL.ExecuteScript(cmd, _mysqlDa);
+                        string scriptPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InstallPackage", "3_MySQL", "2_NewInstallation", "1_EQQDemo", "2_EQQDemo_Procedures.sql");
+                        _installationMySQL.ExecuteScript(scriptPath, _mysqlDa);
                     }
 
                     if (!_mysqlDa.IsExistEQQuery())

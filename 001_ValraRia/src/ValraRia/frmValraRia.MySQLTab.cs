@@ -500,22 +500,22 @@ namespace ValraRia
         private void btnNext_Click(object sender, EventArgs e)
         {
             ValraRiaModels models = MappingValraRiaModels();
-            DBSystemName selecteDb = (DBSystemName)cboDbType.SelectedValue;
-            if (selecteDb == DBSystemName.MSSQL)
+            DBSystemName selectedDb = (DBSystemName)cboDbType.SelectedValue;
+            if (selectedDb == DBSystemName.MSSQL)
             {
                 if (_installationSQLServer.ValidateDatabaseInformation(true, models.sQLServerModel))
                 {
                     tabEQQ.SelectedIndex = 1;
                 }
             }
-            else if (selecteDb == DBSystemName.MySQL)
+            else if (selectedDb == DBSystemName.MySQL)
             {
                 if (_installationMySQL.ValidateMySQLDatabaseInformation(true, models.mySQLModel))
                 {
                     tabEQQ.SelectedIndex = 1;
                 }
             }
-            else if (selecteDb == DBSystemName.PostgreSQL)
+            else if (selectedDb == DBSystemName.PostgreSQL)
             {
                 if (_installationPostgreSQL.ValidatePostgreSQLDatabaseInformation(true, models.postgreModel))
                 {
@@ -542,16 +542,16 @@ namespace ValraRia
 
         private void btnInstall_Click(object sender, EventArgs e)
         {
-            DBSystemName selecteDb = (DBSystemName)cboDbType.SelectedValue;
-            if (selecteDb == DBSystemName.MSSQL)
+            DBSystemName selectedDb = (DBSystemName)cboDbType.SelectedValue;
+            if (selectedDb == DBSystemName.MSSQL)
             {
                 InstallSQLServerSelection();
             }
-            else if (selecteDb == DBSystemName.MySQL)
+            else if (selectedDb == DBSystemName.MySQL)
             {
                 InstallMySQLSelection();
             }
-            else if (selecteDb == DBSystemName.PostgreSQL)
+            else if (selectedDb == DBSystemName.PostgreSQL)
             {
                 InstallPostgreSQLSelection();
             }

@@ -77,8 +77,7 @@ namespace ValraRia
                         var rootVR = site.Applications[0].VirtualDirectories["/"];
                         var parentDir = System.IO.Directory.GetParent(rootVR.PhysicalPath); 
                         txtPathWebSiteFolder.Text = parentDir.FullName;
-                        var siteAppPoolName = site.Applications[0].ApplicationPoolName;
-                        cbApplicationPool.SelectedValue = siteAppPoolName;
+                        cbApplicationPool.SelectedValue = site.Applications[0].ApplicationPoolName;
 
                         siteBindings = new BindingList<Model.SiteBinding>();
                         foreach (Microsoft.Web.Administration.Binding bind in site.Bindings)
@@ -160,7 +159,7 @@ namespace ValraRia
                         }
                     }
                 }
-                tabEQQ.SelectedIndex = 0;
+                tabEQQ.SelectedIndex = (int)Constants.MenuTab.EQQConfiguration;
             }
             catch (Exception ex)
             {
@@ -366,7 +365,7 @@ namespace ValraRia
         private void UninstallEQQPostgreSQL(Model.InstalledProfile profile)
         {
             var isConnError = false;
-            var eQQmodelsPostgre = MappingValraRiaModels();
+            var models = MappingValraRiaModels();
             if (!CheckPostgreSQLConnection(false, profile.ServerHostName, profile.Port.ToString(), profile.DemoOnly ? "EQQDemo" : profile.DatabaseName, profile.ServerAdminUser, profile.ServerAdminUserPwd, false))
             {
                 if (Helper.ShowMessage(Properties.Resources.I028_EQQFormUninstallConnectDBFailed,
@@ -389,7 +388,7 @@ namespace ValraRia
                 var scriptsFolder = _common.MakeValidUninstallScriptFolderPath(Constants.DBSystemName.PostgreSQL);
 
                 UpdateLogs(new Model.Log("Executing SQL scripts to uninstall..."));
-                _installationPostgreSQL.ExecutePostgreSQLScriptsToUninstall(_postgreSQLDa, eQQmodelsPostgre.postgreModel, scriptsFolder, profile, connString);
+                _installationPostgreSQL.ExecutePostgreSQLScriptsToUninstall(_postgreSQLDa, models.postgreModel, scriptsFolder, profile, connString);
                 UpdateLogs(new Model.Log("Done executing SQL scripts to uninstall."));
             }
             UpdateLogs(new Model.Log("Removing installer profile in registry..."));

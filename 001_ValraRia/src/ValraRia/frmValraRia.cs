@@ -35,7 +35,7 @@ namespace ValraRia
         private string _postgreSQLVersion = string.Empty;
         private string _latestInstalledVersion;
 
-        private int _installMode = 0; //0:install, 1:upgrade
+        private int _installMode = (int)Constants.InstallMode.Install;
         private Common _common;
         private ValraRiaSQLServer _installationSQLServer;
         private ValraRiaMySQL _installationMySQL;
@@ -202,7 +202,7 @@ namespace ValraRia
         #endregion Controls
 
         #region For Upgrade
-        public frmValraRia(BindingList<InstalledProfile> installedProfilesList, int installMode = 0)
+        public frmValraRia(BindingList<InstalledProfile> installedProfilesList, int installMode = (int)Constants.InstallMode.Install)
         {
             _common = new Common(this);
             _installationSQLServer = new ValraRiaSQLServer(_common, this);
@@ -535,12 +535,12 @@ namespace ValraRia
             }
 
             string sqlServer = txtSQLServer.Text;
-            string sqlAdminAccount = "master";
+            string masterDatabase = "master";
             string sqlServerAdminAccount = txtSQLServerAdmin.Text;
             string sqlServerAdminPassword = txtPasswordSQLServerAdmin.Text;
             string connectionString = Helper.GetConnectionString(
                 sqlServer,
-                sqlAdminAccount,
+                masterDatabase,
                 sqlServerAdminAccount,
                 sqlServerAdminPassword,
                 60);

@@ -246,8 +246,7 @@ namespace ValraRia.DataAccess
                                 {
                                     properties.Add(name, reader.GetValue(reader.GetOrdinal(name)));
                                 }
-                                var o = GetDynamicObject(properties);
-                                listData.Add(o);
+                                listData.Add(GetDynamicObject(properties));
                             }
                         }
 

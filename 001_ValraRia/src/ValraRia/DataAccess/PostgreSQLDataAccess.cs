@@ -69,8 +69,8 @@ namespace ValraRia.DataAccess
         public string GetPostgreSQLVersion(string connString)
         {
             DataTable dt = new DataTable();
-            string querry = @"SELECT version();";
-            dt = connector.ExecuteQuery(querry, connString);
+            string query = @"SELECT version();";
+            dt = connector.ExecuteQuery(query, connString);
             if (dt.Rows.Count > 0)
             {
                 return dt.Rows[0][0].ToString();
@@ -85,8 +85,8 @@ namespace ValraRia.DataAccess
         public DataTable GetDatabaseList(string connString)
         {
             DataTable dt = new DataTable();
-            string querry = @"SELECT datname FROM pg_database WHERE datname NOT IN ('postgres', 'template0', 'template1');";
-            return connector.ExecuteQuery(querry, connString);
+            string query = @"SELECT datname FROM pg_database WHERE datname NOT IN ('postgres', 'template0', 'template1');";
+            return connector.ExecuteQuery(query, connString);
         }
 
         /// <summary>
@@ -96,8 +96,8 @@ namespace ValraRia.DataAccess
         public bool IsExistEQQuery(string connString)
         {
             DataTable dt = new DataTable();
-            string querry = @"SELECT datname FROM pg_database WHERE datname LIKE 'EQQuery';";
-            if (connector.ExecuteQuery(querry, connString).Rows.Count > 0)
+            string query = @"SELECT datname FROM pg_database WHERE datname LIKE 'EQQuery';";
+            if (connector.ExecuteQuery(query, connString).Rows.Count > 0)
             {
                 return true;
             }
@@ -111,8 +111,8 @@ namespace ValraRia.DataAccess
         public bool IsExistEQQDemo(string connString)
         {
             DataTable dt = new DataTable();
-            string querry = @"SELECT datname FROM pg_database WHERE datname LIKE 'EQQDemo'";
-            if (connector.ExecuteQuery(querry, connString).Rows.Count > 0)
+            string query = @"SELECT datname FROM pg_database WHERE datname LIKE 'EQQDemo'";
+            if (connector.ExecuteQuery(query, connString).Rows.Count > 0)
             {
                 return true;
             }
@@ -214,10 +214,8 @@ namespace ValraRia.DataAccess
 
         public DataTable GetInstalledVersion(string connString)
         {
-            DataTable dt = new DataTable();
             string query = $@"SELECT * FROM public.""tQQControl"" LIMIT 1";
-            dt = connector.ExecuteQuery(query, connString);
-            return dt;
+            return connector.ExecuteQuery(query, connString);
         }
 
         public List<Item> GetDatabaseNameAndSchemaName(string host, string userName, string password, string port, string databaseName)
@@ -248,11 +246,11 @@ namespace ValraRia.DataAccess
                                         {
                                             while (reader2.Read())
                                             {
-                                                var schemaNameItem = reader2.GetString(0) + "." + dbNameItem;
+                                                var schemaAndDatabase = reader2.GetString(0) + "." + dbNameItem;
                                                 options.Add(new Item()
                                                 {
                                                     Name = dbNameItem,
-                                                    Value = schemaNameItem
+                                                    Value = schemaAndDatabase
                                                 });
                                             }
                                         }

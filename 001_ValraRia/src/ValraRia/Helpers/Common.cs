@@ -31,7 +31,7 @@ namespace ValraRia.Helpers
 
         private IWin32Window Owner => _notifier as IWin32Window;
 
-        /// <summary>Whether the last BindingSite failed to add one of the bindings.</summary>
+        /// <summary>Whether adding one of the bindings threw in the last BindingSite.</summary>
         public bool BindingFailed { get; private set; }
 
         #region Database types
@@ -200,7 +200,7 @@ namespace ValraRia.Helpers
                             X509Store store = new X509Store(StoreLocation.LocalMachine);
                             store.Open(OpenFlags.ReadWrite);
                             store.Add(bindingItem.BindingSSLCertificate.Value);
-                            // a host name that is this machine binds on all host names
+                            // only this machine's own name is kept as the host name; any other binds on all host names
                             string hostName = string.IsNullOrEmpty(bindingItem.BindingHostName) || localIPAddressList.Contains(bindingItem.BindingHostName)
                                 || bindingItem.BindingHostName.Equals("localhost") || !bindingItem.BindingHostName.ToUpper().Equals(Environment.MachineName.ToUpper())
                                 ? string.Empty : bindingItem.BindingHostName;
@@ -586,7 +586,7 @@ namespace ValraRia.Helpers
 
         #region Logs and profiles
         /// <summary>
-        /// Write the installation log to &lt;drive root&gt;/EQQInstallerLog once; returns whether the log is saved.
+        /// Write the installation log to &lt;drive root&gt;/EQQInstallerLog once; returns true (a write error is ignored).
         /// </summary>
         public bool SaveLogsToFile(bool savedLog, List<Log> logs)
         {

@@ -211,10 +211,10 @@ namespace ValraRia.Helpers
 
         public void SetUpClientData(DataAccess.MySQLDataAccess mysqlDa, ValraRiaMySQLModel mySQLModel)
         {
-            var txtPath = mySQLModel.txtMySQLControlFolder;
-            txtPath = Path.Combine(txtPath, "EQQControl", "SavedSQLObjects");
+            var savedSqlObjectsPath = mySQLModel.txtMySQLControlFolder;
+            savedSqlObjectsPath = Path.Combine(savedSqlObjectsPath, "EQQControl", "SavedSQLObjects");
 
-            mysqlDa.SetUpClientData(mySQLModel.txtMySQLHostName + ":" + mySQLModel.txtMySQLPort, !string.IsNullOrEmpty(mySQLModel.cbbMySQLDatabase) ? mySQLModel.cbbMySQLDatabase : "EQQDemo", txtPath);
+            mysqlDa.SetUpClientData(mySQLModel.txtMySQLHostName + ":" + mySQLModel.txtMySQLPort, !string.IsNullOrEmpty(mySQLModel.cbbMySQLDatabase) ? mySQLModel.cbbMySQLDatabase : "EQQDemo", savedSqlObjectsPath);
         }
 
         public bool ValidateMySQLDatabaseInformation(bool isDatabaseStep, ValraRiaMySQLModel mySQLModel)
@@ -285,8 +285,7 @@ namespace ValraRia.Helpers
 
         public void UpdateInstalledVersion(DataAccess.MySQLDataAccess mysqlDa, string latestInstalledVersion)
         {
-            var updateVersion = latestInstalledVersion;
-            mysqlDa.UpdateVersion(updateVersion);
+            mysqlDa.UpdateVersion(latestInstalledVersion);
         }
         private int GetInstalledVersionBuildNumber(DataAccess.MySQLDataAccess mysqlDa)
         {
@@ -315,8 +314,8 @@ namespace ValraRia.Helpers
             return buildNumber;
         }
 
-        #region Validation EQQControl login with Password rule
-        //Validation EQQControl login with Password rule
+        #region Validation EQQLogin password with Password rule
+        //Validation EQQLogin password with Password rule
         //Minimum 1 Upper case Alphabets, 1 Lower Case Alphabets, 1 Special Charater or Number and Minimum 8 Characters
         private bool ValidateEQQLoginPassword(string txtPasswordEQQLogin)
         {
@@ -329,7 +328,7 @@ namespace ValraRia.Helpers
             }
             return returnValue;
         }
-        #endregion Validation EQQControl login with Password rule
+        #endregion Validation EQQLogin password with Password rule
 
     }
 }

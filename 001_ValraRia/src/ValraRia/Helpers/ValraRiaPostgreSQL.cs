@@ -107,18 +107,18 @@ namespace ValraRia.Helpers
                 int currentBuildNumber = GetInstalledVersionBuildNumber(postgreSQLDa, connString);
                 if (currentBuildNumber > 0)
                 {
-                    foreach (var currentVersion in list)
+                    foreach (var upgradeFolder in list)
                     {
-                        if (_common.IsNewerThanCurrentVersion(currentVersion, currentBuildNumber))
+                        if (_common.IsNewerThanCurrentVersion(upgradeFolder, currentBuildNumber))
                         {
                             string dirPath = _common.MakeValidUpgradeScriptFolderPath(Constants.DBSystemName.PostgreSQL);
                             // get sql folder path which need upgrade
-                            if (_common.IsContainFolder(Path.Combine(dirPath, currentVersion)))
+                            if (_common.IsContainFolder(Path.Combine(dirPath, upgradeFolder)))
                             {
-                                List<string> allDirectories = _common.GetAllSubFoldersInParentFolder(Path.Combine(dirPath, currentVersion));
+                                List<string> allDirectories = _common.GetAllSubFoldersInParentFolder(Path.Combine(dirPath, upgradeFolder));
                                 foreach (var subDir in allDirectories)
                                 {
-                                    string[] sqlFiles = Directory.GetFiles(Path.Combine(dirPath, currentVersion, subDir), "*.sql").OrderBy(f => f, StringComparer.OrdinalIgnoreCase).ToArray();
+                                    string[] sqlFiles = Directory.GetFiles(Path.Combine(dirPath, upgradeFolder, subDir), "*.sql").OrderBy(f => f, StringComparer.OrdinalIgnoreCase).ToArray();
                                     foreach (var sqlFile in sqlFiles)
                                     {
                                         string sqlScript = File.ReadAllText(sqlFile);
@@ -266,7 +266,7 @@ namespace ValraRia.Helpers
                 bool success = true;
                 string query = "SELECT \"Database\" FROM \"tQQDatabase\" WHERE \"Database\" <> 'EQQDemo';";
                 string connectionString = Helper.GetPostgreSQLConnectionString(postgreModel.txtPostgreServer, postgreModel.txtPostgrePort, "EQQuery", postgreModel.txtPostgreUser, profile.ServerAdminUserPwd);
-                List<string> lstCallDB = new List<string>();
+                List<string> clientDatabases = new List<string>();
 
                 using (var conn = new NpgsqlConnection(connectionString))
                 {
@@ -279,7 +279,7 @@ namespace ValraRia.Helpers
                             while (reader.Read())
                             {
                                 string dbName = reader.GetString(0);
-                                lstCallDB.Add(dbName);
+                                clientDatabases.Add(dbName);
                             }
                         }
                     }
@@ -300,7 +300,7 @@ namespace ValraRia.Helpers
                     }
                 }
 
-                foreach(var dbName in lstCallDB)
+                foreach(var dbName in clientDatabases)
                 {
                     string commandText = $"REVOKE ALL PRIVILEGES ON DATABASE \"{EscapeIdentifier(dbName)}\" FROM \"EQQLogin\";";
                     success = postgreSQLDa.RunScriptFile(commandText, connString);

@@ -39,7 +39,7 @@ namespace ValraRia.Helpers
         {
             try
             {
-                bool isSuccessDeleteView = true;
+                bool isSuccess = true;
                 string certificateFolderPath = string.Empty;
                 if (sQLServerModel.cbSeparateDbServerChecked)
                 {
@@ -57,12 +57,12 @@ namespace ValraRia.Helpers
                     {
                         try
                         {
-                            string scriptUpdateVersionAndMigrationId = $@"USE EQQuery 
+                            string dropStylesAndCustomerOrdersView = $@"USE EQQuery 
                                                                 IF EXISTS(select * FROM sys.views where name = 'vQQ_StylesAndCustomerOrders')
                                                                 BEGIN
 	                                                                DROP VIEW vQQ_StylesAndCustomerOrders
                                                                 END";
-                            da.ExecuteScriptFile(scriptUpdateVersionAndMigrationId, true);
+                            da.ExecuteScriptFile(dropStylesAndCustomerOrdersView, true);
                         }
                         catch
                         {
@@ -86,7 +86,7 @@ namespace ValraRia.Helpers
                                     foreach (var filePath in files)
                                     {
                                         string readText = File.ReadAllText(filePath);
-                                        isSuccessDeleteView &= da.ExecuteScriptFile(readText, true);
+                                        isSuccess &= da.ExecuteScriptFile(readText, true);
 
                                         if (readText.Contains("pQQEstablishEQQEnvironmentAfterDropCertificate"))
                                         {
@@ -116,7 +116,7 @@ namespace ValraRia.Helpers
 
                 da.UpdateUser(sQLServerModel.txtSQLServer, sQLServerModel.cbDatabaseNameEnabled ? sQLServerModel.cbDatabaseName : string.Empty);
 
-                return isSuccessDeleteView;
+                return isSuccess;
             }
             catch (Exception ex)
             {
@@ -487,15 +487,14 @@ namespace ValraRia.Helpers
 
         public void UpdateInstalledVersion(SQLServerDataAccess da, string latestInstalledVersion)
         {
-            string versionValue = latestInstalledVersion;
-            da.UpdateVersion(versionValue);
+            da.UpdateVersion(latestInstalledVersion);
         }
 
         public void UpdateControlFolderPath(SQLServerDataAccess da, ValraRiaSQLServerModel sQLServerModel)
         {
-            string getSaveSqlOjbectPath = sQLServerModel.txtEQQControlFolder;
-            getSaveSqlOjbectPath = Path.Combine(getSaveSqlOjbectPath, "EQQControl", "SavedSQLObjects");
-            da.UpdatetQQControl(sQLServerModel.txtSQLServer, getSaveSqlOjbectPath, "dbo");
+            string savedSqlObjectsPath = sQLServerModel.txtEQQControlFolder;
+            savedSqlObjectsPath = Path.Combine(savedSqlObjectsPath, "EQQControl", "SavedSQLObjects");
+            da.UpdatetQQControl(sQLServerModel.txtSQLServer, savedSqlObjectsPath, "dbo");
         }
 
         private bool ValidateEQQLoginPassword(string txtPasswordEQQLogin)
@@ -529,16 +528,16 @@ namespace ValraRia.Helpers
                 {"@PasswordToAccessDatabase", sQLServerModel.txtPasswordEQQLogin }
             };
 
-            string getCertificateFolderPath = string.Empty;
+            string certificateFolderPath = string.Empty;
             if (sQLServerModel.cbSeparateDbServerChecked)
             {
-                getCertificateFolderPath = Path.Combine(sQLServerModel.txtSeparateDbLocation, "Databases", "Certificate");
+                certificateFolderPath = Path.Combine(sQLServerModel.txtSeparateDbLocation, "Databases", "Certificate");
             }
             else
             {
-                getCertificateFolderPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Databases", "Certificate");
+                certificateFolderPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Databases", "Certificate");
             }
-            parameters.Add("@CertificatePath", getCertificateFolderPath);
+            parameters.Add("@CertificatePath", certificateFolderPath);
             parameters.Add("@SavedSQLObjectsPath", sQLServerModel.txtEQQControlFolder);
 
             return parameters;
