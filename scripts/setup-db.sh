@@ -29,7 +29,7 @@ log() { echo "setup-db: $*"; }
 # string.Format(script, host) as the installer applies it to some files: {0} -> host, {{ -> {, }} -> }
 format_host() { sed -e "s/{0}/$1/g" -e 's/{{/{/g' -e 's/}}/}/g' "$2"; }
 
-# The .sql files of a folder in name order (the order the installer sees them in on Windows).
+# The .sql files of a folder in name order.
 sql_files() { find "$1" -maxdepth 1 -type f -name '*.sql' -print0 | LC_ALL=C sort -z; }
 
 mkdir -p "$SAVED_OBJECTS"

@@ -7,7 +7,7 @@ using System.Text;
 namespace Microsoft.AspNet.Identity
 {
     /// <summary>Token = base64url(expiry ticks | HMAC-SHA256(purpose, user id, security stamp, expiry)).
-    /// Key: appSettings "identity:TokenKey" (base64, at least 32 bytes); without it a random key per process.</summary>
+    /// Key: appSettings "identity:TokenKey" (base64); without it a random key per process.</summary>
     internal static class UserTokens
     {
         private static readonly Lazy<byte[]> Key = new Lazy<byte[]>(() =>
