@@ -8,7 +8,6 @@ using System.Linq;
 using System.Data.Entity;
 using WelveRio.Models.ModelContexts.MySQLContext;
 using System.Linq.Dynamic.Core;
-using System.Reflection;
 
 namespace WelveRio.Models.Repository
 {
@@ -345,25 +344,7 @@ namespace WelveRio.Models.Repository
                                                  ManageFunction = e.tqqaspnetuserroletemplate.ManageFunction
                                              }).AsQueryable();
 
-                if (model.Order != null)
-                {
-                    var orderFieldName = Convert.ToString(model.Order.FieldName);
-                    var orderProperty = string.IsNullOrWhiteSpace(orderFieldName) ? null : typeof(GetSecurityRoleViewModel).GetProperty(orderFieldName.Trim(), BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
-                    var orderType = (Convert.ToString(model.Order.Type) ?? string.Empty).Trim().ToLowerInvariant();
-                    bool validOrderType = orderType == "" || orderType == "asc" || orderType == "ascending" || orderType == "desc" || orderType == "descending";
-                    if (orderProperty != null && validOrderType)
-                    {
-                        roles = roles.OrderBy(orderProperty.Name + " " + orderType);
-                    }
-                    else
-                    {
-                        roles = roles.OrderBy(s => s.Id);
-                    }
-                }
-                else
-                {
-                    roles = roles.OrderBy(s => s.Id);
-                }
+                roles = OrderRoles(roles, model.Order);
 
                 if (model.Filters != null && model.Filters.Count > 0)
                 {
