@@ -13,7 +13,7 @@ out=$(mktemp)
 xvfb-run -a mono "$runner" $dlls -noshadow 2>&1 | tee "$out"; xrc=${PIPESTATUS[0]}
 total=0; failed=0
 while read -r t f e; do total=$((total + t)); failed=$((failed + f + e)); done < <(
-  sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \3 \2/p' "$out" | grep -v '^$' | head -n "$(echo $dlls | wc -w)")
+  sed -n 's/.*Total: *\([0-9]*\), Errors: *\([0-9]*\), Failed: *\([0-9]*\), Skipped: *\([0-9]*\).*/\1 \3 \2/p' "$out" | grep -v '^$' | head -n "$(echo $dlls | wc -w)")
 rm -f "$out"
 bash scripts/mailapi.sh stop >/dev/null
 echo "$((total - failed)) passed, $failed failed"
