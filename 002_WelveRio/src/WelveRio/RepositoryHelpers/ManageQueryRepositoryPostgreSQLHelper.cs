@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -89,17 +90,17 @@ namespace WelveRio.RepositoryHelpers
 
                 case "real":
                     result["NpgsqlDbType"] = NpgsqlDbType.Real;
-                    result["Value"] = isEmptyValue ? null : (object)Convert.ToSingle(value);
+                    result["Value"] = isEmptyValue ? null : (object)Convert.ToSingle(value, CultureInfo.InvariantCulture);
                     break;
 
                 case "double precision":
                     result["NpgsqlDbType"] = NpgsqlDbType.Double;
-                    result["Value"] = isEmptyValue ? null : (object)Convert.ToDouble(value);
+                    result["Value"] = isEmptyValue ? null : (object)Convert.ToDouble(value, CultureInfo.InvariantCulture);
                     break;
 
                 case "numeric":
                     result["NpgsqlDbType"] = NpgsqlDbType.Numeric;
-                    result["Value"] = isEmptyValue ? null : (object)Convert.ToDecimal(value);
+                    result["Value"] = isEmptyValue ? null : (object)Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                     break;
 
                 // Boolean type
@@ -187,17 +188,17 @@ namespace WelveRio.RepositoryHelpers
 
                 case "real":
                     result["NpgsqlDbType"] = NpgsqlDbType.Real | NpgsqlDbType.Array;
-                    result["Value"] = arrayValue.Select(v => Convert.ToSingle(v)).ToArray();
+                    result["Value"] = arrayValue.Select(v => Convert.ToSingle(v, CultureInfo.InvariantCulture)).ToArray();
                     break;
 
                 case "double precision":
                     result["NpgsqlDbType"] = NpgsqlDbType.Double | NpgsqlDbType.Array;
-                    result["Value"] = arrayValue.Select(v => Convert.ToDouble(v)).ToArray();
+                    result["Value"] = arrayValue.Select(v => Convert.ToDouble(v, CultureInfo.InvariantCulture)).ToArray();
                     break;
 
                 case "numeric":
                     result["NpgsqlDbType"] = NpgsqlDbType.Numeric | NpgsqlDbType.Array;
-                    result["Value"] = arrayValue.Select(v => Convert.ToDecimal(v)).ToArray();
+                    result["Value"] = arrayValue.Select(v => Convert.ToDecimal(v, CultureInfo.InvariantCulture)).ToArray();
                     break;
 
                 case "boolean":
