@@ -30,6 +30,11 @@ namespace WelveRio
                     cfg.CreateMap<PostgreSQL.tQQAspNetUser, UserInfoCore>();
                     // ManageFunctionRepositoryPostgreSQL.GetFunctionCategoriesPostgreSQL
                     cfg.CreateMap<PostgreSQL.tQQSQLFunctionCategory, GetFunctionCategoryModel>();
+                    // the query detail with its parameters (ManageQueryRepositoryMSSQL/PostgreSQL, UseQueryRepositoryPostgreSQL)
+                    cfg.CreateMap<SQLServer.tQQSQLExec, GetUseQueryDetailViewModel>().ForMember(d => d.Params, o => o.MapFrom(s => s.tQQSQLExecParams));
+                    cfg.CreateMap<SQLServer.tQQSQLExecParam, GetQueryParameterViewModel>();
+                    cfg.CreateMap<PostgreSQL.tQQSQLExec, GetUseQueryDetailViewModel>().ForMember(d => d.Params, o => o.MapFrom(s => s.tQQSQLExecParams));
+                    cfg.CreateMap<PostgreSQL.tQQSQLExecParam, GetQueryParameterViewModel>();
                 });
                 _initialized = true;
             }
