@@ -57,10 +57,13 @@ namespace WelveRio.Helpers
         {
             string cleaned = sqlScript;
 
-            // Remove any lines containing DELIMITER (not needed for query execution)
+            // Remove any lines containing DELIMITER (not needed for query execution), and a custom delimiter ending a line
+            string delimiter = Regex.Match(cleaned, @"^\s*DELIMITER\s+(\S+)\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase).Groups[1].Value;
             cleaned = Regex.Replace(cleaned, @"^\s*DELIMITER\s+\$\$\s*$", "", RegexOptions.Multiline | RegexOptions.IgnoreCase);
             cleaned = Regex.Replace(cleaned, @"^\s*DELIMITER\s*;\s*$", "", RegexOptions.Multiline | RegexOptions.IgnoreCase);
             cleaned = Regex.Replace(cleaned, @"^\s*DELIMITER\s+.*$", "", RegexOptions.Multiline | RegexOptions.IgnoreCase);
+            if (delimiter != "" && delimiter != ";" && delimiter != "$$")
+                cleaned = Regex.Replace(cleaned, Regex.Escape(delimiter) + @"[ \t]*(?=\r?$)", "", RegexOptions.Multiline);
 
             // Remove USE statements (query should be schema-agnostic to handle cases where database doesn't exist yet)
             cleaned = Regex.Replace(cleaned, @"^\s*USE\s+`?[\w\s]+`?\s*;?\s*$", "", RegexOptions.Multiline | RegexOptions.IgnoreCase);
