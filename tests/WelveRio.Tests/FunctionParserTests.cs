@@ -37,6 +37,15 @@ namespace WelveRio.Tests
         }
 
         [Fact]
+        public void MySQL_CustomDelimiter_IsLeftOutOfTheStoredScript()
+        {
+            var stored = MySQLFunctionParser.CleanScriptForStorage(
+                "DELIMITER //\r\nCREATE FUNCTION fQQOne() RETURNS INT\r\nDETERMINISTIC\r\nBEGIN\r\n  RETURN 1;\r\nEND //\r\nDELIMITER ;");
+
+            Assert.Equal("CREATE FUNCTION fQQOne() RETURNS INT\r\nDETERMINISTIC\r\nBEGIN\r\n  RETURN 1;\r\nEND", stored);
+        }
+
+        [Fact]
         public void MySQL_DropOfAnotherFunction_IsAnError()
         {
             var parser = new MySQLFunctionParser(
