@@ -95,7 +95,8 @@ namespace WelveRio.Models.Repository
                             var isExist = viewsAvailableOverwrite.FirstOrDefault(s => s.SQLViewId == viewIdSource);
                             if (isExist == null)
                             {
-                                var checkViewExist = context.tqqsqlviews.AsNoTracking().FirstOrDefault(s => s.SQLName == viewSQLName);
+                                var checkViewExist = context.tqqsqlviews.AsNoTracking().Where(s => s.SQLCatalog == targetDatabase.Database).ToList()
+                                    .FirstOrDefault(s => s.SQLName.Replace("_" + s.SQLCatalog, "") == viewToAdd.SQLName.Replace("_" + viewToAdd.SQLCatalog, "").Replace(sourceDatabase.Database, targetDatabase.Database));
                                 log.AppendLine(string.Format("Copying view {0} to {1} [{2}/{3}]: SKIPPED - ALREADY EXISTS", viewToAdd.SQLName, viewSQLName, ++viewIndex, sourceViews.Count()));
                                 dicResult.Add(viewIdSource, checkViewExist.SQLViewId);
                                 transactionView.Dispose();

@@ -116,7 +116,7 @@ namespace WelveRio.Models.Repository
                             if (checkViewToCopy == null)
                             {
                                 //check if view with name exist.
-                                var viewExist = dbc.tQQSQLViews.AsNoTracking().Where(s => s.SQLName == viewSQLName).FirstOrDefault();
+                                var viewExist = viewInTargetIds.Where(s => s.SQLName.Replace("_" + s.SQLCatalog, "") == viewToAdd.SQLName.Replace("_" + viewToAdd.SQLCatalog, "")).FirstOrDefault();
                                 log.AppendLine(String.Format("Copying view {0} to {1} [{2}/{3}]: SKIPPED - ALREADY EXISTS", viewToAdd.SQLName, viewSQLName, ++ct, viewSourceIds.Count()));
                                 result.Add(viewIdSource, viewExist.SQLViewId);
                                 dbTransaction.Dispose();
