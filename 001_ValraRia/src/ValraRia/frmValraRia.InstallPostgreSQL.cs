@@ -239,7 +239,11 @@ namespace ValraRia
                 UpdateLogs(new Log("Setting up client data...", null));
                 latestPathOfControlFolder = this.txtPostgreControlFolder.Text;
                 latestPathOfControlFolder = Path.Combine(latestPathOfControlFolder, "EQQControl", "SavedSQLObjects");
-                _postgreSQLDa.SetUpClientData(this.txtPostgreServer.Text + ":" + this.txtPostgrePort.Text, dbName, latestPathOfControlFolder, dbSchema, eqqueryConnstr + "CommandTimeout=30;");
+                if (!_postgreSQLDa.SetUpClientData(this.txtPostgreServer.Text + ":" + this.txtPostgrePort.Text, dbName, latestPathOfControlFolder, dbSchema, eqqueryConnstr + "CommandTimeout=30;"))
+                {
+                    UpdateLogs(new Log("Setting up client data: FAILED", null));
+                    return;
+                }
                 UpdateLogs(new Log("Done Setting up client data.", null));
 
                 // Copy EQQControl folder from InstallFolder to the selected folder

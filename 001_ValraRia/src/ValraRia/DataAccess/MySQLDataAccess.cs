@@ -105,7 +105,7 @@ namespace ValraRia.DataAccess
                     new ParameterModel { Label = "servername", Value = serverName },
                     new ParameterModel { Label = "databasename", Value = databaseName },
                     new ParameterModel { Label = "savedsqlobjectspath", Value = savedObjectPath }
-                });
+                }, showMessage: false);
             return true;
         }
 
