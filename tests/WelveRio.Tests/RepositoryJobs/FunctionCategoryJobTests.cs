@@ -36,6 +36,9 @@ namespace WelveRio.Tests.RepositoryJobs
                 var row = list["data"].Single(c => (int)c["functionCategoryId"] == id);
                 Assert.Equal(name + " renamed", (string)row["functionCategory"]);
                 Assert.True((bool)row["canDelete"]);
+                var filters = "{\"FieldName\":\"FunctionCategory\",\"FilterValue\":\"" + name + " renamed\"},{\"FieldName\":\"CreatedDate\",\"FilterValue\":\"" + ((DateTime)row["createdDate"]).Day + "\"}";
+                var filtered = JobHost.Send(HttpMethod.Get, "ManageFunctionCategory/GetFunctionCategories?Page=1&Count=1000&Filters=" + Uri.EscapeDataString(filters)).Json();
+                Assert.Equal(new[] { id }, filtered["data"].Select(c => (int)c["functionCategoryId"]));
                 Assert.Equal(name + " renamed", (string)JobHost.Send(HttpMethod.Get, "ManageFunctionCategory/GetFunctionCategory/" + id).Json()["functionCategory"]);
 
                 var deleted = JobHost.Send(HttpMethod.Delete, "ManageFunctionCategory/DeleteFunctionCategory/" + id).Json();

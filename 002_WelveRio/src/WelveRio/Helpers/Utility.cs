@@ -28,6 +28,12 @@ namespace WelveRio.Helpers
 {
     public static class Utility
     {
+        static Utility()
+        {
+            // the date filters below call ToString() on the date parts, which System.Linq.Dynamic.Core allows only when asked
+            ParsingConfig.Default.AllowEqualsAndToStringMethodsOnObject = true;
+        }
+
         #region caching, timeout
         public const int CACHE_DURATION_MINUTES = 5;
         public static readonly MemoryCache _cache = MemoryCache.Default;
@@ -96,7 +102,7 @@ namespace WelveRio.Helpers
                     }
                     else
                     {
-                        return string.Format("{0}.Year.ToString().Contains(\"{1}\") OR {0}.Month.ToString().Contains(\"{1}\") OR {0}.Day.ToString().Contains(\"{1}\")", filterName, EscapeFilterText(filterValue));
+                        return string.Format("({0}.Year.ToString().Contains(\"{1}\") OR {0}.Month.ToString().Contains(\"{1}\") OR {0}.Day.ToString().Contains(\"{1}\"))", filterName, EscapeFilterText(filterValue));
                     }
                 }
             }
