@@ -47,7 +47,7 @@ namespace WelveRio.Helpers
             // Loại bỏ các câu lệnh USE
             preprocessed = Regex.Replace(
                 preprocessed,
-                @"^\s*USE\s+\[?[\w\s]+\]?\s*$",
+                @"^\s*USE\s+\[?[\w ]+\]?\s*$",
                 "",
                 RegexOptions.IgnoreCase | RegexOptions.Multiline);
 
@@ -71,7 +71,7 @@ namespace WelveRio.Helpers
             // Loại bỏ các câu lệnh USE
             cleanedScript = Regex.Replace(
                 cleanedScript,
-                @"^\s*USE\s+\[?[\w\s]+\]?\s*$",
+                @"^\s*USE\s+\[?[\w ]+\]?\s*$",
                 "",
                 RegexOptions.IgnoreCase | RegexOptions.Multiline);
 
