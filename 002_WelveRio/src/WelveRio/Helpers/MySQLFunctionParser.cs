@@ -66,7 +66,7 @@ namespace WelveRio.Helpers
                 cleaned = Regex.Replace(cleaned, Regex.Escape(delimiter) + @"[ \t]*(?=\r?$)", "", RegexOptions.Multiline);
 
             // Remove USE statements (query should be schema-agnostic to handle cases where database doesn't exist yet)
-            cleaned = Regex.Replace(cleaned, @"^\s*USE\s+`?[\w\s]+`?\s*;?\s*$", "", RegexOptions.Multiline | RegexOptions.IgnoreCase);
+            cleaned = Regex.Replace(cleaned, @"^\s*USE\s+`?[\w\s]+`?\s*(?:;|\$\$)?\s*$", "", RegexOptions.Multiline | RegexOptions.IgnoreCase);
 
             // Remove schema prefixes from CREATE FUNCTION statements
             cleaned = Regex.Replace(cleaned, @"CREATE\s+FUNCTION\s+`?\w+`?\.(`?\w+`?)", "CREATE FUNCTION $1", RegexOptions.IgnoreCase);
@@ -198,6 +198,7 @@ namespace WelveRio.Helpers
 
                 if (!match.Success)
                 {
+                    result.IsValid = false;
                     result.ErrorMsgs.Add($"Invalid parameter format: '{trimmed}'");
                     continue;
                 }
