@@ -22,6 +22,16 @@ namespace WelveRio.Tests
         }
 
         [Fact]
+        public void MSSQL_UseWithoutBracketsBeforeAHeaderWhoseParametersStartOnTheNextLine_KeepsTheHeader()
+        {
+            var parser = new MSSQLFunctionParser("USE EQQDemo\nGO\nCREATE FUNCTION fQQNetPrice\n(@Price DECIMAL(10,2))\nRETURNS DECIMAL(10,2)\nAS\nBEGIN\n    RETURN @Price;\nEND");
+            parser.ParseFromScript();
+
+            Assert.True(parser.result.IsValid, string.Join("; ", parser.result.ErrorMsgs));
+            Assert.Equal("fQQNetPrice", parser.result.TechnicalImportedFunctionName);
+        }
+
+        [Fact]
         public void MySQL_ValidFunctionWithDelimiterAndDrop_GivesNameAndArguments()
         {
             var parser = new MySQLFunctionParser(
@@ -37,12 +47,21 @@ namespace WelveRio.Tests
         }
 
         [Fact]
-        public void MySQL_CustomDelimiter_IsLeftOutOfTheStoredScript()
+        public void MySQL_StoredScript_LeavesOutACustomDelimiterAndAUseInsideTheDelimiterBlock()
         {
-            var stored = MySQLFunctionParser.CleanScriptForStorage(
-                "DELIMITER //\r\nCREATE FUNCTION fQQOne() RETURNS INT\r\nDETERMINISTIC\r\nBEGIN\r\n  RETURN 1;\r\nEND //\r\nDELIMITER ;");
+            const string body = "CREATE FUNCTION fQQOne() RETURNS INT\r\nDETERMINISTIC\r\nBEGIN\r\n  RETURN 1;\r\nEND";
+            Assert.Equal(body, MySQLFunctionParser.CleanScriptForStorage("DELIMITER //\r\n" + body + " //\r\nDELIMITER ;"));
+            Assert.Equal(body, MySQLFunctionParser.CleanScriptForStorage("DELIMITER $$\r\nUSE `eqqdemo`$$\r\n" + body + "$$\r\nDELIMITER ;"));
+        }
 
-            Assert.Equal("CREATE FUNCTION fQQOne() RETURNS INT\r\nDETERMINISTIC\r\nBEGIN\r\n  RETURN 1;\r\nEND", stored);
+        [Fact]
+        public void MySQL_UnreadableParameter_IsAnError()
+        {
+            var parser = new MySQLFunctionParser("CREATE FUNCTION fQQa(`price` DECIMAL(10,2), qty INT) RETURNS INT\nDETERMINISTIC\nRETURN qty;");
+            parser.ParseFromScript();
+
+            Assert.False(parser.result.IsValid);
+            Assert.Contains("Invalid parameter format: '`price` DECIMAL(10,2)'", parser.result.ErrorMsgs);
         }
 
         [Fact]
