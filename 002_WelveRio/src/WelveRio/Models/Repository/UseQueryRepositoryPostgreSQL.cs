@@ -433,8 +433,8 @@ namespace WelveRio.Models.Repository
                             if (param.DataType != null && param.DataType.Contains("date") && !string.IsNullOrEmpty(param.Value))
                             {
                                 DateTime d;
-                                DateTime.TryParse(param.Value, out d);
-                                param.Value = d.ToString("yyyy-MM-dd");
+                                if (DateTime.TryParse(param.Value, out d))
+                                    param.Value = d.ToString("yyyy-MM-dd");
                             }
 
                             var p = new NpgsqlParameter();
