@@ -83,6 +83,17 @@ namespace ValraRia.Tests
             });
         }
 
+        [Fact]
+        public void NewMySqlInstallWritesAnEQQLoginPasswordWithASemicolonIntoTheSiteConnectionString()
+        {
+            const string password = "Eqq;Login#2026";
+            Assert.Equal(Resources.I011_InstallingDone, InstallNew(Server.MariaDB, eqqLoginPassword: password).Last());
+
+            var entry = System.Xml.Linq.XDocument.Load(Path.Combine(WebFolder, "QuickQuery", "Web.config")).Descendants("add")
+                .First(a => (string)a.Attribute("name") == "MySQLEQQueryEntities");
+            Assert.Equal(password, new MySql.Data.MySqlClient.MySqlConnectionStringBuilder((string)entry.Attribute("connectionString")).Password);
+        }
+
         [Theory]
         [InlineData(Constants.DBSystemName.MySQL, "MySQLEQQueryEntities")]
         [InlineData(Constants.DBSystemName.PostgreSQL, "PostgreSQLEQQueryEntities")]

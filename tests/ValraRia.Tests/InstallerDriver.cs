@@ -192,13 +192,13 @@ namespace ValraRia.Tests
         /// <summary>
         /// A new install of EQQuery and EQQDemo through the installer's Install button; the message boxes it showed.
         /// </summary>
-        public static List<string> InstallNew(Server server, string controlFolder = null, int port = 5080)
+        public static List<string> InstallNew(Server server, string controlFolder = null, int port = 5080, string eqqLoginPassword = Server.EQQLoginPassword)
         {
             List<string> messages = null;
             RunOnSta(() =>
             {
                 using (var answers = new MessageBoxAnswerer())
-                using (var form = NewInstaller(server, Server.EQQLoginPassword, controlFolder ?? ControlFolder, port))
+                using (var form = NewInstaller(server, eqqLoginPassword, controlFolder ?? ControlFolder, port))
                 {
                     form.Show();
                     CallHandler(form, "btnInstall_Click");

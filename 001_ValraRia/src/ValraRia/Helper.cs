@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Data.Common;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -60,7 +61,9 @@ namespace ValraRia
 
         public static string GetMySQLConnectionString(string host, string port, string database, string user, string password)
         {
-            return string.Format("Server={0};Port={1};Database={2};Uid={3};Pwd={4};", host, port, database, user, password);
+            var connectionString = new StringBuilder(string.Format("Server={0};Port={1};Database={2};Uid={3};", host, port, database, user));
+            DbConnectionStringBuilder.AppendKeyValuePair(connectionString, "Pwd", password); // quoted when it holds ';' or quotes
+            return connectionString + ";";
         }
 
         /// <summary>
@@ -80,7 +83,9 @@ namespace ValraRia
         {
             try
             {
-                string folder = path.Trim().TrimEnd('\\', '/');
+                string folder = path.Trim();
+                if (folder.Length == 0 || folder != Path.GetPathRoot(folder))
+                    folder = folder.TrimEnd('\\', '/');
                 if (!Path.GetFileName(folder).Equals(subFolder, StringComparison.OrdinalIgnoreCase))
                 {
                     folder = Path.Combine(folder, subFolder);
