@@ -480,7 +480,7 @@ namespace ValraRia
                 {
                     string content = File.ReadAllText(file);
 
-                    result = _da.ExecuteScriptFile(content, true);
+                    result &= _da.ExecuteScriptFile(content, true);
                 }
             }
             catch (Exception ex)
@@ -524,6 +524,7 @@ namespace ValraRia
                                         if (!isFinished)
                                         {
                                             result = _da.SetUpEqqEnvironment(ParameterList(Path.Combine(freshInstallScriptFolderPath, folder)));
+                                            failed = !result;
                                             isFinished = true;
                                         }
                                         result = _da.ExecuteScriptFile(content, true) && !failed;
