@@ -49,7 +49,7 @@ namespace WelveRio.Tests
             Assert.Equal(new[] { 1, 2 }, rows.Select(r => r.order_id));
             Assert.Equal("Alder Trading", rows[0].customer_name);
         }
-    
+
         [Fact]
         public void QueryDetailOfTheSavedQueryIsMappedFromItsEntity()
         {

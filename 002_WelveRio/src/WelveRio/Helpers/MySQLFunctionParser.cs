@@ -62,7 +62,7 @@ namespace WelveRio.Helpers
             cleaned = Regex.Replace(cleaned, @"^\s*DELIMITER\s+\$\$\s*$", "", RegexOptions.Multiline | RegexOptions.IgnoreCase);
             cleaned = Regex.Replace(cleaned, @"^\s*DELIMITER\s*;\s*$", "", RegexOptions.Multiline | RegexOptions.IgnoreCase);
             cleaned = Regex.Replace(cleaned, @"^\s*DELIMITER\s+.*$", "", RegexOptions.Multiline | RegexOptions.IgnoreCase);
-            if (delimiter != "" && delimiter != ";" && delimiter != "$$")
+            if (delimiter != "" && delimiter != ";")
                 cleaned = Regex.Replace(cleaned, Regex.Escape(delimiter) + @"[ \t]*(?=\r?$)", "", RegexOptions.Multiline);
 
             // Remove USE statements (query should be schema-agnostic to handle cases where database doesn't exist yet)
